@@ -1,0 +1,40 @@
+using System.ComponentModel.Design;
+using System.Windows;
+using System.Windows.Controls;
+using VelvaVio.View.DesignerCanvas;
+
+namespace VelvaVio.View
+{
+    /// <summary>
+    /// Interaction logic for Comment_Screen.xaml
+    /// </summary>
+    public partial class CommentScreen : Window
+    {
+        /// <summary>
+        /// Content must be a TextBlock, because any other content makes the casts here and in
+        /// Button_Click throw InvalidCastException.
+        /// </summary>
+        DesignerItem tochange;
+        public CommentScreen(DesignerItem item)
+        {
+            // StartWindow must be a Window, and Owner is what lets CenterOwner place the dialog
+            // over it.
+            Owner = (Window)App.Instance.StartWindow;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            InitializeComponent();
+            this.tochange = item;
+            TextBlock toChange = (TextBlock)item.Content;
+           
+            Comment.Text = toChange.Text;
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            TextBlock toChange = (TextBlock)tochange.Content;
+            toChange.Text = Comment.Text;
+            tochange.Content = toChange;
+            
+            Close();
+        }
+    }
+}
