@@ -60,6 +60,8 @@ namespace VelvaVio
         {
             InitializeComponent();
 
+            // The view model copies the node managers the App made before this window.
+            DataContext = new MainViewModel();
             LoadRequiredFiles();
 
             // The Factory tab is visible only in factory mode.

@@ -1,4 +1,4 @@
-using DingoVPN;
+using System.Windows.Media;
 using DraveZa_Library;
 using GongSolutions.Wpf.DragDrop.Utilities;
 using Microsoft.Win32;

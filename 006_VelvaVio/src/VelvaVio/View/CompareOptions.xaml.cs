@@ -1,6 +1,5 @@
 using System.Windows;
 
-using FSC_Library;
 
 namespace VelvaVio.View
 {

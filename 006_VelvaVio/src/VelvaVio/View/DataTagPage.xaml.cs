@@ -13,8 +13,6 @@ using VelvaVio.ViewModel.Base;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
-using VelvaVio.Abstract_Classes;
-using VelvaVio.Model_Classes;
 using DraveZa_Library;
 using VelvaVio;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Remoting.Lifetime;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -44,14 +43,14 @@ namespace VelvaVio.View.Resources
             pagetxt.SetBinding(TextBlock.TextProperty, b);
 
             //Changes the block Title and Node id based on target controller
-            if (dv.TargetController == Draw_File.ControllerType.PCC4)
+            if (dv.TargetController == ControllerType.PCC4)
             {
                 blockTitle.Content = "PCC4 Blockware";
                 nodetxt.Text = "PCC4";
             }
             // Only PCC4 and FSC are handled; any other controller type leaves the title and node
             // text empty.
-            if (dv.TargetController == Draw_File.ControllerType.FSC)
+            if (dv.TargetController == ControllerType.FSC)
             {
                 blockTitle.Content = "FSC Blockware";
                 nodetxt.Text = "FSC : Node " + Nodenumber.ToString();
@@ -69,7 +68,7 @@ namespace VelvaVio.View.Resources
             //variables used for setting the date
             Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
             string DrawnDate;
-            if (dv.TargetController == Draw_File.ControllerType.PCC4)
+            if (dv.TargetController == ControllerType.PCC4)
             {
                 //gets FileName
                 if (DrawFileInfo.FileName != null)
@@ -89,7 +88,7 @@ namespace VelvaVio.View.Resources
                 drawntxt.Text = DrawFileInfo.OrigAuthor;
                    
             }
-            if (dv.TargetController == Draw_File.ControllerType.FSC)
+            if (dv.TargetController == ControllerType.FSC)
             {
                 //Gets FileName from BelviLia Filename
                 if (FileName != null)
@@ -135,7 +134,7 @@ namespace VelvaVio.View.Resources
             descriptionlabel.Text = our_Canvas.canVMod.Description;
 
             //sets the node text if controller is PCC
-            if (our_Canvas.canVMod.TargetController == Draw_File.ControllerType.PCC4)
+            if (our_Canvas.canVMod.TargetController == ControllerType.PCC4)
             {
                 //gets the shortened filename and full folder path
                 if (DrawFileInfo.FileName != null)
@@ -146,17 +145,17 @@ namespace VelvaVio.View.Resources
                 }
                 // Node and Page must address an existing node and page, or these lookups fail.
                 PCCIV_Node our_node = NMtoUse.Nodes[Nodenumber];
-                NodePage our_NodePage = our_node.NodePages[Pagenumber];  
+                DesignerCanvas.DesignerCanvas our_NodePage = our_node.NodePages[Pagenumber];  
 
                 nodetxt.Text = "PCC4";
 
             }
 
             //sets the node text if controller is FSC
-            if (our_Canvas.canVMod.TargetController == Draw_File.ControllerType.FSC)
+            if (our_Canvas.canVMod.TargetController == ControllerType.FSC)
             {
-                FSC_Node our_node = fscNMtoUse.Nodes[Nodenumber]; ;
-                FSCNodePage our_NodePage = our_node.NodePages[Pagenumber];
+                FSCNode our_node = fscNMtoUse.Nodes[Nodenumber]; ;
+                DesignerCanvas.DesignerCanvas our_NodePage = our_node.NodePages[Pagenumber];
                 nodetxt.Text = "FSC : Node " + Nodenumber.ToString();
             }
 }
@@ -171,7 +170,7 @@ namespace VelvaVio.View.Resources
             Nodenumber = canVMod.Node;
             Pagenumber = canVMod.Page;
             descriptionlabel.Text = canVMod.Description;
-            if (canVMod.TargetController == Draw_File.ControllerType.PCC4)
+            if (canVMod.TargetController == ControllerType.PCC4)
             {
                 //gets short folder path and shortened filename
                 if (DrawFileInfo.FileName != null)
@@ -180,15 +179,15 @@ namespace VelvaVio.View.Resources
                     DrawFileInfo.Folder = DrawFileInfo.FileName.Substring(0, DrawFileInfo.FileName.Length - DrawFileInfo.ShortFileName.Length);
                 }
                 PCCIV_Node our_node = NMtoUse.Nodes[Nodenumber];
-                NodePage our_NodePage = our_node.NodePages[Pagenumber];
+                DesignerCanvas.DesignerCanvas our_NodePage = our_node.NodePages[Pagenumber];
 
                 nodetxt.Text = "PCC4";
 
             }
-            if (canVMod.TargetController == Draw_File.ControllerType.FSC)
+            if (canVMod.TargetController == ControllerType.FSC)
             {
-                FSC_Node our_node = fscNMtoUse.Nodes[Nodenumber]; ;
-                FSCNodePage our_NodePage = our_node.NodePages[Pagenumber];
+                FSCNode our_node = fscNMtoUse.Nodes[Nodenumber]; ;
+                DesignerCanvas.DesignerCanvas our_NodePage = our_node.NodePages[Pagenumber];
                 nodetxt.Text = "FSC : Node " + Nodenumber.ToString();
             }
         }

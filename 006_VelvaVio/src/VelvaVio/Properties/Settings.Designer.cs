@@ -1,4 +1,4 @@
-namespace DraveZa.Properties {
+namespace VelvaVio.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -1,14 +1,13 @@
-using DraveZa.View.DesignerCanvas;
-using DraveZa.View.FBT;
-using DraveZa.View.Resources;
-using DraveZa.ViewModel;
+using VelvaVio.View.DesignerCanvas;
+using VelvaVio.View.Resources;
+using VelvaVio.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
-namespace DraveZa.View
+namespace VelvaVio.View
 {
     /// <summary>
     /// Interaction logic for AboutPage.xaml
@@ -18,8 +17,8 @@ namespace DraveZa.View
         /// <summary>
         /// Supplies the page and node whose descriptions this dialog reads and writes.
         /// </summary>
-        NodeManager NMtoUse;
-        public AboutPage(NodeManager nmtoUse)
+        PCCIV_NodeManager NMtoUse;
+        public AboutPage(PCCIV_NodeManager nmtoUse)
         {
             NMtoUse = nmtoUse;
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -151,7 +150,7 @@ namespace DraveZa.View
                 // and title blocks pick up the new details.
                 foreach(int ids in NMtoUse.Nodes.Keys)
                 {
-                    Node n = NMtoUse.Nodes[ids];
+                    PCCIV_Node n = NMtoUse.Nodes[ids];
                     foreach(int idc in n.NodePages.Keys)
                     {
                         List<DesignerItem> dil = n.NodePages[idc].Children.OfType<DesignerItem>().ToList();
@@ -160,13 +159,13 @@ namespace DraveZa.View
                             if(di.itemType== "Block")
                             {
                                 BlockVM bvm = di.Content as BlockVM;
-                                bvm.changeTextBlock();
+                                bvm.changeTextBlock(ControllerType.PCC4);
                                 di.Content = bvm;
                             }
                             if(di.itemType== "TitleBlock")
                             {
                                 TitleBlock tm = di.Content as TitleBlock;
-                                tm.redrawTitleBlock();
+                                tm.redrawTitleBlock(n.NodePages[idc].canVMod);
                             }
                         }
                     }
