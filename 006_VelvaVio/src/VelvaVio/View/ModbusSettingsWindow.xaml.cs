@@ -402,9 +402,13 @@ namespace VelvaVio.View
             }
         }
 
+        /// <summary>
+        /// A box emptied while typing is left to Addr_LostKeyboardFocus.
+        /// </summary>
         private void Addr_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if ((Convert.ToInt16(((TextBox)sender).Text)) > 255 || (Convert.ToInt16(((TextBox)sender).Text)) < 0)
+            int value;
+            if (int.TryParse(((TextBox)sender).Text, out value) && (value > 255 || value < 0))
             {
                 MessageBox.Show("Value not within valid ethernet range", "Value not within valid ethernet range");
                 ((TextBox)sender).Text = "0";
