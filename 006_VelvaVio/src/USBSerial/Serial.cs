@@ -295,7 +295,7 @@ namespace USBSerial
         /// arrived. With a 10-byte T and reads of 8 and 8, all 16 bytes go to ToStrucure. The
         /// timeout applies to each Read or Write call, not to the whole exchange.
         /// </summary>
-        public static async Task<T> SendReceive<T>(SerialPort port, Byte[] packetData, int millisecondsTimeout = 0)
+        public static async Task<T> SendReceive<T>(this SerialPort port, Byte[] packetData, int millisecondsTimeout = 0)
             where T : struct
         {
             byte[] readBuffer = new byte[64];

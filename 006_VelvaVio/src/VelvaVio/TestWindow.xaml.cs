@@ -27,6 +27,7 @@ using VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration;
 using VelvaVio.NewFileStructure.Connections;
 using VelvaVio.NewFileStructure.Common;
 using VelvaVio.View.Resources;
+using NodeSelectPage = VelvaVio.FSCBufferObjects.NodeSelectPage;
 using System.Xml.Linq;
 using GongSolutions.Wpf.DragDrop;
 using BelviLia;
@@ -2036,9 +2037,9 @@ namespace VelvaVio
                             break;
                         case ControllerType.FSC:
                             FSCConfiguration currentwindow = null;
-                            // FSCConnection is probed before FSCB, so with both present the first
+                            // FSC1Connection is probed before FSCB, so with both present the first
                             // is read.
-                            if (FSCConnection.PhysicalConnectionExists())
+                            if (FSC1Connection.PhysicalConnectionExists())
                             {
                                 progressReporter.Show();
                                 currentwindow = await FSCController.ReadConfiguration(this.ViewModel.FSCNodeManager,progressReporter);   

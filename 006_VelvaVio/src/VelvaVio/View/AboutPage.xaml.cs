@@ -23,7 +23,9 @@ namespace VelvaVio.View
             NMtoUse = nmtoUse;
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             this.InitializeComponent();
-            verlab.Content = DrawFileInfo.MadeWithFscDrawVersion;
+            // The version the drawing was made with, as read by the open (DrawVersion).
+            var made = DrawFileInfo.DrawVersion;
+            verlab.Content = made.Major + "." + made.Minor + "." + made.Build + "." + made.Revision;
             blockwareID.Text = DrawFileInfo.BlockwareID;
             blockwareVersion.Text = DrawFileInfo.BlockwareVer;
             blockwareDesc.Text = DrawFileInfo.BlockwareDes;

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using VelvaVio.ViewModel;
-using VelvaVio.Command;
 using DraveZa_Library;
 using VelvaVio.View.DesignerCanvas;
 namespace VelvaVio.View
