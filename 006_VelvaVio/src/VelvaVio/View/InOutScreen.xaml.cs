@@ -7,6 +7,8 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using VelvaVio.ViewModel;
+using VelvaVio.Command;
+using Action = System.Action;
 using DraveZa_Library;
 using VelvaVio.View.DesignerCanvas;
 namespace VelvaVio.View
