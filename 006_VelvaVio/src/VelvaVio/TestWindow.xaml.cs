@@ -91,27 +91,28 @@ namespace VelvaVio
 
         /// <summary>
         /// DrawFileInfo.FileName takes precedence over GlobalVariables.FileName. With neither set,
-        /// the title is plain "VelvaVio".
+        /// the title is plain "VelvaVio". The window title and the status bar show the view
+        /// model's Title and Status.
         /// </summary>
         public void ChangeTitleBar()
         {
             if (DrawFileInfo.FileName != null)
             {
-                this.Title = Path.GetFileName(DrawFileInfo.FileName) + " - VelvaVio";
+                ViewModel.Title = Path.GetFileName(DrawFileInfo.FileName) + " - VelvaVio";
             }
             else if (GlobalVariables.FileName != null)
             {
-                this.Title = Path.GetFileName(GlobalVariables.FileName) + " - VelvaVio";
+                ViewModel.Title = Path.GetFileName(GlobalVariables.FileName) + " - VelvaVio";
             }
             else
             {
-                this.Title = "VelvaVio";
+                ViewModel.Title = "VelvaVio";
             }
         }
 
         public void ChangeStatus(string status)
         {
-            this.txtStatus.Text = status;
+            ViewModel.Status = status;
         }
 
         /// <summary>
@@ -1440,14 +1441,14 @@ namespace VelvaVio
         }
 
         /// <summary>
-        /// The tree is cleared after conversion.
+        /// As for an open, the tree is cleared first; the conversion's tabs rebuild it.
         /// </summary>
         private void ConvertPCC3ToPCC4_Click(object sender, RoutedEventArgs e)
         {
             CloseBackstage();
+            ClearNodeTree();
             // Attempt to Convert PCC3 Drawing to PCC 4
             this.ViewModel.ConvertPCC3ConfigurationToPCC4Drawing();
-            ClearNodeTree();
         }
 
         private void ExportFSCData_Click(object sender, RoutedEventArgs e)
