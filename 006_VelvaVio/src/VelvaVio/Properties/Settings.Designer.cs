@@ -36,5 +36,20 @@ namespace VelvaVio.Properties {
                 this["WindowSize"] = value;
             }
         }
+        
+        /// <summary>
+        /// Address of the controller's Modbus TCP port (1502); this machine unless set.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string ControllerAddress {
+            get {
+                return ((string)(this["ControllerAddress"]));
+            }
+            set {
+                this["ControllerAddress"] = value;
+            }
+        }
     }
 }

@@ -37,7 +37,7 @@ namespace VelvaVio.View
         public WatchWindow()
         {
             // connect to the ModbusTCP class
-            MBMaster = new Master("192.168.1.66", 1502);
+            MBMaster = new Master(VelvaVio.Properties.Settings.Default.ControllerAddress, 1502);
 
             // connect the event
             MBMaster.OnResponseData += new Master.ResponseData(MBmaster_OnResponseData);

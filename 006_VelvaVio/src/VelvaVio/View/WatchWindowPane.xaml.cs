@@ -72,7 +72,7 @@ namespace VelvaVio.View
             {
                 // The TCP master is created even when the node manager already supplied one,
                 // replacing the master assigned above.
-                MBMaster = new ModbusTCP.Master("192.168.1.66", 1502);
+                MBMaster = new ModbusTCP.Master(VelvaVio.Properties.Settings.Default.ControllerAddress, 1502);
                 MBMaster.OnException += new ModbusTCP.Master.ExceptionData(MBmaster_OnException); //add event handler for when the master does not get the right response
             }
             
