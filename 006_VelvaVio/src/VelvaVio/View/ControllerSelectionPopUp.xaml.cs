@@ -35,8 +35,8 @@ namespace VelvaVio.View
 
             foreach (ControllerType item in Enum.GetValues(typeof(ControllerType)))
             {
-                // Two enum names sharing one value would make Add throw on the duplicate key.
-                ConnectionTypes.Add((int)item, item.ToString());
+                // Names sharing one value (PCCIV, PCC and PC4 are the PCC4) give one entry.
+                ConnectionTypes[(int)item] = item.ToString();
             }
         }
 
