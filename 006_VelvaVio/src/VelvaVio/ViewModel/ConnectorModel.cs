@@ -1,8 +1,8 @@
-using DraveZa.View.DesignerCanvas;
+using VelvaVio.View.DesignerCanvas;
 using System.Collections.Generic;
 using System.Windows;
 
-namespace DraveZa
+namespace VelvaVio
 {
     /// <summary>
     /// Data for one connection point on a designer item: its position, owning item and attached

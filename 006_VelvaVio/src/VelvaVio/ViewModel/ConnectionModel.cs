@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows;
-using DraveZa.View.DesignerCanvas;
-using DraveZa.ViewModel.Base;
+using VelvaVio.View.DesignerCanvas;
+using VelvaVio.ViewModel.Base;
 using System.Windows.Media.Effects;
 using System.Xml.Serialization;
 using DraveZa_Library;
 
 
-namespace DraveZa
+namespace VelvaVio
 {
     /// <summary>
     /// Plain data holder for one wire: the blocks and connectors at each end, routing geometry,

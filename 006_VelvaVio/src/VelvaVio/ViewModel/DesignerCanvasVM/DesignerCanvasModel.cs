@@ -1,8 +1,8 @@
-using DraveZa.View.DesignerCanvas;
+using VelvaVio.View.DesignerCanvas;
 using System.Collections.ObjectModel;
 using System.Windows;
 
-namespace DraveZa
+namespace VelvaVio
 {
     class DesignerCanvasModel
     {

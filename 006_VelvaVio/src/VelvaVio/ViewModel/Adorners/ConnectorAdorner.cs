@@ -1,7 +1,6 @@
-using DraveZa.View;
-using DraveZa.View.DesignerCanvas;
-using DraveZa.ViewModel.Base;
-using DraveZa.ViewModel.Commands;
+using VelvaVio.View;
+using VelvaVio.View.DesignerCanvas;
+using VelvaVio.ViewModel.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +10,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace DraveZa.ViewModel.Adorners
+namespace VelvaVio.ViewModel.Adorners
 {
     /// <summary>
     /// This Adorner shows the drawn connection when drawing a connection is in progress.
@@ -140,7 +139,7 @@ namespace DraveZa.ViewModel.Adorners
                     // one of the junction's connectors.
                     if (sourceC.conVMod.ParentDesignerItemDI == null)
                     {
-                        DesignerItem di = designerCanvas.canVMod.insertJunctionAtPoint(sourceConnector.conVMod.branchConnection, sourceC.conVMod.PositionPt, designerCanvas) as DesignerItem;
+                        DesignerItem di = designerCanvas.canVMod.insertJunctionAtPoint(sourceConnector.conVMod.branchConnectionSource, sourceC.conVMod.PositionPt, designerCanvas) as DesignerItem;
                         List<Connector> srcConnectors = new List<Connector>();
                         designerCanvas.GetConnectors(di, srcConnectors);
                         // The chosen connector is the junction connector whose orientation matches
@@ -156,7 +155,7 @@ namespace DraveZa.ViewModel.Adorners
                                 newConnection.connVMod.SourceArrowSymbolAS = ArrowSymbol.None;
                             }
                         }
-                        Connection SourceConnection = sourceC.conVMod.branchConnection;
+                        Connection SourceConnection = sourceC.conVMod.branchConnectionSource;
                         // This walks upstream through branch connections until it reaches a
                         // connection whose source connector sits on a real item. That item is the
                         // one whose output feeds this branch. The walk relies on every connector
@@ -164,7 +163,7 @@ namespace DraveZa.ViewModel.Adorners
                         // is caught below.
                         while (SourceConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null)
                         {
-                            SourceConnection = SourceConnection.connVMod.SourceCt.conVMod.branchConnection;
+                            SourceConnection = SourceConnection.connVMod.SourceCt.conVMod.branchConnectionSource;
                         }
                         DesignerItem SourceDI = SourceConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
                         // This switch has no default. A sink type that is not listed here adds the
@@ -194,14 +193,16 @@ namespace DraveZa.ViewModel.Adorners
                                         else
                                         {
                                             newConnection.connVMod.OutputBi = SourceConnection.connVMod.OutputBi;
-                                            designerCanvas.canVMod.NMtoUse.colorOffpages();
+                                            if (designerCanvas.canVMod.TargetController == ControllerType.PCC4) { designerCanvas.canVMod.pcc4NMtoUse.colorOffpages(); }
+                                            if (designerCanvas.canVMod.TargetController == ControllerType.FSC) { designerCanvas.canVMod.fscNMtoUse.ColorOffpages(); }
                                             sinkC.conVMod.ParentDesignerItemDI.cleanIncomingConnections(sourceC);
                                         }
                                     }
                                     else
                                     {
                                         newConnection.connVMod.OutputBi = SourceConnection.connVMod.OutputBi;
-                                        designerCanvas.canVMod.NMtoUse.colorOffpages();
+                                        if (designerCanvas.canVMod.TargetController == ControllerType.PCC4) { designerCanvas.canVMod.pcc4NMtoUse.colorOffpages(); }
+                                        if (designerCanvas.canVMod.TargetController == ControllerType.FSC) { designerCanvas.canVMod.fscNMtoUse.ColorOffpages(); }
                                         sinkC.conVMod.ParentDesignerItemDI.cleanIncomingConnections(sourceC);
                                     }
                                 }
@@ -217,7 +218,7 @@ namespace DraveZa.ViewModel.Adorners
                                         // Cancelling the dialog therefore does not bring it back.
                                         if (sinkC.conVMod.ParentDesignerItemDI.dt != null)
                                             sinkC.conVMod.ParentDesignerItemDI.deleteDataTag();
-                                        DataTagPage dtp = new DataTagPage(SourceDI, SourceConnection.connVMod.OutputBi, sinkC.conVMod.ParentDesignerItemDI, false, newConnection);
+                                        DataTagPage dtp = new DataTagPage(SourceDI, SourceConnection.connVMod.OutputBi, sinkC.conVMod.ParentDesignerItemDI, false, newConnection, "");
                                         if (dtp.ShowDialog() != true)
                                             cancel = true;
                                         else
@@ -285,13 +286,13 @@ namespace DraveZa.ViewModel.Adorners
                         {
                             case "AdjoinerDot":
                                 {
-                                    Connection tempConnection = sourceC.conVMod.branchConnection;
+                                    Connection tempConnection = sourceC.conVMod.branchConnectionSource;
                                     // This is the same upstream walk as the branch-point case. gdi
                                     // becomes the item that actually drives the dot, and its
                                     // output is what the tag and block dialogs are given.
                                     while (tempConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null)
                                     {
-                                        tempConnection = tempConnection.connVMod.SourceCt.conVMod.branchConnection;
+                                        tempConnection = tempConnection.connVMod.SourceCt.conVMod.branchConnectionSource;
                                     }
                                     DesignerItem gdi = tempConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
                                     switch (sinkC.conVMod.ParentDesignerItemDI.itemType)
@@ -302,13 +303,13 @@ namespace DraveZa.ViewModel.Adorners
                                                 // point at the upstream tempConnection, not at the
                                                 // new wire. Chained dots therefore resolve to the
                                                 // same feeding connection as the first dot.
-                                                sinkC.conVMod.branchConnection = tempConnection;
+                                                sinkC.conVMod.branchConnectionSource = tempConnection;
                                                 newConnection.connVMod.SinkArrowSymbolAS = ArrowSymbol.None;
                                                 System.Collections.Generic.List<Connector> cons = new System.Collections.Generic.List<Connector>();
                                                 designerCanvas.GetConnectors(sinkC.conVMod.ParentDesignerItemDI, cons);
                                                 foreach (Connector c in cons)
                                                 {
-                                                    c.conVMod.branchConnection = tempConnection;
+                                                    c.conVMod.branchConnectionSource = tempConnection;
                                                 }
                                             }
                                             break;
@@ -333,14 +334,16 @@ namespace DraveZa.ViewModel.Adorners
                                                     else
                                                     {
                                                         newConnection.connVMod.OutputBi = tempConnection.connVMod.OutputBi;
-                                                        designerCanvas.canVMod.NMtoUse.colorOffpages();
+                                                        if (designerCanvas.canVMod.TargetController == ControllerType.PCC4) { designerCanvas.canVMod.pcc4NMtoUse.colorOffpages(); }
+                                                        if (designerCanvas.canVMod.TargetController == ControllerType.FSC) { designerCanvas.canVMod.fscNMtoUse.ColorOffpages(); }
                                                         sinkC.conVMod.ParentDesignerItemDI.cleanIncomingConnections(sourceC);
                                                     }
                                                 }
                                                 else
                                                 {
                                                     newConnection.connVMod.OutputBi = tempConnection.connVMod.OutputBi;
-                                                    designerCanvas.canVMod.NMtoUse.colorOffpages();
+                                                    if (designerCanvas.canVMod.TargetController == ControllerType.PCC4) { designerCanvas.canVMod.pcc4NMtoUse.colorOffpages(); }
+                                                    if (designerCanvas.canVMod.TargetController == ControllerType.FSC) { designerCanvas.canVMod.fscNMtoUse.ColorOffpages(); }
                                                     sinkC.conVMod.ParentDesignerItemDI.cleanIncomingConnections(sourceC);
                                                 }
                                             }
@@ -351,7 +354,7 @@ namespace DraveZa.ViewModel.Adorners
                                                 {
                                                     if (sinkC.conVMod.ParentDesignerItemDI.dt != null)
                                                         sinkC.conVMod.ParentDesignerItemDI.deleteDataTag();
-                                                    DataTagPage dtp = new DataTagPage(gdi, tempConnection.connVMod.OutputBi, sinkC.conVMod.ParentDesignerItemDI, false, newConnection);
+                                                    DataTagPage dtp = new DataTagPage(gdi, tempConnection.connVMod.OutputBi, sinkC.conVMod.ParentDesignerItemDI, false, newConnection, "");
                                                     if (dtp.ShowDialog() != true)
                                                         cancel = true;
                                                     else
@@ -424,13 +427,13 @@ namespace DraveZa.ViewModel.Adorners
                                                 // It is set on the source connector and on every
                                                 // connector of the dot, so later branches from the
                                                 // dot trace back to this wire.
-                                                sourceC.conVMod.branchConnection = newConnection;
+                                                sourceC.conVMod.branchConnectionSource = newConnection;
                                                 newConnection.connVMod.SinkArrowSymbolAS = ArrowSymbol.None;
                                                 System.Collections.Generic.List<Connector> cons = new System.Collections.Generic.List<Connector>();
                                                 designerCanvas.GetConnectors(sinkC.conVMod.ParentDesignerItemDI, cons);
                                                 foreach (Connector c in cons)
                                                 {
-                                                    c.conVMod.branchConnection = newConnection;
+                                                    c.conVMod.branchConnectionSource = newConnection;
                                                 }
                                             }
                                             break;
@@ -498,13 +501,13 @@ namespace DraveZa.ViewModel.Adorners
                                                     result = screen.ShowDialog();
                                                 if (result == true)
                                                 {
-                                                    sourceC.conVMod.branchConnection = newConnection;
+                                                    sourceC.conVMod.branchConnectionSource = newConnection;
                                                     newConnection.connVMod.SinkArrowSymbolAS = ArrowSymbol.None;
                                                     System.Collections.Generic.List<Connector> cons = new System.Collections.Generic.List<Connector>();
                                                     designerCanvas.GetConnectors(sinkC.conVMod.ParentDesignerItemDI, cons);
                                                     foreach (Connector c in cons)
                                                     {
-                                                        c.conVMod.branchConnection = newConnection;
+                                                        c.conVMod.branchConnectionSource = newConnection;
                                                     }
                                                 }
                                                 else
@@ -559,7 +562,8 @@ namespace DraveZa.ViewModel.Adorners
                                                 }
                                                 // Off-page colouring runs after this case whether
                                                 // the wire was accepted or cancelled.
-                                                designerCanvas.canVMod.NMtoUse.colorOffpages();
+                                                if (designerCanvas.canVMod.TargetController == ControllerType.PCC4) { designerCanvas.canVMod.pcc4NMtoUse.colorOffpages(); }
+                                                if (designerCanvas.canVMod.TargetController == ControllerType.FSC) { designerCanvas.canVMod.fscNMtoUse.ColorOffpages(); }
                                             }
                                             break;
                                         case "DataTagFlag":
@@ -580,7 +584,7 @@ namespace DraveZa.ViewModel.Adorners
                                                     {
                                                         if (sinkC.conVMod.ParentDesignerItemDI.dt != null)
                                                             sinkC.conVMod.ParentDesignerItemDI.deleteDataTag();
-                                                        DataTagPage dtp = new DataTagPage(sourceC.conVMod.ParentDesignerItemDI, newConnection.connVMod.OutputBi, sinkC.conVMod.ParentDesignerItemDI, false, newConnection);
+                                                        DataTagPage dtp = new DataTagPage(sourceC.conVMod.ParentDesignerItemDI, newConnection.connVMod.OutputBi, sinkC.conVMod.ParentDesignerItemDI, false, newConnection, "");
                                                         if (dtp.ShowDialog() == false)
                                                             cancel = true;
                                                         else
@@ -670,13 +674,13 @@ namespace DraveZa.ViewModel.Adorners
                                         {
                                             case "AdjoinerDot":
                                                 {
-                                                    sourceC.conVMod.branchConnection = newConnection;
+                                                    sourceC.conVMod.branchConnectionSource = newConnection;
                                                     newConnection.connVMod.SinkArrowSymbolAS = ArrowSymbol.None;
                                                     System.Collections.Generic.List<Connector> cons = new System.Collections.Generic.List<Connector>();
                                                     designerCanvas.GetConnectors(sinkC.conVMod.ParentDesignerItemDI, cons);
                                                     foreach (Connector c in cons)
                                                     {
-                                                        c.conVMod.branchConnection = newConnection;
+                                                        c.conVMod.branchConnectionSource = newConnection;
                                                     }
                                                 }
                                                 break;
@@ -706,7 +710,7 @@ namespace DraveZa.ViewModel.Adorners
                                                         // SourceOut.
                                                         if (sourceC.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock != null)
                                                         {
-                                                            DataTagPage dtp = new DataTagPage(sourceC.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock, sourceC.conVMod.ParentDesignerItemDI.offscreenBlock.SourceOut, sinkC.conVMod.ParentDesignerItemDI, false, newConnection);
+                                                            DataTagPage dtp = new DataTagPage(sourceC.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock, sourceC.conVMod.ParentDesignerItemDI.offscreenBlock.SourceOut, sinkC.conVMod.ParentDesignerItemDI, false, newConnection, "");
                                                             if (dtp.ShowDialog() == false)
                                                                 cancel = true;
                                                             else
@@ -792,7 +796,8 @@ namespace DraveZa.ViewModel.Adorners
                                     }
                                     // Off-page colouring runs for every wire from an off-page
                                     // connector, whether it is kept or discarded.
-                                    designerCanvas.canVMod.NMtoUse.colorOffpages();
+                                    if (designerCanvas.canVMod.TargetController == ControllerType.PCC4) { designerCanvas.canVMod.pcc4NMtoUse.colorOffpages(); }
+                                    if (designerCanvas.canVMod.TargetController == ControllerType.FSC) { designerCanvas.canVMod.fscNMtoUse.ColorOffpages(); }
                                 }
                                 break;
                             case "DataTagFlag":
@@ -801,13 +806,13 @@ namespace DraveZa.ViewModel.Adorners
                                     {
                                         case "AdjoinerDot":
                                             {
-                                                sourceC.conVMod.branchConnection = newConnection;
+                                                sourceC.conVMod.branchConnectionSource = newConnection;
                                                 newConnection.connVMod.SinkArrowSymbolAS = ArrowSymbol.None;
                                                 System.Collections.Generic.List<Connector> cons = new System.Collections.Generic.List<Connector>();
                                                 designerCanvas.GetConnectors(sinkC.conVMod.ParentDesignerItemDI, cons);
                                                 foreach (Connector c in cons)
                                                 {
-                                                    c.conVMod.branchConnection = newConnection;
+                                                    c.conVMod.branchConnectionSource = newConnection;
                                                 }
 
                                             }
@@ -824,7 +829,7 @@ namespace DraveZa.ViewModel.Adorners
                                                     {
                                                         if (sourceC.conVMod.ParentDesignerItemDI.dt != null)
                                                             sourceC.conVMod.ParentDesignerItemDI.deleteDataTag();
-                                                        DataTagPage dtp = new DataTagPage(sourceC.conVMod.ParentDesignerItemDI, newConnection.connVMod.InputBi, sinkC.conVMod.ParentDesignerItemDI, true, newConnection);
+                                                        DataTagPage dtp = new DataTagPage(sourceC.conVMod.ParentDesignerItemDI, newConnection.connVMod.InputBi, sinkC.conVMod.ParentDesignerItemDI, true, newConnection, "");
                                                         if (dtp.ShowDialog() == false)
                                                             cancel = true;
                                                     }
@@ -876,13 +881,13 @@ namespace DraveZa.ViewModel.Adorners
                         // The tangent of the parent connection is taken at the connector's
                         // fractional position along it. The anchor angle is derived from that
                         // tangent.
-                        newConnection.connVMod.SourceCt.conVMod.branchConnection.connVMod.PathGeometryPG.GetPointAtFractionLength((double)newConnection.connVMod.SourceCt.conVMod.ConnectorLocationFractionDB, out position, out tangent);
+                        newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.PathGeometryPG.GetPointAtFractionLength((double)newConnection.connVMod.SourceCt.conVMod.ConnectorLocationFractionDB, out position, out tangent);
                         // Math.Atan2 returns radians, and multiplying by 180/π turns them into
                         // degrees. The tangent is negated, so the angle describes the direction
                         // pointing back along the parent connection. For example, a downward
                         // tangent (0, 1) gives Atan2(-1, -0) = -π/2, which is -90 degrees.
                         newConnection.connVMod.AnchorAngleSourceDbl = Math.Atan2(-tangent.Y, -tangent.X) * 57.295779513082323;
-                        branchC.conVMod.branchConnection = newConnection.connVMod.SourceCt.conVMod.branchConnection;
+                        branchC.conVMod.branchConnectionSource = newConnection.connVMod.SourceCt.conVMod.branchConnectionSource;
                         branchC.conVMod.isConnectionConnector = newConnection.connVMod.SourceCt.conVMod.isConnectionConnector;
                         // Only the exact angles -90, -180 and 90 pick Right, Bottom and Left. Any
                         // other value, including 0 and every non-axis angle, falls through to Top.
@@ -907,7 +912,7 @@ namespace DraveZa.ViewModel.Adorners
                         // The branch number is one past the parent connection's current count.
                         // With three branches already recorded, this connector becomes
                         // "BranchConnector4", and the count stored at 805 becomes 4.
-                        int branchNum = newConnection.connVMod.SourceCt.conVMod.branchConnection.connVMod.NumOfBranchCon + 1;
+                        int branchNum = newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.NumOfBranchCon + 1;
                         branchC.Name = "BranchConnector" + branchNum;
 
                         // The new wire's source becomes the branch connector, and the wire is
@@ -917,13 +922,13 @@ namespace DraveZa.ViewModel.Adorners
                         {
                             newConnection.connVMod.SourceCt.conVMod.ConnectionsLt.Add(newConnection);
                         }
-                        newConnection.connVMod.SourceCt.conVMod.branchConnection.connVMod.NumOfBranchCon = branchNum;
+                        newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.NumOfBranchCon = branchNum;
                         // Any existing entry in branchConns with the same name is removed before
                         // the new connector is added. This keeps each name in the list once, with
                         // the newest connector under it. The loop does not break, so the last
                         // match is the one removed.
                         Connector removeC = null;
-                        foreach (Connector c in newConnection.connVMod.SourceCt.conVMod.branchConnection.connVMod.branchConns)
+                        foreach (Connector c in newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.branchConns)
                         {
                             if (c.Name == branchC.Name)
                             {
@@ -932,13 +937,13 @@ namespace DraveZa.ViewModel.Adorners
                         }
                         if (removeC != null)
                         {
-                            newConnection.connVMod.SourceCt.conVMod.branchConnection.connVMod.branchConns.Remove(removeC);
+                            newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.branchConns.Remove(removeC);
                         }
 
-                        newConnection.connVMod.SourceCt.conVMod.branchConnection.connVMod.branchConns.Add(newConnection.connVMod.SourceCt);
+                        newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.branchConns.Add(newConnection.connVMod.SourceCt);
                         // The parent connection's decorator is refreshed so that the new branch
                         // connector is shown.
-                        designerCanvas.canVMod.setConnectionConnectorDecoratorTemplate(newConnection.connVMod.SourceCt.conVMod.branchConnection);
+                        designerCanvas.canVMod.setConnectionConnectorDecoratorTemplate(newConnection.connVMod.SourceCt.conVMod.branchConnectionSource);
                     }
                     // This list is filled only by MultiTagPage; on every other path it is still
                     // empty.
@@ -995,7 +1000,7 @@ namespace DraveZa.ViewModel.Adorners
                 layer.Remove(this);
             // The duplicate check runs on every release, including cancelled drags and releases
             // over empty space.
-            designerCanvas.canVMod.NMtoUse.MDBList.checkForDuplicates();
+            designerCanvas.canVMod.MDBUSLINK.checkForDuplicates();
             firstTouch = true;
         }
 

@@ -1,0 +1,6 @@
+namespace VelvaVio.ViewModel.DesignerCanvasVM
+{
+    public class DesignerCanvasVM : Base.ViewModelBase
+    {
+    }
+}
