@@ -5,7 +5,7 @@ using System.Windows;
 
 using DraveZa_Library;
 
-namespace DraveZa
+namespace VelvaVio
 {
     public static class PasswordLevelsHeaderGenerator
     {
@@ -16,7 +16,7 @@ namespace DraveZa
         public static void generateHFile(FirmwareSpecs specs)
         {
             
-            string directoryPath = App.Instance.TempDirectory;
+            string directoryPath = App.Instance.CrashDirectory;
             if (System.IO.Directory.Exists(directoryPath))
             {
                 string filePath = directoryPath + "\\password_levels.h";

@@ -1,5 +1,5 @@
-using DraveZa.Resources;
-using DraveZa.View.DesignerCanvas;
+using VelvaVio.Resources;
+using VelvaVio.View.DesignerCanvas;
 using System.Collections.Generic;
 using System.Windows;
 using System.Xml.Serialization;
@@ -7,9 +7,9 @@ using System.Runtime.ExceptionServices;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 
-namespace DraveZa
+namespace VelvaVio
 {
-    public class Node
+    public class PCCIV_Node
     {
         public ChannelList chanList;
         public string Description { get; set; }
@@ -28,7 +28,7 @@ namespace DraveZa
         /// Only blockNum gets the NodeManager. DeviceName stays null, and NodeNumber, nextBlocknum
         /// and PLINK_IA_Enabled start at 0. NodePages starts empty.
         /// </summary>
-        public Node(NodeManager nmtouse)
+        public PCCIV_Node(PCCIV_NodeManager nmtouse)
         {
             blockNum = new BlockNumberList(nmtouse);
             chanList = new ChannelList();

@@ -4,7 +4,7 @@ using System.Windows.Markup;
 using System.Xml.XPath;
 using System.IO;
 
-namespace DraveZa
+namespace VelvaVio
 {
     /// <summary>
     /// Serial and Ethernet port settings for the drawing. The field initializers are the defaults
@@ -28,6 +28,20 @@ namespace DraveZa
         public string eth1address = "000.000.000.000";
         public string eth1mask = "000.000.000.000";
         public string eth1gateway = "000.000.000.000";
+
+        public Byte DeviceAddress { get { return deviceAddress; } set { deviceAddress = value; } }
+        public string BaudRate { get { return baudRate; } set { baudRate = value; } }
+        public string Parity { get { return parity; } set { parity = value; } }
+        public Byte DataBits { get { return dataBits; } set { dataBits = value; } }
+        public Byte StopBits { get { return stopBits; } set { stopBits = value; } }
+        public string Format { get { return format; } set { format = value; } }
+        public string Sign { get { return sign; } set { sign = value; } }
+        public string Ethernet0Address { get { return eth0address; } set { eth0address = value; } }
+        public string Ethernet0Mask { get { return eth0mask; } set { eth0mask = value; } }
+        public string Ethernet0Gateway { get { return eth0gateway; } set { eth0gateway = value; } }
+        public string Ethernet1Address { get { return eth1address; } set { eth1address = value; } }
+        public string Ethernet1Mask { get { return eth1mask; } set { eth1mask = value; } }
+        public string Ethernet1Gateway { get { return eth1gateway; } set { eth1gateway = value; } }
 
         //Serialize
         public XElement Serialize()

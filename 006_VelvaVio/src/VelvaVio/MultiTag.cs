@@ -2,17 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using setupactivate;
-using DraveZa.ViewModel;
+using VelvaVio.ViewModel;
 using DraveZa_Library;
-using DraveZa.View;
-using DraveZa.View.DesignerCanvas;
+using VelvaVio.View;
+using VelvaVio.View.DesignerCanvas;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Xml;
 using System.Windows;
 
-namespace DraveZa
+namespace VelvaVio
 {
     /// <summary>
     /// MultiTag class is used to create a Multi-Element tag - an element that contains more than one tag
@@ -178,8 +177,8 @@ namespace DraveZa
             }
         }
 
-        public List<DraveZa.View.DesignerCanvas.Connection> DependantConnections
-            = new List<DraveZa.View.DesignerCanvas.Connection>();
+        public List<VelvaVio.View.DesignerCanvas.Connection> DependantConnections
+            = new List<VelvaVio.View.DesignerCanvas.Connection>();
 
         /// <summary>
         /// Only this constructor creates the dictionary; ItemToTagList stays null when the other
