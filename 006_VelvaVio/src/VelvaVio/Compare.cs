@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using InteropTest.Structs;
+using static InteropTest.Structs;
 using DraveZa_Library;
 using System.Windows;
 using System.Diagnostics;

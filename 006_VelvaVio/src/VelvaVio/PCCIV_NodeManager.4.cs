@@ -9,7 +9,6 @@ using VelvaVio.LibraryInterfaces;
 using VelvaVio.View.DesignerCanvas;
 using Microsoft.Win32;
 using InteropTest;
-using FSCDrawToolBox;
 using System.Reflection;
 using System.Diagnostics;
 using System.Linq;

@@ -1,4 +1,3 @@
-using AutoConvert;
 using DraveZa_Library;
 using VelvaVio;
 using VelvaVio.ViewModel;

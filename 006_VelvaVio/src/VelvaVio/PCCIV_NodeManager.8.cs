@@ -1,4 +1,3 @@
-using artDrawing;
 using DraveZa_Library;
 using Modbus;
 using Modbus.Device;

@@ -4,7 +4,6 @@ using DraveZa_Library;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows;
-using PCCIVExec;
 using VelvaVio.ViewModel;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;

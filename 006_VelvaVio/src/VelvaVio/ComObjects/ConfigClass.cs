@@ -1,5 +1,5 @@
 using InteropTest;
-using InteropTest.Structs;
+using static InteropTest.Structs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,6 @@ using VelvaVio.ViewModel;
 using VelvaVio.View.DesignerCanvas;
 using System.Windows;
 using System.Text;
-using VelvaVio.View.Data_Views;
 using DraveZa_Library;
 
 namespace VelvaVio.ComObjects

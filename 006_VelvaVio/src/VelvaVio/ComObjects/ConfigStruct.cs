@@ -1,19 +1,13 @@
-using VelvaVio.Shapes2D;
-using VelvaVio.Panels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Concurrent;
-using static VelvaVio.ComObjects.Constants;
 using System.Runtime.InteropServices;
 using System.IO.Ports;
 using Fluent;
 using ZoomAndPan;
 using System.Timers;
-using VelvaVio.Dialogs;
 using System.Runtime.InteropServices.ComTypes;
 using InteropTest;
-using DraveZa_Library.Properties;
-using static InteropTest.InteropFunctionLibrary;
 
 namespace VelvaVio.ComObjects
 {

@@ -1,7 +1,5 @@
 using System;
-using VelvaVio.Shapes2D;
 using System.Collections.Generic;
-using VelvaVio.Panels;
 using Fluent;
 using Xceed.Wpf.AvalonDock.Layout;
 using System.Windows;
