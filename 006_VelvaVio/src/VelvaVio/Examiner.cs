@@ -749,21 +749,19 @@ namespace VelvaVio
             NMtoUse.EXActive = continueReading;
         }
 
-        //Stops polling thread and aborts it then releases the examination port
+        //Stops polling thread then releases the examination port
         public void endExaminer()
         {
             try
             {
                 continueReading = false;
                 NMtoUse.EXActive = false;
-                // Gives the poll thread 250 ms to see continueReading turn false before it is
-                // aborted.
+                // Gives the poll thread 250 ms to see continueReading turn false before the port
+                // is released.
                 Thread.Sleep(250);
                 if (theThread != null)
                 {
-                    // ThreadAbortException is raised in the poll thread. Catch blocks there see
-                    // it, but .NET rethrows it at the end of each catch, so the loop still ends.
-                    theThread.Abort();
+                    // The poll loop runs only while theThread is its own thread, so it ends.
                     theThread = null;
                 }
             }
@@ -883,7 +881,7 @@ namespace VelvaVio
             // only counts down: successful reads do not restore it, and it lives as long as the
             // thread.
             UInt32 timeoutCounter = 10;
-            while (true)
+            while (theThread == Thread.CurrentThread)
             {
                 if (continueReading)
                 {

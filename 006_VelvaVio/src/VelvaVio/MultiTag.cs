@@ -198,7 +198,7 @@ namespace VelvaVio
         /// selecting X1 includes X12 but not X123.
         /// </summary>
         public MultiTag(BlockVM sinkBlock, BlockItem sinkBlockItem,
-        DraveZa.View.DesignerCanvas.Connector SourceCT, DraveZa.View.DesignerCanvas.Connector SinkCT)
+        VelvaVio.View.DesignerCanvas.Connector SourceCT, VelvaVio.View.DesignerCanvas.Connector SinkCT)
         {
             //Letter group of the selected input and the longest display name that belongs to the group
             string prefix = null;

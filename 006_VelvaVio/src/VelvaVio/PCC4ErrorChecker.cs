@@ -45,7 +45,7 @@ namespace VelvaVio
             ErrorLog = new ErrorLog();
         }
 
-        public void AddError(string name, string message, DesignerItem target)
+        public void AddError(string name, string message, DesignerItem target = null)
         {            
             ErrorPoint thisError = new ErrorPoint(name, message, target);
 

@@ -32,19 +32,19 @@ namespace VelvaVio
             CommSem.Wait();
             if (examinerPort == null)
             {
-                examinerPort = getSerialPort(5);
+                examinerPort = getSerialPort(5, uint.MaxValue);
             }
             else
             {
                 if (examinerPort.IsOpen == false)
                 {
 
-                    examinerPort = getSerialPort(5);
+                    examinerPort = getSerialPort(5, uint.MaxValue);
                 }
                 else
                 {
                     examinerPort.Close();
-                    examinerPort = getSerialPort(5);
+                    examinerPort = getSerialPort(5, uint.MaxValue);
                 }
             }
             if (examinerPort != null)
@@ -545,7 +545,7 @@ namespace VelvaVio
                                 resolvePBType();
                             }
 
-                            ConfigClass ourSaver = new ConfigClass(this, selectedNode.NodeNumber);
+                            ConfigClass ourSaver = new ConfigClass(this, selectedNode.NodeNumber, 0);
                             ConfigClass ourLoader = new ConfigClass();
                             ConfigStruct.ConfigWithProtectedMemory LoadedConfig = ourLoader.fromBytes(configBytes);
                             MDBList.createModbuslists();

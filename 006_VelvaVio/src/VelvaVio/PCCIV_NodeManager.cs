@@ -37,6 +37,10 @@ namespace VelvaVio
                 }
             }
         }
+        /// <summary>
+        /// Watch window active; WatchWindowPane sets it.
+        /// </summary>
+        public bool WWActive { get; set; }
         public ModbusTCP.Master ModbusMaster;
         public Modbus.Device.IModbusSerialMaster SerialMaster;
         public SerialPort examinerPort;
