@@ -1,4 +1,3 @@
-using BlockUiLibrary;
 using System.Windows;
 using System.Windows.Controls;
 

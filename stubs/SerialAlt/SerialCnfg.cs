@@ -1,0 +1,23 @@
+// Stand-in for the outside SerialAlt library (not in the tree, not served by NuGet): the settings of
+// one serial port, written from what SolreNia and VelvaVio set on it.
+namespace SerialAlt
+{
+    /// <summary>
+    /// Port name and timeouts in milliseconds. A send may take TxTmoConst plus TxTmoMulti per byte
+    /// sent; a receive waits RxTmoConst for its first byte, and RxTmoMulti more per byte received.
+    /// Sums past int.MaxValue mean no limit (callers pass UInt32.MaxValue as the multiplier).
+    /// </summary>
+    public class SerialCnfg
+    {
+        public SerialCnfg(string portName)
+        {
+            PortName = portName;
+        }
+
+        public string PortName { get; set; }
+        public uint RxTmoConst { get; set; } = 1000;
+        public uint RxTmoMulti { get; set; }
+        public uint TxTmoConst { get; set; } = 1000;
+        public uint TxTmoMulti { get; set; }
+    }
+}
