@@ -8,7 +8,7 @@ namespace BelviLia
 {
     public class ModbusAscii
     {
-			private MIRINIASerial SerialConnection;  //COM port class for serial comm
+			private FSCSerial SerialConnection;  //COM port class for serial comm
 
         #region Private Members
 			private const int _nCoilAddAdj = -1;    //Function to adjust offset by 1 for all requests
@@ -109,12 +109,12 @@ namespace BelviLia
 		/// </summary>
 		/// <param name="serconn"></param>
 		/// <returns></returns>
-		public ModbusAscii(MIRINIASerial serconn)
+		public ModbusAscii(FSCSerial serconn)
 		{
 			// The port is opened as soon as the object is constructed.
-			SerialConnection = serconn; //I initialized this class in the MIRINIASerial class because when created from MIRINIASerial, it needs to pass the serial
+			SerialConnection = serconn; //I initialized this class in the FSCSerial class because when created from FSCSerial, it needs to pass the serial
 															//connection object that is auto-magically created there. Only I don't know why an automagic instance is created. If there was not one created
-															//automatically in the MIRINIASerial class, then we could pass it an SPP.SerialPort object from here if an MIRINIASerial type were used for the
+															//automatically in the FSCSerial class, then we could pass it an SPP.SerialPort object from here if an FSCSerial type were used for the
 															//constructor of this class, ModbusAscii.
 			SerialConnection.OpenPort();
 		}
@@ -124,7 +124,7 @@ namespace BelviLia
 
 		}
 
-		public void restartConnection() //this method requires that the new MIRINIASerial object be sent to the FDK and it starts using that object
+		public void restartConnection() //this method requires that the new FSCSerial object be sent to the FDK and it starts using that object
 												//if a new one is not sent to the FDK, you could then just change the port and baud rate in the existing object and the FDK would be communicating
 												//with the new port and baud rate
 		{
@@ -283,18 +283,6 @@ namespace BelviLia
         {
             try
             {
-                int i = 0;
-                byte[] asciiBuffer;
-                byte[] responseBuff;
-
-                // The data is split into 128-byte blocks, rounding up; for example, 300 bytes give
-                // 3 blocks, and the last block carries 44 real bytes and 84 zero bytes. An empty
-                // buff gives 0 blocks, so nothing is sent and an empty array is returned.
-                int numBlocks = buff.Length / 128;
-                if (buff.Length % 128 != 0)
-                    numBlocks++;
-                bool?[] functionSuccess = new bool?[numBlocks];
-                int position = 0;
                 byte thisFunction = 0;
                 // functionIndex selects the function code. An index outside 0 to 13 leaves
                 // thisFunction at 0, and the blocks are then sent with function code 0.
@@ -344,6 +332,33 @@ namespace BelviLia
                         break;
 
                 }
+                return sendBlocks(SerialConnection, thisFunction, buff);
+            }
+            catch (Exception err)
+            {
+                throw err;
+            }
+
+        }
+
+        /// <summary>
+        /// The block framing of sendData on the given port: each frame carries the function code,
+        /// the byte offset of the block (low byte first) and 128 data bytes.
+        /// </summary>
+        private bool?[] sendBlocks(FSCSerial port, byte thisFunction, byte[] buff)
+        {
+                int i = 0;
+                byte[] asciiBuffer;
+                byte[] responseBuff;
+
+                // The data is split into 128-byte blocks, rounding up; for example, 300 bytes give
+                // 3 blocks, and the last block carries 44 real bytes and 84 zero bytes. An empty
+                // buff gives 0 blocks, so nothing is sent and an empty array is returned.
+                int numBlocks = buff.Length / 128;
+                if (buff.Length % 128 != 0)
+                    numBlocks++;
+                bool?[] functionSuccess = new bool?[numBlocks];
+                int position = 0;
                 for (int ii = 0; ii < numBlocks; ii++)
                 {
                     List<byte> buffer = new List<byte>();	//create buffer for data being sent
@@ -368,8 +383,8 @@ namespace BelviLia
                     }
 
                     asciiBuffer = FmtIntoAscii(buffer.ToArray()); //combine the data into an ASCII string
-                    SerialConnection.WriteToPort(asciiBuffer);    //write the data to the serial port
-                    responseBuff = SerialConnection.ReadFromPort(); //receive the device response
+                    port.WriteToPort(asciiBuffer);    //write the data to the serial port
+                    responseBuff = port.ReadFromPort(); //receive the device response
 
                     // There is one result per block, in send order. A block whose reply does not
                     // echo the function code is marked false, but the remaining blocks are still
@@ -386,12 +401,6 @@ namespace BelviLia
                     }
                 }                  //end chunking loop
                 return functionSuccess;
-            }
-            catch (Exception err)
-            {
-                throw err;
-            }
-
         }
 
         /// <summary>
@@ -446,13 +455,10 @@ namespace BelviLia
         /// thisDef for the chosen functionIndex, and the result holds one success flag for each
         /// block.
         /// </summary>
-        internal bool?[] receiveData(out byte[] buff, int functionIndex, MIRINIAItemDef thisDef)
+        internal bool?[] receiveData(out byte[] buff, int functionIndex, FSCItemDef thisDef)
         {
             try
             {
-                int c = 0;
-                byte[] asciiBuffer;
-                byte[] responseBuff;
                 byte thisFunction = 0;
                 buff = new byte[1]; //just making sure compiler knows this is set, these will be reset based on actual
                 switch (functionIndex)
@@ -519,6 +525,23 @@ namespace BelviLia
                         break;
 
                 }
+                return receiveBlocks(SerialConnection, thisFunction, buff);
+            }
+            catch(Exception err)
+            {
+                throw err;
+            }
+        }
+
+        /// <summary>
+        /// The block framing of receiveData on the given port: each request carries the function
+        /// code and the byte offset to read from (low byte first); the reply data fills buff.
+        /// </summary>
+        private bool?[] receiveBlocks(FSCSerial port, byte thisFunction, byte[] buff)
+        {
+                int c = 0;
+                byte[] asciiBuffer;
+                byte[] responseBuff;
 
                 // The number of blocks is derived from the expected table size, 128 bytes per
                 // block, rounded up; for example, a 300-byte table takes 3 requests.
@@ -540,8 +563,8 @@ namespace BelviLia
                     buffer.Add((byte)(position >> 8));     //add in upper 8 bits
                     asciiBuffer = FmtIntoAscii(buffer.ToArray()); //combine the data into an ASCII string
 
-                    SerialConnection.WriteToPort(asciiBuffer);              //write the data to the serial port
-                    responseBuff = SerialConnection.ReadFromPort();         //receive the device response
+                    port.WriteToPort(asciiBuffer);              //write the data to the serial port
+                    responseBuff = port.ReadFromPort();         //receive the device response
 
                     byte[] returnBuff = null ;
 
@@ -571,12 +594,6 @@ namespace BelviLia
                 } //end numbers of blocks
 
                     return functionSuccess;
-                
-            }
-            catch(Exception err)
-            {
-                throw err;
-            }
         }
 
         /// <summary>
@@ -624,6 +641,57 @@ namespace BelviLia
         {
             get { return deviceAddress; }
             set { deviceAddress = value; }
+        }
+
+        /// <summary>
+        /// The port this instance was made with.
+        /// </summary>
+        public FSCSerial Port
+        {
+            get { return SerialConnection; }
+        }
+
+        //custom function calls on a port the caller holds open (FSC1Connection and FSCController)
+        /// <summary>
+        /// Without data one frame carries the function code alone, as enterConfigMode (47) and
+        /// CloseConfigMode (46) send it; with data the bytes go out in the 128-byte blocks of
+        /// sendData. True when every reply echoes the function code.
+        /// </summary>
+        public bool WriteToCustomModbusFunction(FSCSerial port, int function, byte[] data = null)
+        {
+            if (data == null)
+                return SendFrame(port, new byte[] { (byte)function });
+            return Array.TrueForAll(sendBlocks(port, (byte)function, data), ok => ok == true);
+        }
+
+        /// <summary>
+        /// One frame: the function code, then all of data with no block offset, as sendConfigData
+        /// sends the configuration info (48). True when the reply echoes the function code.
+        /// </summary>
+        public bool WriteToCustomModbusFunctionNonStandard(FSCSerial port, int function, byte[] data)
+        {
+            List<byte> frame = new List<byte>();
+            frame.Add((byte)function);
+            frame.AddRange(data);
+            return SendFrame(port, frame.ToArray());
+        }
+
+        /// <summary>
+        /// Reads length bytes in the 128-byte blocks of receiveData. Throws IOException when a
+        /// reply does not echo the function code.
+        /// </summary>
+        public byte[] ReadFromCustomModbusFunction(FSCSerial port, int function, int length)
+        {
+            byte[] buff = new byte[length];
+            if (!Array.TrueForAll(receiveBlocks(port, (byte)function, buff), ok => ok == true))
+                throw new IOException(string.Format("Controller refused custom function {0}", function));
+            return buff;
+        }
+
+        private bool SendFrame(FSCSerial port, byte[] frame)
+        {
+            port.WriteToPort(FmtIntoAscii(frame));
+            return ConvertFromAscii(port.ReadFromPort())[0] == frame[0];
         }
         #endregion         //end public methods region  
 
@@ -1156,10 +1224,8 @@ namespace BelviLia
                     numberOfBlocks++;
                 int arrayIndex = 0;
 
-                int bResponseSize = (count / 8);
-
-                if (count % 8 != 0)
-                    bResponseSize++;
+                // 16 bytes for each 128-coil reply; ConvertCoils keeps the first count coils.
+                int bResponseSize = numberOfBlocks * 16;
 
                 bResponse = new byte[bResponseSize];
 
@@ -1189,8 +1255,7 @@ namespace BelviLia
                     addr = addr + 128;
 
 				    // This skips the function code and byte count and copies the coil bytes to the
-				    // end of the filled part of bResponse. bResponse holds only count/8 bytes
-				    // rounded up, so it cannot take a full 128-coil reply for the last block.
+				    // end of the filled part of bResponse, which has room for every block's reply.
 				    Array.ConstrainedCopy(sum.ToArray(), 2, bResponse, arrayIndex, (sum.ToArray().Length - 2));
 
 
@@ -1436,6 +1501,14 @@ namespace BelviLia
         /// <returns>an array of results for each holding register read</returns>
         public ushort[] ReadRegisters(int addr, int count)
         {
+            return ReadRegisters(SerialConnection, addr, count);
+        }
+
+        /// <summary>
+        /// ReadRegisters on the given port.
+        /// </summary>
+        public ushort[] ReadRegisters(FSCSerial port, int addr, int count)
+        {
             //GDM - 4/23 - this function was modified to be able to iterate through the request in blocks of 122 registers
 
             try
@@ -1500,9 +1573,9 @@ namespace BelviLia
                     byte[] responseBuff;
                     byte[] dataStream = null;
 
-                    SerialConnection.WriteToPort(asciiBuffer);    //write the data to the serial port
+                    port.WriteToPort(asciiBuffer);    //write the data to the serial port
 					
-					responseBuff = SerialConnection.ReadFromPort(); //receive the device response
+					responseBuff = port.ReadFromPort(); //receive the device response
 			        dataStream = ConvertFromAscii(responseBuff);
                 
 

@@ -259,7 +259,12 @@ namespace BelviLia
         }
 
         private ulong ftHandle;
-        private string SerialNumber;
+        public string SerialNumber { get; private set; }
+
+        /// <summary>
+        /// Read and write timeout in milliseconds set on each device as OpenPort opens it.
+        /// </summary>
+        public static int Timeout = 30000;
 
         public UsbCsWrapper(string serial)
         {
@@ -274,7 +279,7 @@ namespace BelviLia
             if (ftstatus == FT_OK)
             {
                 // Previously had these functions in a separate VI.
-                ftstatus = FT_SetTimeouts(ftHandle, 30000, 30000);//First value is read, second is write.
+                ftstatus = FT_SetTimeouts(ftHandle, (UInt32)Timeout, (UInt32)Timeout);//First value is read, second is write.
                 ftstatus = FT_SetBaudRate(ftHandle, 38400); //38400 is the correct baud, but wrapper notes that it will run on anything.
 
                 // Configures 8 data bits, one stop bit, no parity, and RTS/CTS flow control with
@@ -320,7 +325,7 @@ namespace BelviLia
         }
 
         /// <summary>
-        /// Reads a string from the port one byte at a time.  This function will timeout after 30 seconds. This function will fail if the port hasn't been opened previously.
+        /// Reads a string from the port one byte at a time.  This function will timeout after Timeout milliseconds. This function will fail if the port hasn't been opened previously.
         /// </summary>
         /// <returns>Entire string read</returns>
         public byte[] ReadFromPort()
@@ -331,7 +336,7 @@ namespace BelviLia
             byte c = 0;
             UInt32 BytesRead = 0;
             // Reads one byte per call until a line feed (10), which is kept in the result. A call
-            // that returns no bytes within the 30 second read timeout throws TimeoutException.
+            // that returns no bytes within the read timeout (Timeout) throws TimeoutException.
             while (c != 10)
             {
                 FT_Read(ftHandle, out c, 1, out BytesRead);

@@ -10,9 +10,9 @@ namespace BelviLia {
   /// Derives from IOException, so callers catching IOException also catch version mismatches raised
   /// by PutItems.
   /// </summary>
-  public class MIRINIAConnectionException : System.IO.IOException { public MIRINIAConnectionException(string message) : base(message) {} }
+  public class FSCConnectionException : System.IO.IOException { public FSCConnectionException(string message) : base(message) {} }
 
-  public class MIRINIAConnection : MIRINIAItemSource {
+  public class FSCConnection : FSCItemSource {
     public ModbusAscii MBConnection = null;
     public int PCProtocolVer = 0;
     public int productID = 0;
@@ -43,8 +43,8 @@ namespace BelviLia {
 	private const int _nFixed = 1;
     private const int _nVariable = 0;
 
-    private MIRINIAItemDef itemDef;
-    public MIRINIAItemDef ItemDef { get { return itemDef; } }
+    private FSCItemDef itemDef;
+    public FSCItemDef ItemDef { get { return itemDef; } }
 
     public int NodeNumber { get { return nodeNum; } }
 
@@ -65,7 +65,7 @@ namespace BelviLia {
     /// Reads all identity values at construction; any failure closes the link, nulls MBConnection
     /// and rethrows the original exception.
     /// </summary>
-    public MIRINIAConnection(ModbusAscii mbconn) {
+    public FSCConnection(ModbusAscii mbconn) {
       try {
         MBConnection = mbconn;
         // The device address must be set before the first register read below.
@@ -73,7 +73,7 @@ namespace BelviLia {
         nodeNum = ReadNodeNum();
 		blockListCRC = ReadBlockListCRC();
         // The blockware version picks the item definition used by every later item call.
-        itemDef = MIRINIAItemDef.GetItemDef(ReadMIRINIAVersion());
+        itemDef = FSCItemDef.GetItemDef(ReadMIRINIAVersion());
         PCProtocolVer = ReadPCProtocolVersion();
         productID = ReadProductID();
         MemMap = ReadMemMap();
@@ -214,7 +214,7 @@ namespace BelviLia {
       return retVal;
     }
 
-    public bool?[] ReceiveName(out byte[] buff, MIRINIAItemDef thisDef) {
+    public bool?[] ReceiveName(out byte[] buff, FSCItemDef thisDef) {
       int offset = 6;
       // Unlike the send methods, the receive methods do not check the protocol version.
       return MBConnection.receiveData(out buff, offset, thisDef);
@@ -243,7 +243,7 @@ namespace BelviLia {
       return retVal;
     }
 
-    public bool?[] ReceiveBlockFunctionSequence(out byte[] buff, MIRINIAItemDef thisDef) {
+    public bool?[] ReceiveBlockFunctionSequence(out byte[] buff, FSCItemDef thisDef) {
       int offset = 0;
       return MBConnection.receiveData(out buff, offset, thisDef);
     }
@@ -258,7 +258,7 @@ namespace BelviLia {
       return retVal;
     }
 
-    public bool?[] ReceiveModbusRegisters(out byte[] buff, MIRINIAItemDef thisDef) {
+    public bool?[] ReceiveModbusRegisters(out byte[] buff, FSCItemDef thisDef) {
       int offset = 1;
       return MBConnection.receiveData(out buff, offset, thisDef);
     }
@@ -274,7 +274,7 @@ namespace BelviLia {
 
     }
 
-    public bool?[] ReceiveModbusCoils(out byte[] buff, MIRINIAItemDef thisDef) {
+    public bool?[] ReceiveModbusCoils(out byte[] buff, FSCItemDef thisDef) {
       int offset = 2;
       return MBConnection.receiveData(out buff, offset, thisDef);
     }
@@ -289,7 +289,7 @@ namespace BelviLia {
       return retVal;
     }
 
-    public bool?[] ReceiveAnalogRetentive(out byte[] buff, MIRINIAItemDef thisDef) {
+    public bool?[] ReceiveAnalogRetentive(out byte[] buff, FSCItemDef thisDef) {
       int offset = 3;
       return MBConnection.receiveData(out buff, offset, thisDef);
     }
@@ -304,7 +304,7 @@ namespace BelviLia {
       return retVal;
     }
 
-    public bool?[] ReceiveDiscreteRetentive(out byte[] buff, MIRINIAItemDef thisDef) {
+    public bool?[] ReceiveDiscreteRetentive(out byte[] buff, FSCItemDef thisDef) {
       int offset = 4;
       return MBConnection.receiveData(out buff, offset, thisDef);
     }
@@ -319,7 +319,7 @@ namespace BelviLia {
       return retVal;
     }
 
-    public bool?[] ReceiveInputConnections(out byte[] buff, MIRINIAItemDef thisDef) {
+    public bool?[] ReceiveInputConnections(out byte[] buff, FSCItemDef thisDef) {
       int offset = 5;
       return MBConnection.receiveData(out buff, offset, thisDef);
     }
@@ -335,7 +335,7 @@ namespace BelviLia {
 		return retVal;
 	}
 
-	public bool?[] ReceiveAnalogRetVol(out byte[] buff, MIRINIAItemDef thisDef)
+	public bool?[] ReceiveAnalogRetVol(out byte[] buff, FSCItemDef thisDef)
 	{
 		int offset = 7;
 		return MBConnection.receiveData(out buff,offset,thisDef);
@@ -352,7 +352,7 @@ namespace BelviLia {
 		return retVal;
 	}
 
-	public bool?[] ReceiveDiscreteRetVol(out byte[] buff, MIRINIAItemDef thisDef)
+	public bool?[] ReceiveDiscreteRetVol(out byte[] buff, FSCItemDef thisDef)
 	{
 		int offset = 8;
 		return MBConnection.receiveData(out buff,offset,thisDef);
@@ -368,7 +368,7 @@ namespace BelviLia {
 		return retVal;
 	}
 
-	public bool?[] ReceiveAnaBroadcast(out byte[] buff, MIRINIAItemDef thisDef)
+	public bool?[] ReceiveAnaBroadcast(out byte[] buff, FSCItemDef thisDef)
 	{
 		int offset = 9;
 		return MBConnection.receiveData(out buff,offset,thisDef);
@@ -384,7 +384,7 @@ namespace BelviLia {
 		return retVal;
 	}
 
-	public bool?[] ReceiveDisBroadcast(out byte[] buff, MIRINIAItemDef thisDef)
+	public bool?[] ReceiveDisBroadcast(out byte[] buff, FSCItemDef thisDef)
 	{
 		int offset = 10;
 		return MBConnection.receiveData(out buff,offset,thisDef);
@@ -401,7 +401,7 @@ namespace BelviLia {
 		return retVal;
 	}
 
-	public bool?[] ReceiveRemAnaStart(out byte[] buff, MIRINIAItemDef thisDef)
+	public bool?[] ReceiveRemAnaStart(out byte[] buff, FSCItemDef thisDef)
 	{
 		int offset = 11;
 		return MBConnection.receiveData(out buff,offset,thisDef);
@@ -418,7 +418,7 @@ namespace BelviLia {
 		return retVal;
 	}
 
-	public bool?[] ReceiveRemDisStart(out byte[] buff, MIRINIAItemDef thisDef)
+	public bool?[] ReceiveRemDisStart(out byte[] buff, FSCItemDef thisDef)
 	{
 		int offset = 12;
 		return MBConnection.receiveData(out buff,offset,thisDef);
@@ -434,7 +434,7 @@ namespace BelviLia {
       return retVal;
     }
 
-    public bool?[] RecieveSysParam(out byte[] buff, MIRINIAItemDef thisDef)
+    public bool?[] RecieveSysParam(out byte[] buff, FSCItemDef thisDef)
 	{
       int offset = 13;
       return MBConnection.receiveData(out buff,offset,thisDef);
@@ -480,22 +480,22 @@ namespace BelviLia {
 
     #endregion
 
-    #region MIRINIAItemSource Members
+    #region FSCItemSource Members
 
-    public MIRINIAItem GetItem(string ItemName) {
+    public FSCItem GetItem(string ItemName) {
       // Throws if GetItems yields nothing for the name.
-      return new List<MIRINIAItem>(GetItems(new List<string>() { ItemName }, MIRINIAOp.NullProgressCallback))[0];
+      return new List<FSCItem>(GetItems(new List<string>() { ItemName }, FSCOp.NullProgressCallback))[0];
     }
 
-    private IEnumerable<MIRINIAItem> AllocateNewItems(IEnumerable<string> names) {
+    private IEnumerable<FSCItem> AllocateNewItems(IEnumerable<string> names) {
       foreach (string name in names) yield return ItemDef.GetNewItem(name);
     }
 
-    private void GroupSwitchedItems(IEnumerable<MIRINIAItem> items, out List<MIRINIAItem> unswitched, out List<MIRINIAItem> switchedVariable, out List<MIRINIAItem> switchedFixed) {
-      unswitched = new List<MIRINIAItem>();
-      switchedVariable = new List<MIRINIAItem>();
-      switchedFixed = new List<MIRINIAItem>();
-      foreach (MIRINIAItem item in items) {
+    private void GroupSwitchedItems(IEnumerable<FSCItem> items, out List<FSCItem> unswitched, out List<FSCItem> switchedVariable, out List<FSCItem> switchedFixed) {
+      unswitched = new List<FSCItem>();
+      switchedVariable = new List<FSCItem>();
+      switchedFixed = new List<FSCItem>();
+      foreach (FSCItem item in items) {
         if (item.Switched) {
           // A SwitchSetting of 0 counts as variable and any other value as fixed.
           if (item.SwitchSetting == 0) switchedVariable.Add(item);
@@ -506,9 +506,9 @@ namespace BelviLia {
       }
     }
 
-    private int CountModBusAddresses(IEnumerable<MIRINIAItem> items) {
+    private int CountModBusAddresses(IEnumerable<FSCItem> items) {
       int retVal = 0;
-      foreach (MIRINIAItem item in items) { }
+      foreach (FSCItem item in items) { }
       return retVal;
     }
 
@@ -516,15 +516,15 @@ namespace BelviLia {
     /// An iterator: no Modbus traffic happens until enumeration, and stopping early skips the
     /// switched reads.
     /// </summary>
-    public IEnumerable<MIRINIAItem> GetItems(IEnumerable<string> ItemNames, ProgressReportCallback callback)
+    public IEnumerable<FSCItem> GetItems(IEnumerable<string> ItemNames, ProgressReportCallback callback)
 	{
 		// collect info for unswitched items
-		List<MIRINIAItem> allItems = new List<MIRINIAItem>(AllocateNewItems(ItemNames));
+		List<FSCItem> allItems = new List<FSCItem>(AllocateNewItems(ItemNames));
 		int mbCount = CountModBusAddresses(allItems);
 		int sofar = 0;
-        List<MIRINIAItem> unswitched;
-		List<MIRINIAItem> switchedVariable;
-		List<MIRINIAItem> switchedFixed;
+        List<FSCItem> unswitched;
+		List<FSCItem> switchedVariable;
+		List<FSCItem> switchedFixed;
 		GroupSwitchedItems(allItems, out unswitched, out switchedVariable, out switchedFixed);
 		List<int> unswitchedAddresses = GetAllModBusAddrs(unswitched);
 		Dictionary<int, ushort> unswitchedMBResults = new Dictionary<int, ushort>();
@@ -533,7 +533,7 @@ namespace BelviLia {
 			unswitchedMBResults[kv.Key] = kv.Value;
 			callback(sofar++, mbCount);
 		}
-        foreach (MIRINIAItem item in unswitched) {
+        foreach (FSCItem item in unswitched) {
           // The item with this name is yielded without a value read from Modbus.
           if (item.Name != "eVsFillAlrmEnum") MIRINIAItemValueFromModBus(item, unswitchedMBResults);
           yield return item;
@@ -542,14 +542,14 @@ namespace BelviLia {
 		if ((switchedVariable.Count > 0) || (switchedFixed.Count > 0))
 		{
 			// Variable items are always handled before fixed items.
-			KeyValuePair<int, List<MIRINIAItem>>[] kvPairs = new KeyValuePair<int, List<MIRINIAItem>>[] 
-				{ new KeyValuePair<int, List<MIRINIAItem>>((int)Common.eSwitchSetting.eSetToVariable, switchedVariable),
-				  new KeyValuePair<int, List<MIRINIAItem>>((int)Common.eSwitchSetting.eSetToFixed, switchedFixed) };
-			foreach (KeyValuePair<int,List<MIRINIAItem>> kv in kvPairs)
+			KeyValuePair<int, List<FSCItem>>[] kvPairs = new KeyValuePair<int, List<FSCItem>>[] 
+				{ new KeyValuePair<int, List<FSCItem>>((int)Common.eSwitchSetting.eSetToVariable, switchedVariable),
+				  new KeyValuePair<int, List<FSCItem>>((int)Common.eSwitchSetting.eSetToFixed, switchedFixed) };
+			foreach (KeyValuePair<int,List<FSCItem>> kv in kvPairs)
 			{
-                Dictionary<string, List<MIRINIAItem>> statusGroups = GroupByStatus(kv.Value);
+                Dictionary<string, List<FSCItem>> statusGroups = GroupByStatus(kv.Value);
                 Dictionary<int, ushort> someMBResults = new Dictionary<int, ushort>();
-                foreach (KeyValuePair<string, List<MIRINIAItem>> kvStatuses in statusGroups) {
+                foreach (KeyValuePair<string, List<FSCItem>> kvStatuses in statusGroups) {
                     // Called both before and after the reads, so the status is checked around each
                     // group's reads.
                     WaitForHistoryStatusMatch(kvStatuses.Key, (ushort)kv.Key);
@@ -563,7 +563,7 @@ namespace BelviLia {
 
                 // Results from every status group of one setting are gathered first, then applied
                 // to that setting's items.
-                foreach (MIRINIAItem item in kv.Value) {
+                foreach (FSCItem item in kv.Value) {
                     MIRINIAItemValueFromModBus(item, someMBResults);
                     yield return item;
                 }
@@ -594,14 +594,14 @@ namespace BelviLia {
       return retVal.ToArray();
     }
 
-    private List<int> GetAllModBusAddrs(List<MIRINIAItem> items)
+    private List<int> GetAllModBusAddrs(List<FSCItem> items)
 	{
       List<int> retVal = new List<int>();
 
       return retVal;
     }
 
-    private void MIRINIAItemValueFromModBus(MIRINIAItem item, Dictionary<int, ushort> mbResults)
+    private void MIRINIAItemValueFromModBus(FSCItem item, Dictionary<int, ushort> mbResults)
 	{
       item.Environment = this;
     }
@@ -610,12 +610,12 @@ namespace BelviLia {
 
     #region MIRINIAItemSink Members
 
-    public void PutItem(MIRINIAItem item)
+    public void PutItem(FSCItem item)
 	{
 		Dictionary<string, bool> referencedItemsHash = new Dictionary<string, bool>();
 		// This requires item.Environment to be non-null, even though PutItems allows a null
 		// environment.
-		MIRINIAItemEnvironment env2 = new MIRINIAItemEnvironment(item.Environment.ItemDef);
+		FSCItemEnvironment env2 = new FSCItemEnvironment(item.Environment.ItemDef);
 		// we have to scrounge up all the items from this item's environment...
 		foreach (string nm in item.Rule.GetReferencedItems())
 		{
@@ -624,29 +624,29 @@ namespace BelviLia {
 		}
 		// A scratch environment holding the referenced items as currently read from the
 		// controller, plus a copy of the new item.
-		env2.PutItems(GetItems(referencedItemsHash.Keys, MIRINIAOp.NullProgressCallback), MIRINIAOp.NullProgressCallback);
+		env2.PutItems(GetItems(referencedItemsHash.Keys, FSCOp.NullProgressCallback), FSCOp.NullProgressCallback);
 		env2.PutItem(item.Copy());
 		// The write goes through PutItems, so the version check and grouping apply to single items
 		// too.
-		PutItems(new MIRINIAItem[] { item }, MIRINIAOp.NullProgressCallback);
+		PutItems(new FSCItem[] { item }, FSCOp.NullProgressCallback);
     }
 
-    public void PutItems(IEnumerable<MIRINIAItem> items, ProgressReportCallback callback)
+    public void PutItems(IEnumerable<FSCItem> items, ProgressReportCallback callback)
 	{
 		int mbCount = CountModBusAddresses(items);
 		int sofar = 0;
-		foreach (MIRINIAItem item in items)
+		foreach (FSCItem item in items)
 		{
 			// All items are checked before anything is written, so a mismatch aborts with nothing
 			// sent; items with no environment pass.
 			if ((item.Environment != null) && (item.Environment.ItemDef.Version != ItemDef.Version))
-				throw new MIRINIAConnectionException(string.Format("Can't write items of version {0} to MIRINIA version {1}", item.Environment.ItemDef.ReleaseName, ItemDef.ReleaseName));
+				throw new FSCConnectionException(string.Format("Can't write items of version {0} to MIRINIA version {1}", item.Environment.ItemDef.ReleaseName, ItemDef.ReleaseName));
 		}
 
 		// go through once to do all the unswitched items
-		List<MIRINIAItem> unswitched;
-		List<MIRINIAItem> switchedVariable;
-		List<MIRINIAItem> switchedFixed;
+		List<FSCItem> unswitched;
+		List<FSCItem> switchedVariable;
+		List<FSCItem> switchedFixed;
 		// items is enumerated more than once, so a lazy sequence is evaluated again each time.
 		GroupSwitchedItems(items,out unswitched, out switchedVariable, out switchedFixed);
 		List<ModbusAscii.ModBusWritePoll> unswitchedMBWPs = MBConnection.PollsForAny(ModBusWritesForMIRINIAItems(unswitched));
@@ -663,14 +663,14 @@ namespace BelviLia {
 		// then the fixed and variable items
 		if ((switchedVariable.Count > 0) || (switchedFixed.Count > 0))
 		{
-			KeyValuePair<int,List<MIRINIAItem>>[] kvPairs = new KeyValuePair<int,List<MIRINIAItem>>[] 
-				{ new KeyValuePair<int,List<MIRINIAItem>>((int)Common.eSwitchSetting.eSetToVariable,switchedVariable),
-				  new KeyValuePair<int,List<MIRINIAItem>>((int)Common.eSwitchSetting.eSetToFixed,switchedFixed) };
+			KeyValuePair<int,List<FSCItem>>[] kvPairs = new KeyValuePair<int,List<FSCItem>>[] 
+				{ new KeyValuePair<int,List<FSCItem>>((int)Common.eSwitchSetting.eSetToVariable,switchedVariable),
+				  new KeyValuePair<int,List<FSCItem>>((int)Common.eSwitchSetting.eSetToFixed,switchedFixed) };
 
-			foreach (KeyValuePair<int,List<MIRINIAItem>> kv in kvPairs)
+			foreach (KeyValuePair<int,List<FSCItem>> kv in kvPairs)
 			{
-				Dictionary<string,List<MIRINIAItem>> statusGroups = GroupByStatus(kv.Value);
-				foreach (KeyValuePair<string,List<MIRINIAItem>> kvStatuses in statusGroups)
+				Dictionary<string,List<FSCItem>> statusGroups = GroupByStatus(kv.Value);
+				foreach (KeyValuePair<string,List<FSCItem>> kvStatuses in statusGroups)
 				{
 					// Each status group is written only after its status is awaited with the
 					// expected setting value.
@@ -687,14 +687,14 @@ namespace BelviLia {
 		}
 	}
 
-	private Dictionary<string, List<MIRINIAItem>> GroupByStatus(IEnumerable<MIRINIAItem> items)
+	private Dictionary<string, List<FSCItem>> GroupByStatus(IEnumerable<FSCItem> items)
 	{
-        Dictionary<string,List<MIRINIAItem>> retVal = new Dictionary<string,List<MIRINIAItem>>();
-        foreach (MIRINIAItem item in items)
+        Dictionary<string,List<FSCItem>> retVal = new Dictionary<string,List<FSCItem>>();
+        foreach (FSCItem item in items)
 		{
             // Items with the same StatusItemName share one wait; a null StatusItemName throws
             // ArgumentNullException.
-            if (!retVal.ContainsKey(item.StatusItemName)) retVal[item.StatusItemName] = new List<MIRINIAItem>();
+            if (!retVal.ContainsKey(item.StatusItemName)) retVal[item.StatusItemName] = new List<FSCItem>();
             retVal[item.StatusItemName].Add(item);
         }
         return retVal;
@@ -704,12 +704,12 @@ namespace BelviLia {
 	{
 	}
 
-	private Dictionary<int,ushort> ModBusWritesForMIRINIAItems(IEnumerable<MIRINIAItem> items)
+	private Dictionary<int,ushort> ModBusWritesForMIRINIAItems(IEnumerable<FSCItem> items)
 	{
 		// Keys are Modbus addresses and values the words to write; PollsForAny turns this into
 		// write polls.
 		Dictionary<int,ushort> retVal = new Dictionary<int,ushort>(); // addresses and values
-		foreach (MIRINIAItem item in items)
+		foreach (FSCItem item in items)
 		{
 			_ = item.MBAddress;
 		}
