@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio
 {

@@ -17,6 +17,7 @@ using VelvaVio.ViewModel;
 using System.Text;
 using SerialAlt;
 using System.ComponentModel;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio {
     public partial class PCCIV_NodeManager 

@@ -21,6 +21,7 @@ using MessageBox = System.Windows.MessageBox;
 using SerialAlt;
 using SerialComms;
 using Application = System.Windows.Application;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio
 {

@@ -16,6 +16,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using SerialAlt;
 using System.Xml.Linq;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio
 {

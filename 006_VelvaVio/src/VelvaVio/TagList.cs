@@ -5,6 +5,7 @@ using System.Text;
 using DraveZa_Library;
 using System.Windows.Media;
 using VelvaVio.View.DesignerCanvas;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio
 {

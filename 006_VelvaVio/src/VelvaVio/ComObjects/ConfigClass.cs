@@ -8,6 +8,7 @@ using VelvaVio.View.DesignerCanvas;
 using System.Windows;
 using System.Text;
 using DraveZa_Library;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio.ComObjects
 {
