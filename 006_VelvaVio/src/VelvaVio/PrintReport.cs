@@ -33,6 +33,42 @@ namespace VelvaVio
             ThisDocument = CreateFlowDocument(thisNodeManager, targetNode);
         }
 
+        /// <summary>
+        /// The FSC report: the job line, then each numbered block in ascending order with its
+        /// inputs and their values. Empty when the node's blocks can't be numbered.
+        /// </summary>
+        private FlowDocument CreateFlowDocument(FSCNodeManager thisNodeManager, int targetNode)
+        {
+            FlowDocument doc = new FlowDocument();
+            FSCNode node = thisNodeManager.Nodes[targetNode];
+            if (!node.BlockNumberList.MakeNumberedBlockLists(node, BelviLia.GlobalVariables.LoadedItemDef))
+            {
+                doc.Blocks.Add(new Paragraph(new Bold(new Run(String.Join(" ", BelviLia.GlobalVariables.JobNumber, BelviLia.GlobalVariables.JobName,
+                    System.IO.Path.GetFileName(BelviLia.GlobalVariables.FileName), BelviLia.GlobalVariables.RevisedOnDate, DateTime.Now.ToShortTimeString())))));
+                foreach (int bb in node.BlockNumberList.NumberedVisualBlockList.Keys.OrderBy(k => k))
+                {
+                    FSCBufferObjects.VisualBlock thisblock = node.BlockNumberList.NumberedVisualBlockList[bb];
+                    doc.Blocks.Add(new Paragraph(new Bold(new Run("BLOCK    " + bb.ToString() + "       " + thisblock.DisplayName + "       (" + thisblock.FunctionNum.ToString() + ")"))));
+                    Table bTable = new Table();
+                    bTable.Columns.Add(new TableColumn());
+                    bTable.Columns.Add(new TableColumn());
+                    bTable.RowGroups.Add(new TableRowGroup());
+                    bTable.RowGroups[0].Rows.Add(new TableRow());
+                    bTable.RowGroups[0].Rows[0].Cells.Add(new TableCell(new Paragraph(new Run("Item"))) { Background = Brushes.Gainsboro });
+                    bTable.RowGroups[0].Rows[0].Cells.Add(new TableCell(new Paragraph(new Run("Value"))) { Background = Brushes.Gainsboro });
+                    foreach (BelviLia.Input input in thisblock.Inputs)
+                    {
+                        TableRow currentRow = new TableRow();
+                        currentRow.Cells.Add(new TableCell(new Paragraph(new Run(input.DisplayName))));
+                        currentRow.Cells.Add(new TableCell(new Paragraph(new Run(input.Value))));
+                        bTable.RowGroups[0].Rows.Add(currentRow);
+                    }
+                    doc.Blocks.Add(bTable);
+                }
+            }
+            return doc;
+        }
+
         private FlowDocument CreateFlowDocument(PCCIV_NodeManager thisNodeManager, int targetNode)
         {
             FlowDocument doc = new FlowDocument();
