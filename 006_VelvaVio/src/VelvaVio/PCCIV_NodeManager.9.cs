@@ -15,7 +15,6 @@ using Modbus.Device;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
-using Modbus.Util;
 using System.Text;
 using MessageBox = System.Windows.MessageBox;
 using SerialAlt;
