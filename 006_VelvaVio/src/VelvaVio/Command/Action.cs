@@ -6,7 +6,6 @@ using VelvaVio.View.DesignerCanvas;
 using GongSolutions.Wpf.DragDrop.Utilities;
 using System.Windows.Controls;
 using VelvaVio.ViewModel.Base;
-using VelvaVio.View.ItemView;
 using DraveZa_Library;
 
 namespace VelvaVio.Command

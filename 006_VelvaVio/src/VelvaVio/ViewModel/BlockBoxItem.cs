@@ -1,5 +1,4 @@
 using DraveZa_Library;
-using ICD_Library;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using VelvaVio.View.DesignerCanvas;
-using VelvaVio.Library.Misc;
 using VelvaVio.ViewModel.Base;
 using System.Windows.Input;
 using System.Windows.Media;

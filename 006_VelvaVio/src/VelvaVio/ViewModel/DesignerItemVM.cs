@@ -1,10 +1,8 @@
-using VelvaVio.Click_Commands_and_Functions;
 using VelvaVio.View.DesignerCanvas;
 using System.Windows;
 using System.Windows.Controls;
 using VelvaVio.ViewModel.Base;
 using VelvaVio;
-using FSC_Common;
 
 namespace VelvaVio.ViewModel
 {

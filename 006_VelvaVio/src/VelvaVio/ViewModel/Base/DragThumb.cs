@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using VelvaVio.Command;
 using VelvaVio.ViewModel;
-using DraveZa_Library.ViewModel;
 using Action = VelvaVio.Command.Action;
 
 namespace VelvaVio.ViewModel.Base

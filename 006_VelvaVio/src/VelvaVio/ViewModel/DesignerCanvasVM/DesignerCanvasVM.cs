@@ -265,9 +265,12 @@ namespace VelvaVio.ViewModel.DesignerCanvasVM
             else
             {
                 VisualBlock visualBlock = BlockVMtoVisualBlockConverter(block, BelviLia.GlobalVariables.LoadedItemDef);
-                fscNMtoUse.Nodes[Node].BlockNumberList.AddBlock(visualBlock, dc);
-                block.blockNumber = visualBlock.blockNumber;
-                block.addNum = visualBlock.addNum;
+                if (visualBlock != null)
+                {
+                    fscNMtoUse.Nodes[Node].BlockNumberList.AddBlock(visualBlock, dc);
+                    block.blockNumber = visualBlock.blockNumber;
+                    block.addNum = visualBlock.addNum;
+                }
             }
         }
 
@@ -1221,7 +1224,7 @@ namespace VelvaVio.ViewModel.DesignerCanvasVM
             {
                 element.Add(new XElement("Inherits", inherit.Key, new XElement("From", inherit.Value)));
             }
-            element.Add(new XElement("Properties", tagProperties().Select(p => new XElement(p.Name, p.GetValue(tag, null)))));
+            element.Add(new XElement("Properties", tagProperties().Where(p => p.GetValue(tag, null) != null).Select(p => new XElement(p.Name, p.GetValue(tag, null)))));
             return element;
         }
 
@@ -1245,7 +1248,8 @@ namespace VelvaVio.ViewModel.DesignerCanvasVM
             for (int i = 0; i < tagFields.GetLength(0); i++)
             {
                 XElement field = element.Element(tagFields[i, 0]);
-                if (field != null && tagFields[i, 1] != "OffPageable")
+                // An empty element stands for a setting the tag did not have.
+                if (field != null && !field.IsEmpty && tagFields[i, 1] != "OffPageable")
                 {
                     setProperty(tag, typeof(Tag).GetProperty(tagFields[i, 1]), field.Value);
                 }
