@@ -916,7 +916,8 @@ namespace VelvaVio.ViewModel.DesignerCanvasVM
             dc.Openning = true;
             try
             {
-                foreach (XElement element in canvas.Elements("DesignerItems").Elements("DesignerItem"))
+                // A page gets its own title block when it joins its node.
+                foreach (XElement element in canvas.Elements("DesignerItems").Elements("DesignerItem").Where(i => i.Element("itemType").Value != "TitleBlock"))
                 {
                     Guid id = new Guid(element.Element("ID").Value);
                     ids[id] = paste ? Guid.NewGuid() : id;
