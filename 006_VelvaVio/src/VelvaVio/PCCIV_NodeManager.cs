@@ -16,6 +16,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using SerialAlt;
 using System.Xml.Linq;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio
 {
@@ -37,6 +38,10 @@ namespace VelvaVio
                 }
             }
         }
+        /// <summary>
+        /// Watch window active; WatchWindowPane sets it.
+        /// </summary>
+        public bool WWActive { get; set; }
         public ModbusTCP.Master ModbusMaster;
         public Modbus.Device.IModbusSerialMaster SerialMaster;
         public SerialPort examinerPort;
