@@ -1,0 +1,25 @@
+// Stand-in for the Modbus library's utilities (Modbus.Util, imported by PCCIV_NodeManager.9): the CRC that
+// ends every Modbus RTU frame.
+namespace Modbus.Util
+{
+    public static class ModbusCrc
+    {
+        /// <summary>
+        /// CRC-16/MODBUS of the first count bytes (polynomial 0xA001 reflected, start 0xFFFF). A
+        /// frame carries it low byte first.
+        /// </summary>
+        public static ushort Calculate(byte[] data, int count)
+        {
+            ushort crc = 0xFFFF;
+            for (int i = 0; i < count; i++)
+            {
+                crc ^= data[i];
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (crc & 1) != 0 ? (ushort)((crc >> 1) ^ 0xA001) : (ushort)(crc >> 1);
+                }
+            }
+            return crc;
+        }
+    }
+}
