@@ -18,7 +18,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Modbus.Util;
+
+[assembly: InternalsVisibleTo("VelvaVio.Tests")]
 
 namespace Modbus.Device
 {
