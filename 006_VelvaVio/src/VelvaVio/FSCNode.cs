@@ -122,7 +122,7 @@ namespace VelvaVio
             // Returns unless the node selection dialog reports true; cancelling or closing it ends
             // the comparison.
             if (nodeSelector.ShowDialogIfNeeded() != true) return;
-            var options = new CompareOptions();
+            var options = new FSCBufferObjects.CompareOptions();
             // If the options dialog is cancelled, noAllFiles stays false.
             if (options.ShowDialog() == true)
             {

@@ -14,7 +14,6 @@ using System.Windows;
 using VelvaVio.FSCBufferObjects;
 using VelvaVio.FSCBufferObjects.OutBuffer;
 using VelvaVio.NewFileStructure.Common;
-using VelvaVio.NewFileStructure.Controller;
 using VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration;
 using VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller;
 using VelvaVio.View;
@@ -123,6 +122,28 @@ namespace VelvaVio
 		/// </summary>
 		/// <value>The currently viewed page.</value>
 		public DesignerCanvas CurrentlyViewedPage { get; set; }
+
+		/// <summary>
+		///     gets or sets the FSC connection chosen for live I/O.
+		/// </summary>
+		public FSCConnection Connection { get; set; }
+
+		/// <summary>
+		///     gets the FSC system tags, loaded by FileHandler.LoadRequiredFSCFiles.
+		/// </summary>
+		public List<Tag> DefaultTagList => FileHandler.FSCSystemTags;
+
+		private WatchWindow _watchWindow;
+
+		/// <summary>
+		///     Shows the watch window and adds the given tags to it.
+		/// </summary>
+		public void addToWatchWindow(List<object> itemsToSend)
+		{
+			if (_watchWindow == null) _watchWindow = new WatchWindow();
+			_watchWindow.Show();
+			_watchWindow.AddWatch(itemsToSend);
+		}
 
 		/// <summary>
 		///     Updates the viewed canvas and node.
@@ -272,7 +293,7 @@ namespace VelvaVio
 			dc.canVMod.addFixedTitleBlock(dc);
 			ExistingCanvas.Add(dc);
 			MDBList.addCanvas(dc);
-			for (var i = 0; i < CompareVariables.MAX_NUM_NODES; i++)
+			for (var i = 0; i < BelviLia.CompareVariables.MAX_NUM_NODES; i++)
 				if (Nodes.ContainsKey(i) && (dc.canVMod.Node == Nodes[i].NodeNumber))
 				{
 					if (dc.canVMod.Page == 0)
@@ -1054,7 +1075,7 @@ namespace VelvaVio
 		public bool OpenBlockwareVersion()
 		{
 			FSCItemDef.clearItemDefs();
-			var selectVersionScreen = new SelVersionForm();
+			var selectVersionScreen = new FSCBufferObjects.SelVersionForm();
 
 			selectVersionScreen.ShowDialog();
 
@@ -1100,7 +1121,7 @@ namespace VelvaVio
 
 				// Only CompareVariables and ItemDef are set here. GlobalVariables and BlockBox
 				// keep the open design's values.
-				CompareVariables.LoadedItemSet = loadedItemDef;
+				BelviLia.CompareVariables.LoadedItemSet = loadedItemDef;
 
 				ItemDef = loadedItemDef;
 			}
@@ -1162,8 +1183,8 @@ namespace VelvaVio
 
 			nb.Name = vb.Name;
 			nb.FunctionNum = vb.FunctionNum;
-			((FSCItem) nb).Description = ((FSCItem) vb).Description;
-			((FSCItem) nb).DisplayName = ((FSCItem) vb).DisplayName;
+			((BelviLia.FSCItem) nb).Description = ((BelviLia.FSCItem) vb).Description;
+			((BelviLia.FSCItem) nb).DisplayName = ((BelviLia.FSCItem) vb).DisplayName;
 			nb.blockNumber = vb.blockNumber;
 
 			var inputCount = 1;
@@ -1214,8 +1235,8 @@ namespace VelvaVio
 				}
 
 			var retBlock = new DraveZa_Library.Block();
-			((DingoItem) retBlock).Description = ((FSCItem) vb).Description;
-			((DingoItem) retBlock).DisplayName = ((FSCItem) vb).DisplayName;
+			((DingoItem) retBlock).Description = ((BelviLia.FSCItem) vb).Description;
+			((DingoItem) retBlock).DisplayName = ((BelviLia.FSCItem) vb).DisplayName;
 			((DingoItem) retBlock).Name = vb.Name;
 			// Convert.ToUInt16 throws OverflowException for a function number below 0 or above
 			// 65535.
@@ -1256,10 +1277,10 @@ namespace VelvaVio
 			if ((bool) file.ShowDialog())
 				try
 				{
-					CompareVariables.FileName = file.FileName;
+					BelviLia.CompareVariables.FileName = file.FileName;
 
-					if (FileHandler.HasFileSignature(file.FileName, FileSignatures.GZIP.Signature,
-						FileSignatures.GZIP.Offset))
+					if (FileHandler.HasFileSignature(file.FileName, FileSignatures.GZIP.Offset,
+						FileSignatures.GZIP.Signature))
 						using (var gZipFile = File.Open(file.FileName, FileMode.OpenOrCreate, FileAccess.Read))
 						{
 							return XElement.Load(new GZipStream(
@@ -1297,8 +1318,8 @@ namespace VelvaVio
 
 					// The file is accepted either gzip-compressed or as plain XML. The two are
 					// told apart by the gzip signature at its offset.
-					if (FileHandler.HasFileSignature(file.FileName, FileSignatures.GZIP.Signature,
-						FileSignatures.GZIP.Offset))
+					if (FileHandler.HasFileSignature(file.FileName, FileSignatures.GZIP.Offset,
+						FileSignatures.GZIP.Signature))
 						using (var gZipFile = File.Open(file.FileName, FileMode.OpenOrCreate, FileAccess.Read))
 						{
 							return XElement.Load(new GZipStream(
@@ -1328,7 +1349,7 @@ namespace VelvaVio
 				try
 				{
 					GlobalVariables.FileName = file;
-					if (FileHandler.HasFileSignature(file, FileSignatures.GZIP.Signature, FileSignatures.GZIP.Offset))
+					if (FileHandler.HasFileSignature(file, FileSignatures.GZIP.Offset, FileSignatures.GZIP.Signature))
 						using (var gZipFile = File.Open(file, FileMode.OpenOrCreate, FileAccess.Read))
 						{
 							return XElement.Load(new GZipStream(
@@ -1559,7 +1580,7 @@ namespace VelvaVio
 
 		private void OpenCompareXML(XElement root)
 		{
-			CompareVariables.ChangesMade = false;
+			BelviLia.CompareVariables.ChangesMade = false;
 
 			if (root == null) return;
 
@@ -1572,29 +1593,29 @@ namespace VelvaVio
 			// AddNode below into each node's FSCConfiguration, so this call must come first.
 			PrepareBlockwareVersion(version, memMap > 0 ? memMap : 1);
 
-			if ((CompareVariables.LoadedItemSet != null)
-			    && (CompareVariables.LoadedItemSet.Version == version))
+			if ((BelviLia.CompareVariables.LoadedItemSet != null)
+			    && (BelviLia.CompareVariables.LoadedItemSet.Version == version))
 			{
 				if (root.Element("BlockwareID") != null)
-					CompareVariables.BlockwareID = root.Element("BlockwareID")?.Value;
+					BelviLia.CompareVariables.BlockwareID = root.Element("BlockwareID")?.Value;
 
 				if (root.Element("BlockwareRevision") != null)
-					CompareVariables.BlockwareVer = root.Element("BlockwareRevision")?.Value;
+					BelviLia.CompareVariables.BlockwareVer = root.Element("BlockwareRevision")?.Value;
 
 				if (root.Element("BlockwareDescription") != null)
-					CompareVariables.BlockwareDes = root.Element("BlockwareDescription")?.Value;
+					BelviLia.CompareVariables.BlockwareDes = root.Element("BlockwareDescription")?.Value;
 
 				if (root.Element("JobName") != null)
 				{
-					CompareVariables.JobName = root.Element("JobName")?.Value;
-					CompareVariables.JobNumber = root.Element("JobNumber").Value;
-					CompareVariables.CustomerName = root.Element("CustomerName").Value;
-					CompareVariables.OrigAuthor = root.Element("OriginalAuthor").Value;
-					CompareVariables.RevAuthor = root.Element("RevisionAuthor").Value;
+					BelviLia.CompareVariables.JobName = root.Element("JobName")?.Value;
+					BelviLia.CompareVariables.JobNumber = root.Element("JobNumber").Value;
+					BelviLia.CompareVariables.CustomerName = root.Element("CustomerName").Value;
+					BelviLia.CompareVariables.OrigAuthor = root.Element("OriginalAuthor").Value;
+					BelviLia.CompareVariables.RevAuthor = root.Element("RevisionAuthor").Value;
 				}
 
 				if (root.Element("GlobalID") != null)
-					CompareVariables.oldglobalID = Convert.ToInt32(root.Element("GlobalID")?.Value);
+					BelviLia.CompareVariables.oldglobalID = Convert.ToInt32(root.Element("GlobalID")?.Value);
 
 				// Compared nodes go into this manager's own Nodes dictionary.
 				foreach (var node in root.Elements("Nodes").Elements("Node"))
@@ -1757,7 +1778,7 @@ namespace VelvaVio
 		///     Returns a tuple containing both the regular Tags and the Alarm Tags In the entire design.
 		/// </summary>
 		/// <returns>The tag lists.</returns>
-		public (List<Tag>, List<Tag>) BuildTagLists()
+		public (List<Tag> analogs, List<Tag> discretes) BuildTagLists()
 		{
 			var totalDataTagList = new List<Tag>();
 			var totalAlarmTagList = new List<Tag>();

@@ -34,7 +34,7 @@ namespace VelvaVio.FSCBufferObjects
         /// <param name="latter"></param>
         /// <param name="ParameterCopy"></param>
         /// <returns></returns>
-        public static bool Compare2files(BelviLia.FSCNodeManager former, BelviLia.FSCNodeManager latter, bool ParameterCopy)
+        public static bool Compare2files(FSCNodeManager former, FSCNodeManager latter, bool ParameterCopy)
         {
             bool returnval = false;
             // Local Variables
@@ -120,7 +120,7 @@ namespace VelvaVio.FSCBufferObjects
                             strings.Add("\r\n");
                             strings.Add("\r\n");
                             strings.Add("File 1 " + GlobalVariables.FileName + "     Node : " + localnode.NodeNumber.ToString());
-                            strings.Add("File 2 " + CompareVariables.FileName + "     Node : " + readnode.NodeNumber.ToString());
+                            strings.Add("File 2 " + BelviLia.CompareVariables.FileName + "     Node : " + readnode.NodeNumber.ToString());
                             strings.Add("\r\n");
                             strings.Add("\r\n");
                             try
@@ -134,7 +134,7 @@ namespace VelvaVio.FSCBufferObjects
                                 // Use the parameter's item definition for comparing local nodes.
                                 blocklistLocal.makeblocklist(LocalBlockSequence, GlobalVariables.LoadedItemDef);
                                 // Use the compare's item definition for comparing read in files.
-                                blocklistRead.makeblocklist(ReadBlockSequence, CompareVariables.LoadedItemSet);
+                                blocklistRead.makeblocklist(ReadBlockSequence, BelviLia.CompareVariables.LoadedItemSet);
                                 // Compare the two block sequences.
                                 List<string> localstrings = CompareBlockSequence(blocklistLocal.finalBlockList, blocklistRead.finalBlockList);
                                 foreach (string str in localstrings)

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using PC_Dingo_Schematic_Force_Creator.FSCBufferObjects;
 namespace VelvaVio.FSCBufferObjects
 {
     /// <summary>

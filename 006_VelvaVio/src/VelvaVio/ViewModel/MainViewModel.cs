@@ -11,8 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GongSolutions.Wpf.DragDrop;
 using GongSolutions.Wpf.DragDrop.Utilities;
-using VelvaVio.AppSetup.Window.Base;
-using VelvaVio.main;
 using VelvaVio.View.DesignerCanvas;
 using VelvaVio.View.Resources;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using VelvaVio.NewFileStructure;
 using VelvaVio.NewFileStructure.Common;
-using VelvaVio.NewFileStructure.FSCTypes;
 
 namespace VelvaVio.FSCBufferObjects.OutBuffer
 {

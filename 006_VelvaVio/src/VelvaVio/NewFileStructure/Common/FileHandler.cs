@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Xps.Packaging;
+using BelviLia;
 using LinqExtensions;
 using VelvaVio.FSCBufferObjects;
 using VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration;

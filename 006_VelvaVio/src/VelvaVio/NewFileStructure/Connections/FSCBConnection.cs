@@ -1,7 +1,8 @@
+using BelviLia;
 using LinqExtensions;
 using VelvaVio.NewFileStructure.Communication.Protocols.FCP;
-using VelvaVio.NewFileStructure.Communication.Protocols.FCP.FCPVersion1;
-using VelvaVio.NewFileStructure.Communication.Protocols.FCP.FCPVersion1.Responses;
+using static VelvaVio.NewFileStructure.Communication.Protocols.FCP.FCPVersion1;
+using static VelvaVio.NewFileStructure.Communication.Protocols.FCP.FCPVersion1.Responses;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;

@@ -226,7 +226,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                 // sized the buffers above. Task.FromResult wraps the result because RunIO is given
                 // a Task-returning delegate, while every read here runs synchronously.
                 return Task.FromResult(new FSCConfiguration(configurationInformation, blockwareName, blockSequence, discreteRetentive, discreteRetentiveVolatile, analogRetentive, analogRetentiveVolatile, inputConnections, modbusRegisters,
-                                                            modbusCoils, analogBroadcast, discreteBroadcast, remoteAnalogStart, remoteDiscreteStart, systemParameters, CompareVariables.LoadedItemSet));
+                                                            modbusCoils, analogBroadcast, discreteBroadcast, remoteAnalogStart, remoteDiscreteStart, systemParameters, BelviLia.CompareVariables.LoadedItemSet));
             }, connection.Port);
         }
 

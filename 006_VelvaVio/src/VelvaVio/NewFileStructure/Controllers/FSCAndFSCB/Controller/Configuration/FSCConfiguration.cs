@@ -6,7 +6,7 @@ using VelvaVio.FSCBufferObjects;
 using VelvaVio.FSCBufferObjects.OutBuffer;
 using VelvaVio.NewFileStructure.Common;
 
-namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSC2.Controller.Configuration
+namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration
 {
     public class FSCConfiguration
     {
@@ -43,6 +43,9 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSC2.Controller.Configurat
         public FSCItem SystemParameters { get; set; }
         public BlockwareDefinitions BlockwareDefinitions { get; set; }
         public FSCItemDef ItemDef { get; }
+        public ConfigurationInformation ConfigurationInfo { get { return ConfigurationInformation.Parse(ConfigData, ItemDef); } }
+        public FSCItem RemoteAnalogStartOffsets { get { return RemoteAnalogStart; } }
+        public FSCItem RemoteDiscreteStartOffsets { get { return RemoteDiscreteStart; } }
 
         /// <summary>
         /// ConfigData holds one 16-bit word per CONFIG_INFO_FORMAT entry. The constructor builds
@@ -151,7 +154,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSC2.Controller.Configurat
                     // BuildModbusRegisters and BuildModbusCoils read them.
                     nmtoUse.MDBList.createModbuslists();
 
-                    if (nmtoUse.checkTagNames())
+                    if (nmtoUse.CheckTagNames())
                     {
                         this.BlockwareDefinitions.textoutputBlockwareDefs();
 
@@ -219,7 +222,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSC2.Controller.Configurat
             // has been settled in RegenerateConfiguration.
             if(GlobalVariables.UsesFSC2SystemTags)
             {
-                system_tag_crc = FileHandler.BuildOITTagList(App.Instance.FSCNodeManager, FileHandler.FSC2SystemTags, GlobalVariables.IsNewStyleAlarmTags == 0).Item2;
+                system_tag_crc = FileHandler.BuildOITTagList(App.Instance.FSCNodeManager, FileHandler.FSCBSystemTags, GlobalVariables.IsNewStyleAlarmTags == 0).Item2;
             }
             else
             {
