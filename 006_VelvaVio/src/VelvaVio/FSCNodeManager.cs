@@ -133,16 +133,31 @@ namespace VelvaVio
 		/// </summary>
 		public List<Tag> DefaultTagList => FileHandler.FSCSystemTags;
 
-		private WatchWindow _watchWindow;
+		/// <summary>
+		///     Returns true while the FSC live values examiner runs.
+		/// </summary>
+		public bool checkForExaminer()
+		{
+			return FSCExaminer.IsRunning;
+		}
+
+		private WatchWindowPane _watchWindowPane;
+		private Window _watchWindow;
 
 		/// <summary>
-		///     Shows the watch window and adds the given tags to it.
+		///     Shows the FSC watch window and adds the given tags to it.
 		/// </summary>
 		public void addToWatchWindow(List<object> itemsToSend)
 		{
-			if (_watchWindow == null) _watchWindow = new WatchWindow();
+			if (_watchWindowPane == null)
+			{
+				_watchWindowPane = new WatchWindowPane(this);
+				_watchWindow = new Window { Title = "Watch Window", Content = _watchWindowPane };
+				_watchWindow.Closing += (sender, e) => { e.Cancel = true; _watchWindow.Hide(); };
+			}
+
 			_watchWindow.Show();
-			_watchWindow.AddWatch(itemsToSend);
+			_watchWindowPane.AddWatch(itemsToSend);
 		}
 
 		/// <summary>

@@ -38,6 +38,11 @@ namespace VelvaVio.FSCBufferObjects
         private static DispatcherTimer _uiTimer;
 
         /// <summary>
+        /// True from StartExaminer until EndExaminer.
+        /// </summary>
+        public static bool IsRunning => _cancellationTokenSource != null;
+
+        /// <summary>
         /// Replaces every table and the timer, so each start begins with empty mappings.
         /// </summary>
         private static void Initalize(int nodeNumber, FSCNodeManager nodeManager)
