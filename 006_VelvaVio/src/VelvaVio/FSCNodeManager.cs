@@ -402,7 +402,7 @@ namespace VelvaVio
 		/// <param name="toWrite">To write.</param>
 		public void SaveText(string filename, string toWrite)
 		{
-			FileIO.WriteToTextFile(filename, toWrite);
+			BelviLia.FileIO.WriteToTextFile(filename, toWrite);
 		}
 
 		/// <summary>
