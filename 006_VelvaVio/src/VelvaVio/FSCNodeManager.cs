@@ -436,7 +436,7 @@ namespace VelvaVio
 
 			// The revision date moves to today only when there are unsaved changes. Otherwise the
 			// date read from the file is written back unchanged.
-			if (GlobalVariables.ChangesMade == true)
+			if (DrawFileInfo.ChangesMade == true)
 			{
 				var dtm = DateTime.Now;
 				dtm = dtm.Date;
@@ -612,7 +612,7 @@ namespace VelvaVio
 			var createdOnDate = new XElement("CreatedOnDate", GlobalVariables.MadeOnDate);
 			XElement revisedOnDate;
 
-			if (GlobalVariables.ChangesMade == true)
+			if (DrawFileInfo.ChangesMade == true)
 			{
 				var dtm = DateTime.Now;
 				dtm = dtm.Date;
@@ -765,7 +765,7 @@ namespace VelvaVio
 					}
 				}
 
-				GlobalVariables.ChangesMade = false;
+				DrawFileInfo.ChangesMade = false;
 			}
 			catch (Exception ex)
 			{
@@ -805,7 +805,7 @@ namespace VelvaVio
 					if (_applicationBase != null)
 					{
 						_applicationBase.StartWindow.ChangeTitleBar();
-						_applicationBase.StartWindow.ChangeStatus("Saved As " + DrawFileInfo.FileName);
+						_applicationBase.StartWindow.ChangeStatus("Saved As " + GlobalVariables.FileName);
 
 						// After the path changes, every TitleBlock on every page is redrawn.
 						foreach (var node in Nodes.Values)
@@ -815,7 +815,7 @@ namespace VelvaVio
 										(designerItem.Content as TitleBlock).redrawTitleBlock(canvas.canVMod);
 					}
 
-					GlobalVariables.ChangesMade = false;
+					DrawFileInfo.ChangesMade = false;
 				}
 				catch (Exception ex)
 				{
@@ -1389,7 +1389,7 @@ namespace VelvaVio
 		/// <param name="root">The XML File</param>
 		private void OpenXML(XElement root)
 		{
-			GlobalVariables.ChangesMade = false;
+			DrawFileInfo.ChangesMade = false;
 			if (root == null) return;
 			// CreatedwithFSCDrawversion and FSCItemDef must exist, because reading Value of a
 			// missing element throws NullReferenceException.

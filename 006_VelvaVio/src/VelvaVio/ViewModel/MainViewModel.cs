@@ -203,10 +203,10 @@ namespace VelvaVio.ViewModel
                     {
                         _fscNodeManager.CleanupNodeManager();
                         DrawFileInfo.ChangesMade = false;
-                        DrawFileInfo.FileName = null;
+                        BelviLia.GlobalVariables.FileName = null;
                         DateTime today = DateTime.Now.Date;
-                        DrawFileInfo.MadeOnDate = today.ToShortDateString();
-                        DrawFileInfo.RevisedOnDate = DrawFileInfo.MadeOnDate;
+                        BelviLia.GlobalVariables.MadeOnDate = today.ToShortDateString();
+                        BelviLia.GlobalVariables.RevisedOnDate = BelviLia.GlobalVariables.MadeOnDate;
                         DrawFileInfo.RuleSet = 1;
                         AutoSelectTitle();
                         _fscNodeManager.AddTab();
@@ -221,10 +221,10 @@ namespace VelvaVio.ViewModel
                     _fscNodeManager.OpenBlockwareVersion();
                     _fscNodeManager.CleanupNodeManager();
                     DrawFileInfo.ChangesMade = false;
-                    DrawFileInfo.FileName = null;
+                    BelviLia.GlobalVariables.FileName = null;
                     DateTime today = DateTime.Now.Date;
-                    DrawFileInfo.MadeOnDate = today.ToShortDateString();
-                    DrawFileInfo.RevisedOnDate = DrawFileInfo.MadeOnDate;
+                    BelviLia.GlobalVariables.MadeOnDate = today.ToShortDateString();
+                    BelviLia.GlobalVariables.RevisedOnDate = BelviLia.GlobalVariables.MadeOnDate;
                     DrawFileInfo.RuleSet = 1;
                     AutoSelectTitle();
                     _fscNodeManager.AddTab();
@@ -235,10 +235,10 @@ namespace VelvaVio.ViewModel
                 if (_fscNodeManager.OpenBlockwareVersion())
                 {
                     _fscNodeManager.CleanupNodeManager();
-                    DrawFileInfo.FileName = null;
+                    BelviLia.GlobalVariables.FileName = null;
                     DateTime today = DateTime.Now.Date;
-                    DrawFileInfo.MadeOnDate = today.ToShortDateString();
-                    DrawFileInfo.RevisedOnDate = DrawFileInfo.MadeOnDate;
+                    BelviLia.GlobalVariables.MadeOnDate = today.ToShortDateString();
+                    BelviLia.GlobalVariables.RevisedOnDate = BelviLia.GlobalVariables.MadeOnDate;
                     DrawFileInfo.RuleSet = 1;
                     AutoSelectTitle();
                     _fscNodeManager.AddTab();
