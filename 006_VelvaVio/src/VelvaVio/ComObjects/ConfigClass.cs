@@ -1,5 +1,5 @@
 using InteropTest;
-using InteropTest.Structs;
+using static InteropTest.Structs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,8 +7,8 @@ using VelvaVio.ViewModel;
 using VelvaVio.View.DesignerCanvas;
 using System.Windows;
 using System.Text;
-using VelvaVio.View.Data_Views;
 using DraveZa_Library;
+using CRC16 = BelviLia.CRC16;
 
 namespace VelvaVio.ComObjects
 {

@@ -2,17 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using setupactivate;
-using DraveZa.ViewModel;
+using VelvaVio.ViewModel;
 using DraveZa_Library;
-using DraveZa.View;
-using DraveZa.View.DesignerCanvas;
+using VelvaVio.View;
+using VelvaVio.View.DesignerCanvas;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Xml;
 using System.Windows;
 
-namespace DraveZa
+namespace VelvaVio
 {
     /// <summary>
     /// MultiTag class is used to create a Multi-Element tag - an element that contains more than one tag
@@ -178,8 +177,8 @@ namespace DraveZa
             }
         }
 
-        public List<DraveZa.View.DesignerCanvas.Connection> DependantConnections
-            = new List<DraveZa.View.DesignerCanvas.Connection>();
+        public List<VelvaVio.View.DesignerCanvas.Connection> DependantConnections
+            = new List<VelvaVio.View.DesignerCanvas.Connection>();
 
         /// <summary>
         /// Only this constructor creates the dictionary; ItemToTagList stays null when the other
@@ -199,7 +198,7 @@ namespace DraveZa
         /// selecting X1 includes X12 but not X123.
         /// </summary>
         public MultiTag(BlockVM sinkBlock, BlockItem sinkBlockItem,
-        DraveZa.View.DesignerCanvas.Connector SourceCT, DraveZa.View.DesignerCanvas.Connector SinkCT)
+        VelvaVio.View.DesignerCanvas.Connector SourceCT, VelvaVio.View.DesignerCanvas.Connector SinkCT)
         {
             //Letter group of the selected input and the longest display name that belongs to the group
             string prefix = null;
