@@ -80,8 +80,7 @@ namespace VelvaVio.FSCBufferObjects
                                 }
                             default:
                                 {
-                                    this.DialogResult = ShowDialog();
-                                    return this.DialogResult;
+                                    return ShowDialog();
                                 }
                         }
                     }
@@ -108,8 +107,7 @@ namespace VelvaVio.FSCBufferObjects
                     }
                 default:
                     {
-                        this.DialogResult = ShowDialog();
-                        return this.DialogResult;
+                        return ShowDialog();
                     }
             }
         }
@@ -139,8 +137,7 @@ namespace VelvaVio.FSCBufferObjects
                                 }
                             default:
                                 {
-                                    this.DialogResult = ShowDialog();
-                                    return this.DialogResult;
+                                    return ShowDialog();
                                 }
                         }
                     }
@@ -208,8 +205,7 @@ namespace VelvaVio.FSCBufferObjects
                     }
                 default:
                     {
-                        this.DialogResult = ShowDialog();
-                        return this.DialogResult;
+                        return ShowDialog();
                     }
             }
         }
