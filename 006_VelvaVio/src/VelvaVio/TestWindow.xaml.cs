@@ -27,6 +27,7 @@ using VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration;
 using VelvaVio.NewFileStructure.Connections;
 using VelvaVio.NewFileStructure.Common;
 using VelvaVio.View.Resources;
+using NodeSelectPage = VelvaVio.FSCBufferObjects.NodeSelectPage;
 using System.Xml.Linq;
 using GongSolutions.Wpf.DragDrop;
 using BelviLia;
@@ -60,6 +61,8 @@ namespace VelvaVio
         {
             InitializeComponent();
 
+            // The view model copies the node managers the App made before this window.
+            DataContext = new MainViewModel();
             LoadRequiredFiles();
 
             // The Factory tab is visible only in factory mode.
@@ -88,27 +91,28 @@ namespace VelvaVio
 
         /// <summary>
         /// DrawFileInfo.FileName takes precedence over GlobalVariables.FileName. With neither set,
-        /// the title is plain "VelvaVio".
+        /// the title is plain "VelvaVio". The window title and the status bar show the view
+        /// model's Title and Status.
         /// </summary>
         public void ChangeTitleBar()
         {
             if (DrawFileInfo.FileName != null)
             {
-                this.Title = Path.GetFileName(DrawFileInfo.FileName) + " - VelvaVio";
+                ViewModel.Title = Path.GetFileName(DrawFileInfo.FileName) + " - VelvaVio";
             }
             else if (GlobalVariables.FileName != null)
             {
-                this.Title = Path.GetFileName(GlobalVariables.FileName) + " - VelvaVio";
+                ViewModel.Title = Path.GetFileName(GlobalVariables.FileName) + " - VelvaVio";
             }
             else
             {
-                this.Title = "VelvaVio";
+                ViewModel.Title = "VelvaVio";
             }
         }
 
         public void ChangeStatus(string status)
         {
-            this.txtStatus.Text = status;
+            ViewModel.Status = status;
         }
 
         /// <summary>
@@ -1437,14 +1441,14 @@ namespace VelvaVio
         }
 
         /// <summary>
-        /// The tree is cleared after conversion.
+        /// As for an open, the tree is cleared first; the conversion's tabs rebuild it.
         /// </summary>
         private void ConvertPCC3ToPCC4_Click(object sender, RoutedEventArgs e)
         {
             CloseBackstage();
+            ClearNodeTree();
             // Attempt to Convert PCC3 Drawing to PCC 4
             this.ViewModel.ConvertPCC3ConfigurationToPCC4Drawing();
-            ClearNodeTree();
         }
 
         private void ExportFSCData_Click(object sender, RoutedEventArgs e)
@@ -2034,9 +2038,9 @@ namespace VelvaVio
                             break;
                         case ControllerType.FSC:
                             FSCConfiguration currentwindow = null;
-                            // FSCConnection is probed before FSCB, so with both present the first
+                            // FSC1Connection is probed before FSCB, so with both present the first
                             // is read.
-                            if (FSCConnection.PhysicalConnectionExists())
+                            if (FSC1Connection.PhysicalConnectionExists())
                             {
                                 progressReporter.Show();
                                 currentwindow = await FSCController.ReadConfiguration(this.ViewModel.FSCNodeManager,progressReporter);   

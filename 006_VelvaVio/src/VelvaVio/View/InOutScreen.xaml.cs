@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using VelvaVio.ViewModel;
 using VelvaVio.Command;
+using Action = System.Action;
 using DraveZa_Library;
 using VelvaVio.View.DesignerCanvas;
 namespace VelvaVio.View
