@@ -342,7 +342,7 @@ namespace VelvaVio
                 {
                     if (!ModbusMaster.connected)
                     {
-                        ModbusMaster.connect("192.168.1.66", 1502);
+                        ModbusMaster.connect(Properties.Settings.Default.ControllerAddress, 1502);
                     }
                 }
                 if (NMtoUse.examinerPort != null)

@@ -495,7 +495,7 @@ namespace VelvaVio {
 
             ModbusTCP.Master netsMitM = new ModbusTCP.Master();
 
-            netsMitM.connect("192.168.1.66", 1502);
+            netsMitM.connect(Properties.Settings.Default.ControllerAddress, 1502);
             netsMitM.OnException += MBmaster_OnException;
 
 

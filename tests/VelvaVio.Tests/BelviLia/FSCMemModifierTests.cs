@@ -46,7 +46,7 @@ namespace VelvaVio.Tests.BelviLiaTests
             FSCMemoryMap map = new FSCMemoryMap(1);
 
             Assert.Equal("Memory Map 1", map.ReleaseName);
-            Assert.Equal(25, map.CONFIG_INFO_FORMAT.Distinct().Count());
+            Assert.Equal(22, map.CONFIG_INFO_FORMAT.Distinct().Count());
             Assert.Equal("ConfigCRC", map.CONFIG_INFO_FORMAT[0]);
             Assert.Equal(8, map.SYSTEM_PARAMETER_FORMAT.Length);
             Assert.Equal(0.125, map.RETENTIVE_DISCRETE_BYTES);

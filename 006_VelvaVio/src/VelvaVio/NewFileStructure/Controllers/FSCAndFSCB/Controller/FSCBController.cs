@@ -423,7 +423,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
 
                     Packet responsePacket = await Serial.SendReceive<Packet>(connection.Port, readBlockwarePacket.ToBytes(), connection.PacketTimeout);
 
-                    if (responsePacket.CRC == CRC16.CRCrev16(responsePacket.ToBytes()))
+                    if (responsePacket.CRC != CRC16.CRCrev16(responsePacket.ToBytes().Take(62).ToArray()))
                     {
                         throw new Exception("Invalid response");
                     }
