@@ -919,7 +919,7 @@ namespace VelvaVio
 
 				var worked = AddCanvas(dc);
 				if (_applicationBase != null)
-					if (worked && dc.canVMod.Node == 0)
+					if (worked)
 					{
 						AddTab(dc);
 					}

@@ -33,6 +33,9 @@ namespace VelvaVio.Tests.FSC
                 Assert.Equal(def.FIRMWARE_MAJOR_VERSION, Convert.ToInt16(row[firmware]));
                 Assert.Equal(Convert.ToInt16(row[memory]), loaded.MEMORY_MAP_VERSION);
                 Assert.NotNull(loaded.CONFIG_INFO_FORMAT);
+                // Areas the write fills and the read sizes from the map: the blockware name is
+                // 16 + 16 + 32 characters (GetBlockwareName), analog parameters 4 bytes each.
+                Assert.Equal((64, 4, 4), (loaded.MAX_CHARS_BLOCKWARE_NAME, loaded.RETENTIVE_ANALOG_BYTES, loaded.VOLATILE_ANALOG_BYTES));
                 // The blocks the configuration builder numbers first or fills gaps with (BlockNumberList).
                 foreach (string fixedBlock in new[] { "blckA0", "blckA100", "blckD0", "blckD1", "blckNOP" })
                     Assert.Equal(fixedBlock, loaded.GetBlockItem(fixedBlock).Name);

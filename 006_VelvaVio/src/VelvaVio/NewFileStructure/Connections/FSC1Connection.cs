@@ -123,6 +123,9 @@ namespace VelvaVio.NewFileStructure.Connections
             {
                 await connection.RequeryPorts();
                 Protocol = new ModbusAscii(connection.Port);
+                // The constructor opens the port; it is closed again because every transfer opens
+                // it through Serial.RunIO, and the device can't be opened twice.
+                connection.Port.ClosePort();
                 connection.IsValid = await connection.GetConnectionInfoAsync();
                 return connection;
             }
