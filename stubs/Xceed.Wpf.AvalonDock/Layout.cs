@@ -3,6 +3,7 @@
 // add, select and watch. Panels split their room, panes are tab controls, their contents tabs.
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -103,13 +104,35 @@ namespace Xceed.Wpf.AvalonDock.Layout
 
     /// <summary>
     /// The document tabs. Children is what the tab control shows: adding a document adds its tab.
+    /// The tabs are the control's own items, not an ItemsSource, so a document is its child from
+    /// the moment it is added and setting its IsSelected selects it in the control.
     /// </summary>
     [ContentProperty("Children")]
     public class LayoutDocumentPane : TabControl
     {
         public LayoutDocumentPane()
         {
-            ItemsSource = Children;
+            Children.CollectionChanged += (sender, e) =>
+            {
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                {
+                    Items.Clear();
+                }
+                if (e.OldItems != null)
+                {
+                    foreach (object document in e.OldItems)
+                    {
+                        Items.Remove(document);
+                    }
+                }
+                if (e.NewItems != null)
+                {
+                    for (int i = 0; i < e.NewItems.Count; i++)
+                    {
+                        Items.Insert(e.NewStartingIndex + i, e.NewItems[i]);
+                    }
+                }
+            };
         }
 
         public ObservableCollection<LayoutDocument> Children { get; } = new ObservableCollection<LayoutDocument>();

@@ -77,6 +77,8 @@ namespace VelvaVio
 
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Undo, UndoShortcut_Executed));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Redo, RedoShortcut_Executed));
+            // Ctrl+F opens Find, as the Find button does.
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Find, Find_Click));
 
             // Increment next Block Number whenever a new block is added to a page
             nextBlockNumber.TextChanged += NextBlockNumber_TextChanged;

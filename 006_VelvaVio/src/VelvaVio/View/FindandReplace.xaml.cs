@@ -127,7 +127,8 @@ namespace VelvaVio.View
             this.alTaGrid.SelectedCellsChanged += this.selectedChangeAT;
             this.offGrid.SelectedCellsChanged += this.selectedChangeOFF;
 
-            if (currentPage.SelectionService.CurrentSelection.Count == 1)
+            // A selected wire starts no search: only items are searched for.
+            if (currentPage.SelectionService.CurrentSelection.Count == 1 && currentPage.SelectionService.CurrentSelection[0] is DesignerItem)
             {
                 this.RunInitialSearch(currentPage.SelectionService.CurrentSelection[0] as DesignerItem);
             }
@@ -151,7 +152,8 @@ namespace VelvaVio.View
             this.alTaGrid.SelectedCellsChanged += this.selectedChangeAT;
             this.offGrid.SelectedCellsChanged += this.selectedChangeOFF;
 
-            if (currentPage.SelectionService.CurrentSelection.Count == 1)
+            // A selected wire starts no search: only items are searched for.
+            if (currentPage.SelectionService.CurrentSelection.Count == 1 && currentPage.SelectionService.CurrentSelection[0] is DesignerItem)
             {
                 this.RunInitialSearch(currentPage.SelectionService.CurrentSelection[0] as DesignerItem);
             }

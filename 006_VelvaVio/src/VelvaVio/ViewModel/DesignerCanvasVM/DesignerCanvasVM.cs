@@ -1136,7 +1136,7 @@ namespace VelvaVio.ViewModel.DesignerCanvasVM
                 if (output != null)
                 {
                     vm.OutputBi = output;
-                    vm.OutputNameTxT = output.DisplayName;
+                    vm.OutputNameTxT = output.Name;
                     vm.OutputShortNameTxT = output.shortName;
                 }
             }
@@ -1155,7 +1155,7 @@ namespace VelvaVio.ViewModel.DesignerCanvasVM
                 if (input != null)
                 {
                     vm.InputBi = input;
-                    vm.InputNameTxT = input.DisplayName;
+                    vm.InputNameTxT = input.Name;
                 }
             }
             foreach (XElement detour in element.Elements("Detours").Elements("Detour"))
