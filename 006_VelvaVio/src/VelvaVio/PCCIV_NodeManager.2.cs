@@ -184,7 +184,7 @@ namespace VelvaVio
                 MemoryStream memoryStream = new MemoryStream();
                 xElement.Save(memoryStream);
 
-                using (Stream zip = File.OpenWrite(filename))
+                using (Stream zip = File.Create(filename))
                 using (Stream str = new System.IO.Compression.GZipStream(zip, System.IO.Compression.CompressionMode.Compress))
                     PCCIV_NodeManager.CopyStream(memoryStream, str);
                 // Cleared only after both using blocks have closed the file. Any exception skips
@@ -215,7 +215,7 @@ namespace VelvaVio
                 MemoryStream memoryStream = new MemoryStream();
                 xElement.Save(memoryStream);
 
-                using (Stream zip = File.OpenWrite(temp))
+                using (Stream zip = File.Create(temp))
                 using (Stream str = new System.IO.Compression.GZipStream(zip, System.IO.Compression.CompressionMode.Compress))
                     PCCIV_NodeManager.CopyStream(memoryStream, str);
                 DrawFileInfo.ChangesMade = false;
@@ -274,7 +274,7 @@ namespace VelvaVio
                     MemoryStream memoryStream = new MemoryStream();
                     xElement.Save(memoryStream);
 
-                    using (Stream zip = File.OpenWrite(saveFileDialog.FileName))
+                    using (Stream zip = File.Create(saveFileDialog.FileName))
                     using (Stream str = new System.IO.Compression.GZipStream(zip, System.IO.Compression.CompressionMode.Compress))
                         PCCIV_NodeManager.CopyStream(memoryStream, str);
                     // FileName changes only after the write succeeds, so a failed Save As leaves

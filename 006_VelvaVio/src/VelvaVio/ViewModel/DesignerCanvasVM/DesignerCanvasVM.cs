@@ -1255,7 +1255,8 @@ namespace VelvaVio.ViewModel.DesignerCanvasVM
                     setProperty(tag, typeof(Tag).GetProperty(tagFields[i, 1]), field.Value);
                 }
             }
-            int state = 0;
+            // States are numbered from 1, as the tag pages and the system tags number them.
+            int state = 1;
             foreach (XElement stateElement in element.Elements("State"))
             {
                 if (tag.multiStates == null)
