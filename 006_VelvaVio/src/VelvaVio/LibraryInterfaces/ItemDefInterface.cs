@@ -10,13 +10,20 @@ namespace VelvaVio.LibraryInterfaces
     public static class ItemDefInterface
     {
         /// <summary>
+        /// The pair last loaded: a cancelled pick hands it back, so the open drawing keeps its
+        /// blockware (callers pass their own fields as the out arguments).
+        /// </summary>
+        private static DingoItemDef lastDef;
+        private static FirmwareSpecs lastSpecs;
+
+        /// <summary>
         /// Lets the user pick the blockware and memory map, and records the blockware version in
         /// DrawFileInfo. False when the dialog is cancelled or the pick can't be loaded.
         /// </summary>
         public static bool openBlockwareVersion(out DingoItemDef loadedDef, out FirmwareSpecs loadedSpecs)
         {
-            loadedDef = null;
-            loadedSpecs = null;
+            loadedDef = lastDef;
+            loadedSpecs = lastSpecs;
             DingoItemDef.clearItemDefs();
             SelVersionForm selectVersionScreen = new SelVersionForm();
             if (selectVersionScreen.ShowDialog() != true)
@@ -42,6 +49,11 @@ namespace VelvaVio.LibraryInterfaces
             }
             if (loadedSpecs == null)
                 loadedDef = null;
+            else
+            {
+                lastDef = loadedDef;
+                lastSpecs = loadedSpecs;
+            }
             return loadedDef != null;
         }
     }
