@@ -4,7 +4,7 @@ namespace SerialAlt
 {
     /// <summary>
     /// Port name and timeouts in milliseconds. A send may take TxTmoConst plus TxTmoMulti per byte
-    /// sent; a receive waits RxTmoConst for its first byte, and RxTmoMulti more per byte received.
+    /// sent; a receive waits RxTmoConst plus RxTmoMulti per byte, counting the byte it waits for.
     /// Sums past int.MaxValue mean no limit (callers pass UInt32.MaxValue as the multiplier).
     /// </summary>
     public class SerialCnfg

@@ -98,7 +98,7 @@ namespace SerialAlt
                 byte[] buffer = new byte[256];
                 while (true)
                 {
-                    int limit = Timeout(cnfg.RxTmoConst, cnfg.RxTmoMulti, reply.Count);
+                    int limit = Timeout(cnfg.RxTmoConst, cnfg.RxTmoMulti, reply.Count + 1);
                     int left = limit == System.IO.Ports.SerialPort.InfiniteTimeout
                         ? int.MaxValue : limit - (int)(DateTime.UtcNow - start).TotalMilliseconds;
                     if (reply.Count > 0)

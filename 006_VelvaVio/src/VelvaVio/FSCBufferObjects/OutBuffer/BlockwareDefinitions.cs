@@ -2277,7 +2277,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                                 else if (locconnectIN2.connVMod.SourceCt.conVMod.ParentDesignerItemDI != di && locconnectIN.connVMod.InputBi != null
                                     && locconnectIN.connVMod.InputBi.Retentive && locconnectIN2.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "OffPageConnector")
                                 {
-                                    if (locconnectIN2.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.Source.itemType == "OffpageConnector")
+                                    if (locconnectIN2.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.Source.itemType == "OffPageConnector")
                                     {
                                         VisualBlock blockwarecalcSource = ((DesignerCanvas)(di.Parent)).canVMod.BlockVMtoVisualBlockConverter(locconnectIN2.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock, set);
                                         DesignerCanvas ifblockwareNODE = ((DesignerCanvas)locconnectIN2.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock.Parent);
