@@ -755,7 +755,7 @@ namespace VelvaVio
 
 				xElement.Save(saveFile);
 
-				using (var writeFile = File.OpenWrite(fileLoc))
+				using (var writeFile = File.Create(fileLoc))
 				{
 					// The inner using disposes the GZipStream before the file. This writes the
 					// gzip trailer while the file is still open.
@@ -790,7 +790,7 @@ namespace VelvaVio
 					var compressStream = new MemoryStream();
 					xElement.Save(compressStream);
 
-					using (var writeFile = File.OpenWrite(file.FileName))
+					using (var writeFile = File.Create(file.FileName))
 					{
 						using (var zipStream = new GZipStream(writeFile, CompressionMode.Compress))
 						{
@@ -831,7 +831,7 @@ namespace VelvaVio
 				var compressStream = new MemoryStream();
 				xElement.Save(compressStream);
 
-				using (var writeFile = File.OpenWrite(filename))
+				using (var writeFile = File.Create(filename))
 				{
 					using (var zipStream = new GZipStream(writeFile, CompressionMode.Compress))
 					{
