@@ -127,8 +127,7 @@ namespace VelvaVio.View
             this.alTaGrid.SelectedCellsChanged += this.selectedChangeAT;
             this.offGrid.SelectedCellsChanged += this.selectedChangeOFF;
 
-            // A selected wire starts no search: only items are searched for.
-            if (currentPage.SelectionService.CurrentSelection.Count == 1 && currentPage.SelectionService.CurrentSelection[0] is DesignerItem)
+            if (currentPage.SelectionService.CurrentSelection.Count == 1)
             {
                 this.RunInitialSearch(currentPage.SelectionService.CurrentSelection[0] as DesignerItem);
             }
@@ -152,8 +151,7 @@ namespace VelvaVio.View
             this.alTaGrid.SelectedCellsChanged += this.selectedChangeAT;
             this.offGrid.SelectedCellsChanged += this.selectedChangeOFF;
 
-            // A selected wire starts no search: only items are searched for.
-            if (currentPage.SelectionService.CurrentSelection.Count == 1 && currentPage.SelectionService.CurrentSelection[0] is DesignerItem)
+            if (currentPage.SelectionService.CurrentSelection.Count == 1)
             {
                 this.RunInitialSearch(currentPage.SelectionService.CurrentSelection[0] as DesignerItem);
             }
