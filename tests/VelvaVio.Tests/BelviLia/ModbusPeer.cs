@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using BelviLia;
+using VelvaVio.Tests.DraveZaLibrary;
 
 namespace VelvaVio.Tests.BelviLiaTests
 {
@@ -84,7 +83,7 @@ namespace VelvaVio.Tests.BelviLiaTests
 
         static ItemDefFiles()
         {
-            Write("fscdef91A", @"<?xml version=""1.0"" encoding=""utf-8""?>
+            BlockwareFixture.Write("fscdef91A", @"<?xml version=""1.0"" encoding=""utf-8""?>
 <FSCItemDef>
   <ReleaseName>Test Blockware 91</ReleaseName>
   <GlobalLimits id=""MAX_NUM_BLOCKS""><Value>100</Value></GlobalLimits>
@@ -102,9 +101,9 @@ namespace VelvaVio.Tests.BelviLiaTests
     <BlockInputs>inA, parP
       inX</BlockInputs><BlockOutputs>outQ,outY</BlockOutputs></Block>
 </FSCItemDef>");
-            Write("fscmap1A", File.ReadAllText(RepoFile("006_VelvaVio/ItemDefs/fscmap1A")));
-            Write("fscmap92A", Map(92, "12"));
-            Write("fscmap93A", Map(93, "40"));
+            BlockwareFixture.Write("fscmap1A", BlockwareFixture.Shipped("fscmap1A"));
+            BlockwareFixture.Write("fscmap92A", Map(92, "12"));
+            BlockwareFixture.Write("fscmap93A", Map(93, "40"));
             FSCItemDef.clearItemDefs();
         }
 
@@ -120,19 +119,6 @@ namespace VelvaVio.Tests.BelviLiaTests
   <GlobalLimits id=""tERROR""><Value>typedef int tERROR;</Value></GlobalLimits>
   <GlobalLimits id=""NOT_A_LIMIT""><Value>x</Value></GlobalLimits>
 </FSCMemoryMap>";
-        }
-
-        static void Write(string name, string text)
-        {
-            string dir = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ItemDefs";
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, name), text);
-            File.WriteAllText(dir + "\\" + name, text);
-        }
-
-        static string RepoFile(string path, [CallerFilePath] string here = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", path);
         }
     }
 }

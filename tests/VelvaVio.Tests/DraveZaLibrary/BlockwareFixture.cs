@@ -75,6 +75,12 @@ namespace VelvaVio.Tests.DraveZaLibrary
             File.WriteAllText(Dir + "\\" + name, text);
         }
 
+        // A data file the program ships (006_VelvaVio/ItemDefs), read from the repository.
+        public static string Shipped(string name)
+        {
+            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../006_VelvaVio/ItemDefs", name));
+        }
+
         public static void Delete(string name)
         {
             File.Delete(Path.Combine(Dir, name));

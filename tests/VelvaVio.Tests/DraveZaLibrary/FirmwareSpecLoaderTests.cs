@@ -24,8 +24,7 @@ namespace VelvaVio.Tests.DraveZaLibrary
         [Fact]
         public void TheShippedSpecFitsTheFirmware()
         {
-            string shipped = Path.Combine(System.AppContext.BaseDirectory, "../../../../../006_VelvaVio/ItemDefs/firmspec1_1");
-            BlockwareFixture.Write("firmspec61_9", File.ReadAllText(shipped));
+            BlockwareFixture.Write("firmspec61_9", BlockwareFixture.Shipped("firmspec1_1"));
             try
             {
                 FirmwareSpecs s = new FirmwareSpecLoader(DingoItemDef.GetItemDef(61)).getAvailableFirmwareSpecs().Single(f => f.Version == 9);

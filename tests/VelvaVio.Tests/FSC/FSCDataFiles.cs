@@ -1,7 +1,5 @@
-using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using BelviLia;
+using VelvaVio.Tests.DraveZaLibrary;
 
 namespace VelvaVio.Tests.FSC
 {
@@ -17,23 +15,10 @@ namespace VelvaVio.Tests.FSC
         static FSCDataFiles()
         {
             foreach (string name in new[] { "fscdef1A", "fscdefFirmTable", "fscmap1A" })
-                Write(name, File.ReadAllText(RepoFile("006_VelvaVio/ItemDefs/" + name)));
+                BlockwareFixture.Write(name, BlockwareFixture.Shipped(name));
             FSCItemDef.clearItemDefs();
         }
 
         public static void Ensure() { }
-
-        public static void Write(string name, string text)
-        {
-            string dir = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + "\\ItemDefs";
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, name), text);
-            File.WriteAllText(dir + "\\" + name, text);
-        }
-
-        static string RepoFile(string path, [CallerFilePath] string here = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", path);
-        }
     }
 }

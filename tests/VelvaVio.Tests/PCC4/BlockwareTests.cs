@@ -12,13 +12,12 @@ namespace VelvaVio.Tests.PCC4
     [Collection("ItemDefs")]
     public class BlockwareTests : System.IDisposable
     {
-        static readonly string Shipped = Path.Combine(System.AppContext.BaseDirectory, "../../../../../006_VelvaVio/ItemDefs/");
         readonly string dir = Directory.CreateTempSubdirectory().FullName;
 
         public BlockwareTests()
         {
-            BlockwareFixture.Write("dingodef71A", File.ReadAllText(Shipped + "dingodef1A"));
-            BlockwareFixture.Write("firmspec71_1", File.ReadAllText(Shipped + "firmspec1_1"));
+            BlockwareFixture.Write("dingodef71A", BlockwareFixture.Shipped("dingodef1A"));
+            BlockwareFixture.Write("firmspec71_1", BlockwareFixture.Shipped("firmspec1_1"));
             DingoItemDef.clearItemDefs();
         }
 

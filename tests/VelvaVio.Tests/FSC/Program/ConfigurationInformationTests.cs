@@ -21,7 +21,7 @@ namespace VelvaVio.Tests.FSC
 
         static FSCItemDef WithFormat(string keys)
         {
-            FSCDataFiles.Write("fscmap71A", "<FSCMemoryMap><ReleaseName>Map 71</ReleaseName><GlobalLimits id=\"CONFIG_INFO_FORMAT\"><Value>"
+            DraveZaLibrary.BlockwareFixture.Write("fscmap71A", "<FSCMemoryMap><ReleaseName>Map 71</ReleaseName><GlobalLimits id=\"CONFIG_INFO_FORMAT\"><Value>"
                 + keys + "</Value></GlobalLimits></FSCMemoryMap>");
             return FSCItemDef.GetMemAdjustedItemDef(FSCDataFiles.Blockware, new FSCMemoryMap(71));
         }
