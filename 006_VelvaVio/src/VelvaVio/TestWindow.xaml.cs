@@ -830,13 +830,13 @@ namespace VelvaVio
                     else
                     {
                         NodeTree.Items.Remove(selectedtreeitem);
-                        // The node number is read back from the header text, so the header must
-                        // keep the form written by AddNodesToTree. Convert.ToInt16 throws on
+                        // The PCC4 node is found by the type and number its item was made with.
+                        // The FSC node number is read back from the header text, so that header
+                        // must keep the form written by AddNodesToTree. Convert.ToInt16 throws on
                         // anything else.
-                        if (selectedtreeitem.Header.ToString().Contains("PCCIV_Node "))
+                        if (selectedtreeitem.Controllertype == ControllerType.PCC4)
                         {
-                            int targetnode = Convert.ToInt16(selectedtreeitem.Header.ToString().Replace("PCCIV_Node ", ""));
-                            PCCIV_Node node = this.ViewModel.PCC44NodeManager.Nodes[targetnode];
+                            PCCIV_Node node = this.ViewModel.PCC44NodeManager.Nodes[selectedtreeitem.NodeNum];
                             this.ViewModel.PCC44NodeManager.deleteNode(node);
                             this.ViewModel.PCC44NodeManager.runErrorCheck();
                         }
