@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using VelvaVio.ViewModel;
 
@@ -28,6 +30,24 @@ namespace VelvaVio
         /// A field, since the undo actions take it by ref.
         /// </summary>
         public int UndoRedoIndex;
+
+        /// <summary>
+        /// The applied canvas actions by the undo index they were applied at: Undo reverts the one
+        /// below the index, Redo applies the one at it again.
+        /// </summary>
+        public Dictionary<int, Command.Action> UndoRedoStack = new Dictionary<int, Command.Action>();
+
+        /// <summary>
+        /// Keeps an action about to be applied at the current index; the redo steps past it go.
+        /// </summary>
+        public void RecordAction(Command.Action action)
+        {
+            UndoRedoStack[UndoRedoIndex] = action;
+            foreach (int step in UndoRedoStack.Keys.Where(k => k > UndoRedoIndex).ToList())
+            {
+                UndoRedoStack.Remove(step);
+            }
+        }
 
         protected override void OnStartup(StartupEventArgs e)
         {

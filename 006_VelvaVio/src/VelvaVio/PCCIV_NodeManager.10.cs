@@ -553,6 +553,22 @@ namespace VelvaVio
             App.Instance.CloseOffpagesMode = !App.Instance.CloseOffpagesMode; //set to the opposite value
         }
 
+        /// <summary>
+        /// As the FSC manager's ToggleIOTerminal: every block of every page shows its IO tabs and is
+        /// redrawn for its page's target controller.
+        /// </summary>
+        public void toggleIOTerminal()
+        {
+            foreach (PCCIV_Node node in Nodes.Values)
+                foreach (DesignerCanvas canvas in node.NodePages.Values)
+                    foreach (DesignerItem item in canvas.Children.OfType<DesignerItem>().Where(i => i.itemType == "Block"))
+                    {
+                        BlockVM vm = (BlockVM)item.Content;
+                        vm.DisplayIOTabs = true;
+                        vm.changeTextBlock(canvas.canVMod.TargetController);
+                    }
+        }
+
         public void closeExandWW()
         {
             if (newEx != null)

@@ -441,12 +441,12 @@ namespace VelvaVio
         public string manipulation { get; set; }
         public string access { get; set; }
         public string scaling { get; set; }
-        public string dataFrom { get; set; }
-        public string dataTo { get; set; }
-        public string displayFrom { get; set; }
-        public string displayTo { get; set; }
-        public string dataLabel { get; set; }
-        public string dataDescription { get; set; }
+        public string dataFrom { get; set; } = "";
+        public string dataTo { get; set; } = "";
+        public string displayFrom { get; set; } = "";
+        public string displayTo { get; set; } = "";
+        public string dataLabel { get; set; } = "";
+        public string dataDescription { get; set; } = "";
         public string minValue { get; set; }
         public string maxValue { get; set; }
         public string Default { get; set; }

@@ -1677,7 +1677,7 @@ namespace VelvaVio
 
             if (doc.thisCanvas.canVMod.TargetController == ControllerType.PCC4 && this.ViewModel.PCC44NodeManager != null)
             {
-                
+                this.ViewModel.PCC44NodeManager.toggleIOTerminal();
             }
 
             if(doc.thisCanvas.canVMod.TargetController == ControllerType.FSC && this.ViewModel.FSCNodeManager != null)
@@ -2331,12 +2331,21 @@ namespace VelvaVio
 
         private void UndoShortcut_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-
+            App app = App.Instance;
+            if (app.UndoRedoIndex > 0)
+            {
+                app.UndoRedoIndex--;
+                app.UndoRedoStack[app.UndoRedoIndex].undoAction();
+            }
         }
 
         private void RedoShortcut_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-
+            App app = App.Instance;
+            if (app.UndoRedoStack.ContainsKey(app.UndoRedoIndex))
+            {
+                app.UndoRedoStack[app.UndoRedoIndex].applyAction(ref app.UndoRedoIndex);
+            }
         }
 
         #endregion

@@ -417,6 +417,7 @@ namespace VelvaVio.View.DesignerCanvas
             PropertyInvoker<T> invoker = new PropertyInvoker<T>(typeof(T).Name, target);
             operation.AffectedProperties.Add(new PropertyToChange<T>(propertyType, invoker, target, target));
             operation.targetCanvas = this;
+            App.Instance.RecordAction(operation);
             operation.applyAction(ref App.Instance.UndoRedoIndex);
         }
 

@@ -530,6 +530,7 @@ namespace VelvaVio.ViewModel.Base
 
                         operation.AffectedProperties.Add(NewCon_Added);
                         operation.targetCanvas = designerCanvas;
+                        App.Instance.RecordAction(operation);
                         operation.applyAction(ref App.Instance.UndoRedoIndex);
 
 
@@ -548,6 +549,7 @@ namespace VelvaVio.ViewModel.Base
 
                         operation.AffectedProperties.Add(CoapF1);
                         operation.targetCanvas = designerCanvas;
+                        App.Instance.RecordAction(operation);
                         operation.applyAction(ref App.Instance.UndoRedoIndex);
 
                     }
@@ -585,6 +587,7 @@ namespace VelvaVio.ViewModel.Base
 
                                     operation.AffectedProperties.Add(CoapF1);
                                     operation.targetCanvas = designerCanvas;
+                                    App.Instance.RecordAction(operation);
                                     operation.applyAction(ref App.Instance.UndoRedoIndex);
                                 }
 
@@ -598,6 +601,7 @@ namespace VelvaVio.ViewModel.Base
 
                             operation1.AffectedProperties.Add(COJajF);
                             operation1.targetCanvas = designerCanvas;
+                            App.Instance.RecordAction(operation1);
                             operation1.applyAction(ref App.Instance.UndoRedoIndex);
                             App application = App.Instance;
                             // Flags unsaved changes and clears the status text.
