@@ -1,8 +1,7 @@
-// Stand-in for the Modbus library's utilities (Modbus.Util, imported by PCCIV_NodeManager.9): the CRC that
-// ends every Modbus RTU frame.
+// The CRC that ends every Modbus RTU frame, as the serial master (ModbusSerialMaster) sends and checks it.
 namespace Modbus.Util
 {
-    public static class ModbusCrc
+    internal static class ModbusCrc
     {
         /// <summary>
         /// CRC-16/MODBUS of the first count bytes (polynomial 0xA001 reflected, start 0xFFFF). A

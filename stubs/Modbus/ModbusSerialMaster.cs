@@ -18,10 +18,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Modbus.Util;
-
-[assembly: InternalsVisibleTo("VelvaVio.Tests")]
 
 namespace Modbus.Device
 {
@@ -38,16 +35,11 @@ namespace Modbus.Device
         private const byte FuncAddNewTempTag = 100;
         private const byte FuncFinishTempTag = 101;
 
-        private Action<byte[]> send;
-        private Func<byte[]> receive;
+        private SerialAlt.SerialPort port;
 
-        /// <summary>
-        /// send writes one frame; receive returns the next bytes that arrive and throws when none do.
-        /// </summary>
-        internal ModbusSerialMaster(Action<byte[]> send, Func<byte[]> receive)
+        private ModbusSerialMaster(SerialAlt.SerialPort port)
         {
-            this.send = send;
-            this.receive = receive;
+            this.port = port;
         }
 
         /// <summary>
@@ -56,25 +48,7 @@ namespace Modbus.Device
         /// </summary>
         public static ModbusSerialMaster CreateRtu(SerialAlt.SerialPort port)
         {
-            return new ModbusSerialMaster(
-                frame =>
-                {
-                    port.Send(frame);
-                    if (port.Fault != "")
-                    {
-                        throw new IOException(port.Fault);
-                    }
-                },
-                () =>
-                {
-                    byte[] data;
-                    port.Recv(out data);
-                    if (data.Length == 0)
-                    {
-                        throw new TimeoutException(port.Fault);
-                    }
-                    return data;
-                });
+            return new ModbusSerialMaster(port);
         }
 
         public bool[] ReadCoils(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
@@ -148,8 +122,7 @@ namespace Modbus.Device
 
         public void Dispose()
         {
-            send = null;
-            receive = null;
+            port = null;
         }
 
         /// <summary>
@@ -159,7 +132,7 @@ namespace Modbus.Device
         /// </summary>
         private byte[] Transact(byte slaveAddress, byte[] pdu, int countSize, int replyLength = 0)
         {
-            if (send == null)
+            if (port == null)
             {
                 throw new ObjectDisposedException(nameof(ModbusSerialMaster));
             }
@@ -169,13 +142,23 @@ namespace Modbus.Device
             ushort crc = ModbusCrc.Calculate(frame, frame.Length - 2);
             frame[frame.Length - 2] = (byte)crc;
             frame[frame.Length - 1] = (byte)(crc >> 8);
-            send(frame);
+            port.Send(frame);
+            if (port.Fault != "")
+            {
+                throw new IOException(port.Fault);
+            }
 
             List<byte> reply = new List<byte>();
             int length = -1;
             while (length < 0 || reply.Count < length)
             {
-                reply.AddRange(receive());
+                byte[] data;
+                port.Recv(out data);
+                if (data.Length == 0)
+                {
+                    throw new TimeoutException(port.Fault);
+                }
+                reply.AddRange(data);
                 length = ReplyLength(reply, countSize, replyLength);
             }
             byte[] whole = reply.GetRange(0, length).ToArray();

@@ -5,7 +5,8 @@ namespace SerialAlt
     /// <summary>
     /// Port name and timeouts in milliseconds. A send may take TxTmoConst plus TxTmoMulti per byte
     /// sent; a receive waits RxTmoConst plus RxTmoMulti per byte, counting the byte it waits for.
-    /// Sums past int.MaxValue mean no limit (callers pass UInt32.MaxValue as the multiplier).
+    /// Sums past int.MaxValue mean no limit. An RxTmoMulti of UInt32.MaxValue (the callers' choice)
+    /// means a receive returns as soon as bytes arrive and gives up after RxTmoConst without any.
     /// </summary>
     public class SerialCnfg
     {

@@ -82,7 +82,9 @@ namespace SerialAlt
 
         /// <summary>
         /// Reads one reply: waits for its first byte, then takes bytes until the line stays quiet for
-        /// ReplyGapMs or the receive time runs out. No byte in time gives an empty array and a Fault.
+        /// ReplyGapMs or the receive time runs out. With RxTmoMulti UInt32.MaxValue it returns the
+        /// first bytes that arrive and waits RxTmoConst for them. No byte in time gives an empty
+        /// array and a Fault.
         /// </summary>
         public void Recv(out byte[] data)
         {
@@ -98,12 +100,12 @@ namespace SerialAlt
                 byte[] buffer = new byte[256];
                 while (true)
                 {
-                    int limit = Timeout(cnfg.RxTmoConst, cnfg.RxTmoMulti, reply.Count + 1);
+                    int limit = Timeout(cnfg.RxTmoConst, cnfg.RxTmoMulti == uint.MaxValue ? 0 : cnfg.RxTmoMulti, reply.Count + 1);
                     int left = limit == System.IO.Ports.SerialPort.InfiniteTimeout
                         ? int.MaxValue : limit - (int)(DateTime.UtcNow - start).TotalMilliseconds;
                     if (reply.Count > 0)
                     {
-                        left = Math.Min(left, ReplyGapMs);
+                        left = cnfg.RxTmoMulti == uint.MaxValue ? 0 : Math.Min(left, ReplyGapMs);
                     }
                     if (left <= 0)
                     {
