@@ -143,7 +143,7 @@ namespace VelvaVio
                 {
                     string path = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\PCC4_Compare_File.txt";
                     FileIO.WriteToTextFile(path, string.Join("\r\n", differenceList.ToArray()));
-                    Process.Start(path);
+                    Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                 }
 
             }

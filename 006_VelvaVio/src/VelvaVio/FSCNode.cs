@@ -182,7 +182,7 @@ namespace VelvaVio
                 // for .txt files.
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\FSC_Compare_File.txt";
                 FileIO.WriteToTextFile(path, String.Join("\r\n", logList.ToArray()));
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -141,7 +141,7 @@ namespace VelvaVio
         {
             //load in the report
 
-            PrintReport newPrintReport = new PrintReport(thisNodeManager, 0);
+            PrintReport newPrintReport = new PrintReport(thisNodeManager, thisNodeManager.Nodes.Keys.First());
 
             PrintDialog printDlg = new PrintDialog();
 

@@ -1492,6 +1492,25 @@ namespace VelvaVio
             
         }
 
+        /// <summary>
+        /// The chosen file loads into a second node manager, which is compared with the open drawing.
+        /// </summary>
+        private void ComparePCC4Drawing_Click(object sender, RoutedEventArgs e)
+        {
+            CloseBackstage();
+            PCCIV_NodeManager compareNodeManager = new PCCIV_NodeManager();
+            compareNodeManager.OpenCompare();
+            Compare.Compare2files(this.ViewModel.PCC44NodeManager, compareNodeManager);
+        }
+
+        private void CompareFSCDrawing_Click(object sender, RoutedEventArgs e)
+        {
+            CloseBackstage();
+            FSCNodeManager compareNodeManager = new FSCNodeManager();
+            compareNodeManager.OpenCompare();
+            FSCcompare.Compare2files(this.ViewModel.FSCNodeManager, compareNodeManager, false);
+        }
+
         private void GeneratePCC4Files_Click(object sender, RoutedEventArgs e)
         {
             CloseBackstage();

@@ -65,9 +65,7 @@ namespace VelvaVio.FSCBufferObjects
                     {
                         BelviLia.FSCItemSet def = BelviLia.GlobalVariables.LoadedItemDef;
                         byte[] blockword = Encoding.ASCII.GetBytes(nodeManager.GetBlockwareName());
-                        // ElementAt takes a position, not a key, so this picks the same node only
-                        // while keys run 0, 1, 2... in enumeration order.
-                        OutBuffer.BlockwareDefinitions bwDefsPre = nodeManager.GetBlockwareDefinitions(nodeManager.Nodes.Values.ElementAt(key), def);
+                        OutBuffer.BlockwareDefinitions bwDefsPre = nodeManager.GetBlockwareDefinitions(nodeManager.Nodes[key], def);
                         nodeManager.BuildForExamine();
                         nodeManager.Nodes[key].CheckBlockStorage(error, false);
                         error.PreWriteErrorCheck(false, bwDefsPre);
@@ -83,7 +81,7 @@ namespace VelvaVio.FSCBufferObjects
                     {
                         BelviLia.FSCItemSet def = BelviLia.GlobalVariables.LoadedItemDef;
                         byte[] blockword = Encoding.ASCII.GetBytes(nodeManager.GetBlockwareName());
-                        OutBuffer.BlockwareDefinitions bwDefsPre = nodeManager.GetBlockwareDefinitions(nodeManager.Nodes.Values.ElementAt((int)nodeC.Tag), def);
+                        OutBuffer.BlockwareDefinitions bwDefsPre = nodeManager.GetBlockwareDefinitions(nodeManager.Nodes[(int)nodeC.Tag], def);
                         nodeManager.BuildForExamine();
                         nodeManager.Nodes[(int)nodeC.Tag].CheckBlockStorage(error, false);
                         error.PreWriteErrorCheck(false, bwDefsPre);

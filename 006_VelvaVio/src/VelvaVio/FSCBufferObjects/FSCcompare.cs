@@ -178,14 +178,14 @@ namespace VelvaVio.FSCBufferObjects
                                     FileIO.WriteToTextFile(savePath, string.Join("\r\n", strings.ToArray()));
                                     // Opens the report with the program the shell associates with
                                     // .txt files.
-                                    System.Diagnostics.Process.Start(savePath);
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(savePath) { UseShellExecute = true });
                                 }
                                 else if (allDisplay == true && ParameterCopy == false)
                                 {
                                     //Compare Node - All - Create the file on the Desktop and Open it
                                     string savePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\FSC_Compare_File.txt";
                                     FileIO.WriteToTextFile(savePath, string.Join("\r\n", strings.ToArray()));
-                                    System.Diagnostics.Process.Start(savePath);
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(savePath) { UseShellExecute = true });
                                 }
                             }
                             catch (Exception)
@@ -332,14 +332,14 @@ namespace VelvaVio.FSCBufferObjects
                             //Compare Node - No All - Create the file on the Desktop and Open it
                             string savePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\FSC_Compare_File.txt";
                             FileIO.WriteToTextFile(savePath, string.Join("\r\n", strings.ToArray()));
-                            System.Diagnostics.Process.Start(savePath);
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(savePath) { UseShellExecute = true });
                         }
                         else if (allDisplay == true && ParamCopy == false)
                         {
                             //Compare Node - All - Create the file on the Desktop and Open it
                             string savePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\FSC_Compare_File.txt";
                             FileIO.WriteToTextFile(savePath, string.Join("\r\n", strings.ToArray()));
-                            System.Diagnostics.Process.Start(savePath);
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(savePath) { UseShellExecute = true });
                         }
                     }
                     catch (Exception e)

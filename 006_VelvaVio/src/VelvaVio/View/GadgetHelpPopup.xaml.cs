@@ -28,7 +28,7 @@ namespace VelvaVio.View
             string sPDF = string.Format(@"{0}\{1}", binLocation, _sPDFFolder);
 
             // Opens with the default PDF handler, and throws if the file is missing.
-            Process.Start(sPDF + @"\" + "DriverFix.pdf");
+            Process.Start(new ProcessStartInfo(sPDF + @"\" + "DriverFix.pdf") { UseShellExecute = true });
 
             Close();
         }
