@@ -606,16 +606,16 @@ namespace DraveZa_Library
             string rval = minMax;
             if (rval == Int16.MinValue.ToString())
             {
-                rval = "INT_MIN";
+                rval = "SHRT_MIN";
             }
 
             if (rval == Int16.MaxValue.ToString())
             {
-                rval = "INT_MAX";
+                rval = "SHRT_MAX";
             }
             if (rval == UInt16.MaxValue.ToString())
             { 
-                rval = "UINT_MAX";
+                rval = "USHRT_MAX";
             }
             return rval;
         }
