@@ -787,7 +787,7 @@ namespace DraveZa_Library
                 list.Add("//#include \"mqx.h\"");
                 list.Add("#include \"Types.h\"");
                 list.Add("#include <limits.h>");
-                list.Add("#include \"Blockdef.h\"");
+                list.Add("#include \"BlockdefA5.h\"");
                 list.Add("#include \"password_levels.h\"");
                 list.Add("\n");
                 // NULL is defined locally because mqx.h is no longer included.
@@ -966,13 +966,13 @@ namespace DraveZa_Library
         public static void AddItemStart(String Name, String Description, String SName, ref uint ItemID, List<String> headerFile)
         {
             // Backslashes are stripped from names and descriptions before they are written into
-            // XML text. Other XML-special characters are removed only from the generated short
-            // name.
+            // XML text. Other XML-special characters are escaped in the written name and
+            // description, and removed from the generated short name.
             Name = Name.Trim().Replace(@"\", "");
             Description = Description.Trim().Replace(@"\", "");
             headerFile.Add("\t\t<BlockItem>");
-            headerFile.Add("\t\t\t<DisplayName>" + Name + "</DisplayName>");
-            headerFile.Add("\t\t\t<Description>" + Description + "</Description>");
+            headerFile.Add("\t\t\t<DisplayName>" + System.Security.SecurityElement.Escape(Name) + "</DisplayName>");
+            headerFile.Add("\t\t\t<Description>" + System.Security.SecurityElement.Escape(Description) + "</Description>");
 
             // When no short name is given, it is derived from the name with spaces and XML-special
             // characters removed, then cut to at most 3 characters. For example, "Flow Rate"

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using DraveZa_Library;
 
 namespace VelvaVio.Tests.DraveZaLibrary
@@ -61,6 +63,25 @@ namespace VelvaVio.Tests.DraveZaLibrary
             Assert.Contains("{\"Process Variable Long Name\",0,0,0,eSINT32,", c);
             Assert.Contains("{.U32 = 0},{.U32 = 4294967295U},{.U32 = 4294967295U},", c);
             Assert.Contains("     NULL,\n     NULL,\n     NUM_AND_ITEMS,", c);
+        }
+
+        [Fact]
+        public void A5CFileIncludesTheA5Header()
+        {
+            Assert.True(Generators.generateA5CFile(def, spec, dir));
+            Assert.Contains("#include \"BlockdefA5.h\"\n", Generated("BlockdefA5.c"));
+        }
+
+        [Fact]
+        public void DefFileItemKeepsAmpersandsAndAngleBracketsAsText()
+        {
+            List<string> lines = new List<string>();
+            uint id = 5;
+            Generators.AddItemStart("Level <High> & Low", "Tank A & B", "", ref id, lines);
+            XElement item = XElement.Parse(string.Join("\n", lines) + "\n\t\t</BlockItem>");
+
+            Assert.Equal("Level <High> & Low", item.Element("DisplayName").Value);
+            Assert.Equal("Tank A & B", item.Element("Description").Value);
         }
 
         [Fact]
