@@ -36,8 +36,8 @@ namespace DraveZa_Library
 
         public Guid UniqueID
         {
-            // The ID is created lazily on first read. A memberwise copy of a block that has
-            // already been read keeps the same ID as the original.
+            // The ID is created lazily on first read. A copy made with Clone starts without an
+            // ID and gets its own on first read.
             get { if (uniqueid == Guid.Empty)
                 { uniqueid = Guid.NewGuid(); }
                 return uniqueid; }
@@ -78,6 +78,7 @@ namespace DraveZa_Library
         public object Clone()
         {
             PCC3_Block copy = (PCC3_Block)this.MemberwiseClone();
+            copy.uniqueid = Guid.Empty;
             copy.InputList   = new List<PCC3_Input>(this.InputList.Count);
             copy.ParamList   = new List<PCC3_Param>(this.ParamList.Count);
             copy.AuxOutList   = new List<PCC3_Aux_Out>(this.AuxOutList.Count);
