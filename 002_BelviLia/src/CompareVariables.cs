@@ -144,9 +144,9 @@ namespace BelviLia
                     GlobalID = System.Convert.ToInt16(System.Text.RegularExpressions.Regex.Replace(System.Guid.NewGuid().ToString("N"), "[A-Za-z]", "").Substring(0, 4));
                     var theCurrentDate = new System.DateTime();
                     theCurrentDate = System.DateTime.Now.Date;
-                    // Assumes a short date split by '/' with month first, then day, then a year of
-                    // at least three digits; other culture formats change the result or throw.
-                    var tempDateArrayCurrentDate = theCurrentDate.ToShortDateString().Split('/');
+                    // Formats the date as month/day/year in the invariant culture and splits it by '/',
+                    // giving month first, then day, then a four-digit year.
+                    var tempDateArrayCurrentDate = theCurrentDate.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                     // Only the first character of the month and day is used, each weighted by a
                     // place value; for 12/25/2023 that gives 1000 and 200.
                     int tempMonth = System.Convert.ToInt16(tempDateArrayCurrentDate[0].Substring(0, 1)) * 1000;
@@ -187,7 +187,7 @@ namespace BelviLia
             UpdatedGlobalID = System.Convert.ToInt16(System.Text.RegularExpressions.Regex.Replace(System.Guid.NewGuid().ToString("N"), "[A-Za-z]", "").Substring(0, 4));
             var theCurrentDate = new System.DateTime();
             theCurrentDate = System.DateTime.Now.Date;
-            var tempDateArrayCurrentDate = theCurrentDate.ToShortDateString().Split('/');
+            var tempDateArrayCurrentDate = theCurrentDate.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
             int tempMonth = System.Convert.ToInt16(tempDateArrayCurrentDate[0].Substring(0, 1)) * 1000;
             int tempDay = System.Convert.ToInt16(tempDateArrayCurrentDate[1].Substring(0, 1)) * 100;
             int tempYear = System.Convert.ToInt16(tempDateArrayCurrentDate[2].Substring(tempDateArrayCurrentDate[2].Length - 3, 2));
