@@ -138,6 +138,7 @@ namespace BelviLia
             // The values about to be written are merged into original. original is not used again
             // below; restores use originalPersistent.
             original.PutItems(nonTimeWrites, FSCOp.NullProgressCallback);
+            List<FSCItem> allWrites = new List<FSCItem>(nonTimeWrites);
 
             Exception exception = null;
             List<string> failures = new List<string>();
@@ -154,12 +155,12 @@ namespace BelviLia
                 // Waits 4 seconds between the write and the second pass over the failed items.
                 Thread.Sleep(4000);
 
-                // Each failed name is looked up in the item definition and the result is written
+                // Each failed name is looked up in Environment and the result is written
                 // again. Only failures from this second pass are shown to the user.
                 List<FSCItem> failureReset = new List<FSCItem>();
                 foreach (String s in failures)
                 {
-                    FSCItem orig = def.GetItem(s);
+                    FSCItem orig = Environment.GetItem(s);
                     failureReset.Add(orig);
                 }
 
@@ -187,9 +188,7 @@ namespace BelviLia
                         List<string> problems = new List<string>();
                         foreach (String s in failuresReset)
                         {
-                            // These names never go into problems. Since nothing else adds to
-                            // problems either, the list stays empty and this prompt is never
-                            // shown.
+                            // These names never go into problems. Every other name is listed.
                             switch (s)
                             {
                                 case "eVvdAINVolts":
@@ -206,6 +205,7 @@ namespace BelviLia
                             default:
                                 break;
                             }
+                            problems.Add(s);
                         }
 
                         if (problems.Count > 0)
@@ -229,7 +229,7 @@ namespace BelviLia
                             List<FSCItem> nextToWrite = new List<FSCItem>();
                             foreach (String s in failuresReset)
                             {
-                                FSCItem orig = def.GetItem(s);
+                                FSCItem orig = Environment.GetItem(s);
                                 nextToWrite.Add(orig);
                             }
                             nonTimeWrites = nextToWrite;
@@ -248,17 +248,18 @@ namespace BelviLia
             } while (retry);
 
 
-            // Collects the names from the last write list that are not in failures, meaning the
+            // Collects the names of all written items that are not in the final failures, meaning the
             // items that did reach the controller. These are the ones an undo has to put back.
             List<string> neuFailors = new List<string>();
-            foreach (FSCItem toWritFSCItem in nonTimeWrites)
+            foreach (FSCItem toWritFSCItem in allWrites)
             {
-                if (failures.IndexOf(toWritFSCItem.Name) == -1)
+                if (failuresReset.IndexOf(toWritFSCItem.Name) == -1)
                     neuFailors.Add(toWritFSCItem.Name);
             }
 
-            // Each restore pass writes the original values of the items still pending. neuFailors
-            // is replaced by this pass's failures, so "Yes" retries only those items.
+            // Each restore pass writes the original values of the items still pending. After a pass
+            // without an exception, neuFailors is replaced by this pass's failures, so "Yes" retries
+            // only those items.
             while (restoreAttempted)
             {
                 restoreAttempted = false;
@@ -269,7 +270,10 @@ namespace BelviLia
                     );
 
                 NewOperationName("Restoring original data");
-                WriteWithReadback(nonTimeWrites, out exception, out neuFailors);
+                List<string> restoreFailures;
+                WriteWithReadback(nonTimeWrites, out exception, out restoreFailures);
+                if (exception == null)
+                    neuFailors = restoreFailures;
                 if (exception != null || neuFailors.Count > 0)
                 {
                     int ires = 0;
