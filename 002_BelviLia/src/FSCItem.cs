@@ -769,7 +769,7 @@ namespace BelviLia
         public int NumStorage;
 
         public int blockNumber{ get; set; }
-        public string Name { get; set; }
+        public new string Name { get { return base.Name; } set { base.Name = value; } }
 
         private List<Input> Inputs = new List<Input>();
         private List<Output> Outputs = new List<Output>();
