@@ -326,6 +326,9 @@ namespace BelviLia
                         case "Block":
                             ProcessBlockItem(m_navA.Clone());
                             break;
+                        case "Conversion":
+                            ProcessConversion(m_navA.Clone());
+                            break;
                     }
                 }
             } while (m_navA.MoveToNext());
