@@ -187,14 +187,14 @@ namespace BelviLia
 
     public override void PrettyPrintInternal(FSCItemSource env, int priority, StringBuilder sb)
     {
-      // Children get this operator's own priority, so an equal-priority child is printed without
-      // parentheses. "a b c - -" prints as "a - b - c" even though it evaluates as a - (b - c).
+      // The left child gets this operator's own priority and the right child one more, so an
+      // equal-priority right child is printed in parentheses. "a b c - -" prints as "a - (b - c)".
       bool needParen = Info.Priority < priority;
       if (needParen)
         sb.Append('(');
       Left.PrettyPrintInternal(env, Info.Priority, sb);
       sb.Append(' ' + Info.Symbol + ' ');
-      Right.PrettyPrintInternal(env, Info.Priority, sb);
+      Right.PrettyPrintInternal(env, Info.Priority + 1, sb);
       if (needParen)
         sb.Append(')');
     }
