@@ -152,7 +152,7 @@ namespace SolreNia
         public const int DELIVERY_TANK_ID_STRING_SIZE = 12;
         public const int DELIVERY_TANK_UNITS_SIZE = 12;
 
-        public const int SIZE_OF_tsDeliveryHistoryEntry = 67;        //add up all members
+        public const int SIZE_OF_tsDeliveryHistoryEntry = 38;        //add up all members
 
         //-------------------------------------------------------------------------------------
         /* Daily Consumption History v1 Structures */
