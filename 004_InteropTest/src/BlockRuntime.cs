@@ -62,9 +62,12 @@ namespace InteropTest
         [DllImport("blockshared.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void AIN([In, Out] BlockRuntime s);
 
+        [DllImport("blockshared.dll", EntryPoint = "AIN", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void AINByRef(ref BlockRuntime s);
+
         public void runexternelAIN()
         {
-            AIN(this);
+            AINByRef(ref this);
         }
 
     }
