@@ -58,9 +58,8 @@ namespace LinqExtensions
             }
             catch (Exception)
             {
-                // On a marshalling failure the all-zero array of the full size is returned and no
-                // exception reaches the caller.
-                return rawData;
+                // On a marshalling failure the exception reaches the caller.
+                throw;
             }
             finally
             {

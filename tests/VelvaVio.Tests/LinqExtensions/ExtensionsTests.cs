@@ -34,6 +34,14 @@ namespace VelvaVio.Tests.LinqExtensions
         }
 
         [Fact]
+        public void StructThatCannotBeMarshalledIsNotReturnedAsZeros()
+        {
+            var block = new global::InteropTest.BlockRuntime { Message = new byte[3], Name = new byte[16] };
+
+            Assert.Throws<ArgumentException>(() => block.ToBytes());
+        }
+
+        [Fact]
         public void SegmentPadsOnlyTheLastPiece()
         {
             byte[] bytes = Enumerable.Range(1, 10).Select(i => (byte)i).ToArray();
