@@ -720,9 +720,9 @@ namespace DraveZa.ComObjects
                     // protected copy's Items bytes placed directly after it.
                     Marshal.StructureToPtr(unprotectedBlock, p, true);
                     int structSize = Marshal.SizeOf(typeof(BlockRuntime));
-                    // The pointer arithmetic goes through ToInt32, which only holds while the
-                    // address fits in 32 bits.
-                    IntPtr p2 = new IntPtr(p.ToInt32() + structSize);
+                    // The pointer arithmetic goes through ToInt64, which holds for any address
+                    // width.
+                    IntPtr p2 = new IntPtr(p.ToInt64() + structSize);
                     Marshal.Copy(block.Items, 0, p2, block.Items.Length);
                     Marshal.Copy(p, blocksList, listPosition, SizeOfBlock);
                     listPosition += SizeOfBlock;
@@ -736,9 +736,9 @@ namespace DraveZa.ComObjects
             //write the conf no blocks
             Marshal.StructureToPtr(unprotectedConf, ptr, true);
             int structPos = Marshal.SizeOf(typeof(ConfigStruct.Config));
-            IntPtr ptr2 = new IntPtr(ptr.ToInt32() + structPos);
+            IntPtr ptr2 = new IntPtr(ptr.ToInt64() + structPos);
             Marshal.Copy(blocksList, 0, ptr2, blocksArraySize);
-            IntPtr ptr3 = new IntPtr(ptr2.ToInt32() + blocksArraySize);
+            IntPtr ptr3 = new IntPtr(ptr2.ToInt64() + blocksArraySize);
             Marshal.Copy(protectedConf.BlockPointerSpace, 0, ptr3, protectedConf.BlockPointerSpace.Length);
             Marshal.Copy(ptr, conf, 0, ConfSize);
             Marshal.FreeHGlobal(ptr);            
