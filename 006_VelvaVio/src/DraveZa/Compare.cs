@@ -19,7 +19,7 @@ namespace DraveZa
     {
         /// <summary>
         /// Asks the user to pick a node when a manager holds more than one. Cancelling the dialog,
-        /// or having no nodes, leaves the node null, and the node number read below then throws.
+        /// or having no nodes, leaves the node null, and the compare then returns false.
         /// </summary>
         public static bool Compare2files(NodeManager original, NodeManager read)
         {
@@ -50,6 +50,10 @@ namespace DraveZa
             else if (read.Nodes.Count == 1)
             {
                 readNode = read.Nodes[0];
+            }
+            if (originalNode == null || readNode == null)
+            {
+                return false;
             }
             // Offpage links are resolved before ConfigClass builds the configuration, so input
             // sources compare as resolved links.
@@ -114,6 +118,13 @@ namespace DraveZa
                 {
                     MessageBox.Show("Functions are not identical between nodes, parameter import cancelled.", "Parameter Import cancelled", MessageBoxButton.OK);
                 }
+                // Network differences are added to the log before it is written.
+                // With ParameterCopy set, they are copied into the settings.
+                List<string> ModbusOutputString = compareModbus(originalNM.ourModbusSettings, originalModbusConfig, readmodbusConfig, ParameterCopy);
+                foreach (string s in ModbusOutputString)
+                {
+                    OutputString.Add(s);
+                }
                 // filecomp is never changed here, so only the first branch runs, and it runs when
                 // ParameterCopy is false.
                 if (filecomp == false && ParameterCopy == false)
@@ -127,13 +138,6 @@ namespace DraveZa
                     string filelocation = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + @"\PCC4_Compare_File.txt";
                     FileIO.WriteToTextFile(filelocation, String.Join("\r\n", OutputString.ToArray()));
                     Process.Start(filelocation);
-                }
-                // Runs after the log file is written, so network differences are not in the file.
-                // With ParameterCopy set, they are copied into the settings.
-                List<string> ModbusOutputString = compareModbus(originalNM.ourModbusSettings, originalModbusConfig, readmodbusConfig, ParameterCopy);
-                foreach (string s in ModbusOutputString)
-                {
-                    OutputString.Add(s);
                 }
 
 
@@ -295,7 +299,7 @@ namespace DraveZa
 
         /// <summary>
         /// Compares input sources and parameter values for blocks whose function matches. Indexing
-        /// uses read's LastBlock, exclusive, and read's NumItems for both blocks. A link mismatch
+        /// uses read's LastBlock, inclusive, and read's NumItems for both blocks. A link mismatch
         /// stops parameter import for every later item in this call.
         /// </summary>
         private static List<string> compareInputConnection(ConfigStruct.ConfigWithProtectedMemory original, ConfigStruct.ConfigWithProtectedMemory read, bool parameterCopy, bool param, bool input, DingoItemDef def)
@@ -303,7 +307,7 @@ namespace DraveZa
             App app = App.Instance;
             bool writetofile = true;
             List<string> StringSequelLOL = new List<string>();
-            for (int i = 0; i < read.LastBlock; ++i)
+            for (int i = 0; i <= read.LastBlock; ++i)
             {
                 string origv = "Missing 1", newv = "Missing 2";
                 //Get Conneciton Lists
