@@ -45,7 +45,7 @@ namespace DraveZa.Converter
                         }
                         tempstring += ".";
                     }
-                    Int64 currDigit = System.Convert.ToInt64(value / (System.Convert.ToInt32(Math.Pow(10, System.Convert.ToDouble(i)))));
+                    Int64 currDigit = System.Convert.ToInt64(value / (System.Convert.ToInt64(Math.Pow(10, System.Convert.ToDouble(i)))));
                     if (currDigit < 0)
                     {
                         // Once value is negative, every later digit is negative too. Their
