@@ -97,14 +97,12 @@ namespace DraveZa
 									{
 										foundError = 0;
 									}
-									if (blockChecker(dc, item, Nodes[thisKey].blockNum, renumberBlocks, NMtoUse) != 1)
+									int blockResult = blockChecker(dc, item, Nodes[thisKey].blockNum, renumberBlocks, NMtoUse);
+									if (blockResult != 1)
 									{
-										// blockChecker is called a second time here, so the error
-										// text is added to the log twice and, with renumbering on,
-										// the block is renumbered again. The second call sees the
-										// new number and returns 1, which overwrites foundError
-										// with 1 and can hide earlier failures.
-										foundError = blockChecker(dc, item, Nodes[thisKey].blockNum, renumberBlocks, NMtoUse);
+										// blockChecker is called once, so its error text is logged
+										// once and its result is kept in foundError.
+										foundError = blockResult;
 									}
 								}
 								else
