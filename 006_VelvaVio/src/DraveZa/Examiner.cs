@@ -364,7 +364,8 @@ namespace DraveZa
 
         /// <summary>
         /// Sends every entry of both tables to the device as a temporary tag, then finishes the
-        /// list. Returns true only when the serial port exists and the list was accepted; the
+        /// list. Returns true only when the link is available (in serial mode, the serial port
+        /// exists) and the list was accepted; the
         /// shared semaphore is released on every path.
         /// </summary>
         public bool sendModbusQueryList()
@@ -391,6 +392,8 @@ namespace DraveZa
                         if (NMtoUse.examinerPort == null)
                         {
                             NMtoUse.examinerPort = NMtoUse.getSerialPort(timeTot, UInt32.MaxValue);
+
+                            NMtoUse.examinerPort.Open();
                         }
                         else
                         {
@@ -429,7 +432,7 @@ namespace DraveZa
 
                     // If w eare in a critcial section outside of the write critical, we are in local mode 
                     // and it is appoprate to rid the port of dubs, and just stop.
-                    if (NMtoUse.examinerPort != null)
+                    if (!IsSerial || NMtoUse.examinerPort != null)
                 
                           {
                                 foreach (UInt16 eachitem in RegAddressToBlockItem.Keys)
@@ -857,6 +860,7 @@ namespace DraveZa
                 if (theThread != null)
                 {
                     theThread.Abort();
+                    theThread = null;
                 }
             }
             catch (Exception ex)
@@ -960,6 +964,8 @@ namespace DraveZa
                             // A failed read leaves newVal as "", which the display shows as
                             // "Loading".
                             RegAddressToBlockItem[eachitem][11] = newVal;
+                            if (newVal != "")
+                                commsLost = false;
                         }
                         catch (Exception ex)
                         {
@@ -1018,6 +1024,8 @@ namespace DraveZa
                         try
                         {
                             CoilAddressToBlockItem[eachitem][11] = newVal;
+                            if (newVal != "")
+                                commsLost = false;
                         }
                         catch (Exception ex)
                         {
@@ -1097,7 +1105,7 @@ namespace DraveZa
                 else
                 {
                     // if the item has no internal decimal pts, it cannot have a fractional value, and we can just move on.
-                    if (newVal.Length - newVal.IndexOf('.') -1 < item.DefaultTagDecPt)
+                    if (newVal.Contains('.') && newVal.Length - newVal.IndexOf('.') -1 < item.DefaultTagDecPt)
                     {
                         newVal = newVal.Remove(newVal.IndexOf('.'), 1);
                         newVal = newVal.Insert(newVal.Length - item.DefaultTagDecPt, ".");
