@@ -1658,6 +1658,7 @@ namespace DraveZa
                                                 {
                                                     //it uses the buffer position of the Table value
                                                     branchedConn.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                    uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                                 }
                                             }
                                             else
@@ -1675,6 +1676,7 @@ namespace DraveZa
                                                 {
                                                     //it uses the buffer position of the Table value
                                                     branchedConn.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
+                                                    uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
                                                 }
                                             }
                                             //finalize the creation of itemBuffPos struct
@@ -1817,6 +1819,7 @@ namespace DraveZa
                                                 {
                                                     //it uses the buffer position of the Table value
                                                     tempConns.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                    uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                                 }
                                             }
                                             else
@@ -1834,6 +1837,7 @@ namespace DraveZa
                                                 {
                                                     //it uses the buffer position of the Table value
                                                     tempConns.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
+                                                    uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
                                                 }
                                             }
                                             //finalize the creation of itemBuffPos struct
@@ -1978,6 +1982,7 @@ namespace DraveZa
                                             {
                                                 //it uses the buffer position of the Table value
                                                 tempConns.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                             }
                                         }
                                         else
@@ -1995,6 +2000,7 @@ namespace DraveZa
                                             {
                                                 //it uses the buffer position of the Table value
                                                 tempConns.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
+                                                uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
                                             }
                                         }
                                         //finalize the creation of itemBuffPos struct
@@ -2006,7 +2012,7 @@ namespace DraveZa
                                     }
                                 }
                                 //CONDITON 2) THE OUTGOING LEAVES THIS Tag and goes TO A Block
-                                else if (tempConns.connVMod.SourceCt.conVMod.ParentDesignerItemDI == curItem && tempConns.connVMod.SinkCt.conVMod.ParentDesignerItemDI.itemType == "Block" && tempConns.connVMod.InputBi != null)
+                                else if (tempConns.connVMod.SourceCt.conVMod.ParentDesignerItemDI == curItem && tempConns.connVMod.SinkCt.conVMod.ParentDesignerItemDI != null && tempConns.connVMod.SinkCt.conVMod.ParentDesignerItemDI.itemType == "Block" && tempConns.connVMod.InputBi != null)
                                 {
                                     //the input item will get a buffer position of itself, no need to propagate
                                     //the source item will get the buffer position appropriate for the tag in question
@@ -2136,6 +2142,7 @@ namespace DraveZa
                                             {
                                                 //it uses the buffer position of the Table value
                                                 tempConns.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                             }
                                         }
                                         else
@@ -2153,6 +2160,7 @@ namespace DraveZa
                                             {
                                                 //it uses the buffer position of the Table value
                                                 tempConns.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
+                                                uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusRegisters[t_modAddress][5]);
                                             }
                                         }
                                         //finalize the creation of itemBuffPos struct
@@ -2353,6 +2361,7 @@ namespace DraveZa
                                                 {
                                                     //it uses the buffer position of the Table value
                                                     branchedConn.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                    uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                                 }
                                             }
                                             //finalize the creation of itemBuffPos struct
@@ -2479,6 +2488,7 @@ namespace DraveZa
                                                 {
                                                     //it uses the buffer position of the Table value
                                                     tempConns.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                    uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                                 }
                                             }
                                             //finalize the creation of itemBuffPos struct
@@ -2613,6 +2623,7 @@ namespace DraveZa
                                             {
                                                 //it uses the buffer position of the Table value
                                                 tempConns.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                             }
                                         }
                                         //finalize the creation of itemBuffPos struct
@@ -2739,6 +2750,7 @@ namespace DraveZa
                                             {
                                                 //it uses the buffer position of the Table value
                                                 tempConns.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
+                                                uidBuiltFromScratch.buffPos = Convert.ToUInt16(modbusCoils[t_modAddress][5]);
                                             }
                                         }
                                         //finalize the creation of itemBuffPos struct
