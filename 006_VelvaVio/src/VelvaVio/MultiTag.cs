@@ -67,14 +67,17 @@ namespace VelvaVio
                         // String.Replace changes every occurrence in the XAML, not just the
                         // caption.
                         string newgrid = null;
+                        string xamlname = System.Security.SecurityElement.Escape(newname);
+                        if (xamlname.StartsWith("{"))
+                            xamlname = "{}" + xamlname;
                         //first is fix for blockware fragment (input updated use of name)
                         // this is a hack, content 'DisplayName' should correlate with Tag.Name
-                        if (grid.Contains("Text=\"Tag"))
-                            newgrid = grid.Replace("Text=\"Tag\"", "Text=\"" + newname + "\"");
+                        if (grid.Contains("Text=\"Tag\""))
+                            newgrid = grid.Replace("Text=\"Tag\"", "Text=\"" + xamlname + "\"");
                         else if (grid.Contains("Text=\"" + oldname + "\""))
-                            newgrid = grid.Replace("Text=\"" + oldname + "\"", "Text=\"" + newname + "\"");
+                            newgrid = grid.Replace("Text=\"" + oldname + "\"", "Text=\"" + xamlname + "\"");
                         else if (grid.Contains("Text=\" " + oldname + " \""))
-                            newgrid = grid.Replace("Text=\" " + oldname + " \"", "Text=\"" + newname + "\"");
+                            newgrid = grid.Replace("Text=\" " + oldname + " \"", "Text=\"" + xamlname + "\"");
                         else if(grid.Contains("Text=\""))
                         {
                             // This branch edits the live elements. Content must be a Grid with at
@@ -111,14 +114,17 @@ namespace VelvaVio
                             // the XAML ends with a self-closed element inside one Border inside
                             // the Grid, and adds the Text attribute to that last element.
                             newgrid = grid.Substring(0, grid.Length - 18);
-                            newgrid = newgrid + "Text=\"" + newname + "\"/></Border></Grid>";
+                            newgrid = newgrid + "Text=\"" + xamlname + "\"/></Border></Grid>";
                         }
 
                         // update the 'visual' object
-                        var reader = XmlReader.Create(new StringReader(newgrid));
+                        if (newgrid != null)
+                        {
+                            var reader = XmlReader.Create(new StringReader(newgrid));
 
-                        var Content = System.Windows.Markup.XamlReader.Load(reader);
-                        TagBlock.Content = Content;
+                            var Content = System.Windows.Markup.XamlReader.Load(reader);
+                            TagBlock.Content = Content;
+                        }
                     }
 
                     // Stored even when no TagBlock is attached, so the name can be set before the
@@ -249,6 +255,7 @@ namespace VelvaVio
                 Conn.connVMod.OutputShortNameTxT = ""; //No Source on Constants
                 Conn.connVMod.OutputNameTxT = ""; //No Source on Constants
                 Panel.SetZIndex(Conn, 0);
+                DependantConnections.Add(Conn);
             }
 
         }
