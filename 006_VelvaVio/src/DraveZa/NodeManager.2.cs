@@ -87,14 +87,13 @@ namespace DraveZa
                     XElement save = Nodes[nodenum].NodePages[page].canVMod.Save();
                     xcanvases.Add(save);
                 }
+            }
 
-                // ExistingCanvas does not depend on nodenum, so every pass of the outer loop adds
-                // the whole set again.
-                foreach (var savedcontent in ExistingCanvas)
-                {
-                    XElement save = savedcontent.canVMod.Save();
-                    xbackupCanvases.Add(save);
-                }
+            // ExistingCanvas does not depend on nodenum, so the whole set is written once.
+            foreach (var savedcontent in ExistingCanvas)
+            {
+                XElement save = savedcontent.canVMod.Save();
+                xbackupCanvases.Add(save);
             }
 
             xroot.Add(xdroot);
@@ -359,13 +358,15 @@ namespace DraveZa
                     {
                         try
                         {
-                            // The stream is not disposed here, so this handle with FileShare.None
-                            // stays open after the method returns. Any other open of the same file
-                            // then fails, and that caller drops to the read-only branch below.
-                            var file = File.Open(ofd.FileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                            var zip = new GZipStream(file, CompressionMode.Decompress);
-                            var xElement = XElement.Load(zip);
-                            return xElement;
+                            // This handle with FileShare.None is released when the method returns.
+                            // While it is open, any other open of the same file fails, and that
+                            // caller drops to the read-only branch below.
+                            using (var file = File.Open(ofd.FileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+                            using (var zip = new GZipStream(file, CompressionMode.Decompress))
+                            {
+                                var xElement = XElement.Load(zip);
+                                return xElement;
+                            }
                         }
                         catch (Exception)
                         {

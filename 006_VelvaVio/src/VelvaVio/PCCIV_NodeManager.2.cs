@@ -100,13 +100,13 @@ namespace VelvaVio
 
                     canvases.Add(canVMod);
                 }
+            }
 
-                foreach (View.DesignerCanvas.DesignerCanvas cv1 in ExistingCanvas)
-                {
-                    XElement canVMod = cv1.canVMod.Save();
+            foreach (View.DesignerCanvas.DesignerCanvas cv1 in ExistingCanvas)
+            {
+                XElement canVMod = cv1.canVMod.Save();
 
-                    backupcanvases.Add(canVMod);
-                }
+                backupcanvases.Add(canVMod);
             }
 
             root.Add(version);
