@@ -167,16 +167,14 @@ namespace DraveZa
                                         if (c.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || c.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
                                         {
                                             found = c.connVMod.SourceCt.conVMod.branchConnection;
-                                            // The && binds tighter than ||. When the first source
-                                            // has no item and no further branch, the second test
-                                            // is still evaluated and reads itemType on a null
-                                            // item.
+                                            // The AdjoinerDot test is made only when the source
+                                            // has an item.
                                             if (found != null)
-                                                if (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null && found.connVMod.SourceCt.conVMod.branchConnection != null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
+                                                if ((found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null && found.connVMod.SourceCt.conVMod.branchConnection != null) || (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI != null && found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot"))
                                                     do
                                                     {
                                                         found = found.connVMod.SourceCt.conVMod.branchConnection;
-                                                    } while (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot");
+                                                    } while (found != null && (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot"));
                                             // If the branch chain gives no connection, the
                                             // original wire is used again so that dest below still
                                             // has a connection to read.
@@ -185,7 +183,7 @@ namespace DraveZa
                                         }
                                         DesignerItem dest = found.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
                                         BlockItem destBi = found.connVMod.OutputBi;
-                                        if (dest.itemType == "Block")
+                                        if (dest != null && dest.itemType == "Block")
                                         {
                                             if (destBi != null)
                                             {
@@ -201,7 +199,7 @@ namespace DraveZa
                                                 }
                                             }
                                         }
-                                        else
+                                        else if (dest != null)
                                         {
                                             if (dest.valType == "BIT")
                                             {
@@ -261,7 +259,8 @@ namespace DraveZa
                                         BlockItem destBi = c.connVMod.InputBi;
                                         if (dest.itemType == "Block")
                                         {
-                                            if (destBi.DefaultTagType == "BIT")
+                                            if (destBi == null) { }
+                                            else if (destBi.DefaultTagType == "BIT")
                                             {
                                                 item.dt.valueType = "BIT";
                                                 item.valType = "BIT";
@@ -286,12 +285,15 @@ namespace DraveZa
                                             }
                                         }
 
+                                        if (c.connVMod.InputBi != null)
+                                        {
                                         item.dt.internalType = c.connVMod.InputBi.InternalType;
                                         item.dt.internalDecPt = c.connVMod.InputBi.InternalDecPt;
                                         item.dt.tagReadDivisor = c.connVMod.InputBi.TagReadDivisor;
                                         item.dt.tagWriteMultiplier = c.connVMod.InputBi.TagWriteMultiplier;
                                         item.dt.defaultTagType = c.connVMod.InputBi.DefaultTagType;
                                         item.dt.defaultTagDecPt = c.connVMod.InputBi.DefaultTagDecPt;
+                                        }
                                         switch (item.dt.defaultTagType)
                                         {
                                             case "BIT":
@@ -340,13 +342,17 @@ namespace DraveZa
                                             {
                                                 found = c.connVMod.SourceCt.conVMod.branchConnection;
                                                 if (found != null)
-                                                    if (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null && found.connVMod.SourceCt.conVMod.branchConnection != null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
+                                                    if ((found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null && found.connVMod.SourceCt.conVMod.branchConnection != null) || (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI != null && found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot"))
                                                         do
                                                         {
                                                             found = found.connVMod.SourceCt.conVMod.branchConnection;
-                                                        } while (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot");
+                                                        } while (found != null && (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot"));
+                                                if (found == null)
+                                                    found = c;
                                             }
 
+                                            if (found.connVMod.OutputBi != null)
+                                            {
                                             item.at.internalType = found.connVMod.OutputBi.InternalType;
                                             item.at.internalDecPt = found.connVMod.OutputBi.InternalDecPt;
                                             item.at.tagReadDivisor = found.connVMod.OutputBi.TagReadDivisor;
@@ -356,6 +362,7 @@ namespace DraveZa
                                             item.at.valType = item.at.defaultTagType;
                                             item.valType = item.at.valType;
                                             item.at.digitsafterDP = "0";
+                                            }
                                         }
                                         else if (c.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.at.TagBlock)
                                         {
@@ -392,11 +399,13 @@ namespace DraveZa
                                         {
                                             found = c.connVMod.SourceCt.conVMod.branchConnection;
                                             if (found != null)
-                                                if (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null && found.connVMod.SourceCt.conVMod.branchConnection != null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
+                                                if ((found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null && found.connVMod.SourceCt.conVMod.branchConnection != null) || (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI != null && found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot"))
                                                     do
                                                     {
                                                         found = found.connVMod.SourceCt.conVMod.branchConnection;
-                                                    } while (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot");
+                                                    } while (found != null && (found.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || found.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot"));
+                                            if (found == null)
+                                                found = c;
                                         }
                                         if (found.connVMod.OutputBi != null)
                                         {
@@ -410,12 +419,15 @@ namespace DraveZa
                                     }
                                     else if (c.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
                                     {
+                                        if (c.connVMod.InputBi != null)
+                                        {
                                         item.dt.internalType = c.connVMod.InputBi.InternalType;
                                         item.dt.internalDecPt = c.connVMod.InputBi.InternalDecPt;
                                         item.dt.tagReadDivisor = c.connVMod.InputBi.TagReadDivisor;
                                         item.dt.tagWriteMultiplier = c.connVMod.InputBi.TagWriteMultiplier;
                                         item.dt.defaultTagType = c.connVMod.InputBi.DefaultTagType;
                                         item.dt.defaultTagDecPt = c.connVMod.InputBi.DefaultTagDecPt;
+                                        }
                                     }
                                 }
                             }
