@@ -969,11 +969,11 @@ namespace DraveZa
                     writeBuffer[0] = (ushort)(SN >> 16);
                     writeBuffer[1] = (ushort)(SN);
                     
-                    // TryRelease before Wait lets this method take the semaphore even if an
-                    // earlier caller left it held. It is released again at the end, but not if
-                    // anything in between throws.
-                    CommSem.TryRelease();
+                    // The semaphore is held for the whole exchange and released again at the
+                    // end, even if anything in between throws.
                     CommSem.Wait();
+                    try
+                    {
                     IModbusSerialMaster master = null;
                     // The port is always reopened from scratch: a port that is still open is
                     // closed first so getSerialPort can claim it again.
@@ -1004,13 +1004,16 @@ namespace DraveZa
                             {
                                 // The tag address is one-based, so one is subtracted to get the
                                 // zero-based register offset Modbus expects; slave address 17 is
-                                // fixed here. An address of 0 or above 32768 throws on conversion,
+                                // fixed here. An address of 0 or above 65536 throws on conversion,
                                 // and a port that is open but not answering throws from this call.
-                                master.WriteMultipleRegisters(17, Convert.ToUInt16(Convert.ToInt16(t.sourceAddress) - 1), writeBuffer);
+                                master.WriteMultipleRegisters(17, Convert.ToUInt16(Convert.ToInt32(t.sourceAddress) - 1), writeBuffer);
                             }
                         }
 
                     }
+                    }
+                    finally
+                    {
                     // The master and the port are released after every write, so each call opens
                     // its own link.
                     if (SerialMaster != null)
@@ -1024,6 +1027,7 @@ namespace DraveZa
                     }
                     examinerPort = null;
                     CommSem.TryRelease();
+                    }
         }
         #endregion
             
