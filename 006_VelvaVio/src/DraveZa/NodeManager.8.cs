@@ -35,9 +35,7 @@ namespace DraveZa
         {
             string retVal = "";
 
-            // Drop any count already held before waiting, so the Wait below cannot block on a
-            // count left over from an earlier call.
-            CommSem.TryRelease();
+            // Wait for any other serial user to release the semaphore before using the port.
             CommSem.Wait();
 
             IModbusSerialMaster ourMaster = null;
@@ -70,6 +68,8 @@ namespace DraveZa
                 SerialMaster = ourMaster;
             }
 
+            try
+            {
             if (examinerPort != null)
             {
                 ushort[] result1 = null;
@@ -87,6 +87,9 @@ namespace DraveZa
 
                 retVal = result1[0].ToString() + "." + result2[0].ToString() + "." + result3[0].ToString() + "." + result4[0].ToString();//Example: 86.101.100.113 -> V.E.D.Q -> PCC 2.10> (Q is the new "9" version letter)
             }
+            }
+            finally
+            {
 
             // The master is disposed before the port is closed, and both fields are nulled, so a
             // later call never reuses a closed port.
@@ -103,6 +106,7 @@ namespace DraveZa
 
             // Hands the semaphore back for other serial users once the port is released.
             CommSem.TryRelease();
+            }
 
             return retVal;
 
