@@ -595,7 +595,7 @@ namespace DraveZa
                     + (headerBufBytes[curByteOffset + 3]));
                     CompConfigFileBytes = new byte[CompConfigFileOff];
                 }
-                catch (Modbus.SlaveException exc)
+                catch (Exception exc)
                 {
                     badExcep = HandleModbusException(exc);
                 }
@@ -696,6 +696,11 @@ namespace DraveZa
                                     else { badExcep = HandleModbusException(ex); }
                                 }
                                 else { badExcep = HandleModbusException(ex); }
+                            }
+                            else
+                            {
+                                numTries--;
+                                if (numTries == 0) { badExcep = HandleModbusException(ex); }
                             }
                         } // Lets stop here and try to read out the response byte
 
