@@ -570,6 +570,7 @@ namespace DraveZa {
                 if (cd.NodeNumber == nd.NodeNumber)
                 {
                     App.Instance.StartWindow.CanvasPane.Children.Remove(cd);
+                    i--;
                 }
             }
             //Make a list of the page indexes
@@ -769,10 +770,9 @@ namespace DraveZa {
                 //keep only the last 5 digits
                 if (newTag.sourceAddress.Length > 5)
                 {
-                    // Convert.ToInt16 drops leading zeros, so "4000123" keeps "00123" and is
-                    // stored as "123". A trimmed value above 32767 throws OverflowException and
-                    // stops the whole load.
-                    newTag.sourceAddress = Convert.ToInt16(newTag.sourceAddress.Remove(0, newTag.sourceAddress.Length - 5)).ToString();
+                    // Convert.ToInt32 drops leading zeros, so "4000123" keeps "00123" and is
+                    // stored as "123".
+                    newTag.sourceAddress = Convert.ToInt32(newTag.sourceAddress.Remove(0, newTag.sourceAddress.Length - 5)).ToString();
                 }
                 //Read/Write vs readonly
                 string readOnlyCheck = element.Element("ReadOnly").Value.ToString();
@@ -1015,14 +1015,13 @@ namespace DraveZa {
 
                         if (newTag.valType == "UINT32" || newTag.valType == "SINT32" || newTag.valType == "FLOAT")
                         {
-                            // A 32-bit tag takes two register keys. The second is made by
-                            // appending the digit 1 to the address text, not by adding one, so
-                            // address "250" claims 250 and 2501. Only the first key is checked
+                            // A 32-bit tag takes two register keys. The second is the address
+                            // plus one, so address "250" claims 250 and 251. Only the first key is checked
                             // before adding; Dictionary.Add throws ArgumentException if the second
                             // key is already in usedRegs.
-                            MDBList.handle32bitRequest(Convert.ToInt32(String.Concat(newTag.sourceAddress, "1")), dsgi);
+                            MDBList.handle32bitRequest(Convert.ToInt32(newTag.sourceAddress) + 1, dsgi);
                             MDBList.usedRegs.Add(Convert.ToInt32(newTag.sourceAddress), dsgi);
-                            MDBList.usedRegs.Add(Convert.ToInt32(String.Concat(newTag.sourceAddress, "1")), dsgi);
+                            MDBList.usedRegs.Add(Convert.ToInt32(newTag.sourceAddress) + 1, dsgi);
                         }
                         else
                         {
