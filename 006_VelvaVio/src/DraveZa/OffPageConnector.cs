@@ -134,7 +134,7 @@ namespace DraveZa
                                     // follows branchConnection back one wire until a real block is
                                     // reached. A dot with no branchConnection ends the walk with
                                     // no source.
-                                    while (SourceBlock.itemType == "AdjoinerDot")
+                                    while (SourceBlock == null || SourceBlock.itemType == "AdjoinerDot")
                                     {
                                         if (tempCon.connVMod.SourceCt.conVMod.branchConnection != null)
                                         {
@@ -248,6 +248,7 @@ namespace DraveZa
             // returns 1. Several incoming wires on the same member are accepted, and the first one
             // wins.
             bool flag = false;
+            this.Source = null;
 
             foreach (View.DesignerCanvas.DesignerCanvas blocks in dcs)
             {
@@ -288,6 +289,7 @@ namespace DraveZa
                                                 else
                                                 {
                                                     SourceBlock = null;
+                                                    this.Source = null;
                                                     break;
                                                 }
                                             }
@@ -305,12 +307,14 @@ namespace DraveZa
                                     }
 
                                     // The wire starts at a connector with no parent item. Follow
-                                    // branchConnection until a real, non-dot item is found. This
-                                    // assumes such an item exists, since a null branchConnection
-                                    // would fail the next check.
+                                    // branchConnection until a real, non-dot item is found. A null
+                                    // branchConnection ends the walk and the wire gives no source.
+                                    // 
                                     View.DesignerCanvas.Connection tempCon2 = corn;
-                                    while (tempCon2.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || tempCon2.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
+                                    while (tempCon2 != null && (tempCon2.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || tempCon2.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot"))
                                         tempCon2 = tempCon2.connVMod.SourceCt.conVMod.branchConnection;
+                                    if (tempCon2 == null)
+                                        continue;
 
                                     if (!flag)
                                     {
@@ -598,8 +602,8 @@ namespace DraveZa
 
 
             }
-            // Source is not cleared at the start of this method. A Source left from an earlier
-            // call, or from colorOffpages, counts as resolved when nothing new is found.
+            // Source is cleared at the start of this method, so only a source found in this call
+            // counts as resolved.
             if (this.Source == null)
                 return 0;
             else
