@@ -63,11 +63,10 @@ namespace DraveZa
                     {
                         if (eachPage != 0)
                         {
-                            // buildAlarmtagList appends the alarm system tags on every call. With
-                            // three non-zero pages they appear three times in aTList, and with no
-                            // such pages they are absent. buildDatatagList adds no system tags.
+                            // System tags are added once after all pages, so no system tags are
+                            // passed to buildAlarmtagList here. buildDatatagList adds no system tags.
                             dTList = buildDatatagList(thisNodeManager.Nodes[i].NodePages[eachPage], dTList, dataSystemTags);
-                            aTList = buildAlarmtagList(thisNodeManager.Nodes[i].NodePages[eachPage], aTList, alarmSystemTags);
+                            aTList = buildAlarmtagList(thisNodeManager.Nodes[i].NodePages[eachPage], aTList, new List<Tag>());
                         }
 
                     }
@@ -79,6 +78,12 @@ namespace DraveZa
             foreach (Tag itm in dataSystemTags)
             {
                 dTList.Add(itm);
+            }
+
+            // Alarm system tags are likewise added once, after the tags of every page.
+            foreach (Tag itm in alarmSystemTags)
+            {
+                aTList.Add(itm);
             }
 
 
