@@ -78,11 +78,11 @@ namespace DraveZa
 
                 // Sized like the discrete temp tag memory, which is one flag per tag.
                 lines.Add("#define DISCRETE_TEMP_TAGS_FORCED_FLAGS_MEMORY_SIZE_BYTES DISCRETE_TEMP_TAGS_MEMORY_SIZE_BYTES");
-                // The macro is not parenthesized, so it expands as written. The check below then
-                // needs MAX_NUM_ANALOG_TEMP_TAGS / 8, truncated, to be a multiple of 8. For
-                // example, 64 gives 8 and passes, while 100 gives 12 and fails.
+                // The macro is not parenthesized, so it expands as written. The check below
+                // tests the tag count itself, which must be a multiple of 8. For
+                // example, 64 passes, while 100 fails.
                 lines.Add("#define ANALOG_TEMP_TAGS_FORCED_FLAGS_MEMORY_SIZE_BYTES MAX_NUM_ANALOG_TEMP_TAGS / 8");
-                lines.Add("#if ANALOG_TEMP_TAGS_FORCED_FLAGS_MEMORY_SIZE_BYTES % 8");
+                lines.Add("#if MAX_NUM_ANALOG_TEMP_TAGS % 8");
                 lines.Add("    #error You can use a whole byte");
                 lines.Add("#endif");
 
