@@ -173,8 +173,8 @@ namespace DraveZa
         }
 
         /// <summary>
-        /// Deletes a page (PageNum &gt;= 0) or a whole node. For a node, its number is parsed back
-        /// out of a header of the form "Node N", so this depends on that header text. Afterwards
+        /// Deletes a page (PageNum &gt;= 0) or a whole node. For a node, its number is taken from
+        /// the tree item's NodeNum, so the header text does not matter. Afterwards
         /// the remaining pages are renumbered to the tree order.
         /// </summary>
         private void mDelete_Click(object sender, RoutedEventArgs e)
@@ -194,7 +194,7 @@ namespace DraveZa
                     else
                     {
                         NodeTree.Items.Remove(tmp);
-                        int nodenum = Convert.ToInt16(tmp.Header.ToString().Replace("Node ", ""));
+                        int nodenum = tmp.NodeNum;
                         Node tnode = thisNodeManager.Nodes[nodenum];
                         thisNodeManager.deleteNode(tnode);                       
                     }
