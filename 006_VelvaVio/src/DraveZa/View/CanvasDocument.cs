@@ -165,10 +165,8 @@ namespace DraveZa.View
             // are already applied.
             Rect bounds = element.TransformToAncestor(container).TransformBounds(new Rect(0.0, 0.0, element.ActualWidth, element.ActualHeight));
             Rect rect = new Rect(0.0, 0.0, container.ActualWidth, container.ActualHeight);
-            // Counts an item as visible when its top-left or bottom-right corner is inside the
-            // viewport, so an item that covers the whole view with both corners outside is treated
-            // as off screen.
-            return rect.Contains(bounds.TopLeft) || rect.Contains(bounds.BottomRight);
+            // Counts an item as visible when any part of its bounds overlaps the viewport.
+            return rect.IntersectsWith(bounds);
         }
 
         public void ForceGeometryUpdate()
