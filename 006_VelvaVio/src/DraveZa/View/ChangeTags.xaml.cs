@@ -192,12 +192,12 @@ namespace DraveZa.View {
         public static extern uint MapVirtualKey(uint uCode, MapType uMapType);
 
         /// <summary>
-        /// Blocks any key, other than editing and arrow keys, that maps to a space or a character
-        /// outside letters, digits, underscore and dot. A key that yields no character also maps to
+        /// Blocks any key, other than editing, navigation and arrow keys and Ctrl shortcuts, that
+        /// maps to a space or a character outside letters, digits, underscore and dot. A key that yields no character also maps to
         /// a space and is blocked.
         /// </summary>
         private void Text1_PreviewKeyDown(object sender, KeyEventArgs e) {
-            if (e.Key != Key.Return && e.Key != Key.Back && e.Key != Key.Left && e.Key != Key.Down && e.Key != Key.Right && e.Key != Key.Up && e.Key != Key.Delete && e.Key != Key.LeftCtrl) {
+            if (e.Key != Key.Return && e.Key != Key.Back && e.Key != Key.Left && e.Key != Key.Down && e.Key != Key.Right && e.Key != Key.Up && e.Key != Key.Delete && e.Key != Key.LeftCtrl && e.Key != Key.Tab && e.Key != Key.Home && e.Key != Key.End && (Keyboard.Modifiers & ModifierKeys.Control) == 0) {
                 if (GetCharFromKey(e.Key) == ' ') {
                     e.Handled = true;
                     return;
@@ -209,13 +209,13 @@ namespace DraveZa.View {
         /// <summary>
         /// Rebuilds the per-state rows to match the count typed in statesTB. Each row is a label
         /// tagged with the int i plus two text boxes tagged i+"data" and i+"text"; every other
-        /// lookup in this class finds rows only through these tags. Letters or an empty box leave
-        /// the rows as they are; other non-numeric text, or a value beyond Int16, throws in
-        /// Convert.ToInt16.
+        /// lookup in this class finds rows only through these tags. Letters, an empty box, other
+        /// non-numeric text or a value beyond Int16 leave the rows as they are.
         /// </summary>
         private void statesTB_TextChanged(object sender, TextChangedEventArgs e) {
-            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "") {
-                int tempInt = Convert.ToInt16(statesTB.Text);
+            short stateCount;
+            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out stateCount)) {
+                int tempInt = stateCount;
                 if (tempInt > previousNumberofStates) {
                     for (int i = previousNumberofStates + 1; i <= tempInt; i++) {
                         double leftAlign = matchtypeLab.Margin.Left;
@@ -504,7 +504,7 @@ namespace DraveZa.View {
 
                 if (item.thingsToInherit != null) {
                     if (!item.thingsToInherit.ContainsKey("dataFrom")) {
-                        if (dataFromCB.IsChecked == true) {
+                        if (dataFromCB.IsChecked == true && dataFromTB.IsEnabled) {
                             // Any letter in a range value marks the point as referencing another
                             // value; the text is stored as typed either way. Once set, referencing
                             // is never cleared here.
@@ -519,7 +519,7 @@ namespace DraveZa.View {
                         }
                     }
                     if (!item.thingsToInherit.ContainsKey("dataTo")) {
-                        if (dataToCB.IsChecked == true) {
+                        if (dataToCB.IsChecked == true && dataToTB.IsEnabled) {
                             if (Regex.Matches(dataToTB.Text, "[a-zA-Z]").Count > 0) {
                                 item.referencing = true;
 
@@ -532,7 +532,7 @@ namespace DraveZa.View {
                         }
                     }
                     if (!item.thingsToInherit.ContainsKey("displayFrom")) {
-                        if (dispFromCB.IsChecked == true) {
+                        if (dispFromCB.IsChecked == true && dispFromTB.IsEnabled) {
                             if (Regex.Matches(dispFromTB.Text, "[a-zA-Z]").Count > 0) {
                                 item.referencing = true;
                                 item.displayFrom = dispFromTB.Text;
@@ -543,7 +543,7 @@ namespace DraveZa.View {
                         }
                     }
                     if (!item.thingsToInherit.ContainsKey("displayTo")) {
-                        if (dispToCB.IsChecked == true) {
+                        if (dispToCB.IsChecked == true && dispToTB.IsEnabled) {
                             if (Regex.Matches(dispToTB.Text, "[a-zA-Z]").Count > 0) {
                                 item.referencing = true;
 
@@ -557,7 +557,7 @@ namespace DraveZa.View {
                     }
                 }
                 else {
-                    if (dataFromCB.IsChecked == true) {
+                    if (dataFromCB.IsChecked == true && dataFromTB.IsEnabled) {
                         if (Regex.Matches(dataFromTB.Text, "[a-zA-Z]").Count > 0) {
                             item.referencing = true;
                             item.dataFrom = dataFromTB.Text;
@@ -566,7 +566,7 @@ namespace DraveZa.View {
                             item.dataFrom = dataFromTB.Text;
                         }
                     }
-                    if (dataToCB.IsChecked == true) {
+                    if (dataToCB.IsChecked == true && dataToTB.IsEnabled) {
                         if (Regex.Matches(dataToTB.Text, "[a-zA-Z]").Count > 0) {
                             item.referencing = true;
                             item.dataTo = dataToTB.Text;
@@ -576,7 +576,7 @@ namespace DraveZa.View {
                         }
                     }
 
-                    if (dispFromCB.IsChecked == true) {
+                    if (dispFromCB.IsChecked == true && dispFromTB.IsEnabled) {
                         if (Regex.Matches(dispFromTB.Text, "[a-zA-Z]").Count > 0) {
                             item.referencing = true;
                             item.displayFrom = dispFromTB.Text;
@@ -585,7 +585,7 @@ namespace DraveZa.View {
                             item.displayFrom = dispFromTB.Text;
                         }
                     }
-                    if (dispToCB.IsChecked == true) {
+                    if (dispToCB.IsChecked == true && dispToTB.IsEnabled) {
                         if (Regex.Matches(dispToTB.Text, "[a-zA-Z]").Count > 0) {
                             item.referencing = true;
                             item.displayTo = dispToTB.Text;
@@ -602,7 +602,8 @@ namespace DraveZa.View {
                 item.MatchType = matchTypeCB.SelectedIndex;
                 // States are taken only when the count is numeric, and every selected point
                 // receives its own freshly built table.
-                if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "") {
+                short stateCount;
+                if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out stateCount)) {
                     item.multiStates = getMultiStates();
                 }
                 if (minValCB.IsChecked == true) {
@@ -826,8 +827,8 @@ namespace DraveZa.View {
         }
 
         private void exportstButton_Click(object sender, RoutedEventArgs e) {
-
-            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "") {
+            short stateCount;
+            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out stateCount)) {
                 // Index 0 holds the header line, so the array is one longer than the state count;
                 // each row i is then matched to the boxes tagged i+"data" and i+"text".
                 string[] equalToandText = new string[Convert.ToInt16(statesTB.Text) + 1];
