@@ -454,7 +454,8 @@ namespace DraveZa.View
         private void Text1_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if ((e.Key != Key.Return) && (e.Key != Key.Back) && (e.Key != Key.Left) && (e.Key != Key.Down) && (e.Key != Key.Right)
-                && (e.Key != Key.Up) && (e.Key != Key.Delete) && (e.Key != Key.LeftCtrl))
+                && (e.Key != Key.Up) && (e.Key != Key.Delete) && (e.Key != Key.LeftCtrl)
+                && (e.Key != Key.Tab) && (e.Key != Key.Home) && (e.Key != Key.End) && (Keyboard.Modifiers & ModifierKeys.Control) == 0)
             {
                 // GetCharFromKey returns a space both for the space key and for keys that produce
                 // no character. Either way, the key is blocked unless it is one of the navigation
@@ -478,13 +479,18 @@ namespace DraveZa.View
         private void statesTB_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Text containing letters is ignored and the rows are left as they are. Other
-            // non-digit text, or a number outside the Int16 range, makes Convert.ToInt16 throw.
+            // non-digit text, or a number outside the Int16 range, is ignored the same way.
             // Clearing the box also leaves the rows in place.
             if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0)
             {
                 if (statesTB.Text != "")
                 {
-                    int s = Convert.ToInt16(statesTB.Text);
+                    short parsedStates;
+                    if (!short.TryParse(statesTB.Text, out parsedStates))
+                    {
+                        return;
+                    }
+                    int s = parsedStates;
                     if (s > this.previousNumberofStates)
                     {
                         for (int i = previousNumberofStates + 1; i <= s; i++)
@@ -880,6 +886,7 @@ namespace DraveZa.View
             InitializeComponent();
             this.PreviewKeyDown += dgrid_KeyDown;
             text1.PreviewTextInput += Addr_PreviewTextInput;
+            text1.PreviewKeyDown += Text1_PreviewKeyDown;
             text1.Focus();
             formatTypeCB.SelectionChanged += formatTypeCB_SelectionChanged;
             valueTypeCB.SelectionChanged += valueTypeCB_SelectionChanged;
@@ -1570,11 +1577,12 @@ namespace DraveZa.View
             newDT.Multi_State_Default = defaultTB.Text;
             newDT.MatchType = matchTypeCB.SelectedIndex;
 
-            // States are saved only when the count box holds no letters and is not empty.
+            // States are saved only when the count box holds an Int16 count.
             // Otherwise the tag keeps its existing multiStates.
             if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0)
             {
-                if (statesTB.Text != "")
+                short parsedStates;
+                if (statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
                 {
                     //setting the key/value pairs of the dictionary, using the 2 textboxes.
                     newDT.multiStates = getMultiStates();
@@ -1782,8 +1790,8 @@ namespace DraveZa.View
                                     // quotes. Example: "\"On\"" becomes "On", while "\"On\"\r"
                                     // becomes "On\"", and the check below then removes the
                                     // leftover quote. A text part shorter than two characters
-                                    // throws.
-                                    tb.Text = splitsubstring[1].Substring(1, splitsubstring[1].Length - 2);
+                                    // gives empty text.
+                                    tb.Text = splitsubstring[1].Length >= 2 ? splitsubstring[1].Substring(1, splitsubstring[1].Length - 2) : "";
 
                                     //taking away the " in the string if it was included
                                     if (tb.Text.Length > 0 && tb.Text.Substring(tb.Text.Length - 1, 1) == "\"")
@@ -1805,7 +1813,8 @@ namespace DraveZa.View
         private void exportstButton_Click(object sender, RoutedEventArgs e)
         {
             //verify that what is in the textboxes is ok to export.
-            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "")
+            short parsedStates;
+            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
             {
                 // There is one line per state plus the header. Example: a count of 3 gives 4
                 // lines.
