@@ -45,6 +45,7 @@ namespace DraveZa.View.DesignerCanvas
         }
         public Connection(Point source, Point sink)
         {            
+            connVMod = new ViewModel.ConnectionVM(this);
             this.connVMod.AnchorPositionSourcePt = source;
             this.connVMod.AnchorPositionSinkPt = sink;            
             this.ContextMenu = makeContextMenu();
@@ -73,6 +74,8 @@ namespace DraveZa.View.DesignerCanvas
         #endregion
         private void ShowAdorner()
         {
+            // The adorner is rebuilt from the current path, so the previous one leaves the layer.
+            removeAdorner();
             var designer = VisualTreeHelper.GetParent(this) as DesignerCanvas;
             var layer = AdornerLayer.GetAdornerLayer(this);
             if (layer != null)
@@ -81,7 +84,7 @@ namespace DraveZa.View.DesignerCanvas
                 layer.Add(connectionAdorner);
                
             }
-            connectionAdorner.Visibility = Visibility.Visible;
+            if (connectionAdorner != null) connectionAdorner.Visibility = Visibility.Visible;
         }
 
         /// <summary>
@@ -100,11 +103,14 @@ namespace DraveZa.View.DesignerCanvas
             // Delete is routed to the canvas, not to this wire, so the canvas's own delete
             // handling removes it.
             delete.Command = ApplicationCommands.Delete;            
-            // The canvas is reached through the sink connector's designer item. The sink must
-            // therefore be set and its item must be a direct child of a DesignerCanvas, or this
-            // cast throws. The constructors set SinkCt before building the menu for this reason.
-            DesignerCanvas root = (DesignerCanvas)connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
-            delete.CommandTarget = root;
+            // The canvas is reached through the sink connector's designer item, whose item must be
+            // a direct child of a DesignerCanvas, or this cast throws. A wire anchored to points
+            // has no sink, and its Delete routes from the focused element.
+            if (connVMod.SinkCt != null)
+            {
+                DesignerCanvas root = (DesignerCanvas)connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
+                delete.CommandTarget = root;
+            }
 
             MenuItem insertJoiner = new MenuItem();
             putemup.Items.Add(insertJoiner);
@@ -120,6 +126,8 @@ namespace DraveZa.View.DesignerCanvas
 
         private void InsertJoiner_Click(object sender, RoutedEventArgs e)
         {
+            if (connVMod.SinkCt == null)
+                return;
             DesignerCanvas root = (DesignerCanvas)connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
             Point clickpoint = connvmod.ConnectorLocationPt;
             // The junction goes in at the view model's ConnectorLocationPt, not at the point of
@@ -128,6 +136,8 @@ namespace DraveZa.View.DesignerCanvas
         }
         private void InsertOffpage_Click(object sender, RoutedEventArgs e)
         {
+            if (connVMod.SinkCt == null)
+                return;
             DesignerCanvas root = (DesignerCanvas)connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
             Point clickpoint = connvmod.ConnectorLocationPt;
             root.canVMod.insertOffpageAtPoint(this, connvmod.ConnectorLocationPt, root);
