@@ -91,8 +91,9 @@ namespace DraveZa.View
                 // The first output is always the default. The preferred input is the first free
                 // one whose DefaultTagType string equals that output's. If none matches, no input
                 // is selected and closeAndConfirm falls back to row 0.
-                this.outputdgrid.SelectedItem = this.outputdgrid.Items[0];
-                for (int i = 0; i < this.inputdgrid.Items.Count; i++)
+                if (this.outputdgrid.Items.Count > 0)
+                    this.outputdgrid.SelectedItem = this.outputdgrid.Items[0];
+                for (int i = 0; this.outputdgrid.Items.Count > 0 && i < this.inputdgrid.Items.Count; i++)
                 {//loop through to find a default best fit input to select
                     if(((BlockItem)this.inputdgrid.Items[i]).DefaultTagType == ((BlockItem)this.outputdgrid.Items[0]).DefaultTagType && !Blacklist.Contains(((BlockItem)this.inputdgrid.Items[i]).Name))
                     {
@@ -328,7 +329,7 @@ namespace DraveZa.View
             {
                 SelectedInput = (BlockItem)this.inputdgrid.SelectedItem;
             }
-            else if (Blacklist.Contains(((BlockItem)this.inputdgrid.Items[0]).Name) == false)
+            else if (this.inputdgrid.Items.Count > 0 && Blacklist.Contains(((BlockItem)this.inputdgrid.Items[0]).Name) == false)
             {//nothing selected and the first input not blacklisted
                 inputdgrid.SelectedIndex = 0;
                 SelectedInput = (BlockItem)this.inputdgrid.SelectedItem;
