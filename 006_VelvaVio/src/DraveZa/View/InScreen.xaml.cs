@@ -407,7 +407,7 @@ namespace DraveZa.View
                 thisconnection.connVMod.sinkaddNum = Inblock.addNum;
                 this.DialogResult = true;
             }
-            else if (Blacklist.Contains(((BlockItem)this.inputdgrid.Items[0]).Name) == false)
+            else if (this.inputdgrid.Items.Count > 0 && Blacklist.Contains(((BlockItem)this.inputdgrid.Items[0]).Name) == false)
             {//if nothing selected and first input not blacklisted
                 inputdgrid.SelectedIndex = 0;
                 SelectedInput = (BlockItem)this.inputdgrid.SelectedItem;
