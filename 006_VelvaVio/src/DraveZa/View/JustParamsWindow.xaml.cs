@@ -52,14 +52,17 @@ namespace DraveZa.View
             }
             else
             {
-                // With no row chosen, the first listed retentive input is taken so OK still
-                // completes the dialog.
+                // With no row chosen, the first listed retentive input, if there is one, is taken
+                // so OK still completes the dialog.
                 inputdgrid.SelectedIndex = 0;
 
                 SelectedInput = (BlockItem)inputdgrid.SelectedItem;
-                thisconnection.connVMod.InputBi = SelectedInput;
-                thisconnection.connVMod.sinkaddNum = Inblock.addNum;
-                this.DialogResult = true;
+                if (SelectedInput != null)
+                {
+                    thisconnection.connVMod.InputBi = SelectedInput;
+                    thisconnection.connVMod.sinkaddNum = Inblock.addNum;
+                    this.DialogResult = true;
+                }
             }
             this.Close();
         }

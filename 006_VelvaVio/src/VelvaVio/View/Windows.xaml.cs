@@ -63,16 +63,18 @@ namespace VelvaVio.View
             }
             else
             {
-                // With no row chosen, the first retained input is taken as the default, so OK
-                // always ends with DialogResult true.
+                // With no row chosen, the first retained input, if there is one, is taken as the
+                // default, so OK still ends with DialogResult true.
                 inputdgrid.SelectedIndex = 0;
                 this.SelectedInput = (BlockItem)inputdgrid.SelectedItem;
 
-                thisconnection.connVMod.InputBi = this.SelectedInput;
-                thisconnection.connVMod.sinkaddNum = this.Inblock.addNum;
+                if (this.SelectedInput != null)
+                {
+                    thisconnection.connVMod.InputBi = this.SelectedInput;
+                    thisconnection.connVMod.sinkaddNum = this.Inblock.addNum;
 
-
-                DialogResult = true;
+                    DialogResult = true;
+                }
             }
             this.Close();
         }
