@@ -64,11 +64,14 @@ namespace DraveZa.View
 
         private void Text1_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            // Editing and arrow keys are let through without a check, so they are never blocked.
+            // Editing, navigation and arrow keys, and Ctrl shortcuts, are let through without a
+            // check, so they are never blocked.
             if (e.Key == Key.Return || e.Key == Key.Back ||
                 e.Key == Key.Left || e.Key == Key.Down ||
                 e.Key == Key.Right || e.Key == Key.Up ||
-                e.Key == Key.Delete || e.Key == Key.LeftCtrl)
+                e.Key == Key.Delete || e.Key == Key.LeftCtrl ||
+                e.Key == Key.Tab || e.Key == Key.Home || e.Key == Key.End ||
+                (Keyboard.Modifiers & ModifierKeys.Control) != 0)
             { }
             else
             {
@@ -94,11 +97,16 @@ namespace DraveZa.View
 
 
             // Only text with no letters and not empty is parsed; other text leaves the rows as
-            // they are. Digits outside the Int16 range or symbols still reach Convert.ToInt16.
+            // they are. Text that is not a valid Int16, such as symbols, also leaves them as they are.
             if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "")
             {
 
-                int newNumberofStates = Convert.ToInt16(statesTB.Text);
+                short parsedStates;
+                if (!short.TryParse(statesTB.Text, out parsedStates))
+                {
+                    return;
+                }
+                int newNumberofStates = parsedStates;
 
 
                 if (newNumberofStates > previousNumberofStates)
@@ -300,6 +308,7 @@ namespace DraveZa.View
         {
 
             moreConns = new List<Connection>();
+            this.BlockInput = blockInput;
             Tags = new MultiTag();
 
             if (sinkblock.itemType == "Block")
@@ -1099,10 +1108,12 @@ namespace DraveZa.View
             int startIndex = 0;
             int secondIndex = 0;
 
-            // Only the last four characters are kept, as in the constructor.
-            if (textmod.Text.Length > 4)
+            // Only the last four characters are kept, as in the constructor. Text that is not a
+            // number is left as it is and reported below.
+            short trimmedAddr;
+            if (textmod.Text.Length > 4 && short.TryParse(textmod.Text.Remove(0, textmod.Text.Length - 4), out trimmedAddr))
             {
-                textmod.Text = Convert.ToInt16(textmod.Text.Remove(0, textmod.Text.Length - 4)).ToString();
+                textmod.Text = trimmedAddr.ToString();
             }
 
             List<int> allKeys = Tags.ItemToTagList.Keys.ToList();
@@ -1167,9 +1178,15 @@ namespace DraveZa.View
             }
 
 
-            // Throws on text that is not a number. Each tag then takes the next address:
-            // startIndex for the first, startIndex+1 for the second, and so on.
-            startIndex = Convert.ToInt32(textmod.Text);
+            // Text that is not a number is reported and nothing is saved. Each tag then takes the
+            // next address: startIndex for the first, startIndex+1 for the second, and so on.
+            if (!int.TryParse(textmod.Text, out startIndex))
+            {
+                MessageBox.Show(this, "Modbus address must be a number", "Invalid Modbus address",
+                System.Windows.MessageBoxButton.OK);
+                textmod.Text = oldAddr;
+                return;
+            }
 
             secondIndex = startIndex;
 
@@ -1223,6 +1240,11 @@ namespace DraveZa.View
                     }
 
                     startIndex += 1;
+                    // 32 bit and Float registers take two addresses, as when the tags are saved.
+                    if (temptag.valueType == "register" && (valueTypeCB.SelectedIndex == 1 || valueTypeCB.SelectedIndex == 2))
+                    {
+                        startIndex += 1;
+                    }
 
 
 
@@ -1521,7 +1543,8 @@ namespace DraveZa.View
                     temptag.MatchType = this.matchTypeCB.SelectedIndex;
 
                     // The same state dictionary is built again for every tag.
-                    if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "")
+                    short parsedStates;
+                    if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
                     {
                         temptag.multiStates = getMultiStates();
                     }
@@ -1741,7 +1764,7 @@ namespace DraveZa.View
                                     // written by export. A trailing carriage return from a file
                                     // with CRLF endings is the last character, so the closing
                                     // quote may be left behind; the check below removes it.
-                                    currentTB.Text = pair[1].Substring(1, pair[1].Length-2);
+                                    currentTB.Text = pair[1].Length >= 2 ? pair[1].Substring(1, pair[1].Length-2) : "";
                                     if (currentTB.Text.Length > 0 && currentTB.Text.Substring(currentTB.Text.Length-1,1) == "\"")
                                     {
                                         currentTB.Text = currentTB.Text.Substring(0, currentTB.Text.Length - 1);
@@ -1759,9 +1782,9 @@ namespace DraveZa.View
 
         private void exportstButton_Click(object sender, RoutedEventArgs e)
         {
-            // Export runs only when statesTB holds no letters and is not empty; otherwise nothing
-            // is written.
-            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "")
+            // Export runs only when statesTB holds an Int16 count; otherwise nothing is written.
+            short parsedStates;
+            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
             {
                 // One slot for the header plus one per state. Example: 3 states give 4 lines.
                 string[] fileText = new string[Convert.ToInt16(statesTB.Text) + 1];

@@ -663,10 +663,11 @@ namespace VelvaVio.View
         {
             if (e.Key != Key.Return)
             {
-                // Return, editing and arrow keys, and any key pressed with the left Ctrl held,
+                // Return, editing, navigation and arrow keys, and any key pressed with Ctrl held,
                 // pass unchecked. Every other key is turned into the character the current
                 // keyboard layout gives it.
-                if (e.Key != Key.Back && e.Key != Key.Left && e.Key != Key.Down && e.Key != Key.Right && e.Key != Key.Up && e.Key != Key.Delete && e.Key != Key.LeftCtrl && !Keyboard.IsKeyDown(Key.LeftCtrl))
+                if (e.Key != Key.Back && e.Key != Key.Left && e.Key != Key.Down && e.Key != Key.Right && e.Key != Key.Up && e.Key != Key.Delete && e.Key != Key.LeftCtrl &&
+                    e.Key != Key.Tab && e.Key != Key.Home && e.Key != Key.End && (Keyboard.Modifiers & ModifierKeys.Control) == 0)
                 {
                     // GetCharFromKey also returns a space for keys that give no character, so
                     // those are swallowed here along with the space bar.
@@ -880,9 +881,11 @@ namespace VelvaVio.View
             bool valAddress = true;//this variable is used to stop showing the "no change" pop up when rejecting a address.
 
             // Only the last four characters are kept and parsed as a 16-bit number, so "40012"
-            // becomes 12 and leading zeros drop. Text that is not a number throws FormatException.
-            if (txtManualModbusAddress.Text.Length > 4)
-            { txtManualModbusAddress.Text = Convert.ToInt16(txtManualModbusAddress.Text.Remove(0, txtManualModbusAddress.Text.Length - 4)).ToString(); }
+            // becomes 12 and leading zeros drop. Text that is not a number is left as it is and
+            // reported below.
+            short trimmedAddress;
+            if (txtManualModbusAddress.Text.Length > 4 && Int16.TryParse(txtManualModbusAddress.Text.Remove(0, txtManualModbusAddress.Text.Length - 4), out trimmedAddress))
+            { txtManualModbusAddress.Text = trimmedAddress.ToString(); }
 
             // Tags are handled in ascending key order, and consecutive addresses are handed out in
             // that order.
@@ -933,13 +936,19 @@ namespace VelvaVio.View
             }
 
             {
-                inputModbusAddress = Convert.ToInt32(txtManualModbusAddress.Text);
+                if (!Int32.TryParse(txtManualModbusAddress.Text, out inputModbusAddress))
+                {
+                    MessageBox.Show(this, "Modbus address must be a number", "Invalid Modbus address", MessageBoxButton.OK);
+                    txtManualModbusAddress.Text = lastAddress;
+                    return;
+                }
                 lastAddressEdited = inputModbusAddress;
                 //validate the manual addresses of the whole sequence before any changes are made
                 if (cbxModbusAddressType.SelectedIndex == 1)
                 {
-                    // Validation steps one address per tag in ascending key order, so a start of
-                    // 100 with three tags checks 100, 101 and 102. A taken address passes only
+                    // Validation steps through the addresses in ascending key order as saving
+                    // hands them out, so a start of 100 with three tags checks 100, 101 and 102,
+                    // or 100, 102 and 104 for 32-bit or floating point. A taken address passes only
                     // when the shared map names this same block as its owner. A tag already at its
                     // proposed address is not checked.
                     foreach (int inputNumber in inputNumbers)
@@ -977,6 +986,11 @@ namespace VelvaVio.View
                             }
                         }
                         inputModbusAddress++;
+                        if ((Tag.valueType == "register" || Tag.valueType == "SINT16" || Tag.valueType == "SINT32" || Tag.valueType == "UINT16" || Tag.valueType == "UINT32") &&
+                            (cbxDataType.SelectedIndex == 1 || cbxDataType.SelectedIndex == 2))
+                        {
+                            inputModbusAddress++;
+                        }
                     }
                 }
             }
