@@ -65,12 +65,15 @@ namespace DraveZa.View
         public bool newNodeBl;
         private void newNodeOkBt_Click(object sender, RoutedEventArgs e)
         {
-            // An empty node number creates node 0; any other non-numeric text makes
-            // Convert.ToInt16 throw.
+            // An empty node number creates node 0; any other text that is not a valid
+            // short number leaves the dialog open.
             if (nodeNumber.Text != "")
             {
+                short parsedNodeNumber;
+                if (!short.TryParse(nodeNumber.Text, out parsedNodeNumber))
+                    return;
                 Node node = new Node(App.Instance.thisNodeManager);
-                node.NodeNumber = Convert.ToInt16(nodeNumber.Text);
+                node.NodeNumber = parsedNodeNumber;
                 nodeNum = node.NodeNumber;
                 node.Description = nodeDescription.Text;
                 App.Instance.thisNodeManager.addNode(node);

@@ -119,11 +119,12 @@ namespace VelvaVio.View
                 case ControllerType.PCC4:
                     if (this.nodeNumber.Text != "")
                     {
-
+                        // Text that is not a valid short number leaves the dialog open.
+                        short parsedNodeNumber;
+                        if (!short.TryParse(this.nodeNumber.Text, out parsedNodeNumber))
+                            return;
                         PCCIV_Node temp = new PCCIV_Node(App.Instance.PCC4NodeManager);
-                        // Non-numeric text throws FormatException, and values outside
-                        // -32768..32767 throw OverflowException; neither is caught here.
-                        temp.NodeNumber = Convert.ToInt16(this.nodeNumber.Text);
+                        temp.NodeNumber = parsedNodeNumber;
                         this.nodeNum = temp.NodeNumber;
                         temp.Description = this.nodeDescription.Text;
                         App.Instance.PCC4NodeManager.addNode(temp);
@@ -148,9 +149,11 @@ namespace VelvaVio.View
                 case ControllerType.FSC:
                     if (this.nodeNumber.Text != "")
                     {
-
+                        short parsedNodeNumber;
+                        if (!short.TryParse(this.nodeNumber.Text, out parsedNodeNumber))
+                            return;
                         FSCNode temp = new FSCNode();
-                        temp.NodeNumber = Convert.ToInt16(this.nodeNumber.Text);
+                        temp.NodeNumber = parsedNodeNumber;
                         this.nodeNum = temp.NodeNumber;
                         temp.Description = this.nodeDescription.Text;
                         App.Instance.FSCNodeManager.AddNode(temp);
