@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Media;
+using System.Security;
 using System.Xml;
 using DraveZa.View.DesignerCanvas;
 using DraveZa_Library;
@@ -96,11 +97,11 @@ namespace DraveZa.View
             string fix;
                 if (previousName != null && previousName != thisblock.OffPageName)
                 {
-                    fix = toconvert.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    fix = toconvert.Replace("Text=\"" + previousName + "\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 else
                 {
-                    fix = toconvert.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    fix = toconvert.Replace("Text=\"Offpage\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
             object newcontent = XamlReader.Load(XmlReader.Create(new StringReader(fix)));
             thisblock.Content = newcontent;
@@ -156,11 +157,11 @@ namespace DraveZa.View
                 string fix;
                 if (previousName != null && previousName != thisblock.OffPageName)
                 {
-                    fix = toconvert.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    fix = toconvert.Replace("Text=\"" + previousName + "\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 else
                 {
-                    fix = toconvert.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    fix = toconvert.Replace("Text=\"Offpage\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 object newcontent = XamlReader.Load(XmlReader.Create(new StringReader(fix)));
                 thisblock.Content = newcontent;
@@ -189,11 +190,11 @@ namespace DraveZa.View
                 string fix;
                 if (previousName != null && previousName != thisblock.OffPageName)
                 {
-                    fix = toconvert.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    fix = toconvert.Replace("Text=\"" + previousName + "\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 else
                 {
-                    fix = toconvert.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    fix = toconvert.Replace("Text=\"Offpage\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
             object newcontent = XamlReader.Load(XmlReader.Create(new StringReader(fix)));
             thisblock.Content = newcontent;

@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -126,11 +127,11 @@ namespace VelvaVio.View
                 // placeholder text is replaced.
                 if (previousName != null && previousName != thisblock.OffPageName)
                 {
-                    newXml = blockXml.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newXml = blockXml.Replace("Text=\"" + previousName + "\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 else
                 {
-                    newXml = blockXml.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newXml = blockXml.Replace("Text=\"Offpage\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 
                 // Loading creates a new visual tree, so the sizing below must read
@@ -213,11 +214,11 @@ namespace VelvaVio.View
                 string newXml;
                 if (previousName != null && previousName != thisblock.OffPageName)
                 {
-                    newXml = blockXml.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newXml = blockXml.Replace("Text=\"" + previousName + "\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 else
                 {
-                    newXml = blockXml.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newXml = blockXml.Replace("Text=\"Offpage\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 
                 Object newContent = XamlReader.Load(XmlReader.Create(new StringReader(newXml)));
@@ -265,11 +266,11 @@ namespace VelvaVio.View
                 string newXml;
                 if (previousName != null && previousName != thisblock.OffPageName)
                 {
-                    newXml = blockXml.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newXml = blockXml.Replace("Text=\"" + previousName + "\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
                 else
                 {
-                    newXml = blockXml.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newXml = blockXml.Replace("Text=\"Offpage\"", "Text=\"" + SecurityElement.Escape(thisblock.OffPageName) + "\"");
                 }
 
                 Object newContent = XamlReader.Load(XmlReader.Create(new StringReader(newXml)));
