@@ -48,15 +48,12 @@ namespace DraveZa.View
                 outputdgrid.ItemsSource = outputItems;
             
             buildTagBlacklist();
-            // Auto-assigns when exactly one visible output is not blacklisted. The blacklist
-            // counts hidden outputs as well, so e.g. three visible outputs with two untaggable
-            // ones gives 2+1 = 3.
-            if(TagBlacklist.Count + 1 == outputItems.Count)//if there is only one available output signal, auto assign it
+            // Auto-assigns when exactly one visible output is not blacklisted.
+            if(outputItems.Count(i => !TagBlacklist.Contains(i.Name)) == 1)//if there is only one available output signal, auto assign it
             {
                 foreach(BlockItem itm in outputItems)
                 {
-                   // If the count matches but several outputs are taggable, each is assigned in
-                   // turn and the last one wins.
+                   // Only one visible output is taggable here, so it is the one assigned.
                    if(!TagBlacklist.Contains(itm.Name))
                     {
                         autoAssign(itm);
@@ -118,9 +115,9 @@ namespace DraveZa.View
             }
             else
             {
-                // With nothing selected, OK falls back to the first row, even if that row is
-                // disabled; an empty list leaves OutputBi null.
-                outputdgrid.SelectedIndex = 0;
+                // With nothing selected, OK falls back to the first visible taggable output;
+                // if there is none, OutputBi is left null.
+                outputdgrid.SelectedItem = outputItems.FirstOrDefault(i => !TagBlacklist.Contains(i.Name));
                 SelectedOutput = (BlockItem)outputdgrid.SelectedItem;
                 thisconnection.connVMod.OutputBi = SelectedOutput;
                 thisconnection.connVMod.sourceaddNum = Outblock.addNum;

@@ -55,11 +55,8 @@ namespace VelvaVio.View
 
             buildTagBlacklist();
 
-            // The blacklist counts untaggable outputs, hidden ones included. When it is exactly
-            // one short of the visible count, each visible taggable output is assigned in turn and
-            // the last one wins. For example, 3 visible outputs with 2 blacklisted auto-assigns
-            // the remaining one.
-            if (TagBlacklist.Count + 1 == outputItems.Count)
+            // Auto-assigns when exactly one visible output is not blacklisted.
+            if (outputItems.Count(i => !TagBlacklist.Contains(i.Name)) == 1)
             {
                 foreach(BlockItem bItem in outputItems)
                 {
@@ -128,9 +125,9 @@ namespace VelvaVio.View
             }
             else
             {
-                // With no selection the first row is used. If the grid is empty, the selection
-                // stays null and OutputBi is set to null.
-                outputdgrid.SelectedIndex = 0;
+                // With no selection the first visible taggable output is used. If there is none,
+                // the selection stays null and OutputBi is set to null.
+                outputdgrid.SelectedItem = outputItems.FirstOrDefault(i => !TagBlacklist.Contains(i.Name));
                 SelectedOutput = (BlockItem)outputdgrid.SelectedItem;
                 thisconnection.connVMod.OutputBi = SelectedOutput;
                 thisconnection.connVMod.sourceaddNum = Outblock.addNum;
