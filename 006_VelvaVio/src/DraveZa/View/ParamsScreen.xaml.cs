@@ -198,7 +198,7 @@ namespace DraveZa.View
                         dgrid.BeginEdit();
                         // The text box only exists once BeginEdit has built the editing template,
                         // so this lookup must come after it.
-                        TextBox tb = GetVisualChild<TextBox>(cell);
+                        TextBox tb = cell == null ? null : GetVisualChild<TextBox>(cell);
                     }
                     e.Handled = true;
                 }
@@ -235,10 +235,13 @@ namespace DraveZa.View
                         }
                         e.Handled = true;
                         dgrid.BeginEdit();
-                        TextBox tb = GetVisualChild<TextBox>(cell);
+                        TextBox tb = cell == null ? null : GetVisualChild<TextBox>(cell);
                         // The key is always in numbers here because IsKeyADigit accepted it.
-                        tb.Text = numbers[e.Key].ToString();
-                        tb.CaretIndex = tb.Text.Length;
+                        if (tb != null)
+                        {
+                            tb.Text = numbers[e.Key].ToString();
+                            tb.CaretIndex = tb.Text.Length;
+                        }
                     }
                     e.Handled = true;
                 }
@@ -247,6 +250,11 @@ namespace DraveZa.View
         //This is whats going to handle Validating the newly entered value and reverting back to the old one
         private void dgrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                InEditMode = false;
+                return;
+            }
             DataGridRow tempR = (DataGridRow)e.Row;
             DataGridColumn tempC = e.Column;
             BlockItem editedItem = (BlockItem)tempR.Item;
@@ -293,9 +301,11 @@ namespace DraveZa.View
                     MessageBox.Show(this, "Value is not valid", "Value is not Valid", MessageBoxButton.OK);
                     e.Cancel = true;
                 }
-                // The old value is already in internal units, so for scaled items the text
-                // restored here may differ from what the cell showed before.
-                textInput.Text = oldVal.ToString();
+                // The old value is in internal units, so for scaled items it is converted back
+                // to display units before it is restored.
+                textInput.Text = (editedItem.InternalType != "BIT" && editedItem.InternalDecPt != 0
+                                    ? oldVal / Math.Pow(10, editedItem.InternalDecPt)
+                                    : oldVal).ToString();
             }
             InEditMode = false;
 
@@ -334,9 +344,8 @@ namespace DraveZa.View
                 }
                 else
                 {
-                    // With no period, IndexOf returns -1, so the count is the full length plus
-                    // zero; the test then passes only when the text is shorter than DisplayDecPt.
-                    if ((newVal.Length - newVal.IndexOf('.') - 1) < item.DisplayDecPt)
+                    // Text with no period is parsed as typed.
+                    if (newVal.Contains('.') && (newVal.Length - newVal.IndexOf('.') - 1) < item.DisplayDecPt)
                     {
                         newVal = newVal.Remove(newVal.IndexOf('.'), 1);
                         newVal = newVal.Insert(newVal.Length - item.DisplayDecPt, ".");
@@ -349,9 +358,15 @@ namespace DraveZa.View
         }
         private void confChangesAndClose()
         {
-            // Convert.ToInt16 throws on text that is not a number or lies outside the short range,
-            // and that happens before any change is applied.
-            newNum = Convert.ToInt16(blockNumtxtBox.Text);
+            // Text that is not a number or lies outside the short range is rejected before any
+            // change is applied.
+            short parsedNum;
+            if (!short.TryParse(blockNumtxtBox.Text, out parsedNum))
+            {
+                MessageBox.Show(this, "Block number is not valid", "Value is not Valid", MessageBoxButton.OK);
+                return;
+            }
+            newNum = parsedNum;
             thisBlock.Inputs = this.temp;
             thisBlock.blockNumber = newNum;
             thisItem.Comments = commenttxtBox.Text;

@@ -208,7 +208,7 @@ namespace VelvaVio.View
                         e.Handled = true;
 
                         dgrid.BeginEdit();
-                        TextBox target2 = GetVisualChild<TextBox>(gridCell);
+                        TextBox target2 = gridCell == null ? null : GetVisualChild<TextBox>(gridCell);
 
                     }
                     // Enter is swallowed even with no row selected, so the grid's default
@@ -253,12 +253,15 @@ namespace VelvaVio.View
                         e.Handled = true;
 
                         dgrid.BeginEdit();
-                        TextBox target2 = GetVisualChild<TextBox>(gridCell);
+                        TextBox target2 = gridCell == null ? null : GetVisualChild<TextBox>(gridCell);
                         // Replaces the cell text with the pressed key's character, so the
                         // keystroke that opened the edit is not lost. The caret goes to the end so
                         // further digits append.
-                        target2.Text = numbers[e.Key].ToString();
-                        target2.CaretIndex = target2.Text.Length;
+                        if (target2 != null)
+                        {
+                            target2.Text = numbers[e.Key].ToString();
+                            target2.CaretIndex = target2.Text.Length;
+                        }
                     }
                     e.Handled = true;
                 }
@@ -287,6 +290,11 @@ namespace VelvaVio.View
         /// </summary>
         private void dgrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                InEditMode = false;
+                return;
+            }
             DataGridRow row = e.Row;
             BlockItem thisItem = (BlockItem)row.Item;
             // Parsed with the invariant culture, so '.' is the decimal separator regardless of the
@@ -393,7 +401,13 @@ namespace VelvaVio.View
             //Change Number;
 
 
-            newNum = Convert.ToInt16(blockNumtxtBox.Text);
+            short parsedNum;
+            if (!short.TryParse(blockNumtxtBox.Text, out parsedNum))
+            {
+                MessageBox.Show(this, "Block number is not valid", "Value is not Valid", MessageBoxButton.OK);
+                return;
+            }
+            newNum = parsedNum;
 
 
 
