@@ -27,6 +27,7 @@ namespace DraveZa.View
         /// Set by MBmaster_OnResponseData; the polling loop reads data[0] after each request.
         /// </summary>
         private byte[] data;
+        private AutoResetEvent responseReceived = new AutoResetEvent(false);
         /// <summary>
         /// Static, so all WatchWindow instances share one list. Its order must match
         /// watchGrid.Items.
@@ -248,7 +249,10 @@ namespace DraveZa.View
                             {
                                 // The reading is taken from data[0], which MBmaster_OnResponseData
                                 // sets.
+                                data = null;
+                                responseReceived.Reset();
                                 MBMaster.ReadCoils(1, 1, Convert.ToUInt16(dataItem.sourceAddress), 01);
+                                responseReceived.WaitOne();
 
                                 int valueToWrite = data[0];
 
@@ -267,15 +271,21 @@ namespace DraveZa.View
                             }
                             else
                             {
+                                data = null;
+                                responseReceived.Reset();
                                 MBMaster.ReadHoldingRegister(1, 01, Convert.ToUInt16(dataItem.sourceAddress), 01);
-                                dataItem.readValue = data[0].ToString();
+                                responseReceived.WaitOne();
+                                dataItem.readValue = ((data[0] << 8) | data[1]).ToString();
                             }
 
                         }
                         else if (thisType.Name == "AlarmTag")
                         {
                             Tag alarmItem = (Tag)o;
+                            data = null;
+                            responseReceived.Reset();
                             MBMaster.ReadCoils(1, 1, Convert.ToUInt16(alarmItem.sourceAddress), 01);
+                            responseReceived.WaitOne();
                             int valueToWrite = data[0];
 
                             if (valueToWrite == 0x00)
@@ -377,11 +387,18 @@ namespace DraveZa.View
                 case 8:
                     break;
             }
+            responseReceived.Set();
         }
 
         // message from the slave - something went wront. Lets say about the incident
         private void MBmaster_OnException(ushort id, byte unit, byte function, byte exception)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(new Master.ExceptionData(MBmaster_OnException),
+                   new object[] { id, unit, function, exception });
+                return;
+            }
             string exc = "Modbus says error: ";
             switch (exception)
             {
@@ -398,6 +415,7 @@ namespace DraveZa.View
 
             // Modal box owned by this window.
             MessageBox.Show(this, exc, "Modbus slave exception");
+            responseReceived.Set();
         }
     }
 }

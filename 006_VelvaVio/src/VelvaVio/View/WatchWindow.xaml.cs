@@ -22,6 +22,7 @@ namespace VelvaVio.View
         private static List<Object> sharedList = new List<Object>();
         private Master MBMaster;
         private byte[] data;
+        private AutoResetEvent responseReceived = new AutoResetEvent(false);
         private bool continueReading = true;
         private Thread theThread;
         /// <summary>
@@ -282,9 +283,11 @@ namespace VelvaVio.View
                             if (settag.valueType == "BIT" || settag.valueType == "Bit")
                             {
                                 // The ID 1 passed here is matched in MBmaster_OnResponseData,
-                                // which stores the reply in data. data[0] below is whatever reply
-                                // was stored last.
+                                // which stores the reply in data and signals responseReceived.
+                                data = null;
+                                responseReceived.Reset();
                                 MBMaster.ReadCoils(1, 1, Convert.ToUInt16(settag.sourceAddress), 1);
+                                responseReceived.WaitOne();
 
                                 // For a one-coil read the state is bit 0 of the first byte and the
                                 // rest are zero. So 0 means off, 1 means on, and any other byte is
@@ -305,16 +308,22 @@ namespace VelvaVio.View
                                 }
                             }
                             else                            {
+                                data = null;
+                                responseReceived.Reset();
                                 MBMaster.ReadHoldingRegister(1, 1, Convert.ToUInt16(settag.sourceAddress), 1);
+                                responseReceived.WaitOne();
 
-                                settag.readValue = data[0].ToString();
+                                settag.readValue = ((data[0] << 8) | data[1]).ToString();
                             }
                         }
                         // Alarm tags are always read as a single coil, whatever their valueType.
                         if (oType.Name == "AlarmTag")
                         {
                             Tag settag = (Tag)o;
+                            data = null;
+                            responseReceived.Reset();
                             MBMaster.ReadCoils(1, 1, Convert.ToUInt16(settag.sourceAddress), 1);
+                            responseReceived.WaitOne();
 
                             int value1 = data[0];
 
@@ -439,6 +448,7 @@ namespace VelvaVio.View
                     //8=Diagnostics (serial only)
                     break;
             }
+            responseReceived.Set();
         }
 
         /// <summary>
@@ -447,6 +457,11 @@ namespace VelvaVio.View
         /// </summary>
         private void MBmaster_OnException(ushort id, byte unit, byte function, byte exception)
         {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Master.ExceptionData(MBmaster_OnException), new object[] { id, unit, function, exception });
+                return;
+            }
             string message = "Modbus says error: ";
             switch (exception)
             {
@@ -466,6 +481,7 @@ namespace VelvaVio.View
             }
             //show the exception
             MessageBox.Show(this, message, "Modbus slave exception");
+            responseReceived.Set();
         }
     }
 }
