@@ -27,9 +27,9 @@ namespace DraveZa.View
         private byte[] data;
         private DispatcherTimer timer = new DispatcherTimer();
         /// <summary>
-        /// Static, so every pane instance shares one watch list. It must hold the same objects in
-        /// the same order as watchGrid.Items, because writeWatchValues and writeCommLostValues pair
-        /// them by index.
+        /// Static, so every pane instance shares one watch list. writeWatchValues and
+        /// writeCommLostValues look each object up in watchGrid.Items, so a pane's grid may hold
+        /// only some of them.
         /// </summary>
         private static List<object> sharedList = new List<object>();
         bool IsSerial = true;
@@ -95,12 +95,15 @@ namespace DraveZa.View
             else
             {
                 // The TCP path reports slave exceptions through MBmaster_OnException.
-                MBMaster = new Master("192.168.1.66", 1502);
+                if (MBMaster == null)
+                {
+                    MBMaster = new Master(VelvaVio.Properties.Settings.Default.ControllerAddress, 1502);
+                }
                 MBMaster.OnException += new Master.ExceptionData(MBmaster_OnException);
             }
 
-            // Event hooks, the context menu and InitializeComponent all run only when examinerPort
-            // is set at this point.
+            // Event hooks and the context menu are set only when examinerPort is set at this
+            // point; InitializeComponent runs either way.
             if (NMtoUse.examinerPort != null)
             {
                 this.MouseRightButtonDown += new MouseButtonEventHandler(watchWindow_MouseRightButtonDown);
@@ -118,6 +121,10 @@ namespace DraveZa.View
                 {
                     theThread.Start();
                 }
+            }
+            else
+            {
+                InitializeComponent();
             }
             
         }
@@ -316,8 +323,8 @@ namespace DraveZa.View
                 }
                 continueReading = true;
                 NMtoUse.WWActive = true;
-                // Create and start the poller if none exists; an existing thread that is not
-                // Running is started again.
+                // Create and start the poller if none exists; an existing thread that is no
+                // longer alive is replaced by a new one.
                 if (theThread == null)
                 {
                     Thread t = new Thread(updateWatchValues);
@@ -325,15 +332,19 @@ namespace DraveZa.View
                     theThread.Start();
 
                 }
-                else if (theThread.ThreadState != System.Threading.ThreadState.Running)
+                else if (!theThread.IsAlive)
                 {
+                    theThread = new Thread(updateWatchValues);
                     theThread.Start();
                 }
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Debug.WriteLine("AddWatch failed: " + ex);
+                continueReading = true;
+                NMtoUse.WWActive = true;
                 // On any failure the TCP link is dropped; serial state is left as it is.
                 if (!IsSerial)
                 {
@@ -426,9 +437,14 @@ namespace DraveZa.View
                                         NMtoUse.CommSem.Wait();
 
                                         bool[] readPointRegisters;
-                                        readPointRegisters = NMtoUse.SerialMaster.ReadCoils(17, reg, 1);
-
-                                        NMtoUse.CommSem.TryRelease();
+                                        try
+                                        {
+                                            readPointRegisters = NMtoUse.SerialMaster.ReadCoils(17, reg, 1);
+                                        }
+                                        finally
+                                        {
+                                            NMtoUse.CommSem.TryRelease();
+                                        }
 
                                         if (readPointRegisters[0] == false)
                                         {
@@ -483,9 +499,15 @@ namespace DraveZa.View
                                             break;
                                         NMtoUse.CommSem.Wait();
 
-                                        ushort[] values = NMtoUse.SerialMaster.ReadHoldingRegisters(17, reg, 1);
-
-                                        NMtoUse.CommSem.TryRelease();
+                                        ushort[] values;
+                                        try
+                                        {
+                                            values = NMtoUse.SerialMaster.ReadHoldingRegisters(17, reg, 1);
+                                        }
+                                        finally
+                                        {
+                                            NMtoUse.CommSem.TryRelease();
+                                        }
 
                                         dataItemRead = values[0].ToString();
                                     }
@@ -570,8 +592,8 @@ namespace DraveZa.View
         //deleagte fo the update UI
         private void writeWatchValues()
         {
-            // Copies each Tag's value into the grid row at the same index, relying on sharedList
-            // and watchGrid.Items having the same order.
+            // Copies each Tag's value into the grid row that holds the same object, if this
+            // pane's grid has one.
             for (int i = 0; i < sharedList.Count; i++)
             {
                 string type = sharedList[i].GetType().Name;
@@ -579,7 +601,11 @@ namespace DraveZa.View
                 if (type == "Tag")
                 {
                     Tag dataItem = (Tag)sharedList[i];
-                    ((Tag)watchGrid.Items[i]).readValue = dataItem.readValue;
+                    int row = watchGrid.Items.IndexOf(dataItem);
+                    if (row >= 0)
+                    {
+                        ((Tag)watchGrid.Items[row]).readValue = dataItem.readValue;
+                    }
                 }
             }
             // Restarting the timer delays the redraw until 250 ms after the latest pass, so rapid
@@ -664,7 +690,7 @@ namespace DraveZa.View
                 else
                 {
                     //we have a decimal at the end when it doesn't need it
-                    if((newVal.Length - (newVal.IndexOf('.')) - 1) < item.defaultTagDecPt)
+                    if(newVal.IndexOf('.') >= 0 && (newVal.Length - (newVal.IndexOf('.')) - 1) < item.defaultTagDecPt)
                     {
                         // Moves an existing point so that defaultTagDecPt digits follow it: 12.5
                         // with 2 becomes 125, then 1.25.
@@ -687,7 +713,7 @@ namespace DraveZa.View
         //used when comm lost is triggered, put a ? value in readvalue
         private void writeCommLostValues()
         {
-            // Marks every Tag row with ? by index once retries are used up, then schedules the
+            // Marks every Tag row with ? once retries are used up, then schedules the
             // same delayed refresh.
             for (int i = 0; i < sharedList.Count; i++)
             {
@@ -696,7 +722,11 @@ namespace DraveZa.View
                 if (type == "Tag")
                 {
                     Tag dataItem = (Tag)sharedList[i];
-                    ((Tag)watchGrid.Items[i]).readValue = "?";
+                    int row = watchGrid.Items.IndexOf(dataItem);
+                    if (row >= 0)
+                    {
+                        ((Tag)watchGrid.Items[row]).readValue = "?";
+                    }
                 }
 
             }
@@ -750,6 +780,13 @@ namespace DraveZa.View
         // message from the slave - something went wront. Lets say about the incident
         private void MBmaster_OnException(ushort id, byte unit, byte function, byte exception)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(new Master.ExceptionData(MBmaster_OnException),
+                   new object[] { id, unit, function, exception });
+                return;
+            }
+
             // Codes not listed leave only the prefix in the message.
             string exc = "Modbus says error: ";
             switch (exception)

@@ -31,7 +31,7 @@ namespace VelvaVio.View
         DispatcherTimer timer = new DispatcherTimer();
         /// <summary>
         /// The reading thread starts only if tags are already in the grid; otherwise AddWatch
-        /// starts it. No handlers or UI are set up when no serial port is found.
+        /// starts it. No handlers are set up when no serial port is found.
         /// </summary>
         public WatchWindowPane(PCCIV_NodeManager newNM)
         {
@@ -70,9 +70,11 @@ namespace VelvaVio.View
             //create the Modbus TCP master
             else
             {
-                // The TCP master is created even when the node manager already supplied one,
-                // replacing the master assigned above.
-                MBMaster = new ModbusTCP.Master(VelvaVio.Properties.Settings.Default.ControllerAddress, 1502);
+                // The TCP master is created only when the node manager supplied none.
+                if (MBMaster == null)
+                {
+                    MBMaster = new ModbusTCP.Master(VelvaVio.Properties.Settings.Default.ControllerAddress, 1502);
+                }
                 MBMaster.OnException += new ModbusTCP.Master.ExceptionData(MBmaster_OnException); //add event handler for when the master does not get the right response
             }
             
@@ -92,6 +94,10 @@ namespace VelvaVio.View
                 {
                     theThread.Start();
                 }
+            }
+            else
+            {
+                InitializeComponent();
             }
         }
 		/// <summary>
@@ -397,15 +403,22 @@ namespace VelvaVio.View
                 }
                 else
                 {
-                    //if it wasn't dead restart it
-                    if (theThread.ThreadState != ThreadState.Running)
+                    //if it is no longer alive replace it
+                    if (!theThread.IsAlive)
                     {
+                        theThread = new Thread(updateWatchValues);
                         theThread.Start();
                     }
                 }
             }
             catch(Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine("AddWatch failed: " + ex);
+                continueReading = true;
+                if (NMtoUse != null)
+                {
+                    NMtoUse.WWActive = true;
+                }
                 if(NMtoUse != null && !IsSerial)
                 {
                     MBMaster.disconnect();
@@ -509,12 +522,15 @@ namespace VelvaVio.View
                                             // Unit id 17, one coil; the Tag address is 1-based, so
                                             // address 1 reads coil offset 0 and address 0 also
                                             // reads offset 0.
-                                            bool[] values = NMtoUse.SerialMaster.ReadCoils(17, address, 1);
-                                            // The semaphore is released only on success; if
-                                            // ReadCoils throws, the catch path does not release
-                                            // it, and the release on hide is what frees it for the
-                                            // node manager again.
-                                            NMtoUse.CommSem.TryRelease();
+                                            bool[] values;
+                                            try
+                                            {
+                                                values = NMtoUse.SerialMaster.ReadCoils(17, address, 1);
+                                            }
+                                            finally
+                                            {
+                                                NMtoUse.CommSem.TryRelease();
+                                            }
                                             if (!values[0])
                                             {
                                                 newVal = 0;
@@ -569,8 +585,15 @@ namespace VelvaVio.View
                                             // Unlike the TCP branch, the serial master already
                                             // returns a ushort, so no byte order handling is
                                             // needed here.
-                                            ushort[] values = NMtoUse.SerialMaster.ReadHoldingRegisters(17, address, 1);
-                                            NMtoUse.CommSem.TryRelease();
+                                            ushort[] values;
+                                            try
+                                            {
+                                                values = NMtoUse.SerialMaster.ReadHoldingRegisters(17, address, 1);
+                                            }
+                                            finally
+                                            {
+                                                NMtoUse.CommSem.TryRelease();
+                                            }
                                             newVal = values[0].ToString();
 
                                         }
@@ -815,14 +838,18 @@ namespace VelvaVio.View
         //redraw values to the window
         private void writeWatchValues()
         {
-            // Assumes sharedList and watchGrid.Items hold the same items in the same order;
-            // AddWatch and RemoveWatch keep them in step by always changing both.
+            // Copies each Tag's value into the grid row that holds the same object, if this
+            // pane's grid has one.
             for (int i = 0; i < sharedList.Count; i++)
             {
                 if (sharedList[i].GetType().Name == "Tag")
                 {
                     Tag item_tag = (Tag)sharedList[i];
-                    ((Tag)watchGrid.Items[i]).readValue = item_tag.readValue;
+                    int row = watchGrid.Items.IndexOf(item_tag);
+                    if (row >= 0)
+                    {
+                        ((Tag)watchGrid.Items[row]).readValue = item_tag.readValue;
+                    }
                 }
             }
             // if the timer is already running, restart it
@@ -884,9 +911,8 @@ namespace VelvaVio.View
                 }
                 else //update the tag to have correct decimal points
                 {
-                    // With no '.' IndexOf is -1, so the count equals the full length plus zero;
-                    // for "1234" with 2 decimals that is 4, not below 2, so nothing changes.
-                    if ((newVal.Length - newVal.IndexOf('.') - 1) < item.defaultTagDecPt) //if they don't have the correct decimal points if they have too much or no decimal points
+                    // A value with no '.' is left as read.
+                    if (newVal.IndexOf('.') >= 0 && (newVal.Length - newVal.IndexOf('.') - 1) < item.defaultTagDecPt) //if they don't have the correct decimal points if they have too much or no decimal points
                     //we can ignore this because it will get set on the console anyway
                     {
                         // Moves an existing decimal point so exactly defaultTagDecPt digits follow
@@ -914,7 +940,11 @@ namespace VelvaVio.View
                 if (sharedList[i].GetType().Name == "Tag")
                 {
                     Tag item_tag = (Tag)sharedList[i];
-                    ((Tag)watchGrid.Items[i]).readValue = "?";
+                    int row = watchGrid.Items.IndexOf(item_tag);
+                    if (row >= 0)
+                    {
+                        ((Tag)watchGrid.Items[row]).readValue = "?";
+                    }
                 }
             }
             // if the timer is already running, restart it
@@ -963,6 +993,11 @@ namespace VelvaVio.View
         //error handling
         private void MBmaster_OnException(ushort id, byte unit, byte function, byte exception)
         {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new ModbusTCP.Master.ExceptionData(MBmaster_OnException), id, unit, function, exception);
+                return;
+            }
             string exc = "Modbus says error: ";
             switch (exception)
             {
