@@ -105,11 +105,12 @@ namespace DraveZa.View
 
         private void Text1_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Enter, Backspace, Delete, the arrows and left Ctrl still pass so editing and the
+            // Enter, Backspace, Delete, the arrows, Tab, Home, End and Ctrl still pass so editing and the
             // Ctrl+Enter shortcut keep working. Every other key is checked by the character it
             // would produce.
             if (e.Key != Key.Return && e.Key != Key.Back && e.Key != Key.Left && e.Key != Key.Down
-               && e.Key != Key.Right && e.Key != Key.Up && e.Key != Key.Delete && e.Key != Key.LeftCtrl)
+               && e.Key != Key.Right && e.Key != Key.Up && e.Key != Key.Delete && e.Key != Key.LeftCtrl
+               && e.Key != Key.Tab && e.Key != Key.Home && e.Key != Key.End && (Keyboard.Modifiers & ModifierKeys.Control) == 0)
             {
                 // The space bar maps to ' ' and is blocked here too, so names can never contain
                 // spaces.
@@ -257,7 +258,7 @@ namespace DraveZa.View
 
             // BlockInput is assigned a second time with the same value; both assignments agree.
             BlockInput = blockInput;
-            sinkBlocktoTag = sinkblock;
+            sinkBlocktoTag = (sourceblock.itemType != "Block" && sinkblock.itemType == "Block") ? sourceblock : sinkblock;
             //tells us which block this tag is associated with
             newAT.TagBlock = sinkBlocktoTag;
 
@@ -832,17 +833,26 @@ namespace DraveZa.View
                     break;
             }
 
+            short typedCoil;
+            if (!short.TryParse(textmod.Text, out typedCoil))
+            {
+                MessageBox.Show(this, "Modbus address must be a number between -32768 and 32767", "Invalid Modbus address", MessageBoxButton.OK);
+                return;
+            }
+            bool oldCoilFreed = false;
+
             //erase the old address from the mdb, only if it isn't used by another control
             if(newAT.sourceAddress != null)
             {
                 // The old coil is freed only if this block owns it. Convert.ToInt16 throws on text
-                // that is not a number or lies outside -32768..32767, both here and for textmod
-                // below.
+                // that is not a number or lies outside -32768..32767; the typed address was
+                // checked above.
                 if(pc4.MDBList.usedCoils.ContainsKey(Convert.ToInt16(newAT.sourceAddress)))
                 {
                     if(pc4.MDBList.usedCoils[Convert.ToInt16(newAT.sourceAddress)] == sinkBlocktoTag)
                     {
                         pc4.MDBList.usedCoils.Remove(Convert.ToInt16(newAT.sourceAddress));
+                        oldCoilFreed = true;
                     }
                 }
             }
@@ -863,13 +873,20 @@ namespace DraveZa.View
                 {
                     MessageBox.Show(this, "Modbus address already in use, choose another", "Repeat Modbus address", MessageBoxButton.OK);
                     allClear = false;
+                    if (oldCoilFreed)
+                    {
+                        pc4.MDBList.usedCoils.Add(Convert.ToInt16(newAT.sourceAddress), sinkBlocktoTag);
+                    }
 
                 }
             }
 
-            // The typed address is stored even when it was refused above. The refusal only keeps
-            // the dialog open; the tag fields set so far are already written.
-            newAT.sourceAddress = textmod.Text;
+            // The typed address is stored only when it was not refused above. The refusal keeps
+            // the dialog open; the other tag fields set so far are already written.
+            if (allClear)
+            {
+                newAT.sourceAddress = textmod.Text;
+            }
 
             //the modbus address that will be used for alarm communication is the node address that has called the create alarm option
             newAT.AlarmNode = dc.canVMod.Node;
