@@ -2081,9 +2081,9 @@ namespace DraveZa.View
             }
             string searchText = GetSearchText(findWhatString);
 
-            // An empty find text escapes to an empty pattern, so nothing is changed. ReplaceAll
+            // An empty find text changes nothing. ReplaceAll
             // reaches here without its own empty-text check.
-            if (!(String.IsNullOrEmpty(searchText)))
+            if (!(String.IsNullOrEmpty(findWhatString)))
             {
                 // With Data Tags ticked, replace rewrites DisplayName, dataLabel, dataDescription,
                 // OnState, OffState, Units, Comments and ShortComments. Find also matches
@@ -2240,7 +2240,7 @@ namespace DraveZa.View
 
                     }
                 }
-                if (atNames == true || atLabels == true)
+                if ((atNames == true || atLabels == true) && searchAT != true)
                 {
                     if (item.itemType == "AlarmTagFlag" && item.at != null)
                     {
@@ -2294,14 +2294,14 @@ namespace DraveZa.View
                                 // Only an exact Text="old name" attribute is rewritten. For
                                 // "PUMP1" renamed to "PUMP2", Text="PUMP1" becomes Text="PUMP2",
                                 // and the rest of the XAML is kept as written.
-                                str2 = str.Replace(("Text=\"" + oldname + "\""), ("Text=\"" + item.OffPageName + "\""));
+                                str2 = str.Replace(("Text=\"" + EscapeXamlAttribute(oldname) + "\""), ("Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\""));
                             }
                             else
                             {
                                 // When there is no old name, or the new name equals the old one,
                                 // the placeholder label Text="Offpage" is replaced instead. If
                                 // neither string is present, the content is reloaded unchanged.
-                                str2 = str.Replace("Text=\"Offpage\"", ("Text=\"" + item.OffPageName + "\""));
+                                str2 = str.Replace("Text=\"Offpage\"", ("Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\""));
                             }
                             StringReader stringReader = new StringReader(str2);
                             XmlReader xmlReader = XmlReader.Create(stringReader);
@@ -2319,11 +2319,11 @@ namespace DraveZa.View
                             string str2;
                             if (oldname != null && oldname != item.OffPageName)
                             {
-                                str2 = str.Replace(("Text=\"" + oldname + "\""), ("Text=\"" + item.OffPageName + "\""));
+                                str2 = str.Replace(("Text=\"" + EscapeXamlAttribute(oldname) + "\""), ("Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\""));
                             }
                             else
                             {
-                                str2 = str.Replace("Text=\"Offpage\"", ("Text=\"" + item.OffPageName + "\""));
+                                str2 = str.Replace("Text=\"Offpage\"", ("Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\""));
                             }
                             StringReader stringReader = new StringReader(str2);
                             XmlReader xmlReader = XmlReader.Create(stringReader);
@@ -2359,6 +2359,11 @@ namespace DraveZa.View
                 }
             }
         }
+        private static string EscapeXamlAttribute(string value)
+        {
+            return value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+        }
+
         private void btnReplaceAll_Click(object sender, RoutedEventArgs e)
         {
             this.ReplaceAll();
@@ -2390,6 +2395,7 @@ namespace DraveZa.View
                 searchBl = blockCheck.IsChecked;
 
                 searchDT = dataTagcheck.IsChecked;
+                searchAT = alarmTagcheck.IsChecked;
 
                 dtLabels = dTLabelscheck.IsChecked;
                 dtNames = dTNamescheck.IsChecked;

@@ -4797,7 +4797,7 @@ namespace VelvaVio.View
 
             string actualSearchText = this.GetSearchText(this.findWhatString);
 
-            if (!string.IsNullOrEmpty(actualSearchText))
+            if (!string.IsNullOrEmpty(this.findWhatString))
             {
                     if (this.searchDT.GetValueOrDefault()) // if check all tags checked
                     {
@@ -5063,7 +5063,7 @@ namespace VelvaVio.View
                         }
                     }
 
-                    if (this.atNames.GetValueOrDefault() || this.atLabels.GetValueOrDefault()) // if check all tags names or labels
+                    if ((this.atNames.GetValueOrDefault() || this.atLabels.GetValueOrDefault()) && this.searchAT != true) // if check all tags names or labels
                     {
                         if (item.itemType == "AlarmTagFlag")
                         {
@@ -5127,11 +5127,11 @@ namespace VelvaVio.View
                                     string sAdd;
                                     if (oldOFFpagename != null && oldOFFpagename != item.OffPageName)
                                     {
-                                        sAdd = strAdding.Replace("Text=\"" + oldOFFpagename + "\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"" + EscapeXamlAttribute(oldOFFpagename) + "\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
                                     else
                                     {
-                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
 
                                     object objAdd = System.Windows.Markup.XamlReader.Load(XmlReader.Create(new StringReader(sAdd)));
@@ -5151,11 +5151,11 @@ namespace VelvaVio.View
                                     string sAdd;
                                     if (oldOFFpagename != null && oldOFFpagename != item.OffPageName)
                                     {
-                                        sAdd = strAdding.Replace("Text=\"" + oldOFFpagename + "\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"" + EscapeXamlAttribute(oldOFFpagename) + "\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
                                     else
                                     {
-                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
 
                                     object objAdd = System.Windows.Markup.XamlReader.Load(XmlReader.Create(new StringReader(sAdd)));
@@ -5180,11 +5180,11 @@ namespace VelvaVio.View
                                     string sAdd;
                                     if (oldOFFpagename != null && oldOFFpagename != item.OffPageName)
                                     {
-                                        sAdd = strAdding.Replace("Text=\"" + oldOFFpagename + "\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"" + EscapeXamlAttribute(oldOFFpagename) + "\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
                                     else
                                     {
-                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
 
                                     object objAdd = System.Windows.Markup.XamlReader.Load(XmlReader.Create(new StringReader(sAdd)));
@@ -5204,11 +5204,11 @@ namespace VelvaVio.View
                                     string sAdd;
                                     if (oldOFFpagename != null && oldOFFpagename != item.OffPageName)
                                     {
-                                        sAdd = strAdding.Replace("Text=\"" + oldOFFpagename + "\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"" + EscapeXamlAttribute(oldOFFpagename) + "\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
                                     else
                                     {
-                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + item.OffPageName + "\"");
+                                        sAdd = strAdding.Replace("Text=\"Offpage\"", "Text=\"" + EscapeXamlAttribute(item.OffPageName) + "\"");
                                     }
 
                                     object objAdd = System.Windows.Markup.XamlReader.Load(XmlReader.Create(new StringReader(sAdd)));
@@ -5275,6 +5275,11 @@ namespace VelvaVio.View
             }          
         }
 
+        private static string EscapeXamlAttribute(string value)
+        {
+            return value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+        }
+
         /// <summary>
         /// Will replace all 
         /// </summary>
@@ -5296,6 +5301,7 @@ namespace VelvaVio.View
                 this.selection = this.selecRB.IsChecked;
                 this.searchBl = this.blockCheck.IsChecked;
                 this.searchDT = this.dataTagcheck.IsChecked;
+                this.searchAT = this.alarmTagcheck.IsChecked;
                 this.dtLabels = this.dTLabelscheck.IsChecked;
                 this.dtNames = this.dTNamescheck.IsChecked;
                 this.dtDisplayFrom = this.dTdisplayFromcheck.IsChecked;
