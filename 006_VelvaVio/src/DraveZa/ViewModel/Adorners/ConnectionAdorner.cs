@@ -634,7 +634,7 @@ namespace DraveZa.ViewModel.Adorners
                                         if (result_at == true)
                                         {
                                             //Check for validity (no BIT outputs to analog alarms)
-                                            if (this.connection.connVMod.OutputBi.DefaultTagType != "BIT")
+                                            if (this.connection.connVMod.OutputBi.InternalType != "BIT")
                                             {
                                                 MessageBox.Show(Application.Current.MainWindow, "You can not connect an Alarm tag to an analog output", "Invalid Operation", MessageBoxButton.OK);
                                                 cancel = true;
@@ -1292,6 +1292,21 @@ namespace DraveZa.ViewModel.Adorners
                 {
                     this.adornerCanvas.Children.Remove(myT);
                 }
+            }
+
+            if (this.sourceDragThumb != null)
+            {
+                this.sourceDragThumb.DragDelta -= new DragDeltaEventHandler(this.thumbDragThumb_DragDelta);
+                this.sourceDragThumb.DragStarted -= new DragStartedEventHandler(this.thumbDragThumb_DragStarted);
+                this.sourceDragThumb.DragCompleted -= new DragCompletedEventHandler(this.thumbDragThumb_DragCompleted);
+                this.adornerCanvas.Children.Remove(this.sourceDragThumb);
+            }
+            if (this.sinkDragThumb != null)
+            {
+                this.sinkDragThumb.DragDelta -= new DragDeltaEventHandler(this.thumbDragThumb_DragDelta);
+                this.sinkDragThumb.DragStarted -= new DragStartedEventHandler(this.thumbDragThumb_DragStarted);
+                this.sinkDragThumb.DragCompleted -= new DragCompletedEventHandler(this.thumbDragThumb_DragCompleted);
+                this.adornerCanvas.Children.Remove(this.sinkDragThumb);
             }
 
             this.sourceDragThumb = new Thumb();

@@ -340,8 +340,7 @@ namespace VelvaVio.ViewModel.Adorners
                             case "AlarmTagFlag":
                                 // Alarm tags take bit outputs only; anything else is refused with
                                 // a message and the connection is deleted before any tag dialog
-                                // opens. From a branch point or an off-page source the check reads
-                                // InternalType; from a block source it reads DefaultTagType.
+                                // opens. The check reads the output's InternalType.
                                 if (newTempCon.connVMod.OutputBi.InternalType != "BIT" && newTempCon.connVMod.OutputBi.InternalType != "Bit")
                                 {
                                     //We can not connect to Alarms with IB, STAT, IW, or DWs
@@ -853,7 +852,7 @@ namespace VelvaVio.ViewModel.Adorners
                                         {
                                             // The bit check runs only after an output has been
                                             // picked, because it reads the connection's OutputBi.
-                                            if ((connection.connVMod.OutputBi.DefaultTagType != "BIT") && (connection.connVMod.OutputBi.DefaultTagType != "Bit"))
+                                            if ((connection.connVMod.OutputBi.InternalType != "BIT") && (connection.connVMod.OutputBi.InternalType != "Bit"))
                                             {
                                                 //We can not connect to Alarms with IW, DW, STAT, or IB
                                                 MessageBox.Show(System.Windows.Application.Current.MainWindow, "You can not connect an Alarm tag to an analog output", "Invalid Operation", System.Windows.MessageBoxButton.OK);
@@ -1584,6 +1583,21 @@ namespace VelvaVio.ViewModel.Adorners
                 {
                     adornerCanvas.Children.Remove(t);
                 }
+            }
+
+            if (sourceDragThumb != null)
+            {
+                sourceDragThumb.DragDelta -= new DragDeltaEventHandler(thumbDragThumb_DragDelta);
+                sourceDragThumb.DragStarted -= new DragStartedEventHandler(thumbDragThumb_DragStarted);
+                sourceDragThumb.DragCompleted -= new DragCompletedEventHandler(thumbDragThumb_DragCompleted);
+                adornerCanvas.Children.Remove(sourceDragThumb);
+            }
+            if (sinkDragThumb != null)
+            {
+                sinkDragThumb.DragDelta -= new DragDeltaEventHandler(thumbDragThumb_DragDelta);
+                sinkDragThumb.DragStarted -= new DragStartedEventHandler(thumbDragThumb_DragStarted);
+                sinkDragThumb.DragCompleted -= new DragCompletedEventHandler(thumbDragThumb_DragCompleted);
+                adornerCanvas.Children.Remove(sinkDragThumb);
             }
 
             // sourceDragThumb
