@@ -700,7 +700,7 @@ namespace VelvaVio.ViewModel.Adorners
                                                     // tag and reopening the existing one. When an
                                                     // exception is thrown anywhere in the try block, the
                                                     // outer catch sets cancel and the wire is discarded.
-                                                    if (sinkC.conVMod.ParentDesignerItemDI.dt == null && newConnection.connVMod.OutputBi != null && newConnection.connVMod.OutputBi.InternalType != sinkC.conVMod.ParentDesignerItemDI.dt.valueType)
+                                                    if (sinkC.conVMod.ParentDesignerItemDI.dt == null || (newConnection.connVMod.OutputBi != null && newConnection.connVMod.OutputBi.InternalType != sinkC.conVMod.ParentDesignerItemDI.dt.valueType))
                                                     {
                                                         if (sinkC.conVMod.ParentDesignerItemDI.dt != null)
                                                             sinkC.conVMod.ParentDesignerItemDI.deleteDataTag();
