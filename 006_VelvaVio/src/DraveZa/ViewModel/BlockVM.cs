@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace DraveZa.ViewModel
@@ -209,13 +210,40 @@ namespace DraveZa.ViewModel
 
 
         /// <summary>
-        /// This is a shallow copy. The copy shares Inputs, Outputs, both occupied arrays, the
+        /// The view itself is a new element, with its own visual tree and no parent. Its data is a
+        /// shallow copy. The copy shares Inputs, Outputs, both occupied arrays, the
         /// brushes and IAM with the original, so editing a parameter through either instance
         /// affects both. Use CloneInputs to get a separate input list.
         /// </summary>
         public BlockVM Clone()
         {
-            BlockVM l = (BlockVM)this.MemberwiseClone();
+            BlockVM l = new BlockVM();
+            l.IAM = IAM;
+            l.UniqueID = UniqueID;
+            l.IDName = IDName;
+            l.DisplayName = DisplayName;
+            l.Description = Description;
+            l.BlockVersion = BlockVersion;
+            l.Min = Min;
+            l.Max = Max;
+            l.FunctionNum = FunctionNum;
+            l.blockNumber = blockNumber;
+            l.addNum = addNum;
+            l.SingleUse = SingleUse;
+            l.defaultBrush = defaultBrush;
+            l.occupiedInp = occupiedInp;
+            l.occupiedOut = occupiedOut;
+            l.Inputs = Inputs;
+            l.Outputs = Outputs;
+            l.IsHitTestVisible = IsHitTestVisible;
+            l.Background = Background;
+            l.Width = Width;
+            l.Height = Height;
+            l.MinWidth = MinWidth;
+            l.MinHeight = MinHeight;
+            l.BorderBrush = BorderBrush;
+            l.BorderThickness = BorderThickness;
+            l.Child = Child == null ? null : (UIElement)XamlReader.Parse(XamlWriter.Save(Child));
             return l;
         }
 
