@@ -308,8 +308,8 @@ namespace USBSerial
                 try
                 {
                     if (!IsPortValid(port)) throw new Exception("Port is invalid");
-                    port.WriteTimeout = millisecondsTimeout;
-                    port.ReadTimeout = millisecondsTimeout;
+                    port.WriteTimeout = millisecondsTimeout == 0 ? SerialPort.InfiniteTimeout : millisecondsTimeout;
+                    port.ReadTimeout = millisecondsTimeout == 0 ? SerialPort.InfiniteTimeout : millisecondsTimeout;
 
                     port.Write(packetData, 0, packetData.Length);
                     do 
@@ -341,7 +341,7 @@ namespace USBSerial
                 try
                 {
                     if (!IsPortValid(port)) throw new Exception("Port is invalid");
-                    port.WriteTimeout = millisecondsTimeout;
+                    port.WriteTimeout = millisecondsTimeout == 0 ? SerialPort.InfiniteTimeout : millisecondsTimeout;
 
                     port.Write(packetData, 0, packetData.Length);
                 }
@@ -369,14 +369,14 @@ namespace USBSerial
         }
 
         /// <summary>
-        /// Delegates compiled as async methods are awaited. Others have Result taken, which blocks
-        /// the calling thread until the task ends and wraps failures in AggregateException.
+        /// Delegates compiled as async methods are awaited. Others are awaited as well, so the
+        /// calling thread is not blocked while the task runs.
         /// </summary>
         private static async Task<T> ExecuteInternalAsync<T>(Func<Task<T>> action)
         {
             return action.GetMethodInfo().GetCustomAttribute<AsyncStateMachineAttribute>() != null
                 ? await action()
-                : action().Result;
+                : await action();
         }
 
         /// <summary>
@@ -414,6 +414,7 @@ namespace USBSerial
             {
                 RequestsPending++;
                 await _semaphore.WaitAsync();
+                _semaphore.Release();
                 RequestsPending--;
             }
 
