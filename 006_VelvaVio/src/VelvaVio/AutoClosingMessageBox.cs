@@ -35,13 +35,19 @@ namespace VelvaVio
                 // Block until the cancellation is requested (this is what blocks this Task only)
                 token.WaitHandle.WaitOne();
 
-                IntPtr hWnd = FindWindow(null, caption);
-                // Nothing is posted if the box is already dismissed. PostMessage queues WM_CLOSE
-                // to the dialog's own thread.
-                if (hWnd != IntPtr.Zero)
+                SpinWait spinner = new SpinWait();
+                while (thread.IsAlive)
                 {
-                    // Close the dialog by sending a WM_CLOSE message to it
-                    PostMessage(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    IntPtr hWnd = FindWindow(null, caption);
+                    // Nothing is posted if the box is already dismissed. PostMessage queues WM_CLOSE
+                    // to the dialog's own thread.
+                    if (hWnd != IntPtr.Zero)
+                    {
+                        // Close the dialog by sending a WM_CLOSE message to it
+                        PostMessage(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                        break;
+                    }
+                    spinner.SpinOnce();
                 }
             });
         }
