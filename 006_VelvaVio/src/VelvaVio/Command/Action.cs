@@ -54,7 +54,7 @@ namespace VelvaVio.Command
                     case ActionTypes.ePan:
                         foreach (PropertyToChange<double> item in AffectedProperties)
                         {
-                            return;
+                            item.Property.SetProperty(item.NewValue);
                         }
                         break;
                     case ActionTypes.eZoom:
