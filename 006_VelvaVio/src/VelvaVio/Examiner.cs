@@ -345,7 +345,7 @@ namespace VelvaVio
                         ModbusMaster.connect(Properties.Settings.Default.ControllerAddress, 1502);
                     }
                 }
-                if (NMtoUse.examinerPort != null)
+                if (!IsSerial || NMtoUse.examinerPort != null)
                 {
                     //Add temporary tags for all block items managed by the PLC
                     foreach (UInt16 regAd in RegAddressToBlockItem.Keys)
@@ -939,6 +939,8 @@ namespace VelvaVio
                             {
                                 RegAddressToBlockItem[regAd][11] = value;
                             }
+                            if (value != "")
+                                commsLost = false;
                         }
                         catch (Exception e)
                         {
@@ -994,6 +996,8 @@ namespace VelvaVio
                             {
                                 CoilAddressToBlockItem[coilAd][11] = value;
                             }
+                            if (value != "")
+                                commsLost = false;
                         }
                         catch (Exception e)
                         {
@@ -1070,7 +1074,8 @@ namespace VelvaVio
                 }
                 else
                 {
-                    if ((newVal.Length - newVal.IndexOf('.') - 1) < item.DefaultTagDecPt)
+                    // A value with no '.' is left as read.
+                    if (newVal.IndexOf('.') >= 0 && (newVal.Length - newVal.IndexOf('.') - 1) < item.DefaultTagDecPt)
                     {
                         newVal = newVal.Remove(newVal.IndexOf('.'), 1);
                         newVal = newVal.Insert(newVal.Length - item.DefaultTagDecPt, ".");
