@@ -115,11 +115,9 @@ namespace VelvaVio.FSCBufferObjects
         {
             try
             {
-                // ElementAt treats the node number as a position in the enumeration order of
-                // Nodes.Values, not as a key, so it finds the right node only when that order
-                // matches node numbers. A number past the end throws and lands in the catch below.
-                App.Instance.FSCNodeManager.Nodes.Values
-                    .ElementAt(_node.ConfigurationData.ConfigurationInfo.NodeNumber)
+                // The node number is used as the key into Nodes. A number with no matching node
+                // throws and lands in the catch below.
+                App.Instance.FSCNodeManager.Nodes[_node.ConfigurationData.ConfigurationInfo.NodeNumber]
                     .UpdateVisualBlockInputs(_numberedVisualBlockList.Values.ToList());
                 MessageBox.Show(
                     String.Format("Successfully exported this node's parameters to node {0} in the velvavio config",
