@@ -61,10 +61,11 @@ namespace VelvaVio.FSCBufferObjects
         /// </summary>
         public static void StartExaminer(int nodeNumber, FSCNodeManager nodeManager, bool isFSC)
         {
-            Initalize(nodeNumber, nodeManager);
-
-            if (!_uiTimer.IsEnabled)
+            if (_uiTimer == null || !_uiTimer.IsEnabled)
             {
+                Initalize(nodeNumber, nodeManager);
+                DispatcherTimer timer = _uiTimer;
+
                 // The table must be built before the arrays below are sized, because the word
                 // counts come from it. The arrays must also exist before the task starts, since
                 // the reader copies into them.
@@ -102,7 +103,7 @@ namespace VelvaVio.FSCBufferObjects
                         // clears live text from every connection on the node's canvases.
                         await Application.Current.Dispatcher.InvokeAsync(() =>
                         {
-                            while (_uiTimer.IsEnabled)
+                            while (timer.IsEnabled)
                             {
                                 System.Threading.Thread.Sleep(100);
                             }
