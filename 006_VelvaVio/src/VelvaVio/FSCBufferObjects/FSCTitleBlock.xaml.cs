@@ -95,9 +95,9 @@ namespace VelvaVio.FSCBufferObjects
             {
                 String[] tadd = GlobalVariables.FileName.Split('\\');
                 fileNametxt.Content = tadd[tadd.Length - 1];
-                // Only the immediate parent folder is shown here, and FileName needs at least one
-                // backslash for index Length - 2 to exist.
-                folderNametxt.Content = tadd[tadd.Length - 2];
+                // The rest joined back is the folder, as in the constructor; a name with no
+                // backslash gives an empty folder.
+                folderNametxt.Content = String.Join("\\", tadd, 0, tadd.Length - 1);
             }
 
             versionInfo.Content = "Made with FSC Draw Ver: " + fscdver + " for FSC Firmware Ver : " + Majorver.ToString() + "." + Minorver.ToString();

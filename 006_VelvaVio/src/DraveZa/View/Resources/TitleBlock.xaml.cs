@@ -32,7 +32,7 @@ namespace DraveZa.View.Resources
                 // the folder. For example, "C:\Jobs\Plant\a.drw" gives "a.drw" and "Plant".
                 string[] nfn = DrawFileInfo.FileName.Split('\\');
                 fileNametxt.Text = nfn[nfn.Length - 1];
-                folderNametxt.Text = nfn[nfn.Length - 2];
+                folderNametxt.Text = nfn.Length > 1 ? nfn[nfn.Length - 2] : "";
             }
 
             // This shows today's date at the time of the redraw, not a date stored with the

@@ -73,11 +73,11 @@ namespace VelvaVio.View.Resources
                 //gets FileName
                 if (DrawFileInfo.FileName != null)
                 {
-                    // FileName must contain at least one backslash, or the [Length - 2] index
-                    // fails; "C:\Jobs\A.drw" gives file "A.drw" and folder "Jobs".
+                    // "C:\Jobs\A.drw" gives file "A.drw" and folder "Jobs"; a name with no
+                    // backslash gives an empty folder.
                     string[] filesplit = DrawFileInfo.FileName.Split('\\');
                     fileNametxt.Text = filesplit[filesplit.Length - 1];
-                    folderNametxt.Text = filesplit[filesplit.Length - 2];
+                    folderNametxt.Text = filesplit.Length > 1 ? filesplit[filesplit.Length - 2] : "";
                 }
 
                 //sets textblocks with data from the DrawFileInfo Object
@@ -97,7 +97,7 @@ namespace VelvaVio.View.Resources
                     // BelviLia.GlobalVariables through the using static directive.
                     string[] filesplit = FileName.Split('\\');
                     fileNametxt.Text = filesplit[filesplit.Length - 1];
-                    folderNametxt.Text = filesplit[filesplit.Length - 2];
+                    folderNametxt.Text = filesplit.Length > 1 ? filesplit[filesplit.Length - 2] : "";
                 }
 
                 //sets textblocks with data from the BelviLia Objects
