@@ -43,8 +43,8 @@ namespace VelvaVio.FSCBufferObjects
                 // Reached only when both managers hold at least one node. Otherwise the method
                 // returns without any dialog.
                 bool parameters = false;
-                // These defaults apply when the options dialog is cancelled: input differences are
-                // reported, parameter differences are not.
+                // These defaults apply when the compare options dialog is cancelled: input
+                // differences are reported, parameter differences are not.
                 bool Inputs = true;
                 bool allDisplay = false;
 
@@ -69,6 +69,10 @@ namespace VelvaVio.FSCBufferObjects
                     {
                         parameters = options.parameters;
                         Inputs = options.inputs;
+                    }
+                    else
+                    {
+                        return returnval;
                     }
                 }
 
@@ -271,6 +275,10 @@ namespace VelvaVio.FSCBufferObjects
                     {
                         parameters = options.parameters;
                         Inputs = options.inputs;
+                    }
+                    else
+                    {
+                        return returnval;
                     }
                 }
                 List<string> strings = new List<string>();
