@@ -134,7 +134,7 @@ namespace VelvaVio.FSCBufferObjects
         public void updateLiveValues()
         {
             // Budget of consecutive timeout or IO failures, with a 200 ms wait after each. Once
-            // the budget is used up, every later failed pass marks the values as stale. Any
+            // the budget is used up, the values are marked as stale once. Any
             // successful pass resets it to 10.
             int commFails = 10;
             while (continueReading)
@@ -281,10 +281,14 @@ namespace VelvaVio.FSCBufferObjects
                         }
                         else
                         {
-                            // Queued on every failed pass after the budget runs out. Each call
-                            // appends another " ?", so values can pile up markers until a
-                            // successful read replaces them.
-                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ReadWatchValues(writeCommLostValues));
+                            // Queued once when the budget runs out. The call appends " ?" to the
+                            // values until a successful read replaces them.
+                            if (commFails == 0)
+                            {
+                                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ReadWatchValues(writeCommLostValues));
+                                commFails = -1;
+                            }
+                            Thread.Sleep(200);
                         }
                     }
                 }

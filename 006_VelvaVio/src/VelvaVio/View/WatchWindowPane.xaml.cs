@@ -787,6 +787,7 @@ namespace VelvaVio.View
                             else
                             {
                                 watchGrid.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new ReadWatchValues(writeCommLostValues));
+                                Thread.Sleep(200);
                             }
                         }
                         else
