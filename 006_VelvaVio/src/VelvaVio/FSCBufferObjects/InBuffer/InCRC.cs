@@ -125,6 +125,11 @@ namespace VelvaVio.FSCBufferObjects.InBuffer
                 MessageBox.Show("Remote Discrete Start CRC didn't match", "crc mismatch", MessageBoxButton.OK);
                 isValid = false;
             }
+            if (readConfigCRC != calcConfigCRC)
+            {
+                MessageBox.Show("Config CRC didn't match", "crc mismatch", MessageBoxButton.OK);
+                isValid = false;
+            }
             return isValid;
         }
 
