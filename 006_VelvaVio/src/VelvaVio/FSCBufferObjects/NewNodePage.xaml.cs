@@ -26,13 +26,19 @@ namespace VelvaVio.FSCBufferObjects
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // Empty text creates node 0 instead of refusing. Any other text goes through
-            // Convert.ToInt16, which throws FormatException on non-numbers and OverflowException
-            // outside -32768 to 32767.
+            // short.TryParse; text that is not a number from -32768 to 32767 leaves the
+            // dialog open.
             if (nodeNumber.Text != "")
             {
+                short parsedNumber;
+                if (!short.TryParse(nodeNumber.Text, out parsedNumber))
+                {
+                    MessageBox.Show(this, "Node number must be a whole number from -32768 to 32767.");
+                    return;
+                }
                 var app = App.Instance;
                 var fscNode = new FSCNode();
-                fscNode.NodeNumber = Convert.ToInt16(nodeNumber.Text);
+                fscNode.NodeNumber = parsedNumber;
                 // nodeNum lets the caller read the new node's number after the dialog closes.
                 nodeNum = fscNode.NodeNumber;
                 fscNode.Description = nodeDescription.Text;
