@@ -339,6 +339,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
         {
             NumberedVisualBlockList.Clear();
             NumberedDesignerItemList.Clear();
+            OccupiedBlocks.Clear();
         }
         /// <summary>
         /// finds the block that has the highest number in the list of page item blocks.
