@@ -882,9 +882,9 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
 
 
 
-            if (Arr.Length > maxSizeInBytes)
+            if (size > maxSizeInBytes)
             {
-                MessageBox.Show("Exceeds Max Discrete Parameter limit\nMax Allowed : " + maxSize.ToString() + "\nAttempted amount : " + (Arr.Length * 8).ToString(), "Exceeded max discrete parameter limit", MessageBoxButton.OK);
+                MessageBox.Show("Exceeds Max Discrete Parameter limit\nMax Allowed : " + maxSize.ToString() + "\nAttempted amount : " + c.Length.ToString(), "Exceeded max discrete parameter limit", MessageBoxButton.OK);
                 _isValidCRC = false;
             }
 
@@ -967,9 +967,9 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
 
 
 
-            if (Arr.Length > maxSizeInBytes)
+            if (size > maxSizeInBytes)
             {
-                MessageBox.Show("Exceeds Max Discrete Volatile Parameter limit\nMax Allowed : " + maxSize.ToString() + "\nAttempted amount : " + (Arr.Length * 8).ToString(), "Exceeded max discrete volatile parameter limit", MessageBoxButton.OK);
+                MessageBox.Show("Exceeds Max Discrete Volatile Parameter limit\nMax Allowed : " + maxSize.ToString() + "\nAttempted amount : " + c.Length.ToString(), "Exceeded max discrete volatile parameter limit", MessageBoxButton.OK);
                 _isValidCRC = false;
             }
 
