@@ -1234,9 +1234,13 @@ namespace VelvaVio.FSCBufferObjects
                             {
                                 // The incoming connection also ends on this dot. The conn !=
                                 // toCheck test stops it from being followed again.
-                                if (conn.connVMod.SinkCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot" && conn != toCheck)
+                                if (conn.connVMod.SinkCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot" && conn != toCheck && depth > 0)
                                 {
-                                    recursiveTagCheck(conn, depth - 1);
+                                    Connection found = recursiveTagCheck(conn, depth - 1);
+                                    if (found != null)
+                                    {
+                                        return found;
+                                    }
                                 }
                             }
                         }
