@@ -295,8 +295,8 @@ namespace VelvaVio.FSCBufferObjects
         /// <summary>
         /// With no version chosen, it takes the last version in sorted order and that version's
         /// last compatible firmware. With a version but no firmware, it takes that version's last
-        /// firmware. Both paths need at least one version and one compatible row, or the list
-        /// indexing throws.
+        /// firmware. Both paths need at least one version. A version with no compatible row
+        /// leaves the dialog open.
         /// </summary>
         private void ok_Click(object sender, RoutedEventArgs e)
         {
@@ -341,6 +341,11 @@ namespace VelvaVio.FSCBufferObjects
                 listBoxVersions.SelectedIndex = blockItemsSelected;
                 LoadAvailableFirmwareTargets();
                 int mmItemsSelected = firmList.Count - 1;
+                if (mmItemsSelected < 0)
+                {
+                    MessageBox.Show(this, "No firmware in the compatibility table matches blockware version " + selectedVersion + ".");
+                    return;
+                }
                 
                     // firmList holds row keys, so the firmware number is read back from that table
                     // row.
@@ -359,6 +364,11 @@ namespace VelvaVio.FSCBufferObjects
                 {
                     LoadAvailableFirmwareTargets();
                     int mmItemsSelected = firmList.Count - 1;
+                    if (mmItemsSelected < 0)
+                    {
+                        MessageBox.Show(this, "No firmware in the compatibility table matches blockware version " + selectedVersion + ".");
+                        return;
+                    }
                     
                         selectedFirmware = Convert.ToInt16(GlobalVariables.FirmwareCompatibilityTable[firmList[mmItemsSelected]][IfirmwareIndex]);
                         selectedMemoryMap = getMemMapfromBlockandFirm(selectedVersion, selectedFirmware);
