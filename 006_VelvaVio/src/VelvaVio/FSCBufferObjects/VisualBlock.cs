@@ -67,7 +67,7 @@ namespace VelvaVio.FSCBufferObjects
 
             // Set up visual representation
             Background = Brushes.White;
-            // The size is fixed, and changeTextBlock adds lines of text without changing Height.
+            // The width is fixed, and changeTextBlock sets Height to fit its lines of text.
             Width = 80;
             Height = 20;
             BorderBrush = Brushes.Black;
@@ -217,12 +217,15 @@ namespace VelvaVio.FSCBufferObjects
             }
 
             // A new TextBlock replaces Child on every call.
-            Child = new TextBlock
+            TextBlock newBlock = new TextBlock
             {
                 Text = newText,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };
+            newBlock.Measure(new Size(Width, double.PositiveInfinity));
+            Child = newBlock;
+            Height = System.Math.Max(20, newBlock.DesiredSize.Height + BorderThickness.Top + BorderThickness.Bottom);
         }
 
         public VisualBlock()
