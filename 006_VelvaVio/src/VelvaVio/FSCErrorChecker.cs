@@ -294,14 +294,13 @@ namespace VelvaVio
                             {
                                 ret = 0;
                             }
-                            // blockChecker runs a second time here to get its result code, so its
-                            // checks and error entries run again. With renumberBlocks set, the
-                            // first call may already have moved the block, so the second call sees
-                            // the new number. Its value replaces ret: 2 means a block number above
-                            // the limit, 0 means an NNDIN or NNAIN source problem.
-                            if(blockChecker(currentCanvas, thisItem, Nodes[nodeNum].BlockNumberList, renumberBlocks) != 1)
+                            // blockChecker runs once here to get its result code. Its value
+                            // replaces ret: 2 means a block number above the limit, 0 means an
+                            // NNDIN or NNAIN source problem.
+                            int blockResult = blockChecker(currentCanvas, thisItem, Nodes[nodeNum].BlockNumberList, renumberBlocks);
+                            if(blockResult != 1)
                             {
-                                ret = blockChecker(currentCanvas, thisItem, Nodes[nodeNum].BlockNumberList, renumberBlocks);
+                                ret = blockResult;
                             }
                                 
                         }
