@@ -193,9 +193,8 @@ namespace VelvaVio
         public int GetBlockStorageTotal()
         {
             var totalBlockStorage = 0;
-            // Any exception stops the scan and returns the total summed so far. With the
-            // parameterless constructor ConfigurationData is null, so the first block found throws
-            // and the result is 0.
+            // Any exception stops the scan and propagates to the caller. With the parameterless
+            // constructor ConfigurationData is null, so the loaded item definition is used instead.
             try
             {
                 foreach (var key in NodePages.Keys)
@@ -204,13 +203,13 @@ namespace VelvaVio
                     {
                         if (designerItem.itemType == "Block")
                         {
-                            var visualBlock = NodePages[key].canVMod.BlockVMtoVisualBlockConverter(designerItem, ConfigurationData.ItemDef);
+                            var visualBlock = NodePages[key].canVMod.BlockVMtoVisualBlockConverter(designerItem, ConfigurationData?.ItemDef ?? GlobalVariables.LoadedItemDef);
                             totalBlockStorage = totalBlockStorage + visualBlock.blockStorage;
                         }
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
 
             return totalBlockStorage;
         }
