@@ -860,15 +860,15 @@ namespace VelvaVio
         }
 
         /// <summary>
-        /// Adds two runs of message registers. The first run holds count A5 message rows from
+        /// Adds two runs of message registers. The first run holds A5count A5 message rows from
         /// startAddress, with buffer positions counting up from specialRegisterBufferStart. The
         /// second holds count plain message rows from startAddress + A5count, with positions from
         /// 0. Example: start 100, count 3, A5count 3 gives keys 400100 to 400102 (A5) and 400103 to
-        /// 400105 (plain, positions 0 to 2). The method adds nothing when count is 0 or less.
+        /// 400105 (plain, positions 0 to 2). Each run adds nothing when its count is 0 or less.
         /// </summary>
         public void addMessageRegisters(int startAddress, int count,int A5count,int specialRegisterBufferStart)
         {
-            for(int i = startAddress; i < startAddress + count; i ++)
+            for(int i = startAddress; i < startAddress + A5count; i ++)
             {
                 string temp = i.ToString();
                 if (temp.Length > 5)
@@ -912,8 +912,7 @@ namespace VelvaVio
                 mlregisters[12] = "";
                 specialRegisterBufferStart += 1;
                 // Dictionary.Add throws ArgumentException on a key already present. That happens
-                // when A5count is less than count, so the runs overlap, or when a system tag
-                // already uses the address.
+                // when a system tag already uses the address.
                 modbusRegisters.Add(regKey, mlregisters);
             }
             // The plain message run numbers its buffer positions from 0 again, whatever value was
@@ -1237,10 +1236,11 @@ namespace VelvaVio
                                                 if (thisTag != null)// we shouldn't even be worried about a MultiTag that has an undefined tag associate with it.
                                                 {
                                                     sourceAdd = thisTag.sourceAddress;
-                                                    // For MultiTag members only the valueType "register"
-                                                    // gets the "4" prefix. Every other valueType is
+                                                    // For MultiTag members the register valueTypes
+                                                    // get the "4" prefix. Every other valueType is
                                                     // keyed in coil form here.
-                                                    if (thisTag.valueType == "register")
+                                                    if (thisTag.valueType == "register" || thisTag.valueType == "SINT16" || thisTag.valueType == "SINT32"
+                                                        || thisTag.valueType == "UINT16" || thisTag.valueType == "UINT32")
                                                     {
                                                         // Same key rule as for data tags: "4" plus the last
                                                         // five digits, zero-padded.
@@ -1630,6 +1630,7 @@ namespace VelvaVio
                                                             else
                                                             {
                                                                 traceBackEnd.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                                thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                             }
                                                         }
                                                         else
@@ -1643,7 +1644,10 @@ namespace VelvaVio
                                                                 modbusRegisters.Add(regKey, registers);
                                                             }
                                                             else
+                                                            {
                                                                 traceBackEnd.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[regKey][5]);
+                                                                thisItemBPos.buffPos = Convert.ToUInt16(modbusRegisters[regKey][5]);
+                                                            }
                                                         }
                                                         // The entry is recorded even when the key was
                                                         // already in the table.
@@ -1774,6 +1778,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                         }
                                                     }
                                                     else
@@ -1789,6 +1794,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusRegisters[regKey][5]);
                                                         }
                                                     }
                                                     buffPositions.Add(thisItemBPos);
@@ -1928,6 +1934,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                         }
                                                     }
                                                     else
@@ -1944,6 +1951,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusRegisters[regKey][5]);
                                                         }
                                                     }
                                                     buffPositions.Add(thisItemBPos);
@@ -2072,6 +2080,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                         }
                                                     }
                                                     else 
@@ -2087,6 +2096,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusRegisters[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusRegisters[regKey][5]);
                                                         }
 
                                                     }
@@ -2249,6 +2259,7 @@ namespace VelvaVio
                                                             else
                                                             {
                                                                 traceBackEnd.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                                thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                             }
                                                         }
                                                         // The entry is recorded even when no position was
@@ -2358,6 +2369,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                         }
                                                     }
                                                     // As in the other alarm branches, the entry is
@@ -2470,6 +2482,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.OutputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                         }
                                                     }
                                                     buffPositions.Add(thisItemBPos);
@@ -2576,6 +2589,7 @@ namespace VelvaVio
                                                         else
                                                         {
                                                             cn.connVMod.InputBi.TagBufferPosition = Convert.ToUInt16(modbusCoils[regKey][5]);
+                                                            thisItemBPos.buffPos = Convert.ToUInt16(modbusCoils[regKey][5]);
                                                         }
                                                     }
                                                     buffPositions.Add(thisItemBPos);
