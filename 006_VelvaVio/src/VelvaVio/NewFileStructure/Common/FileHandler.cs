@@ -394,7 +394,7 @@ namespace VelvaVio.NewFileStructure.Common
 
             fileContents += "\n";
             fileContents += "\n";
-            if (analogTagsWithoutSetPoint.Count > 1)
+            if (analogTagsWithoutSetPoint.Count > 0)
             {
                 fileContents += string.Join("\n", analogTagsWithoutSetPoint.ToArray());
             }
