@@ -129,9 +129,9 @@ namespace VelvaVio.NewFileStructure.Communication.Protocols.FCP
 				public byte BlockwareMajorVersion;
 				public byte BlockwareMinorVersion;
 
-				public static ReadFSCBBlockware Create()
+				public static FSCBReadSystemInfoResponse Create()
 				{
-					ReadFSCBBlockware r = new ReadFSCBBlockware();
+					FSCBReadSystemInfoResponse r = new FSCBReadSystemInfoResponse();
 					return r;
 				}
 			}
