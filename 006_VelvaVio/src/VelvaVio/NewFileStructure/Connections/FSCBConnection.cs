@@ -140,9 +140,9 @@ namespace VelvaVio.NewFileStructure.Connections
 					protocolVersionPacketRequest.CRC = CRC16.CRCrev16(protocolVersionPacketRequest.ToBytes().Take(62).ToArray());
 					Packet protocolVersionPacketResponse = await Port.SendReceive<Packet>(protocolVersionPacketRequest.ToBytes(), PacketTimeout);
 
-					// The reply is accepted only when its CRC equals the request's CRC. A mismatch
-					// throws and ends in false.
-					if (protocolVersionPacketRequest.CRC == protocolVersionPacketResponse.CRC)
+					// The reply is accepted only when its CRC matches the CRC computed over its own
+					// first 62 bytes. A mismatch throws and ends in false.
+					if (CRC16.CRCrev16(protocolVersionPacketResponse.ToBytes().Take(62).ToArray()) == protocolVersionPacketResponse.CRC)
 					{
 						ProtocolVersion = protocolVersionPacketResponse.ProtocolVersion;
 					}
