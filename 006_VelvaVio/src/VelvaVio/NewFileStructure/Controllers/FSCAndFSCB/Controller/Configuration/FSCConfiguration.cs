@@ -894,8 +894,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
             int bitNumber = 0, byteNumber = 0;
 
             // When there are more bits than fit, nothing is packed and the section stays all zero.
-            // The length check further down never fires, because b is always exactly maxBytes
-            // long.
+            // The limit check further down then clears the valid flag.
             if (numBytes <= maxBytes)
             {
                 for (int ii = 0; ii < values.Length; ii++)
@@ -925,9 +924,9 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                 }
             }
 
-            if (b.Length > maxBytes)
+            if (numBytes > maxBytes)
             {
-                System.Windows.MessageBox.Show("Exceeds Max Discrete Parameter limit\nMax Allowed : " + numBits + "\nAttempted amount : " + b.Length * 8, "Exceeded max discrete parameter limit", System.Windows.MessageBoxButton.OK);
+                System.Windows.MessageBox.Show("Exceeds Max Discrete Parameter limit\nMax Allowed : " + numBits + "\nAttempted amount : " + values.Length, "Exceeded max discrete parameter limit", System.Windows.MessageBoxButton.OK);
                 _isValidCRC = false;
             }
 
@@ -1009,9 +1008,9 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                 }
             }
 
-            if (b.Length > maxBytes)
+            if (numBytes > maxBytes)
             {
-                System.Windows.MessageBox.Show("Exceeds Max Discrete Volatile Parameter limit\nMax Allowed : " + numBits + "\nAttempted amount : " + b.Length * 8, "Exceeded max discrete volatile parameter limit", System.Windows.MessageBoxButton.OK);
+                System.Windows.MessageBox.Show("Exceeds Max Discrete Volatile Parameter limit\nMax Allowed : " + numBits + "\nAttempted amount : " + values.Length, "Exceeded max discrete volatile parameter limit", System.Windows.MessageBoxButton.OK);
                 _isValidCRC = false;
             }
 
