@@ -143,7 +143,7 @@ namespace VelvaVio
                                         // even when the tenth hop landed on a block that is not a
                                         // dot.
                                         int limit = 10;
-                                        while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                        while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                         {
                                             if (loopConn.connVMod.SourceCt.conVMod.branchConnectionSource != null)
                                             {
@@ -284,9 +284,10 @@ namespace VelvaVio
         {
             // resolved is shared across all pages and items. The first inbound wire found anywhere
             // in the group wins, and any inbound wire on a second item returns 1 at once. Source
-            // is not cleared first, so a Source from an earlier call survives when nothing is
+            // is cleared first, so a Source from an earlier call does not survive when nothing is
             // found now.
             bool resolved = false;
+            Source = null;
 
 
             foreach (DesignerCanvas thisdc in dcs)
@@ -317,7 +318,7 @@ namespace VelvaVio
                                             if (SourceBlock != null)
                                             {
                                                 int limit = 10;
-                                                while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                                while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                                 {
                                                     if (loopConn.connVMod.SourceCt.conVMod.branchConnectionSource != null)
                                                     {
@@ -373,7 +374,7 @@ namespace VelvaVio
                                             if (SourceBlock != null)
                                             {
                                                 int limit = 10;
-                                                while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                                while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                                 {
                                                     if (loopConn.connVMod.SourceCt.conVMod.branchConnectionSource != null)
                                                     {
@@ -441,7 +442,7 @@ namespace VelvaVio
                                             if (SourceBlock != null)
                                             {
                                                 int limit = 10;
-                                                while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                                while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                                 {
                                                     if (loopConn.connVMod.SourceCt.conVMod.branchConnectionSource != null)
                                                     {
@@ -487,7 +488,7 @@ namespace VelvaVio
                                             if (SourceBlock != null)
                                             {
                                                 int limit = 10;
-                                                while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                                while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                                 {
                                                     if (loopConn.connVMod.SourceCt.conVMod.branchConnectionSource != null)
                                                     {
@@ -536,7 +537,7 @@ namespace VelvaVio
                                         if (SourceBlock != null)
                                         {
                                             int limit = 10;
-                                            while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                            while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                             {
                                                 // The junction walk still follows the source side of
                                                 // the wire, even though the block was found on the
@@ -603,7 +604,7 @@ namespace VelvaVio
                                             if (SourceBlock != null)
                                             {
                                                 int limit = 10;
-                                                while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                                while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                                 {
                                                     if (loopConn.connVMod.SourceCt.conVMod.branchConnectionSource != null)
                                                     {
@@ -649,7 +650,7 @@ namespace VelvaVio
                                             if (SourceBlock != null)
                                             {
                                                 int limit = 10;
-                                                while (SourceBlock.itemType == "AdjoinerDot" && limit > 0)
+                                                while (SourceBlock != null && SourceBlock.itemType == "AdjoinerDot" && limit > 0)
                                                 {
                                                     if (loopConn.connVMod.SourceCt.conVMod.branchConnectionSource != null)
                                                     {
