@@ -236,7 +236,8 @@ namespace VelvaVio
                                     BlockItem sinktag = Robby.connVMod.InputBi;
                                     if (other.itemType == "Block")
                                     {
-                                        if (sinktag.DefaultTagType == "BIT")
+                                        if (sinktag == null) { }
+                                        else if (sinktag.DefaultTagType == "BIT")
                                         {
                                             item.dt.valueType = "BIT";
                                             item.valType = "BIT";
