@@ -682,7 +682,7 @@ namespace DraveZa {
                         // This is the visible connection from the T array tag, on fixed pin 7. It
                         // lists the hidden T connections as dependents.
                         XElement temp3 = Connection("InputTag", multiTag1.UniqueID.ToString(), uid.ToString(),
-                            7 + ":X", "", itemIDTemp.ToString());
+                            7 + ":T", "", itemIDTemp.ToString());
                         if (tagIds.Count > 0) {
                             XElement dependentConnections = new XElement("DependentConnections");
                             foreach (Guid id in tagIds) {

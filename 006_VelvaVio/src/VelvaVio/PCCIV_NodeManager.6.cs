@@ -796,7 +796,7 @@ namespace VelvaVio
                                     }
                                 }
                             }
-                            XElement connectionT = Connection("InputTag", tempMTagT.UniqueID.ToString(), iD.ToString(), "7:X", "", connectionCounter.ToString());
+                            XElement connectionT = Connection("InputTag", tempMTagT.UniqueID.ToString(), iD.ToString(), "7:T", "", connectionCounter.ToString());
                             if (dependentConnectionIDs.Count > 0)
                             {
                                 XElement dependentConnections = new XElement("DependentConnections");
