@@ -954,7 +954,6 @@ namespace VelvaVio
             swap[0] = (UInt16)(SN >> 16);
             swap[1] = (UInt16)(SN);
 
-            CommSem.TryRelease();
             CommSem.Wait();
 
 
@@ -975,6 +974,8 @@ namespace VelvaVio
                 examinerPort.Close();
                 examinerPort = getSerialPort(5, 0xFFFFFFFF);
             }
+            try
+            {
             if (examinerPort != null)
             {
                 _sm = ModbusSerialMaster.CreateRtu(examinerPort);
@@ -993,10 +994,13 @@ namespace VelvaVio
                         // One is subtracted from the tag's address to form the register offset, so
                         // address 40 writes at offset 39. If no tag is named SerialNumber, nothing
                         // is written and no message is shown.
-                        _sm.WriteMultipleRegisters(17, Convert.ToUInt16(Convert.ToInt16(item.sourceAddress) - 1), swap);
+                        _sm.WriteMultipleRegisters(17, Convert.ToUInt16(Convert.ToInt32(item.sourceAddress) - 1), swap);
                     }
                 }
             }
+            }
+            finally
+            {
             // The master and port are released after the write and set to null, so the next call
             // opens a new port.
             if (SerialMaster != null)
@@ -1011,6 +1015,7 @@ namespace VelvaVio
                 examinerPort = null;
             }
             CommSem.TryRelease();
+            }
 
         }
     }
