@@ -495,6 +495,9 @@ namespace VelvaVio
                         catch (Exception e)//Throws an exception if modbus failed
                         {
                             HandleModbusException(e);
+                            // HandleModbusException gives the semaphore back only for slave
+                            // exceptions; a second release is refused.
+                            NMtoUse.CommSem.TryRelease();
                             return false;
                         }
                     }

@@ -34,11 +34,6 @@ namespace VelvaVio {
                 string text = "";
                 string result;
 
-                // This is released before waiting because the SlaveException path below returns
-                // without releasing. The TryRelease at the top of the next call is what frees the
-                // count left held there.
-                CommSem.TryRelease();
-
                 CommSem.Wait();
                 {
                     IModbusSerialMaster SerialMaster = null;
@@ -122,7 +117,27 @@ namespace VelvaVio {
             }
             catch (SlaveException SE)
             {
+                // The port is closed before HandleModbusException hands CommSem back.
+                if (this.SerialMaster != null)
+                {
+                    this.SerialMaster.Dispose();
+                    this.SerialMaster = null;
+                }
+                if (this.examinerPort != null)
+                { this.examinerPort.Close(); this.examinerPort = null; }
                 return HandleModbusException(SE).ToString();
+            }
+            catch
+            {
+                if (this.SerialMaster != null)
+                {
+                    this.SerialMaster.Dispose();
+                    this.SerialMaster = null;
+                }
+                if (this.examinerPort != null)
+                { this.examinerPort.Close(); this.examinerPort = null; }
+                CommSem.TryRelease();
+                throw;
             }
 
 
@@ -533,7 +548,7 @@ namespace VelvaVio {
                     if ((writes + 1) == numberOfConfigFullBlocks)
                     {
 
-                        thisBlockSize = Convert.ToUInt16(configBytes.Length % blockSize);
+                        thisBlockSize = Convert.ToUInt16(configBytes.Length - writes * blockSize);
 
                     }
                     else
@@ -579,7 +594,7 @@ namespace VelvaVio {
                     if ((writes + 1) == numberOfModbusFullBlocks)
                     {
 
-                        thisBlockSize = Convert.ToUInt16(modbusConfigBytes.Length % blockSize);
+                        thisBlockSize = Convert.ToUInt16(modbusConfigBytes.Length - writes * blockSize);
 
                     }
                     else
