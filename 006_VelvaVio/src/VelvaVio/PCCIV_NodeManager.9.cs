@@ -693,6 +693,11 @@ namespace VelvaVio
                     MasterEx.ExtraMessage = readValue.ToString();
                     serialError = HandleModbusException(MasterEx);
                 }
+                catch (Exception ex)
+                {
+                    HandleModbusException(ex);
+                    serialError = true;
+                }
 
                 if (serialError == false)
                 {
