@@ -358,12 +358,13 @@ namespace VelvaVio
                         { Nodes[i].NodePages.Add(dc.canVMod.Page, dc); }
                         else
                         {
-                            for (int j = 0; j < Nodes[i].NodePages.Count + 1; j++)
+                            for (int j = 1; j <= Nodes[i].NodePages.Count + 1; j++)
                             {
                                 if (!Nodes[i].NodePages.ContainsKey(j))
                                 {
                                     dc.canVMod.Page = j;
                                     Nodes[i].NodePages.Add(dc.canVMod.Page, dc);
+                                    break;
                                 }
                             }
                         }
@@ -446,6 +447,7 @@ namespace VelvaVio
                 if (cd.NodeNumber == nd.NodeNumber)
                 {
                     App.Instance.StartWindow.CanvasPane.Children.Remove(cd);
+                    j--;
                 }
             }
 
@@ -618,11 +620,10 @@ namespace VelvaVio
                     }
                     newTag.sourceAddress = item.Element("ModbusAddress").Value.ToString();
                     // Keeps only the last five characters. For example, "400017" becomes "00017"
-                    // and then "17". If those five digits exceed 32767, Convert.ToInt16 throws
-                    // OverflowException.
+                    // and then "17".
                     if (newTag.sourceAddress.Length > 5 )
                     {
-                        newTag.sourceAddress = Convert.ToInt16(newTag.sourceAddress.Remove(0, newTag.sourceAddress.Length -5)).ToString();
+                        newTag.sourceAddress = Convert.ToInt32(newTag.sourceAddress.Remove(0, newTag.sourceAddress.Length -5)).ToString();
                     }
                     // Only the exact text "1" means read-only. Any other value means read and
                     // write.
