@@ -327,6 +327,10 @@ namespace VelvaVio
                 }
 
                 // Write your FixedDocument to the XPS
+                if (System.IO.File.Exists(outfileXPS))
+                {
+                    System.IO.File.Delete(outfileXPS);
+                }
                 XpsDocument document = new XpsDocument(outfileXPS, System.IO.FileAccess.Write);
                 XpsDocument.CreateXpsDocumentWriter(document).Write(myFixedDocument);
                 // The XPS must be closed before PdfSharp opens the same file for conversion.
@@ -458,6 +462,10 @@ namespace VelvaVio
             }
 
             // Write your FixedDocument to the XPS
+            if (System.IO.File.Exists(outfileXPS))
+            {
+                System.IO.File.Delete(outfileXPS);
+            }
             XpsDocument document = new XpsDocument(outfileXPS, System.IO.FileAccess.Write);
             XpsDocument.CreateXpsDocumentWriter(document).Write(myFixedDocument);
             document.Close();
@@ -504,9 +512,9 @@ namespace VelvaVio
 
         /// <summary>
         /// Sets the paper size on the first paginator and a whole-percent scale on the ticket,
-        /// sized to the page held by the second paginator. The media height is compared with the
-        /// page width: 816 by 1056 paper and a 1200 by 800 page give min(1056/1200, 816/800) =
-        /// 0.88, so the factor is 88.
+        /// sized to the page held by the second paginator. The media width is compared with the
+        /// page width: 816 by 1056 paper and a 1200 by 800 page give min(816/1200, 1056/800) =
+        /// 0.68, so the factor is 68.
         /// </summary>
         public static void AdjustFlowDocumentToPage(DocumentPaginator documentPaginator, System.Printing.PrintTicket printQueue, DocumentPaginator secondPaginator)
         {
@@ -518,7 +526,7 @@ namespace VelvaVio
             double pageWidth = printTicket.PageMediaSize.Height.Value;
             double height = pageWidth;
             double width = pageHeight;
-            double factor = Math.Min((pageWidth / secondPaginator.PageSize.Width), (pageHeight / secondPaginator.PageSize.Height));
+            double factor = Math.Min((width / secondPaginator.PageSize.Width), (height / secondPaginator.PageSize.Height));
             documentPaginator.PageSize = new Size(width, height);
             printTicket.PageScalingFactor = Convert.ToInt32(factor * 100);
             
