@@ -514,7 +514,7 @@ namespace VelvaVio
                 int lowestDigit = decPt - dispDecPt;
 
                 // When display decimals are at least the internal ones, every internal digit down
-                // to position 0 is printed and the dot moves one place lower. For example, 1234
+                // to position 0 is printed. For example, 1234
                 // with both set to 2 gives "12.34".
                 if (lowestDigit <= 0)
                 {
@@ -522,8 +522,7 @@ namespace VelvaVio
                     dispDecPt--;
                 }
 
-                // If dispDecPt stayed below lowestDigit, i would never equal it and no decimal
-                // point would be written.
+                // dispDecPt is kept no lower than lowestDigit.
                 if (lowestDigit > dispDecPt)
                 {
                     dispDecPt = lowestDigit;
@@ -536,9 +535,9 @@ namespace VelvaVio
                 // 2 this gives 12, then 3, and stops at lowestDigit 1.
                 for (int i = decPt; i >= lowestDigit; i--)
                 {
-                    // The dot goes before the digit at position dispDecPt. A value under one gets
-                    // a leading "0", so 34 with decPt 2 and DisplayDecPt 1 gives "0.3".
-                    if (i == dispDecPt && dispDecPt != 0)
+                    // The dot goes before the first decimal digit, at position decPt - 1. A value
+                    // under one gets a leading "0", so 34 with decPt 2 and DisplayDecPt 1 gives "0.3".
+                    if (i == decPt - 1)
                     {
                         if (retString.Length == 0)
                         {
