@@ -284,7 +284,7 @@ namespace VelvaVio
                             // tried first. Then the exact old name is tried, then the old name
                             // padded with one space on each side, which is written back without
                             // the spaces.
-                            if (coreBlock.Contains("Text=\"Tag"))
+                            if (coreBlock.Contains("Text=\"Tag\""))
                             {
                                 xaml = coreBlock.Replace("Text=\"Tag\"", "Text=\"" + message + "\"");
                             }
@@ -371,7 +371,7 @@ namespace VelvaVio
                             cleanupOffPage();
                             string coreBlock = XamlWriter.Save(this.TagBlock.Content);
                             string xaml = null;
-                            if (coreBlock.Contains("Text=\"Alarm Tag"))
+                            if (coreBlock.Contains("Text=\"Alarm Tag\""))
                             {
                                 xaml = coreBlock.Replace("Text=\"Alarm Tag\"", "Text=\"" + message + "\"");
                             }
@@ -796,6 +796,10 @@ namespace VelvaVio
                         valTypeIndex = 1;
                         signIndex = 1;
                         break;
+                    case "UINT32":
+                        valTypeIndex = 1;
+                        signIndex = 0;
+                        break;
                     case "FLOAT":
                         valTypeIndex = 2;
                         signIndex = 0;
@@ -919,11 +923,11 @@ namespace VelvaVio
         /// <summary>
         /// Index 0 is 16-bit, 1 is 32-bit and 2 is FLOAT. signIndex 0 is unsigned and any other
         /// value is signed. FLOAT leaves treatAs as it was. Any valType other than register,
-        /// SINT16, SINT32, UINT16 or UINT32 is reset to BIT and Single Bit.
+        /// SINT16, SINT32, UINT16, UINT32 or FLOAT is reset to BIT and Single Bit.
         /// </summary>
         public void resolveTreatAs()
         {
-            if ((valType == "register") || (this.valType == "SINT16") || (this.valType == "SINT32") || (this.valType == "UINT16") || (this.valType == "UINT32"))
+            if ((valType == "register") || (this.valType == "SINT16") || (this.valType == "SINT32") || (this.valType == "UINT16") || (this.valType == "UINT32") || (this.valType == "FLOAT"))
             {
                 // Index values other than 0, 1 and 2 leave valType and treatAs unchanged.
                 switch (valTypeIndex)
