@@ -72,7 +72,7 @@ namespace VelvaVio
                         if (layoutID != 0)
                         {
                             dTList = buildDatatagList(thisNodeManager.Nodes[nodeAddress].NodePages[layoutID], dTList, this.dataSystemTags);
-                            aTList = buildAlarmtagList(thisNodeManager.Nodes[nodeAddress].NodePages[layoutID], aTList, this.alarmSystemTags);
+                            aTList = buildAlarmtagList(thisNodeManager.Nodes[nodeAddress].NodePages[layoutID], aTList, new List<Tag>());
                         }
                     }
 
@@ -84,6 +84,12 @@ namespace VelvaVio
             {
                 dTList.Add(eachTag);
             }                       
+
+            // Alarm system tags are added once, after the alarm tags of every page.
+            foreach (Tag eachTag in this.alarmSystemTags)
+            {
+                aTList.Add(eachTag);
+            }
 
         }
 
@@ -561,9 +567,9 @@ namespace VelvaVio
                 string taglist = prepareDataTagList(deviceName);
                 DraveZa_Library.FileIO.WriteToTextFile(filename, taglist);
                 string simpletaglist = prepareSimpleTagList();
-                // Every ".csv" in the path is replaced. A name without ".csv" gets the simple list
-                // written over the full one.
-                DraveZa_Library.FileIO.WriteToTextFile(filename.Replace(".csv", "_Simple.csv"), simpletaglist);
+                // The simple list goes beside the full one, with "_Simple" added before the
+                // extension.
+                DraveZa_Library.FileIO.WriteToTextFile(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(filename) ?? "", System.IO.Path.GetFileNameWithoutExtension(filename) + "_Simple" + System.IO.Path.GetExtension(filename)), simpletaglist);
             }
         }
     }
