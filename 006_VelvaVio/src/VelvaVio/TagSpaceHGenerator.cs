@@ -68,10 +68,10 @@ namespace VelvaVio
                 // The forced-flag area for discrete temp tags takes the same byte count as the
                 // discrete temp tags themselves.
                 tagspaceHContents.Add("#define DISCRETE_TEMP_TAGS_FORCED_FLAGS_MEMORY_SIZE_BYTES DISCRETE_TEMP_TAGS_MEMORY_SIZE_BYTES");
-                // One flag bit per analog temp tag. Because the byte count is also checked against
-                // % 8, 128 tags gives 16 bytes and passes, but 72 tags gives 9 bytes and fails.
-                tagspaceHContents.Add("#define ANALOG_TEMP_TAGS_FORCED_FLAGS_MEMORY_SIZE_BYTES MAX_NUM_ANALOG_TEMP_TAGS / 8");
-                tagspaceHContents.Add("#if ANALOG_TEMP_TAGS_FORCED_FLAGS_MEMORY_SIZE_BYTES % 8");
+                // One flag bit per analog temp tag. The tag count is checked against % 8, so
+                // 128 tags gives 16 bytes and 72 tags gives 9 bytes, and both pass.
+                tagspaceHContents.Add("#define ANALOG_TEMP_TAGS_FORCED_FLAGS_MEMORY_SIZE_BYTES (MAX_NUM_ANALOG_TEMP_TAGS / 8)");
+                tagspaceHContents.Add("#if MAX_NUM_ANALOG_TEMP_TAGS % 8");
                 tagspaceHContents.Add("    #error You can use a whole byte");
                 tagspaceHContents.Add("#endif");
                 tagspaceHContents.Add("\n");
