@@ -463,8 +463,8 @@ namespace VelvaVio.View
         /// <summary>
         /// WPF does not raise PreviewTextInput for a space, so character keys are also filtered
         /// here at key level. Keys that yield no character come back from GetCharFromKey as a space
-        /// and are blocked too, so Home and End are refused. The listed arrows, Back, Delete,
-        /// Return and any Left Ctrl combination pass.
+        /// and are blocked too, unless excepted. The listed arrows, Back, Delete, Tab, Home, End,
+        /// Return and any Ctrl combination pass.
         /// </summary>
         private void Text1_PreviewKeyDown(Object sender, KeyEventArgs e)
         {
@@ -477,7 +477,8 @@ namespace VelvaVio.View
                 && (e.Key != Key.Up)
                 && (e.Key != Key.Delete)
                 && (e.Key != Key.LeftCtrl)
-                && !Keyboard.IsKeyDown(Key.LeftCtrl))
+                && (e.Key != Key.Tab) && (e.Key != Key.Home) && (e.Key != Key.End)
+                && (Keyboard.Modifiers & ModifierKeys.Control) == 0)
             {
                 if (GetCharFromKey(e.Key) == ' ')
                 {
@@ -757,7 +758,14 @@ namespace VelvaVio.View
             {
                 thisfscNMtoUse = dc.canVMod.fscNMtoUse;
             }
+            Int16 parsedAddress;
+            if ((thisController == ControllerType.PCCIV || thisController == ControllerType.FSC) && !Int16.TryParse(txtManualModbusAddress.Text, out parsedAddress))
+            {
+                MessageBox.Show(this, "Modbus address must be a whole number", "Invalid Modbus address", MessageBoxButton.OK);
+                return;
+            }
             Boolean check = true;
+            Boolean releasedCoil = false;
             newAT.AlarmName = txtTagName.Text;
             newAT.access = "Read Only";
             newAT.blockInput = BlockInput;
@@ -862,6 +870,7 @@ namespace VelvaVio.View
                 if (newAT.sourceAddress != null && thisPCC4NMtoUse.MDBList.usedCoils.ContainsKey(Convert.ToInt16(newAT.sourceAddress)) && (object)thisPCC4NMtoUse.MDBList.usedCoils[Convert.ToInt16(newAT.sourceAddress)] == (object)sinkBlocktoTag)
                 {
                     thisPCC4NMtoUse.MDBList.usedCoils.Remove((int)Convert.ToInt16(newAT.sourceAddress));
+                    releasedCoil = true;
                 }
                 // Freeing first lets an unchanged address pass. Reopening a tag at coil 12 removes
                 // 12 above and re-adds it here for the same block. A free address is claimed for
@@ -877,6 +886,10 @@ namespace VelvaVio.View
                     // Other mode the message is not shown and check stays true.
                     MessageBox.Show(this, "Modbus address already in use, choose another", "Repeat Modbus address", MessageBoxButton.OK);
                     check = false;
+                    if (releasedCoil)
+                    {
+                        thisPCC4NMtoUse.MDBList.usedCoils.Add((int)Convert.ToInt16(newAT.sourceAddress), sinkBlocktoTag);
+                    }
                 }
             }
             if (thisController == ControllerType.FSC)
@@ -886,6 +899,7 @@ namespace VelvaVio.View
                 if (newAT.sourceAddress != null && thisfscNMtoUse.MDBList.usedCoils.ContainsKey(Convert.ToInt16(newAT.sourceAddress)) && (object)thisfscNMtoUse.MDBList.usedCoils[Convert.ToInt16(newAT.sourceAddress)] == (object)sinkBlocktoTag)
                 {
                     thisfscNMtoUse.MDBList.usedCoils.Remove((int)Convert.ToInt16(newAT.sourceAddress));
+                    releasedCoil = true;
                 }
                 if (!thisfscNMtoUse.MDBList.usedCoils.ContainsKey(Convert.ToInt16(txtManualModbusAddress.Text)))
                 {
@@ -896,10 +910,17 @@ namespace VelvaVio.View
                 {
                     MessageBox.Show(this, "Modbus address already in use, choose another", "Repeat Modbus address", MessageBoxButton.OK);
                     check = false;
+                    if (releasedCoil)
+                    {
+                        thisfscNMtoUse.MDBList.usedCoils.Add((int)Convert.ToInt16(newAT.sourceAddress), sinkBlocktoTag);
+                    }
                 }
             }
 
-            newAT.sourceAddress = txtManualModbusAddress.Text;
+            if (check)
+            {
+                newAT.sourceAddress = txtManualModbusAddress.Text;
+            }
             newAT.AlarmNode = dc.canVMod.Node;
 
             thispageTag = newAT;
