@@ -190,7 +190,7 @@ namespace VelvaVio.View
         }
 
         /// <summary>
-        /// An element counts as visible when its top-left or bottom-right corner lies inside the
+        /// An element counts as visible when its bounds overlap the
         /// container. The element must be a descendant of the container, or TransformToAncestor
         /// throws.
         /// </summary>
@@ -202,7 +202,7 @@ namespace VelvaVio.View
             Rect bounds =
                 element.TransformToAncestor(container).TransformBounds(new Rect(0.0, 0.0, element.ActualWidth, element.ActualHeight));
             Rect rect = new Rect(0.0, 0.0, container.ActualWidth, container.ActualHeight);
-            return rect.Contains(bounds.TopLeft) || rect.Contains(bounds.BottomRight);
+            return rect.IntersectsWith(bounds);
         }
 
 
