@@ -275,7 +275,7 @@ namespace VelvaVio.View
 
         private void Text1_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Navigation and editing keys pass unchecked. While left Ctrl is held every key
+            // Navigation and editing keys pass unchecked. While Ctrl is held every key
             // passes, so shortcuts still reach the box.
             if (e.Key != Key.Return
                 && e.Key != Key.Back
@@ -284,7 +284,8 @@ namespace VelvaVio.View
                 && e.Key != Key.Right
                  && e.Key != Key.Up
                 && e.Key != Key.Delete
-                 && e.Key != Key.LeftCtrl && !Keyboard.IsKeyDown(Key.LeftCtrl))
+                 && e.Key != Key.LeftCtrl && e.Key != Key.Tab && e.Key != Key.Home && e.Key != Key.End
+                 && (Keyboard.Modifiers & ModifierKeys.Control) == 0)
             {
    
                 // GetCharFromKey also returns a space for keys that produce no character, so those
@@ -303,11 +304,13 @@ namespace VelvaVio.View
 
         private void statesTB_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Empty text or text containing any letter leaves the rows as they are. Otherwise the
-            // rows grow or shrink to the count, and previousNumberofStates follows it.
-            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "")
+            // Empty text, text containing any letter or text that is not an Int16 leaves the rows
+            // as they are. Otherwise the rows grow or shrink to the count, and
+            // previousNumberofStates follows it.
+            short parsedStates;
+            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
             {
-                int states = Convert.ToInt16(statesTB.Text);
+                int states = parsedStates;
                 if (states > previousNumberofStates)
                 {
                     for (int i = previousNumberofStates + 1; i <= states; i++)
@@ -716,7 +719,7 @@ namespace VelvaVio.View
                 {
                     if (!item.thingsToInherit.ContainsKey("dataFrom"))
                     {
-                        if (dataFromCB.IsChecked.GetValueOrDefault())
+                        if (dataFromCB.IsChecked.GetValueOrDefault() && dataFromTB.IsEnabled)
                         {
                             // Text containing any letter is kept as a reference and marks the tag
                             // as referencing. This handler never sets referencing back to false.
@@ -734,7 +737,7 @@ namespace VelvaVio.View
 
                     if (!item.thingsToInherit.ContainsKey("dataTo"))
                     {
-                        if (dataToCB.IsChecked.GetValueOrDefault())
+                        if (dataToCB.IsChecked.GetValueOrDefault() && dataToTB.IsEnabled)
                         {
                             if (Regex.Matches(dataToTB.Text, "[a-zA-Z]").Count <= 0)
                             {
@@ -752,7 +755,7 @@ namespace VelvaVio.View
 
                     if (!item.thingsToInherit.ContainsKey("displayFrom"))
                     {
-                        if (dispFromCB.IsChecked.GetValueOrDefault())
+                        if (dispFromCB.IsChecked.GetValueOrDefault() && dispFromTB.IsEnabled)
                         {
                             if (Regex.Matches(dispFromTB.Text, "[a-zA-Z]").Count <= 0)
                             {
@@ -770,7 +773,7 @@ namespace VelvaVio.View
 
                     if (!item.thingsToInherit.ContainsKey("displayTo"))
                     {
-                        if (dispToCB.IsChecked.GetValueOrDefault())
+                        if (dispToCB.IsChecked.GetValueOrDefault() && dispToTB.IsEnabled)
                         {
                             if (Regex.Matches(dispToTB.Text, "[a-zA-Z]").Count <= 0)
                             {
@@ -788,7 +791,7 @@ namespace VelvaVio.View
                 else
                 {
 
-                    if (dataFromCB.IsChecked.GetValueOrDefault())
+                    if (dataFromCB.IsChecked.GetValueOrDefault() && dataFromTB.IsEnabled)
                     {
                         if (Regex.Matches(dataFromTB.Text, "[a-zA-Z]").Count <= 0)
                         {
@@ -802,7 +805,7 @@ namespace VelvaVio.View
                     }
 
 
-                    if (dataToCB.IsChecked.GetValueOrDefault())
+                    if (dataToCB.IsChecked.GetValueOrDefault() && dataToTB.IsEnabled)
                     {
 
                         if (Regex.Matches(dataToTB.Text, "[a-zA-Z]").Count <= 0)
@@ -816,7 +819,7 @@ namespace VelvaVio.View
                         }
                     }
 
-                    if (dispFromCB.IsChecked.GetValueOrDefault())
+                    if (dispFromCB.IsChecked.GetValueOrDefault() && dispFromTB.IsEnabled)
                     {
 
                         if (Regex.Matches(dispFromTB.Text, "[a-zA-Z]").Count <= 0)
@@ -831,7 +834,7 @@ namespace VelvaVio.View
                     }
 
 
-                    if (dispToCB.IsChecked.GetValueOrDefault())
+                    if (dispToCB.IsChecked.GetValueOrDefault() && dispToTB.IsEnabled)
                     {
 
                         if (Regex.Matches(dispToTB.Text, "[a-zA-Z]").Count <= 0)
@@ -863,7 +866,8 @@ namespace VelvaVio.View
 
                 // The state table is replaced only when the count box holds a count with no
                 // letters; otherwise each tag keeps its own table.
-                if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "")
+                short parsedStates;
+                if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
                     item.multiStates = getMultiStates();
 
 
@@ -1141,7 +1145,7 @@ namespace VelvaVio.View
                                     // quote is left over and the next lines drop it. Example:
                                     // "Run" gives Run, while "Run" plus a carriage return gives
                                     // Run" and then Run.
-                                    item.Text = colums[1].Substring(1, colums[1].Length - 2);
+                                    item.Text = colums[1].Length >= 2 ? colums[1].Substring(1, colums[1].Length - 2) : "";
                                     if (item.Text.Length > 0 && item.Text.Substring(item.Text.Length - 1, 1) == "\"")
                                     {
                                         item.Text = item.Text.Substring(0, item.Text.Length - 1);
@@ -1156,7 +1160,8 @@ namespace VelvaVio.View
 
         private void exportstButton_Click(object sender, RoutedEventArgs e)
         {
-            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "")
+            short parsedStates;
+            if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
             {
 
                 // Writes one header line plus one line per state. Each line is the data, a tab,
