@@ -771,6 +771,7 @@ namespace VelvaVio.View
             PreviewKeyDown += dgrid_KeyDown;
 
             txtTagName.PreviewTextInput += Addr_PreviewTextInput;
+            txtTagName.PreviewKeyDown += Text1_PreviewKeyDown;
             txtTagName.Focus( );
 
             cbxFormatType.SelectionChanged += cbxFormatType_SelectionChanged;
@@ -1041,8 +1042,8 @@ namespace VelvaVio.View
 
         /// <summary>
         /// Space does not raise PreviewTextInput in a WPF TextBox, so this key-down filter is what
-        /// keeps it out of the name. Navigation keys, Return, Back, Delete and anything pressed
-        /// with left Ctrl held pass through, so copy and paste keep working.
+        /// keeps it out of the name. Navigation keys, Tab, Home, End, Return, Back, Delete and anything
+        /// pressed with Ctrl held pass through, so copy and paste keep working.
         /// </summary>
         private void Text1_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -1054,7 +1055,8 @@ namespace VelvaVio.View
                 e.Key == Key.Up ||
                 e.Key == Key.Delete ||
                 e.Key == Key.LeftCtrl ||
-                Keyboard.IsKeyDown( Key.LeftCtrl ))
+                e.Key == Key.Tab || e.Key == Key.Home || e.Key == Key.End ||
+                (Keyboard.Modifiers & ModifierKeys.Control) != 0)
             {
                 // allow stuff
             }
