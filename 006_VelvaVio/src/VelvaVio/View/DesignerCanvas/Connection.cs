@@ -95,11 +95,12 @@ namespace VelvaVio.View.DesignerCanvas
 
         Adorner connectionAdorner;
         /// <summary>
-        /// Each call builds a new adorner and adds it to the layer. HideAdorner only hides it;
-        /// removeAdorner is what detaches it.
+        /// Each call takes the previous adorner out of the layer, then builds a new one from the
+        /// current path and adds it. HideAdorner only hides it; removeAdorner is what detaches it.
         /// </summary>
         private void ShowAdorner()
         {
+            this.removeAdorner();
             DesignerCanvas designer = VisualTreeHelper.GetParent(this) as DesignerCanvas;
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(this);
             if (adornerLayer != null)
@@ -108,7 +109,10 @@ namespace VelvaVio.View.DesignerCanvas
                 adornerLayer.Add(this.connectionAdorner);
             }
 
-            this.connectionAdorner.Visibility = Visibility.Visible;
+            if (this.connectionAdorner != null)
+            {
+                this.connectionAdorner.Visibility = Visibility.Visible;
+            }
         }
 
         internal void HideAdorner()
@@ -150,6 +154,8 @@ namespace VelvaVio.View.DesignerCanvas
             // The canvas is reached through the sink connector's parent item, so this needs a
             // SinkCt whose item sits directly on a DesignerCanvas. The point-anchored constructor
             // sets no sink.
+            if (this.connVMod.SinkCt == null)
+                return;
             DesignerCanvas designer = (DesignerCanvas)this.connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
             Point joiner = this.connvmod.ConnectorLocationPt;
             designer.canVMod.insertJunctionAtPoint(this, this.connvmod.ConnectorLocationPt, designer);
@@ -157,6 +163,8 @@ namespace VelvaVio.View.DesignerCanvas
 
         void InsertOffpage_Click(object sender, RoutedEventArgs e)
         {
+            if (this.connVMod.SinkCt == null)
+                return;
             DesignerCanvas designer = (DesignerCanvas)this.connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
             Point joiner = this.connvmod.ConnectorLocationPt;
             designer.canVMod.insertOffpageAtPoint(this, this.connvmod.ConnectorLocationPt, designer);
