@@ -80,8 +80,9 @@ namespace VelvaVio.View
                 buildBlacklist();
                 // Preselect the first output, then the first input of the same DefaultTagType that
                 // no other connection already uses.
-                outputdgrid.SelectedItem = outputdgrid.Items[0];
-                for (int i = 0; i < inputdgrid.Items.Count; i++)
+                if (outputdgrid.Items.Count > 0)
+                    outputdgrid.SelectedItem = outputdgrid.Items[0];
+                for (int i = 0; outputdgrid.Items.Count > 0 && i < inputdgrid.Items.Count; i++)
                 {
                     if (((BlockItem)inputdgrid.Items[i]).DefaultTagType == ((BlockItem)outputdgrid.Items[0]).DefaultTagType)
                     {
@@ -304,7 +305,7 @@ namespace VelvaVio.View
                 SelectedInput = (BlockItem)inputdgrid.SelectedItem;
             else
             {
-                if (!Blacklist.Contains(((BlockItem)inputdgrid.Items[0]).Name))
+                if (inputdgrid.Items.Count > 0 && !Blacklist.Contains(((BlockItem)inputdgrid.Items[0]).Name))
                 {
                     inputdgrid.SelectedIndex = 0;
                     SelectedInput = (BlockItem)inputdgrid.SelectedItem;
