@@ -230,12 +230,11 @@ namespace DraveZa.View
                             {
                                 if (b.Retentive)//if retentive
                                 {//preselect the first input that is the same tagtype as the datatag
-                                    // Reads the direct source item of newThis rather than
-                                    // targetedBlock. These are the same item here, because a
-                                    // DataTagFlag source is not an adjoiner dot.
-                                    if (newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI.dt != null)
+                                    // Reads targetedBlock, the data tag flag itself, which the
+                                    // trace above reaches through any adjoiner dots.
+                                    if (targetedBlock.dt != null)
                                     {
-                                        Tag temp = newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI.dt;
+                                        Tag temp = targetedBlock.dt;
                                         if (temp.valType != null)
                                         {
                                             if (b.DefaultTagType == temp.valType)

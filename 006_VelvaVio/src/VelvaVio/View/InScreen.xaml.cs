@@ -181,9 +181,9 @@ namespace VelvaVio.View
                         {
                             if (al.Retentive)
                             {
-                                if (newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI.dt != null)
+                                if (d.dt != null)
                                 {
-                                    Tag t = newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI.dt;
+                                    Tag t = d.dt;
                                     if (t.valType != null)
                                     {
                                         if (al.DefaultTagType == t.valType)
@@ -367,8 +367,8 @@ namespace VelvaVio.View
 
         /// <summary>
         /// With a selection, store it and the block's addNum and return true. Otherwise the first
-        /// row is used only if no other connection already takes it. If it is taken, the window
-        /// closes with DialogResult unset and the connection untouched.
+        /// row is used only if no other connection already takes it. If it is taken, or there is
+        /// no row, the window closes with DialogResult unset and the connection untouched.
         /// </summary>
         private void confChangesAndClose()
         {
@@ -381,7 +381,7 @@ namespace VelvaVio.View
             }
             else
             {
-                if (!Blacklist.Contains(((BlockItem)inputdgrid.Items[0]).Name))
+                if (inputdgrid.Items.Count > 0 && !Blacklist.Contains(((BlockItem)inputdgrid.Items[0]).Name))
                 {
                     inputdgrid.SelectedIndex = 0;
                     SelectedInput = (BlockItem)inputdgrid.SelectedItem;
