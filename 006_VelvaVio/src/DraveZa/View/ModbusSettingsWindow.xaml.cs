@@ -300,21 +300,27 @@ namespace DraveZa.View
         }
         /// <summary>
         /// Runs on every close, including Escape and the title bar button, and copies all controls
-        /// into theseSettings. Every combo must have a selection here: an index of -1 makes the
-        /// Items lookup throw.
+        /// into theseSettings. A combo with no selection leaves its stored value as it was.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            // Convert.ToByte throws on empty text or a value over 255, which the focus check
-            // normally rules out before closing.
-            theseSettings.deviceAddress = Convert.ToByte(devAddressTB.Text);
-            theseSettings.baudRate = (string)brateCB.Items[brateCB.SelectedIndex];
+            // byte.TryParse accepts only 0-255; other text keeps the stored address.
+            byte devAddress;
+            if (byte.TryParse(devAddressTB.Text, out devAddress))
+                theseSettings.deviceAddress = devAddress;
+            if (brateCB.SelectedIndex >= 0)
+                theseSettings.baudRate = (string)brateCB.Items[brateCB.SelectedIndex];
             // Items are the strings added in the constructor, so "8" becomes byte 8.
-            theseSettings.dataBits = Convert.ToByte((string)dataBitsCB.Items[dataBitsCB.SelectedIndex]);
-            theseSettings.stopBits = Convert.ToByte((string)stopBitsCB.Items[stopBitsCB.SelectedIndex]);
-            theseSettings.parity = (string)parityCB.Items[parityCB.SelectedIndex];
-            theseSettings.format = (string)formatCB.Items[formatCB.SelectedIndex];
-            theseSettings.sign = (string)unsignsignCB.Items[unsignsignCB.SelectedIndex];
+            if (dataBitsCB.SelectedIndex >= 0)
+                theseSettings.dataBits = Convert.ToByte((string)dataBitsCB.Items[dataBitsCB.SelectedIndex]);
+            if (stopBitsCB.SelectedIndex >= 0)
+                theseSettings.stopBits = Convert.ToByte((string)stopBitsCB.Items[stopBitsCB.SelectedIndex]);
+            if (parityCB.SelectedIndex >= 0)
+                theseSettings.parity = (string)parityCB.Items[parityCB.SelectedIndex];
+            if (formatCB.SelectedIndex >= 0)
+                theseSettings.format = (string)formatCB.Items[formatCB.SelectedIndex];
+            if (unsignsignCB.SelectedIndex >= 0)
+                theseSettings.sign = (string)unsignsignCB.Items[unsignsignCB.SelectedIndex];
 
             theseSettings.eth0address = addr0_1TB.Text + "." + addr0_2TB.Text + "." + addr0_3TB.Text + "." + addr0_4TB.Text;
             theseSettings.eth0mask = mask0_1TB.Text + "." + mask0_2TB.Text + "." + mask0_3TB.Text + "." + mask0_4TB.Text;

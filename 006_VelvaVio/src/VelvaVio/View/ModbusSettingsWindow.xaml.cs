@@ -323,27 +323,35 @@ namespace VelvaVio.View
         /// <summary>
         /// Runs on every close, however it was triggered, and copies every field back into
         /// theseSettings; there is no close path that skips this. Combo box text is read back
-        /// through SelectedIndex, so each box needs a selection here.
+        /// through SelectedIndex; a box with no selection leaves its stored value as it was.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
 
-            // Convert.ToByte accepts only 0–255, the same range Addr_LostKeyboardFocus holds the
-            // box to once focus leaves it.
-            theseSettings.DeviceAddress = Convert.ToByte(devAddressTB.Text);
+            // byte.TryParse accepts only 0–255, the same range Addr_LostKeyboardFocus holds the
+            // box to once focus leaves it; other text keeps the stored address.
+            byte devAddress;
+            if (byte.TryParse(devAddressTB.Text, out devAddress))
+                theseSettings.DeviceAddress = devAddress;
 
-            theseSettings.BaudRate = (string)brateCB.Items[brateCB.SelectedIndex];
+            if (brateCB.SelectedIndex >= 0)
+                theseSettings.BaudRate = (string)brateCB.Items[brateCB.SelectedIndex];
 
 
-            theseSettings.DataBits = Convert.ToByte((string)dataBitsCB.Items[dataBitsCB.SelectedIndex]);
+            if (dataBitsCB.SelectedIndex >= 0)
+                theseSettings.DataBits = Convert.ToByte((string)dataBitsCB.Items[dataBitsCB.SelectedIndex]);
 
-            theseSettings.StopBits = Convert.ToByte((string)stopBitsCB.Items[stopBitsCB.SelectedIndex]);
+            if (stopBitsCB.SelectedIndex >= 0)
+                theseSettings.StopBits = Convert.ToByte((string)stopBitsCB.Items[stopBitsCB.SelectedIndex]);
 
-            theseSettings.Parity = (string)parityCB.Items[parityCB.SelectedIndex];
+            if (parityCB.SelectedIndex >= 0)
+                theseSettings.Parity = (string)parityCB.Items[parityCB.SelectedIndex];
 
-            theseSettings.Format = (string)formatCB.Items[formatCB.SelectedIndex];
+            if (formatCB.SelectedIndex >= 0)
+                theseSettings.Format = (string)formatCB.Items[formatCB.SelectedIndex];
 
-            theseSettings.Sign = (string)unsignsignCB.Items[unsignsignCB.SelectedIndex];
+            if (unsignsignCB.SelectedIndex >= 0)
+                theseSettings.Sign = (string)unsignsignCB.Items[unsignsignCB.SelectedIndex];
 
 
             theseSettings.Ethernet0Address = this.addr0_1TB.Text + "." + addr0_2TB.Text + "." + addr0_3TB.Text + "." + addr0_4TB.Text;
