@@ -195,21 +195,17 @@ namespace VelvaVio
             var totalBlockStorage = 0;
             // Any exception stops the scan and propagates to the caller. With the parameterless
             // constructor ConfigurationData is null, so the loaded item definition is used instead.
-            try
+            foreach (var key in NodePages.Keys)
             {
-                foreach (var key in NodePages.Keys)
+                foreach (var designerItem in NodePages[key].Children.OfType<DesignerItem>())
                 {
-                    foreach (var designerItem in NodePages[key].Children.OfType<DesignerItem>())
+                    if (designerItem.itemType == "Block")
                     {
-                        if (designerItem.itemType == "Block")
-                        {
-                            var visualBlock = NodePages[key].canVMod.BlockVMtoVisualBlockConverter(designerItem, ConfigurationData?.ItemDef ?? GlobalVariables.LoadedItemDef);
-                            totalBlockStorage = totalBlockStorage + visualBlock.blockStorage;
-                        }
+                        var visualBlock = NodePages[key].canVMod.BlockVMtoVisualBlockConverter(designerItem, ConfigurationData?.ItemDef ?? GlobalVariables.LoadedItemDef);
+                        totalBlockStorage = totalBlockStorage + visualBlock.blockStorage;
                     }
                 }
             }
-            catch (Exception) { throw; }
 
             return totalBlockStorage;
         }

@@ -115,9 +115,10 @@ namespace VelvaVio {
 
 
             }
-            catch (SlaveException SE)
+            catch (Exception ex)
             {
-                // The port is closed before HandleModbusException hands CommSem back.
+                // The port is closed before CommSem is handed back: by HandleModbusException for a
+                // slave exception, here for any other, which then goes on to the caller.
                 if (this.SerialMaster != null)
                 {
                     this.SerialMaster.Dispose();
@@ -125,17 +126,8 @@ namespace VelvaVio {
                 }
                 if (this.examinerPort != null)
                 { this.examinerPort.Close(); this.examinerPort = null; }
-                return HandleModbusException(SE).ToString();
-            }
-            catch
-            {
-                if (this.SerialMaster != null)
-                {
-                    this.SerialMaster.Dispose();
-                    this.SerialMaster = null;
-                }
-                if (this.examinerPort != null)
-                { this.examinerPort.Close(); this.examinerPort = null; }
+                if (ex is SlaveException)
+                    return HandleModbusException(ex).ToString();
                 CommSem.TryRelease();
                 throw;
             }
