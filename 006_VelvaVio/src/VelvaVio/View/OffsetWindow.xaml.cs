@@ -31,15 +31,20 @@ namespace VelvaVio.View
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            // Text that is not an integer, or is out of Int32 range, leaves the window open
+            // and sets no DialogResult.
+            int offset;
+            if (!int.TryParse(offsetTB.Text, out offset))
+            {
+                return;
+            }
             if (nodemanagerToUse != null)
             {
-                // Text that is not an integer, or is out of Int32 range, throws here before
-                // DialogResult is set.
-                nodemanagerToUse.defaultOffset = System.Convert.ToInt32(offsetTB.Text);
+                nodemanagerToUse.defaultOffset = offset;
             }
             if (fscnodemanagerToUse != null)
             {
-                fscnodemanagerToUse.DefaultOffset = System.Convert.ToInt32(offsetTB.Text);
+                fscnodemanagerToUse.DefaultOffset = offset;
             }
             DialogResult = true;
             Close();
