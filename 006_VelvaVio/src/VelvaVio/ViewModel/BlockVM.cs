@@ -88,27 +88,22 @@ namespace VelvaVio.ViewModel
                 int dd = DisplayDecPt;
                 // i is the lowest power of ten that gets written, so the lowest InternalDecPt -
                 // DisplayDecPt digits are dropped without rounding. Example: Value "1234",
-                // InternalDecPt 2, DisplayDecPt 1 gives i = 1 and dd = 1. The loop writes 12, then
-                // ".", then 3, and stops before the units digit, returning "12.3" for the stored
-                // 12.34.
+                // InternalDecPt 2, DisplayDecPt 1 gives i = 1. The loop writes 12, then ".", then
+                // 3, and stops before the units digit, returning "12.3" for the stored 12.34.
                 int i = nd - dd;
-                // When the display asks for as many decimals as are stored, nothing is dropped (i
-                // = 0). dd moves down by one so the point lands before the tens digit. Example:
-                // Value "1234" with both decimal counts at 2 writes "12", ".", "3", "4" and
-                // returns "12.34".
+                // When the display asks for as many decimals as are stored, or more, nothing is
+                // dropped (i = 0) and no zeros are added. Example: Value "1234" with both decimal
+                // counts at 2 writes "12", ".", "3", "4" and returns "12.34".
                 if (i <= 0)
                 {
                     i = 0;
-                    dd--;
                 }
                 // dd is the power at which the point is inserted, just before that power's digit
-                // is appended. Example: Value "12345", InternalDecPt 3, DisplayDecPt 1 gives i =
-                // 2, and dd is raised to 2. The loop writes 12, then ".", then 3, and returns
-                // "12.3".
-                if (i > dd)
-                {
-                    dd = i;
-                }
+                // is appended. The point always goes just below the stored units digit, at power
+                // InternalDecPt - 1. With no display decimals or no internal decimals dd is -1,
+                // so no point is written. Example: Value "12345", InternalDecPt 3, DisplayDecPt 1
+                // gives i = 2 and dd = 2. The loop writes 12, then ".", then 3, and returns "12.3".
+                dd = DisplayDecPt > 0 ? InternalDecPt - 1 : -1;
                 string b = "";
                 // nd runs down from InternalDecPt to i inclusive. The first pass divides by 10 to
                 // the power InternalDecPt, so the first chunk is the whole integer part, possibly
@@ -120,7 +115,7 @@ namespace VelvaVio.ViewModel
                     // A point with nothing before it gets a leading "0". Example: Value "5" with
                     // both decimal counts at 2 skips the zero integer chunk, writes "0.", then 0
                     // and 5, giving "0.05".
-                    if (nd == dd && dd != 0)
+                    if (nd == dd)
                     {
                         if (b.Length == 0)
                             b += "0";
@@ -151,13 +146,14 @@ namespace VelvaVio.ViewModel
                         else
                         {
                             // Zero chunks are suppressed while nothing has been written yet,
-                            // except at the units position. A value of zero with no decimals
-                            // therefore returns "0" rather than an empty string. Example: Value
-                            // "0" with both counts at 0 gives "0"; Value "120" with both at 0
-                            // gives "120".
+                            // except on the last pass, which without a point is the units
+                            // position. A value under one with no display decimals therefore
+                            // returns "0" rather than an empty string. Example: Value "0" with
+                            // both counts at 0 gives "0"; Value "5" with InternalDecPt 1 and
+                            // DisplayDecPt 0 gives "0"; Value "120" with both at 0 gives "120".
                             if (b.Length == 0 && n == 0)
                             {
-                                if (nd == 0)
+                                if (nd == i)
                                 {
                                     b += n;
                                 }
