@@ -567,10 +567,19 @@ namespace VelvaVio.ViewModel
             DesignerCanvas theDesigner = (DesignerCanvas)Host.Parent;
             List<DesignerItem> itemList = new List<DesignerItem>();
 
-            // The condition reads itemType before the null test, so every source connector on the
-            // way needs a parent item.
-            for (; (thisConn.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot" || thisConn.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null) && loopCount > 0; loopCount--)
+            // The condition tests for a missing parent item before reading itemType.
+            for (; (thisConn.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || thisConn.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot") && loopCount > 0; loopCount--)
             {
+                // A branch connector has no parent item, so the walk follows its branch source.
+                if (thisConn.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null)
+                {
+                    if (thisConn.connVMod.SourceCt.conVMod.branchConnectionSource == null)
+                    {
+                        break;
+                    }
+                    thisConn = thisConn.connVMod.SourceCt.conVMod.branchConnectionSource;
+                    continue;
+                }
                 List<Connector> connectors = new List<Connector>();
 
                 foundOrigin = false;
@@ -1433,13 +1442,13 @@ namespace VelvaVio.ViewModel
                             SourceBranch = SourceBranch.connVMod.traceBackAdjoiner();
                         }
 
-                        // The item-type test uses the traced origin's source item, while the bit
-                        // test reads this connection's own source item.
+                        // The item-type test and the bit test both use the traced origin's
+                        // source item.
                         if (SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "DataTagFlag")
                         {
-                            if (SourceCt.conVMod.ParentDesignerItemDI.dt != null)
+                            if (SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.dt != null)
                             {
-                                if (SourceCt.conVMod.ParentDesignerItemDI.dt.valueType == "BIT" || SourceCt.conVMod.ParentDesignerItemDI.dt.valueType == "Bit")
+                                if (SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.dt.valueType == "BIT" || SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.dt.valueType == "Bit")
                                 {
                                     DottedPathVisibilityVb = Visibility.Visible;
                                     PathVisibilityVb = Visibility.Hidden;
@@ -1458,11 +1467,11 @@ namespace VelvaVio.ViewModel
                         }
                         if (SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "OffPageConnector")
                         {
-                            if (SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock != null)
+                            if (SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock != null)
                             {
-                                if (SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock != null)
+                                if (SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock != null)
                                 {
-                                    if (SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock.valType == "BIT" || SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock.valType == "Bit")
+                                    if (SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock.valType == "BIT" || SourceBranch.connVMod.SourceCt.conVMod.ParentDesignerItemDI.offscreenBlock.SourceBlock.valType == "Bit")
                                     {
                                         DottedPathVisibilityVb = Visibility.Visible;
                                         PathVisibilityVb = Visibility.Hidden;
@@ -1866,7 +1875,7 @@ namespace VelvaVio.ViewModel
             }
 
 
-            if (e.MiddleButton == MouseButtonState.Pressed && children.IsMouseOver && children.conVMod.ConnectionsLt.Count != 0)
+            if (e.MiddleButton == MouseButtonState.Pressed && children != null && children.IsMouseOver && children.conVMod.ConnectionsLt.Count != 0)
             {
                 DesignerCanvas parent = VisualTreeHelper.GetParent(conn) as DesignerCanvas;
 
