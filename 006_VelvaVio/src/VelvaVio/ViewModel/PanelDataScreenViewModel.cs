@@ -675,12 +675,12 @@ namespace VelvaVio.ViewModel
                 }
             }
 
-            if (lssts.Element("Loop1Name") != null)
+            if (lssts != null && lssts.Element("Loop1Name") != null)
             {
                 LSST.Loop1Name = lssts.Element("Loop1Name").Value;
             }
 
-            if (lssts.Element("Loop2Name") != null)
+            if (lssts != null && lssts.Element("Loop2Name") != null)
             {
                 LSST.Loop2Name = lssts.Element("Loop2Name").Value;
             }
