@@ -101,6 +101,7 @@ namespace VelvaVio.View
         public MultiTagPage(DesignerItem sourceblock, BlockItem inout, DesignerItem sinkblock, bool blockInput, Connection newConn, out List<Connection> moreConns)
         {
             moreConns = new List<Connection>();
+            _isBlockInput = blockInput;
             Tags = new MultiTag();
             // All setup, InitializeComponent included, sits inside this branch, so only a sink of
             // item type Block is handled.
@@ -437,6 +438,7 @@ namespace VelvaVio.View
         {
             Tags = tags;
             Tag baseTag = Tags.ItemToTagList.Values.First();
+            _isBlockInput = baseTag.blockInput;
             App app = App.Instance;
             Owner = (Window)app.StartWindow;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
