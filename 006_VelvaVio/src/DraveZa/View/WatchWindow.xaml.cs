@@ -29,10 +29,10 @@ namespace DraveZa.View
         private byte[] data;
         private AutoResetEvent responseReceived = new AutoResetEvent(false);
         /// <summary>
-        /// Static, so all WatchWindow instances share one list. Its order must match
+        /// One list per WatchWindow. Its order must match
         /// watchGrid.Items.
         /// </summary>
-        private static List<object> sharedList = new List<object>();
+        private List<object> sharedList = new List<object>();
         Thread theThread;
         bool continueReading = true;
         /// <summary>

@@ -15,11 +15,11 @@ namespace VelvaVio.View
     public partial class WatchWindow : Window
     {
         /// <summary>
-        /// Static, so every WatchWindow shares one watch list. Each entry sits at the same index as
+        /// One watch list per WatchWindow. Each entry sits at the same index as
         /// its row in watchGrid, because every add and remove is applied to both in the same order.
         /// writeWatchValues relies on that pairing.
         /// </summary>
-        private static List<Object> sharedList = new List<Object>();
+        private List<Object> sharedList = new List<Object>();
         private Master MBMaster;
         private byte[] data;
         private AutoResetEvent responseReceived = new AutoResetEvent(false);
