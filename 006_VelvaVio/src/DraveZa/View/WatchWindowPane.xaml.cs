@@ -27,11 +27,10 @@ namespace DraveZa.View
         private byte[] data;
         private DispatcherTimer timer = new DispatcherTimer();
         /// <summary>
-        /// Static, so every pane instance shares one watch list. writeWatchValues and
-        /// writeCommLostValues look each object up in watchGrid.Items, so a pane's grid may hold
-        /// only some of them.
+        /// One watch list per pane. writeWatchValues and writeCommLostValues look each object up
+        /// in watchGrid.Items.
         /// </summary>
-        private static List<object> sharedList = new List<object>();
+        private List<object> sharedList = new List<object>();
         bool IsSerial = true;
         Thread theThread;
         /// <summary>
@@ -49,7 +48,7 @@ namespace DraveZa.View
         public WatchWindowPane(NodeManager newNM)
         {
 
-            // Redraw the grid 250 ms after the last update rather than on every update; see
+            // Redraw the grid at most every 250 ms rather than on every update; see
             // writeWatchValues and timer_Tick.
             timer.Interval = new TimeSpan(0, 0, 0, 0, 250);
             timer.Tick += timer_Tick;
@@ -102,9 +101,9 @@ namespace DraveZa.View
                 MBMaster.OnException += new Master.ExceptionData(MBmaster_OnException);
             }
 
-            // Event hooks and the context menu are set only when examinerPort is set at this
-            // point; InitializeComponent runs either way.
-            if (NMtoUse.examinerPort != null)
+            // Event hooks and the context menu are set only for a network link or when
+            // examinerPort is set at this point; InitializeComponent runs either way.
+            if (!IsSerial || NMtoUse.examinerPort != null)
             {
                 this.MouseRightButtonDown += new MouseButtonEventHandler(watchWindow_MouseRightButtonDown);
                 this.IsVisibleChanged += WatchWindow_IsVisibleChanged;
@@ -608,19 +607,18 @@ namespace DraveZa.View
                     }
                 }
             }
-            // Restarting the timer delays the redraw until 250 ms after the latest pass, so rapid
-            // passes cause a single refresh.
-            if (timer.IsEnabled)
+            // A running timer is left to tick, so the grid is redrawn at most every 250 ms even
+            // while passes keep coming.
+            if (!timer.IsEnabled)
             {
-                timer.Stop();
+                timer.Start();
             }
-            timer.Start();
         }
 
         //used to havea timely refresh of the UI. Bester than always trying to refresh always, caused issues.
         void timer_Tick(object sender, EventArgs e)
         {
-            // One-shot: stopping first means one redraw per burst of updates.
+            // One-shot: the next update starts it again.
             timer.Stop();
             watchGrid.Items.Refresh();
         }
@@ -731,11 +729,10 @@ namespace DraveZa.View
 
             }
 
-            if (timer.IsEnabled)
+            if (!timer.IsEnabled)
             {
-                timer.Stop();
+                timer.Start();
             }
-            timer.Start();
         }
 
         //copied from ModbusExaminer. 

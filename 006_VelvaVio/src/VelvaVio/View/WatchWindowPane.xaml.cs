@@ -21,7 +21,7 @@ namespace VelvaVio.View
         ModbusTCP.Master MBMaster;
         PCCIV_NodeManager NMtoUse;
         FSCNodeManager fscNMtoUse;
-        static List<object> sharedList = new List<object>();
+        List<object> sharedList = new List<object>();
         byte[] data;
         bool IsSerial = true;
         Thread theThread;
@@ -79,7 +79,7 @@ namespace VelvaVio.View
             }
             
             //we are connected and can display this window.
-            if (NMtoUse.examinerPort != null)
+            if (!IsSerial || NMtoUse.examinerPort != null)
             {
                 this.MouseRightButtonDown += watchWindow_MouseRightButtonDown;
                 this.IsVisibleChanged += WatchWindow_IsVisibleChanged;
@@ -853,10 +853,9 @@ namespace VelvaVio.View
                     }
                 }
             }
-            // if the timer is already running, restart it
-            if (timer.IsEnabled)
-                timer.Stop();
-            timer.Start();
+            // if the timer is already running, let it tick
+            if (!timer.IsEnabled)
+                timer.Start();
         }
 
         // When timer expires, you update the text part
@@ -948,10 +947,9 @@ namespace VelvaVio.View
                     }
                 }
             }
-            // if the timer is already running, restart it
-            if (timer.IsEnabled)
-                timer.Stop();
-            timer.Start();
+            // if the timer is already running, let it tick
+            if (!timer.IsEnabled)
+                timer.Start();
         }
 
         private void MBmaster_OnResponseData(ushort ID, byte unit, byte function, byte[] values)
