@@ -7,7 +7,7 @@
 // The controller's own functions send [function][number, high byte first][payload]. The callers build
 // every number and payload themselves: the config calls in PCCIV_NodeManager.9 (readConfigSerial,
 // loadConfigSerial), the temp tags in Examiner (44-byte tag descriptors). No caller names a function code,
-// so the config calls take the FSC controller's custom codes for the same jobs (002_BelviLia/src/
+// so the config calls take the FSC controller's custom codes for the same jobs (BelviLia/src/
 // ModbusAscii.cs): ConfigWriteInit 47 (FSC: enter config mode), ConfigDataPacket 48 (FSC: send config
 // info), ConfigWriteFinished 46 (FSC: leave config mode), ConfigReadInit 58 (FSC: receive config info),
 // ConfigDataRead 60 (FSC: receive a numbered block). The FSC has no temp tags: AddNewTempTag 100 and

@@ -75,10 +75,10 @@ namespace VelvaVio.Tests.DraveZaLibrary
             File.WriteAllText(Dir + "\\" + name, text);
         }
 
-        // A data file the program ships (006_VelvaVio/ItemDefs), read from the repository.
+        // A data file the program ships (VelvaVio/ItemDefs), read from the repository.
         public static string Shipped(string name)
         {
-            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../006_VelvaVio/ItemDefs", name));
+            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../VelvaVio/ItemDefs", name));
         }
 
         public static void Delete(string name)

@@ -4,7 +4,7 @@ using VelvaVio.Tests.DraveZaLibrary;
 namespace VelvaVio.Tests.FSC
 {
     /// <summary>
-    /// Puts the FSC definition files the program ships (006_VelvaVio/ItemDefs) where FSCItemDef and
+    /// Puts the FSC definition files the program ships (VelvaVio/ItemDefs) where FSCItemDef and
     /// FSCMemoryMap look for them ("&lt;exe folder&gt;\ItemDefs\..."): on Linux both inside a folder
     /// so named (listing) and as files literally so named (opening).
     /// </summary>
