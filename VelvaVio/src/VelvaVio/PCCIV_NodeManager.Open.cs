@@ -36,18 +36,18 @@ namespace VelvaVio
                         (item.Parent as DesignerCanvas).GetConnectors(item, Cns);
                         foreach (Connector connector in Cns)
                         {
-                            foreach (Connection calbe in connector.conVMod.ConnectionsLt)
+                            foreach (Connection wire in connector.conVMod.ConnectionsLt)
                             {
-                                if (calbe.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.MultiTag.TagBlock)
+                                if (wire.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.MultiTag.TagBlock)
                                 {
                                     // Only the wire from the tag block to the input whose itemID
                                     // matches the first key of ItemToTagList stays visible. The
                                     // other wires leaving the same tag block are hidden.
                                     // ToList()[0] throws if ItemToTagList is empty.
-                                    if (calbe.connVMod.InputBi.itemID != item.MultiTag.ItemToTagList.Keys.ToList()[0])
-                                        calbe.connVMod.HideConnection = true;
-                                    DesignerItem other = calbe.connVMod.SinkCt.conVMod.ParentDesignerItemDI;
-                                    BlockItem PrimaryInput = calbe.connVMod.InputBi;
+                                    if (wire.connVMod.InputBi.itemID != item.MultiTag.ItemToTagList.Keys.ToList()[0])
+                                        wire.connVMod.HideConnection = true;
+                                    DesignerItem other = wire.connVMod.SinkCt.conVMod.ParentDesignerItemDI;
+                                    BlockItem PrimaryInput = wire.connVMod.InputBi;
 
                                     //use the other item to update display names and valtypes in this item
                                     foreach (int key in item.MultiTag.ItemToTagList.Keys)
@@ -92,12 +92,12 @@ namespace VelvaVio
                                             item.valType = "register";
                                         }
 
-                                        t.internalType = calbe.connVMod.InputBi.InternalType;
-                                        t.internalDecPt = calbe.connVMod.InputBi.InternalDecPt;
-                                        t.tagReadDivisor = calbe.connVMod.InputBi.TagReadDivisor;
-                                        t.tagWriteMultiplier = calbe.connVMod.InputBi.TagWriteMultiplier;
-                                        t.defaultTagType = calbe.connVMod.InputBi.DefaultTagType;
-                                        t.defaultTagDecPt = calbe.connVMod.InputBi.DefaultTagDecPt;
+                                        t.internalType = wire.connVMod.InputBi.InternalType;
+                                        t.internalDecPt = wire.connVMod.InputBi.InternalDecPt;
+                                        t.tagReadDivisor = wire.connVMod.InputBi.TagReadDivisor;
+                                        t.tagWriteMultiplier = wire.connVMod.InputBi.TagWriteMultiplier;
+                                        t.defaultTagType = wire.connVMod.InputBi.DefaultTagType;
+                                        t.defaultTagDecPt = wire.connVMod.InputBi.DefaultTagDecPt;
                                         // Sign is kept separately from width, so UINT16 and SINT16
                                         // share short_signed and differ only in signIndex. BIT and
                                         // any unlisted type leave valTypeIndex and signIndex
@@ -135,34 +135,34 @@ namespace VelvaVio
                         (item.Parent as DesignerCanvas).GetConnectors(item, Cns);
                         foreach (Connector connector in Cns)
                         {
-                            foreach (Connection calbe in connector.conVMod.ConnectionsLt)
+                            foreach (Connection wire in connector.conVMod.ConnectionsLt)
                             {
-                                Connection Robby = calbe;
-                                if (Robby.connVMod.SinkCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
+                                Connection tracedWire = wire;
+                                if (tracedWire.connVMod.SinkCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
                                 {                                    
                                     // When the wire starts at an adjoiner dot or has no source
                                     // item, the branch source is followed back to the connection
                                     // that really drives the tag. If there is no branch source,
                                     // the wire itself is used.
-                                    if (Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
+                                    if (tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
                                     {
-                                        Connection temp = Robby.connVMod.SourceCt.conVMod.branchConnectionSource;
+                                        Connection temp = tracedWire.connVMod.SourceCt.conVMod.branchConnectionSource;
                                         if (temp != null)
                                         {
                                             temp = temp.connVMod.traceBackAdjoiner();
-                                            Robby = temp;
+                                            tracedWire = temp;
                                         }
                                     }
-                                    DesignerItem other = Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
-                                    BlockItem calbytag = Robby.connVMod.OutputBi;
+                                    DesignerItem other = tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
+                                    BlockItem sourceOutput = tracedWire.connVMod.OutputBi;
   
                                     if (other.itemType == "Block")
                                     {
                                         // A block source with no output pin leaves the tag's value
                                         // type and valType unchanged.
-                                        if (calbytag != null)
+                                        if (sourceOutput != null)
                                         {
-                                            if (calbytag.DefaultTagType == "BIT")
+                                            if (sourceOutput.DefaultTagType == "BIT")
                                             {
                                                 item.dt.valueType = "BIT";
                                                 item.valType = "BIT";
@@ -195,14 +195,14 @@ namespace VelvaVio
                                     // The other scaling fields and defaultTagType keep their
                                     // previous values, so the switch below may act on an older
                                     // type.
-                                    if (Robby.connVMod.OutputBi != null)
+                                    if (tracedWire.connVMod.OutputBi != null)
                                     {
-                                        item.dt.internalType = Robby.connVMod.OutputBi.InternalType;
-                                        item.dt.internalDecPt = Robby.connVMod.OutputBi.InternalDecPt;
-                                        item.dt.tagReadDivisor = Robby.connVMod.OutputBi.TagReadDivisor;
-                                        item.dt.tagWriteMultiplier = Robby.connVMod.OutputBi.TagWriteMultiplier;
-                                        item.dt.defaultTagType = Robby.connVMod.OutputBi.DefaultTagType;
-                                        item.dt.defaultTagDecPt = Robby.connVMod.OutputBi.DefaultTagDecPt;
+                                        item.dt.internalType = tracedWire.connVMod.OutputBi.InternalType;
+                                        item.dt.internalDecPt = tracedWire.connVMod.OutputBi.InternalDecPt;
+                                        item.dt.tagReadDivisor = tracedWire.connVMod.OutputBi.TagReadDivisor;
+                                        item.dt.tagWriteMultiplier = tracedWire.connVMod.OutputBi.TagWriteMultiplier;
+                                        item.dt.defaultTagType = tracedWire.connVMod.OutputBi.DefaultTagType;
+                                        item.dt.defaultTagDecPt = tracedWire.connVMod.OutputBi.DefaultTagDecPt;
                                     }
                                     else { item.dt.internalType = "error"; }
 
@@ -229,11 +229,11 @@ namespace VelvaVio
                                     }
                                 }
 
-                               else if (Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
+                               else if (tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
                                 {
                                     
-                                    DesignerItem other = Robby.connVMod.SinkCt.conVMod.ParentDesignerItemDI;
-                                    BlockItem sinktag = Robby.connVMod.InputBi;
+                                    DesignerItem other = tracedWire.connVMod.SinkCt.conVMod.ParentDesignerItemDI;
+                                    BlockItem sinktag = tracedWire.connVMod.InputBi;
                                     if (other.itemType == "Block")
                                     {
                                         if (sinktag == null) { }
@@ -261,14 +261,14 @@ namespace VelvaVio
                                         item.valType = "register";
                                     }
 
-                                    if (Robby.connVMod.InputBi != null)
+                                    if (tracedWire.connVMod.InputBi != null)
                                     {
-                                        item.dt.internalType = Robby.connVMod.InputBi.InternalType;
-                                        item.dt.internalDecPt = Robby.connVMod.InputBi.InternalDecPt;
-                                        item.dt.tagReadDivisor = Robby.connVMod.InputBi.TagReadDivisor;
-                                        item.dt.tagWriteMultiplier = Robby.connVMod.InputBi.TagWriteMultiplier;
-                                        item.dt.defaultTagType = Robby.connVMod.InputBi.DefaultTagType;
-                                        item.dt.defaultTagDecPt = Robby.connVMod.InputBi.DefaultTagDecPt;
+                                        item.dt.internalType = tracedWire.connVMod.InputBi.InternalType;
+                                        item.dt.internalDecPt = tracedWire.connVMod.InputBi.InternalDecPt;
+                                        item.dt.tagReadDivisor = tracedWire.connVMod.InputBi.TagReadDivisor;
+                                        item.dt.tagWriteMultiplier = tracedWire.connVMod.InputBi.TagWriteMultiplier;
+                                        item.dt.defaultTagType = tracedWire.connVMod.InputBi.DefaultTagType;
+                                        item.dt.defaultTagDecPt = tracedWire.connVMod.InputBi.DefaultTagDecPt;
                                     }
                                     else { item.dt.internalType = "error"; }
 
@@ -318,42 +318,42 @@ namespace VelvaVio
                         (item.Parent as DesignerCanvas).GetConnectors(item, Cns);
                         foreach (Connector connector in Cns)
                         {
-                            foreach (Connection calbe in connector.conVMod.ConnectionsLt)
+                            foreach (Connection wire in connector.conVMod.ConnectionsLt)
                             {
-                                if (calbe.connVMod.SinkCt.conVMod.ParentDesignerItemDI == item.at.TagBlock)
+                                if (wire.connVMod.SinkCt.conVMod.ParentDesignerItemDI == item.at.TagBlock)
                                 {
-                                    Connection Robby = calbe;
-                                    if (Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
+                                    Connection tracedWire = wire;
+                                    if (tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
                                     {
                                         // Unlike the first pass, this traces back from the wire
                                         // itself rather than from the dot's branch source.
-                                        Robby = calbe.connVMod.traceBackAdjoiner();
+                                        tracedWire = wire.connVMod.traceBackAdjoiner();
                                     }
 
-                                    if (Robby.connVMod.OutputBi != null)
+                                    if (tracedWire.connVMod.OutputBi != null)
                                     {
-                                        item.at.internalType = Robby.connVMod.OutputBi.InternalType;
-                                        item.at.internalDecPt = Robby.connVMod.OutputBi.InternalDecPt;
-                                        item.at.tagReadDivisor = Robby.connVMod.OutputBi.TagReadDivisor;
-                                        item.at.tagWriteMultiplier = Robby.connVMod.OutputBi.TagWriteMultiplier;
-                                        item.at.defaultTagType = Robby.connVMod.OutputBi.DefaultTagType;
-                                        item.at.defaultTagDecPt = Robby.connVMod.OutputBi.DefaultTagDecPt;
+                                        item.at.internalType = tracedWire.connVMod.OutputBi.InternalType;
+                                        item.at.internalDecPt = tracedWire.connVMod.OutputBi.InternalDecPt;
+                                        item.at.tagReadDivisor = tracedWire.connVMod.OutputBi.TagReadDivisor;
+                                        item.at.tagWriteMultiplier = tracedWire.connVMod.OutputBi.TagWriteMultiplier;
+                                        item.at.defaultTagType = tracedWire.connVMod.OutputBi.DefaultTagType;
+                                        item.at.defaultTagDecPt = tracedWire.connVMod.OutputBi.DefaultTagDecPt;
                                     }
                                     else { item.at.internalType = "error"; }
                                     item.at.valType = item.at.defaultTagType;
                                     item.valType = item.at.valType;
                                     item.at.digitsafterDP = "0";
                                 }
-                                else if (calbe.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.at.TagBlock)
+                                else if (wire.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.at.TagBlock)
                                 {
-                                    if (calbe.connVMod.InputBi != null)
+                                    if (wire.connVMod.InputBi != null)
                                     {
-                                        item.at.internalType = calbe.connVMod.InputBi.InternalType;
-                                        item.at.internalDecPt = calbe.connVMod.InputBi.InternalDecPt;
-                                        item.at.tagReadDivisor = calbe.connVMod.InputBi.TagReadDivisor;
-                                        item.at.tagWriteMultiplier = calbe.connVMod.InputBi.TagWriteMultiplier;
-                                        item.at.defaultTagType = calbe.connVMod.InputBi.DefaultTagType;
-                                        item.at.defaultTagDecPt = calbe.connVMod.InputBi.DefaultTagDecPt;
+                                        item.at.internalType = wire.connVMod.InputBi.InternalType;
+                                        item.at.internalDecPt = wire.connVMod.InputBi.InternalDecPt;
+                                        item.at.tagReadDivisor = wire.connVMod.InputBi.TagReadDivisor;
+                                        item.at.tagWriteMultiplier = wire.connVMod.InputBi.TagWriteMultiplier;
+                                        item.at.defaultTagType = wire.connVMod.InputBi.DefaultTagType;
+                                        item.at.defaultTagDecPt = wire.connVMod.InputBi.DefaultTagDecPt;
                                     }
                                     else { item.at.internalType = "error"; }
                                     item.at.valType = item.at.defaultTagType;
@@ -372,37 +372,37 @@ namespace VelvaVio
                         (item.Parent as DesignerCanvas).GetConnectors(item, Cns);
                         foreach (Connector connector in Cns)
                         {
-                            foreach (Connection calbe in connector.conVMod.ConnectionsLt)
+                            foreach (Connection wire in connector.conVMod.ConnectionsLt)
                             {
-                                if (calbe.connVMod.SinkCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
+                                if (wire.connVMod.SinkCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
                                 {
-                                    Connection Robby = calbe;
-                                    if (Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || Robby.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
+                                    Connection tracedWire = wire;
+                                    if (tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || tracedWire.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
                                     {
-                                        Robby = calbe.connVMod.traceBackAdjoiner();
+                                        tracedWire = wire.connVMod.traceBackAdjoiner();
                                     }
 
-                                    if (Robby.connVMod.OutputBi != null)
+                                    if (tracedWire.connVMod.OutputBi != null)
                                     {
-                                        item.dt.internalType = Robby.connVMod.OutputBi.InternalType;
-                                        item.dt.internalDecPt = Robby.connVMod.OutputBi.InternalDecPt;
-                                        item.dt.tagReadDivisor = Robby.connVMod.OutputBi.TagReadDivisor;
-                                        item.dt.tagWriteMultiplier = Robby.connVMod.OutputBi.TagWriteMultiplier;
-                                        item.dt.defaultTagType = Robby.connVMod.OutputBi.DefaultTagType;
-                                        item.dt.defaultTagDecPt = Robby.connVMod.OutputBi.DefaultTagDecPt;
+                                        item.dt.internalType = tracedWire.connVMod.OutputBi.InternalType;
+                                        item.dt.internalDecPt = tracedWire.connVMod.OutputBi.InternalDecPt;
+                                        item.dt.tagReadDivisor = tracedWire.connVMod.OutputBi.TagReadDivisor;
+                                        item.dt.tagWriteMultiplier = tracedWire.connVMod.OutputBi.TagWriteMultiplier;
+                                        item.dt.defaultTagType = tracedWire.connVMod.OutputBi.DefaultTagType;
+                                        item.dt.defaultTagDecPt = tracedWire.connVMod.OutputBi.DefaultTagDecPt;
                                     }
                                     else { item.dt.internalType = "error"; }
                                 }
-                                else if (calbe.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
+                                else if (wire.connVMod.SourceCt.conVMod.ParentDesignerItemDI == item.dt.TagBlock)
                                 {
-                                    if (calbe.connVMod.InputBi != null)
+                                    if (wire.connVMod.InputBi != null)
                                     {
-                                        item.dt.internalType = calbe.connVMod.InputBi.InternalType;
-                                        item.dt.internalDecPt = calbe.connVMod.InputBi.InternalDecPt;
-                                        item.dt.tagReadDivisor = calbe.connVMod.InputBi.TagReadDivisor;
-                                        item.dt.tagWriteMultiplier = calbe.connVMod.InputBi.TagWriteMultiplier;
-                                        item.dt.defaultTagType = calbe.connVMod.InputBi.DefaultTagType;
-                                        item.dt.defaultTagDecPt = calbe.connVMod.InputBi.DefaultTagDecPt;
+                                        item.dt.internalType = wire.connVMod.InputBi.InternalType;
+                                        item.dt.internalDecPt = wire.connVMod.InputBi.InternalDecPt;
+                                        item.dt.tagReadDivisor = wire.connVMod.InputBi.TagReadDivisor;
+                                        item.dt.tagWriteMultiplier = wire.connVMod.InputBi.TagWriteMultiplier;
+                                        item.dt.defaultTagType = wire.connVMod.InputBi.DefaultTagType;
+                                        item.dt.defaultTagDecPt = wire.connVMod.InputBi.DefaultTagDecPt;
                                     }
                                     else { item.dt.internalType = "error"; }
                                 }
@@ -594,8 +594,8 @@ namespace VelvaVio
                     {
                         if(item.itemType == "TitleBlock")
                         {
-                            TitleBlock titT = (TitleBlock)item.Content;
-                            titT.restoreNodePage();
+                            TitleBlock titleBlock = (TitleBlock)item.Content;
+                            titleBlock.restoreNodePage();
                         }
                     }
                 }
