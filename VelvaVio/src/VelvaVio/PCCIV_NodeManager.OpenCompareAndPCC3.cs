@@ -290,9 +290,9 @@ namespace VelvaVio
                         System.Windows.MessageBox.Show("This PCC3 file contains an AOUT block with a reversed (20-4mA) output. Instances where this block output is connected to the input of any other block should be modified to instead use the AOUT block input. If there are any questions, contact Northwind Controls 555-0100.","Warning");
                     }
 
-                    // Despite its name, this is the version element. It is added as the first
+                    // This is the version element. It is added as the first
                     // child of "Root" below.
-                    XElement root = new XElement("CreatedwithDraveZaversion", Assembly.GetExecutingAssembly().GetName().Version.ToString());
+                    XElement version = new XElement("CreatedwithDraveZaversion", Assembly.GetExecutingAssembly().GetName().Version.ToString());
                     XElement CreatedOnDate = new XElement("CreatedOnDate", DateTime.Now.Date.ToShortDateString());
                     DrawFileInfo.RevisedOnDate = DateTime.Now.Date.ToShortDateString();
                     XElement LastRevisionDate = new XElement("LastRevisionDate", DrawFileInfo.RevisedOnDate);
@@ -335,27 +335,27 @@ namespace VelvaVio
                     node.Add(blockInc);
                     nodes.Add(node);
 
-                    XElement filerooot = new XElement("Root");
+                    XElement root = new XElement("Root");
                     XElement subRoot = GetCanvases(newBlocks);
                     XElement panelData = GetPanelData(newBlocks, accessReader);
 
-                    filerooot.Add(root);
-                    filerooot.Add(CreatedOnDate);
-                    filerooot.Add(LastRevisionDate);
-                    filerooot.Add(BlockVer);
-                    filerooot.Add(usedFirmwareSpec);
-                    filerooot.Add(BlockwareId);
-                    filerooot.Add(BlockwareRev);
-                    filerooot.Add(BlockwareDes);
-                    filerooot.Add(JobNam);
-                    filerooot.Add(JobNum);
-                    filerooot.Add(custName);
-                    filerooot.Add(OrigAuthor);
-                    filerooot.Add(drawAuthor);
-                    filerooot.Add(GlobalID);
-                    filerooot.Add(nodes);
-                    filerooot.Add(subRoot);
-                    filerooot.Add(panelData);
+                    root.Add(version);
+                    root.Add(CreatedOnDate);
+                    root.Add(LastRevisionDate);
+                    root.Add(BlockVer);
+                    root.Add(usedFirmwareSpec);
+                    root.Add(BlockwareId);
+                    root.Add(BlockwareRev);
+                    root.Add(BlockwareDes);
+                    root.Add(JobNam);
+                    root.Add(JobNum);
+                    root.Add(custName);
+                    root.Add(OrigAuthor);
+                    root.Add(drawAuthor);
+                    root.Add(GlobalID);
+                    root.Add(nodes);
+                    root.Add(subRoot);
+                    root.Add(panelData);
                     
 
                     //Load the new PCC4 tree into View Model classes
@@ -364,7 +364,7 @@ namespace VelvaVio
                     // tempfile.pcc4 left by an earlier run. File.Delete does not throw when the
                     // file is absent.
                     System.IO.File.Delete(DrawFileInfo.FileName);
-                    SaveFile(filerooot);
+                    SaveFile(root);
                     if (System.IO.File.Exists(DrawFileInfo.FileName))
                     {
                         XElement newroot = LoadSerializedDataFromFile(DrawFileInfo.FileName);
