@@ -490,20 +490,20 @@ namespace VelvaVio {
 
             // The CRC covers the config and Modbus bytes together, in that order, even though they
             // are sent as separate block runs.
-            ushort checkThisDude = CRC16.CRCrev16(fileToSend);
+            ushort computedCRC = CRC16.CRCrev16(fileToSend);
 
             uint totalRegs = 0;
             byte[] CRCbytes = new byte[2];
             // The CRC is sent high byte first: 0x1234 becomes {0x12, 0x34}.
-            CRCbytes[0] = Convert.ToByte((checkThisDude & 0xFF00) >> 8);
-            CRCbytes[1] = Convert.ToByte(checkThisDude & 0x00FF);
+            CRCbytes[0] = Convert.ToByte((computedCRC & 0xFF00) >> 8);
+            CRCbytes[1] = Convert.ToByte(computedCRC & 0x00FF);
 
 
 
-            ModbusTCP.Master netsMitM = new ModbusTCP.Master();
+            ModbusTCP.Master MBmaster = new ModbusTCP.Master();
 
-            netsMitM.connect(Properties.Settings.Default.ControllerAddress, 1502);
-            netsMitM.OnException += MBmaster_OnException;
+            MBmaster.connect(Properties.Settings.Default.ControllerAddress, 1502);
+            MBmaster.OnException += MBmaster_OnException;
 
 
 
@@ -524,7 +524,7 @@ namespace VelvaVio {
 
             // Init carries the block count of the config part only, plus the Modbus part's length
             // in bytes.
-            netsMitM.ConfigWriteInit(0, 0x11, ref send, CRCbytes, BlocksToSend, Convert.ToUInt32(modbusConfigBytes.Length));
+            MBmaster.ConfigWriteInit(0, 0x11, ref send, CRCbytes, BlocksToSend, Convert.ToUInt32(modbusConfigBytes.Length));
 
             if (send == null)
             {
@@ -557,7 +557,7 @@ namespace VelvaVio {
                     }
 
 
-                    netsMitM.ConfigDataPacket(0, 0X11, ref send, totalRegs, dataPacket, writes);
+                    MBmaster.ConfigDataPacket(0, 0X11, ref send, totalRegs, dataPacket, writes);
                     if (send == null)
                     {
                         commError = true;
@@ -604,7 +604,7 @@ namespace VelvaVio {
                     // Block numbers carry on from the config part. With 3 config blocks, the
                     // Modbus blocks are numbered 3, 4 and so on. The byte offset in totalRegs
                     // starts again at 0 for this part.
-                    netsMitM.ConfigDataPacket(0, 0X11, ref send, totalRegs, dataPacket, Convert.ToUInt16(writes + numberOfConfigFullBlocks));
+                    MBmaster.ConfigDataPacket(0, 0X11, ref send, totalRegs, dataPacket, Convert.ToUInt16(writes + numberOfConfigFullBlocks));
                     if (send == null)
                     {
                         commError = true;
@@ -627,7 +627,7 @@ namespace VelvaVio {
 
             if (!commError)
             {
-                netsMitM.ConfigWriteFinished(0, 0x11, ref send);
+                MBmaster.ConfigWriteFinished(0, 0x11, ref send);
                 if (send == null)
                 {
                     commError = true;
