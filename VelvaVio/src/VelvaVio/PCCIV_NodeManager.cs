@@ -208,10 +208,10 @@ namespace VelvaVio
                 VelvaVio.ViewModel.BlockVM newB = new VelvaVio.ViewModel.BlockVM((Block)item);
                 expanders.Add(newB);
             }
-            App bob = App.Instance;
-            if (bob != null)
+            App app = App.Instance;
+            if (app != null)
             {
-                bob.StartWindow.Resources["Bloxen"] = expanders;
+                app.StartWindow.Resources["Bloxen"] = expanders;
             }
         }
 
