@@ -539,11 +539,11 @@ namespace DraveZa
         private static void PreloadTab(LayoutDocumentPane tabControl, CanvasDocument tabItem, Action onComplete = null)
         {
 
-            EventHandler foo = null;
+            EventHandler handler = null;
             // When the tab's active state changes, the handler moves on to the next tab
             // recursively. On the last tab it runs onComplete. The handler then detaches itself,
             // so each tab triggers it only once.
-            foo = (sender, e) =>
+            handler = (sender, e) =>
             {
                 if (tabItem != tabControl.Children.Last())
                 {
@@ -560,9 +560,9 @@ namespace DraveZa
                 {
                     onComplete();
                 }
-                tabItem.IsActiveChanged -= foo;
+                tabItem.IsActiveChanged -= handler;
             };
-            tabItem.IsActiveChanged += foo;
+            tabItem.IsActiveChanged += handler;
             tabItem.IsSelected = true;
             Action a = new Action(() => { tabItem.ForceGeometryUpdate(); });
             // Invoking at Render priority forces the geometry update to run synchronously before

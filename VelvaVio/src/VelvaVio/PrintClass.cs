@@ -56,8 +56,8 @@ namespace VelvaVio
         static void PreloadTab(LayoutDocumentPane tabControl, CanvasDocument tabItem, Action onComplete = null)
         {
             // Set to null first so the lambda can refer to itself when it unsubscribes.
-            EventHandler foo = null;
-            foo = (sender, e) =>
+            EventHandler handler = null;
+            handler = (sender, e) =>
             {
                 if (tabItem != tabControl.Children.Last())
                 {
@@ -77,12 +77,12 @@ namespace VelvaVio
                 }
                 // Unsubscribing keeps a later activation of this tab from starting the chain
                 // again.
-                tabItem.IsActiveChanged -= foo;
+                tabItem.IsActiveChanged -= handler;
             };
 
             // The handler must be attached before IsSelected is set, or the event raised by that
             // selection is missed.
-            tabItem.IsActiveChanged += foo;
+            tabItem.IsActiveChanged += handler;
             tabItem.IsSelected = true;
             Action deleg = delegate ()
             {
