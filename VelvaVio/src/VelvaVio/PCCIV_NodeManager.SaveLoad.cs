@@ -288,14 +288,14 @@ namespace VelvaVio
                         // the new path.
                         foreach (var node in Nodes.Values)
                         {
-                            foreach (var cane in node.NodePages.Values)
+                            foreach (var canvas in node.NodePages.Values)
                             {
-                                IEnumerable<View.DesignerCanvas.DesignerItem> neededObj = cane.Children.OfType<View.DesignerCanvas.DesignerItem>();
+                                IEnumerable<View.DesignerCanvas.DesignerItem> neededObj = canvas.Children.OfType<View.DesignerCanvas.DesignerItem>();
                                 foreach (View.DesignerCanvas.DesignerItem c in neededObj)
                                 {
                                     if (c.itemType == "TitleBlock")
                                     {
-                                        (c.Content as View.Resources.TitleBlock).redrawTitleBlock(cane.canVMod);
+                                        (c.Content as View.Resources.TitleBlock).redrawTitleBlock(canvas.canVMod);
                                     }
                                 }
                             }
