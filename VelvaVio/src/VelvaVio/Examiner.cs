@@ -548,7 +548,7 @@ namespace VelvaVio
         /// </summary>
         private bool HandleModbusException(Exception ex)
         {
-            bool exm = false;
+            bool requestRefresh = false;
             //Modbus Slave Throws
 
             if (ex.GetType() == typeof(Modbus.SlaveException))
@@ -560,133 +560,133 @@ namespace VelvaVio
                 {
                     case 0:
                         message += "Connection Lost!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
                     case 1:
                         message += "Illegal function!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
                     case 2:
                         message += "Illegal data adress!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 3:
                         message += "Illegal data value!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 4:
                         message += "Slave device failure!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 5:
                         message += "Acknowledge!";
-                        exm = false;
+                        requestRefresh = false;
                         break;
 
                     case 10:
                         message += "Gateway path unavailable!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 255:
                         message += "Slave timed out!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 254:
                         message += "Connection is lost!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 253:
                         message += "Not connected!";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 15:
                         message += "Missing Config Init";
-                        exm = true;
+                        requestRefresh = true;
                         break;
                     case 16:
                         message += "Missing Config Packet";
-                        exm = true;
+                        requestRefresh = true;
                         break;
                     case 18:
                         message += "Missing Config Data";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 13:
                         message += "Invalid Config Write";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 14:
                         message += "Buffer Failure";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 17:
                         message += "CRC Mismatch";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 19:
                         message += "Add Tag Failed";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 20:
                         message += "A5 - Unknown message type";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 21:
                         message += "A5 - Failed to send message to M4";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 22:
                         message += "A5 - Failed to receive message from M4";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 23:
                         message += "A5 - M4 operation failure";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 24:
                         message += "A5 - Taglist full";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 25:
                         message += "A5 - Taglist other";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 26:
                         message += "A5 - failed to open file";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 27:
                         message += "A5 - failed to read file";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 28:
                         message += "A5 - failure other";
-                        exm = true;
+                        requestRefresh = true;
                         break;
 
                     case 29:
                         message += "A5 - failure unimplemented";
-                        exm = true;
+                        requestRefresh = true;
                         break;
                 }
 
@@ -694,10 +694,10 @@ namespace VelvaVio
             }
             else
             {
-                exm = true;
+                requestRefresh = true;
                 MessageBox.Show(Application.Current.MainWindow, "Other Error \n" + ex.Message + "\n" + ex.Source + "\n" + ex.StackTrace, "_error", MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.OK);
             }
-            return exm;
+            return requestRefresh;
         }
 
         /// <summary>
