@@ -1489,12 +1489,12 @@ namespace VelvaVio
 						{
 							var ancestor = rel.Element("Ancestor").Value;
 
-							var descendatn = new List<string>();
-							foreach (var chil in rel.Elements("Descendant"))
-								descendatn.Add(chil.Value);
+							var descendants = new List<string>();
+							foreach (var child in rel.Elements("Descendant"))
+								descendants.Add(child.Value);
 
 							// A repeated Ancestor name makes Dictionary.Add throw.
-							data.Add(ancestor, descendatn);
+							data.Add(ancestor, descendants);
 						}
 
 					// Relations are handed over as display-name strings, not as tag objects.
