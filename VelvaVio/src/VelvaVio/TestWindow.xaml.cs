@@ -2490,14 +2490,14 @@ namespace VelvaVio
                 progress.Update(2.0, "Building Source Nodes");
 
                 List<XElement> nodes = newFile.Elements("Nodes").Elements("Node").ToList();
-                foreach (XElement nodeento in nodes)
+                foreach (XElement nodeElement in nodes)
                 {
                     FSCNode opencurrent = new FSCNode();
-                    opencurrent.NodeNumber = Convert.ToInt32(nodeento.Element("NodeNumber").Value);
-                    opencurrent.Description = nodeento.Element("Description").Value;
+                    opencurrent.NodeNumber = Convert.ToInt32(nodeElement.Element("NodeNumber").Value);
+                    opencurrent.Description = nodeElement.Element("Description").Value;
                     // A missing NextBlockNum or BlockIncrement falls back to 4 and 1.
-                    opencurrent.NextBlockNumber = Convert.ToInt32(nodeento.Element("NextBlockNum")?.Value ?? "4");
-                    opencurrent.NextBlockincrement = Convert.ToInt32(nodeento.Element("BlockIncrement")?.Value ?? "1");
+                    opencurrent.NextBlockNumber = Convert.ToInt32(nodeElement.Element("NextBlockNum")?.Value ?? "4");
+                    opencurrent.NextBlockincrement = Convert.ToInt32(nodeElement.Element("BlockIncrement")?.Value ?? "1");
                     NewFile.AddNode(opencurrent);
                 }
 
