@@ -823,12 +823,12 @@ namespace VelvaVio
             // enumeration order.
             if (dt.multiStates != null)
             {
-                foreach (int dtta in dt.multiStates.Keys)
+                foreach (int key in dt.multiStates.Keys)
                 {
                     XElement state = new XElement("State");
-                    XElement dta = new XElement("data", dt.multiStates[dtta][0]);
-                    XElement txt = new XElement("text", dt.multiStates[dtta][1]);
-                    state.Add(dta);
+                    XElement data = new XElement("data", dt.multiStates[key][0]);
+                    XElement txt = new XElement("text", dt.multiStates[key][1]);
+                    state.Add(data);
                     state.Add(txt);
                     tagdata.Add(state);
                 }
@@ -840,10 +840,10 @@ namespace VelvaVio
             {
                 if (dt.thingsToInherit.Count > 0)
                 {
-                    foreach (string dtta in dt.thingsToInherit.Keys)
+                    foreach (string key in dt.thingsToInherit.Keys)
                     {
-                        XElement inh = new XElement("Inherits", dtta);
-                        XElement frm = new XElement("From", dt.thingsToInherit[dtta]);
+                        XElement inh = new XElement("Inherits", key);
+                        XElement frm = new XElement("From", dt.thingsToInherit[key]);
                         inh.Add(frm);
                         tagdata.Add(inh);
                     }
