@@ -1830,8 +1830,7 @@ namespace VelvaVio
 				totalDataTagList.AddRange(referencingTags);
 			}
 
-			var tagTuple = (totalDataTagList, totalAlarmTagList);
-			return tagTuple;
+			return (totalDataTagList, totalAlarmTagList);
 		}
 
 		/// <summary>
