@@ -364,8 +364,7 @@ namespace DraveZa
                             using (var file = File.Open(ofd.FileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
                             using (var zip = new GZipStream(file, CompressionMode.Decompress))
                             {
-                                var xElement = XElement.Load(zip);
-                                return xElement;
+                                return XElement.Load(zip);
                             }
                         }
                         catch (Exception)
@@ -375,16 +374,14 @@ namespace DraveZa
                             {
                                 using (var zip = new GZipStream(file, CompressionMode.Decompress))
                                 {
-                                    var xElement = XElement.Load(zip);
-                                    return xElement;
+                                    return XElement.Load(zip);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        var xElement = XElement.Load(ofd.FileName);
-                        return xElement;
+                        return XElement.Load(ofd.FileName);
                     }
                 }
                 catch (Exception e)
@@ -417,8 +414,7 @@ namespace DraveZa
                             {
                                 using (var zip = new GZipStream(f, CompressionMode.Decompress))
                                 {
-                                    var xElement = XElement.Load(zip);
-                                    return xElement;
+                                    return XElement.Load(zip);
                                 }
                             }
                         }
@@ -429,16 +425,14 @@ namespace DraveZa
                             {
                                 using (var zip = new GZipStream(f, CompressionMode.Decompress))
                                 {
-                                    var xElement = XElement.Load(zip);
-                                    return xElement;
+                                    return XElement.Load(zip);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        var xElement = XElement.Load(file);
-                        return xElement;
+                        return XElement.Load(file);
                     }
                 }
                 catch (Exception e)
