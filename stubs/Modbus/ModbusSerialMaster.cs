@@ -5,7 +5,7 @@
 // reply that arrives in pieces is read until it is whole. Standard functions: 1 read coils, 3 read holding
 // registers, 16 write multiple registers.
 // The controller's own functions send [function][number, high byte first][payload]. The callers build
-// every number and payload themselves: the config calls in PCCIV_NodeManager.9 (readConfigSerial,
+// every number and payload themselves: the config calls in PCCIV_NodeManager.SerialTransfer (readConfigSerial,
 // loadConfigSerial), the temp tags in Examiner (44-byte tag descriptors). No caller names a function code,
 // so the config calls take the FSC controller's custom codes for the same jobs (BelviLia/src/
 // ModbusAscii.cs): ConfigWriteInit 47 (FSC: enter config mode), ConfigDataPacket 48 (FSC: send config

@@ -1,4 +1,4 @@
-// Stand-in for the Modbus library's SerialPortFixer, which getSerialPort (PCCIV_NodeManager.8) runs on a
+// Stand-in for the Modbus library's SerialPortFixer, which getSerialPort (PCCIV_NodeManager.Upload) runs on a
 // port's name before opening it.
 namespace Modbus.Device
 {

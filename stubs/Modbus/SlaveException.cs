@@ -1,5 +1,5 @@
 // Stand-in for the Modbus library's SlaveException (an NModbus variant, not served by NuGet): the error a
-// slave's exception reply turns into, with the members the program reads (PCCIV_NodeManager.10, Examiner).
+// slave's exception reply turns into, with the members the program reads (PCCIV_NodeManager.ModbusErrorsAndTools, Examiner).
 using System;
 
 namespace Modbus
@@ -14,7 +14,7 @@ namespace Modbus
 
         /// <summary>
         /// The code from the reply: 1-4 and 10 are Modbus's own, 13-29 the controller's config and
-        /// tag errors, as PCCIV_NodeManager.10 lists them.
+        /// tag errors, as PCCIV_NodeManager.ModbusErrorsAndTools lists them.
         /// </summary>
         public byte SlaveExceptionCode { get; private set; }
 

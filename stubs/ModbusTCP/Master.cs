@@ -1,13 +1,13 @@
 // Stand-in for the outside ModbusTCP library (its Master class; not served by NuGet): a Modbus TCP client
 // over a socket, with the reads, events, exception codes and this controller's config and temp-tag calls
-// as Examiner, WatchWindow, WatchWindowPane and PCCIV_NodeManager.8 call them.
+// as Examiner, WatchWindow, WatchWindowPane and PCCIV_NodeManager.Upload call them.
 //
 // A request is [transaction id][protocol 0][length][unit][PDU]. The controller's own functions use the same
 // PDUs as the serial stand-in (stubs/Modbus/ModbusSerialMaster.cs, which says where each code comes from):
-// [function][number, high byte first][payload]. Where the serial caller (PCCIV_NodeManager.9) builds a
-// payload itself, the network caller (PCCIV_NodeManager.8) hands its parts, laid out here in the same order.
+// [function][number, high byte first][payload]. Where the serial caller (PCCIV_NodeManager.SerialTransfer) builds a
+// payload itself, the network caller (PCCIV_NodeManager.Upload) hands its parts, laid out here in the same order.
 // Failures come through OnException, never as a throw: a slave's exception reply with its code, and the
-// codes 253-255 below for the link (the callers' message tables in PCCIV_NodeManager.10 and WatchWindow).
+// codes 253-255 below for the link (the callers' message tables in PCCIV_NodeManager.ModbusErrorsAndTools and WatchWindow).
 using System;
 using System.IO;
 using System.Net.Sockets;
