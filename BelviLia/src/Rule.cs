@@ -49,9 +49,9 @@ namespace BelviLia
 
       // RemoveEmptyEntries lets runs of spaces, tabs and newlines count as one separator; a rule
       // made only of whitespace leaves no tokens, and the final Pop then throws.
-      string[] ase = rule.Split(new string[] { " ", "\t", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+      string[] tokens = rule.Split(new string[] { " ", "\t", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
       Stack<Rule> stack = new Stack<Rule>();
-      foreach (string s in ase)
+      foreach (string s in tokens)
       {
         TokenType tt = ClassifyToken(s);
         Rule r;
@@ -68,15 +68,15 @@ namespace BelviLia
             r = new FunctionExpression(s, stack.Pop());
             break;
           case TokenType.UnaryOp:
-            Rule rbc = stack.Pop();
-            r = new UnaryExpression(s, rbc);
+            Rule operand = stack.Pop();
+            r = new UnaryExpression(s, operand);
             break;
           case TokenType.BinaryOp:
             // The right operand is popped first because it was pushed last; swapping these two
             // pops would reverse "-", "/" and comparisons.
-            Rule ra = stack.Pop();
-            Rule l = stack.Pop();
-            r = new BinaryExpression(s, l, ra);
+            Rule right = stack.Pop();
+            Rule left = stack.Pop();
+            r = new BinaryExpression(s, left, right);
             break;
           default:
             // Item tokens also land here, since the switch has no Item case.
