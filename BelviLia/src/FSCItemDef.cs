@@ -461,7 +461,7 @@ namespace BelviLia
                 COMPATIBLE_FIRMWARE_MAJOR_VERSIONS = v1;
                 // The first listed version is taken as the current one. For example, "3,2" gives
                 // FIRMWARE_MAJOR_VERSION 3.
-                FIRMWARE_MAJOR_VERSION = (int)(COMPATIBLE_FIRMWARE_MAJOR_VERSIONS[0]);
+                FIRMWARE_MAJOR_VERSION = COMPATIBLE_FIRMWARE_MAJOR_VERSIONS[0];
             }
 
             if (name == "COMPATIBLE_FIRMWARE_MINOR_VERSIONS")
@@ -473,7 +473,7 @@ namespace BelviLia
                     v1[i] = Convert.ToInt16(v[i]);
                 }
                 COMPATIBLE_FIRMWARE_MINOR_VERSIONS = v1;
-                FIRMWARE_MINOR_VERSION = (int)(COMPATIBLE_FIRMWARE_MINOR_VERSIONS[0]);
+                FIRMWARE_MINOR_VERSION = COMPATIBLE_FIRMWARE_MINOR_VERSIONS[0];
             }
 
             if (name == "BLOCKWARE_MAJOR_VERSION")
@@ -496,7 +496,7 @@ namespace BelviLia
                 COMPATIBLE_HARDWARE_VERSIONS = v1;
                 // As with firmware versions, the first listed hardware version becomes
                 // HARDWARE_VERSION.
-                HARDWARE_VERSION = (int)(COMPATIBLE_HARDWARE_VERSIONS[0]);
+                HARDWARE_VERSION = COMPATIBLE_HARDWARE_VERSIONS[0];
             }
 
             if (name == "COMPATIBLE_MEMORY_MAP_VERSIONS")
