@@ -517,8 +517,7 @@ namespace BelviLia
 				// keeps the text exactly as written.
 				if (val.Length > 3) // caters for 0x and any src
 				{
-					int PRODUCT_CODEe = Convert.ToUInt16(val.Remove(0, 2), 16); //ignore preceeding 0x
-					PRODUCT_CODE = PRODUCT_CODEe;
+					PRODUCT_CODE = Convert.ToUInt16(val.Remove(0, 2), 16); //ignore preceeding 0x
 					PRODUCT_CODE_HEX = val;
 				}
 				else // caters for PC160 and the src variety
