@@ -836,33 +836,33 @@ namespace BelviLia
             } while (ItemNav.MoveToNext());
 
 
-            Output newInput = null;
+            Output newOutput = null;
             
           
             
-                newInput = new Output(defaults, processMINMax(MINA), processMINMax(MAXA));
-            newInput.shortName = shortName;
-            newInput.Name = name;
-            newInput.SecurityLevel = secLvl;
-            newInput.Persistent = persistent;
-            newInput.Volatile = Volatile;
-            newInput.Switched = switched;
-            newInput.SwitchSetting = switchSetting;
-            newInput.StatusItemName = status;
-            newInput.Description = description;
-            newInput.DisplayName = displayName;
-            newInput.SafeStart = safeStart;
-            newInput.decptpos = decpt;
-            newInput.valType = valType;
-            newInput.ValueType = valueType;
+                newOutput = new Output(defaults, processMINMax(MINA), processMINMax(MAXA));
+            newOutput.shortName = shortName;
+            newOutput.Name = name;
+            newOutput.SecurityLevel = secLvl;
+            newOutput.Persistent = persistent;
+            newOutput.Volatile = Volatile;
+            newOutput.Switched = switched;
+            newOutput.SwitchSetting = switchSetting;
+            newOutput.StatusItemName = status;
+            newOutput.Description = description;
+            newOutput.DisplayName = displayName;
+            newOutput.SafeStart = safeStart;
+            newOutput.decptpos = decpt;
+            newOutput.valType = valType;
+            newOutput.ValueType = valueType;
 
             foreach (string enumtype in enumtypes)
             {
-                newInput.EnumGroupName.Add(enumtype);
+                newOutput.EnumGroupName.Add(enumtype);
             }
        
 
-            PutOutputItem(newInput);
+            PutOutputItem(newOutput);
         }
 
         /// <summary>
