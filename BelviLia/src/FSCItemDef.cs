@@ -997,9 +997,9 @@ namespace BelviLia
 			//We then iterate through the inputs and if they are persistant, use the persistant enumeration, else use the normal enumeration
 			//For outputs we only have Analog and Digital outputs, so we use their counter variables and increment
 			int blockInputsNum = 1;
-			int blockoutpersistant = 1;
+			int blockParametersNum = 1;
 			int blockOutputsNum = 1;
-			int blockoutVolatile = 1;
+			int blockVolatilesNum = 1;
 			foreach (string item in bInput)
 			{
 				// Inputs are looked up among those already read. IterateA handles elements in
@@ -1018,17 +1018,17 @@ namespace BelviLia
                 // second.
                 if (tmpItem.Persistent && !tmpItem.Volatile)
                 {
-                    tmpItem.parameterNumber = blockoutpersistant;
-                    blockoutpersistant++;
+                    tmpItem.parameterNumber = blockParametersNum;
+                    blockParametersNum++;
                     tmpItem.inputNumber = blockInputsNum;
                     blockInputsNum++;
                 }
                 else if (tmpItem.Persistent && tmpItem.Volatile)
                 {
-                    tmpItem.volatileNumber = blockoutVolatile;
-                    blockoutVolatile++;
-                    tmpItem.parameterNumber = blockoutpersistant;
-                    blockoutpersistant++;
+                    tmpItem.volatileNumber = blockVolatilesNum;
+                    blockVolatilesNum++;
+                    tmpItem.parameterNumber = blockParametersNum;
+                    blockParametersNum++;
                     tmpItem.inputNumber = blockInputsNum;
                     blockInputsNum++;
                 }
