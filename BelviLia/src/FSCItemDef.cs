@@ -1078,17 +1078,17 @@ namespace BelviLia
             // and "UINT_MAX" → "65535"; any other text is returned as is.
             if (val == "INT_MIN")
             {
-                Int16 i = -32768;
+                Int16 i = Int16.MinValue;
                 val = i.ToString();
             }
             if (val == "INT_MAX")
             {
-                Int16 i = 32767;
+                Int16 i = Int16.MaxValue;
                 val = i.ToString();
             }
             if (val == "UINT_MAX")
             {
-                UInt16 i = 65535;
+                UInt16 i = UInt16.MaxValue;
                 val = i.ToString();
             }
 
