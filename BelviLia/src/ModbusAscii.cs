@@ -1234,7 +1234,7 @@ namespace BelviLia
 		            List<byte> buff = new List<byte>();	//create buffer for data being sent
                     buff.Add(_FuncReadCoils);    
                     buff.AddRange(Helper.CvtUInt16ToByte2((ushort) addr));
-                    buff.AddRange(Helper.CvtUInt16ToByte2((ushort) 128));
+                    buff.AddRange(Helper.CvtUInt16ToByte2(128));
 
                 	byte[] asciiBuffer = FmtIntoAscii(buff.ToArray()); //combine the data into an ASCII string
             				SerialConnection.WriteToPort(asciiBuffer);    //write the data to the serial port
@@ -1369,11 +1369,11 @@ namespace BelviLia
 
 				// Only coils[0] is written. 1 maps to FF00, which turns the coil on, and any other
 				// value maps to 0000.
-				if ((int)coils[0] == 1)
+				if (coils[0] == 1)
                 {
 				    buff.AddRange(new byte[] {0xFF, 0x00});
                 }
-				else if ((int)coils[0] == 0)
+				else if (coils[0] == 0)
 				{
 					buff.AddRange(new byte[] {0x00, 0x00});
                 }
@@ -1397,7 +1397,7 @@ namespace BelviLia
 
 				writeCount = 1;
 
-                return (int) writeCount;
+                return writeCount;
             }
 
 
@@ -1467,7 +1467,7 @@ namespace BelviLia
 				if (nresult != nvals)
 				    throw new IOException("Server set fewer than the requested number of coils");
 				
-				return (int) nresult;
+				return nresult;
             }
 
             catch (Exception e)
@@ -1563,7 +1563,7 @@ namespace BelviLia
 						}
 						else
 						{
-                    buff.AddRange(Helper.CvtUInt16ToByte2((ushort)122));
+                    buff.AddRange(Helper.CvtUInt16ToByte2(122));
                     offSet = 122;
 						}
 						
@@ -1654,7 +1654,7 @@ namespace BelviLia
 				List<byte> buff = new List<byte>();	//create buffer for data being sent
 				buff.Add(_FuncWriteReg);
 				buff.AddRange(Helper.CvtUInt16ToByte2((ushort) addr));
-				buff.AddRange(Helper.CvtUInt16ToByte2((ushort) reg));
+				buff.AddRange(Helper.CvtUInt16ToByte2(reg));
 
 				byte[] asciiBuffer = FmtIntoAscii(buff.ToArray()); //combine the data into an ASCII string
 				SerialConnection.WriteToPort(asciiBuffer);    //write the data to the serial port
@@ -1679,7 +1679,7 @@ namespace BelviLia
 				
 				
 
-                return (int) writeCount;
+                return writeCount;
             }
 
             catch (Exception e)
@@ -1716,7 +1716,7 @@ namespace BelviLia
 				List<byte> buff = new List<byte>();	//create buffer for data being sent
 				buff.Add(_FuncWriteParamReg);
 				buff.AddRange(Helper.CvtUInt16ToByte2((ushort) addr));
-				buff.AddRange(Helper.CvtUInt16ToByte2((ushort) reg));
+				buff.AddRange(Helper.CvtUInt16ToByte2(reg));
 
 				byte[] asciiBuffer = FmtIntoAscii(buff.ToArray()); //combine the data into an ASCII string
 				SerialConnection.WriteToPort(asciiBuffer);    //write the data to the serial port
@@ -1739,7 +1739,7 @@ namespace BelviLia
 				
 				
 
-                return (int) writeCount;
+                return writeCount;
             }
 
             catch (Exception e)
@@ -1772,11 +1772,11 @@ namespace BelviLia
 
 				// Only coils[0] is used, in the same way as SetCoil. 1 is sent as FF00 and
 				// anything else as 0000.
-				if ((int)coils[0] == 1)
+				if (coils[0] == 1)
                 {
 				    buff.AddRange(new byte[] {0xFF, 0x00});
                 }
-				else if ((int)coils[0] == 0)
+				else if (coils[0] == 0)
 				{
 					buff.AddRange(new byte[] {0x00, 0x00});
                 }
@@ -1800,7 +1800,7 @@ namespace BelviLia
 
 				writeCount = 1;
 
-                return (int) writeCount;
+                return writeCount;
             }
 
 
