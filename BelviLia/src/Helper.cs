@@ -52,7 +52,7 @@ namespace BelviLia
         {
             byte[] AscHex = new byte[2];
             byte temp = (byte)(yByte & 0x0F);
-            byte temp2 = (byte)((byte)(yByte >> 4) & 0x0F);
+            byte temp2 = (byte)((yByte >> 4) & 0x0F);
             AscHex[0] = ToHex(temp2);
             AscHex[1] = ToHex(temp);
             return AscHex;
@@ -95,10 +95,10 @@ namespace BelviLia
                         ybitMask = 0;
                         yNumBytes += 1;
                     }
-                    byte yMask = (byte)0x01;
+                    byte yMask = 0x01;
                     yMask <<= ybitMask;
-                    if ((yCoils[yNumBytes] & yMask) != 0) Coils[nCoil] = (UInt16)1;
-                    else Coils[nCoil] = (UInt16)0;
+                    if ((yCoils[yNumBytes] & yMask) != 0) Coils[nCoil] = 1;
+                    else Coils[nCoil] = 0;
                     ybitMask += 1;
                 }
             }
