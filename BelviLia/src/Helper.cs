@@ -151,7 +151,7 @@ namespace BelviLia
         public static Common.eD4AHistorySel SwitchSettingToHistorySel(int Setting)
         {
             // This function does not attempt to return eAll setting. 
-            if (Setting == 2) return Common.eD4AHistorySel.eFixed;
+            if (Setting == (int)Common.eSwitchSetting.eSetToFixed) return Common.eD4AHistorySel.eFixed;
             // default is to return eVariable (variable length)
             return Common.eD4AHistorySel.eVariable;
         }
