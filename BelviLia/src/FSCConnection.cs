@@ -498,7 +498,7 @@ namespace BelviLia {
       foreach (FSCItem item in items) {
         if (item.Switched) {
           // A SwitchSetting of 0 counts as variable and any other value as fixed.
-          if (item.SwitchSetting == 0) switchedVariable.Add(item);
+          if (item.SwitchSetting == _nVariable) switchedVariable.Add(item);
           else switchedFixed.Add(item);
         } else {
           unswitched.Add(item);
