@@ -250,15 +250,15 @@ namespace BelviLia
 
             // Collects the names of all written items that are not in the final failures, meaning the
             // items that did reach the controller. These are the ones an undo has to put back.
-            List<string> neuFailors = new List<string>();
-            foreach (FSCItem toWritFSCItem in allWrites)
+            List<string> toRestore = new List<string>();
+            foreach (FSCItem written in allWrites)
             {
-                if (failuresReset.IndexOf(toWritFSCItem.Name) == -1)
-                    neuFailors.Add(toWritFSCItem.Name);
+                if (failuresReset.IndexOf(written.Name) == -1)
+                    toRestore.Add(written.Name);
             }
 
             // Each restore pass writes the original values of the items still pending. After a pass
-            // without an exception, neuFailors is replaced by this pass's failures, so "Yes" retries
+            // without an exception, toRestore is replaced by this pass's failures, so "Yes" retries
             // only those items.
             while (restoreAttempted)
             {
@@ -266,15 +266,15 @@ namespace BelviLia
 
                 nonTimeWrites.Clear();
                 nonTimeWrites.AddRange(
-                    originalPersistent.GetItems(neuFailors, FSCOp.NullProgressCallback)
+                    originalPersistent.GetItems(toRestore, FSCOp.NullProgressCallback)
                     );
 
                 NewOperationName("Restoring original data");
                 List<string> restoreFailures;
                 WriteWithReadback(nonTimeWrites, out exception, out restoreFailures);
                 if (exception == null)
-                    neuFailors = restoreFailures;
-                if (exception != null || neuFailors.Count > 0)
+                    toRestore = restoreFailures;
+                if (exception != null || toRestore.Count > 0)
                 {
                     int ires = 0;
                     string[] choices = new string[] { "&Yes", "&No" };
@@ -286,12 +286,12 @@ namespace BelviLia
                                 choices,
                                 0
                                 );
-                    else if (neuFailors.Count > 0)
+                    else if (toRestore.Count > 0)
                         ires =
                             this.InteractionRequired(
                                 "Some items not restored successfully",
                                 "The following items failed to restore successfully.  Would you like to try again?\n" +
-                                    String.Join("\n", neuFailors.ToArray()),
+                                    String.Join("\n", toRestore.ToArray()),
                                 choices,
                                 0
                                 );
