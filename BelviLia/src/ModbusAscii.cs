@@ -1211,7 +1211,7 @@ namespace BelviLia
                     throw new ArgumentOutOfRangeException("count", "Count must be a positive integer");
                 }
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1303,7 +1303,7 @@ namespace BelviLia
                     throw new ArgumentOutOfRangeException("count", "Count must be a positive integer");
                 }
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1358,7 +1358,7 @@ namespace BelviLia
 
                 addr += _nCoilAddAdj;
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1432,7 +1432,7 @@ namespace BelviLia
                     throw new ArgumentOutOfRangeException("count", "Count must be a positive integer");
                 }
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1533,7 +1533,7 @@ namespace BelviLia
                     throw new ArgumentOutOfRangeException("count", "Count must be a positive integer");
                 }
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1646,7 +1646,7 @@ namespace BelviLia
 				}
 
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1708,7 +1708,7 @@ namespace BelviLia
 				
 
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1761,7 +1761,7 @@ namespace BelviLia
 
                 addr += _nCoilAddAdj;
 
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
@@ -1828,7 +1828,7 @@ namespace BelviLia
           
             try
             {
-                if (addr < 0 || addr > _nMaxAdd)
+                if (addr < _nMinAdd || addr > _nMaxAdd)
                 {
                     throw new ArgumentOutOfRangeException("addr", "Address must be a within the legal range for ModBus addresses");
                 }
