@@ -461,7 +461,7 @@ namespace BelviLia
                 COMPATIBLE_FIRMWARE_MAJOR_VERSIONS = v1;
                 // The first listed version is taken as the current one. For example, "3,2" gives
                 // FIRMWARE_MAJOR_VERSION 3.
-                FIRMWARE_MAJOR_VERSION = (int)(COMPATIBLE_FIRMWARE_MAJOR_VERSIONS[0]);
+                FIRMWARE_MAJOR_VERSION = COMPATIBLE_FIRMWARE_MAJOR_VERSIONS[0];
             }
 
             if (name == "COMPATIBLE_FIRMWARE_MINOR_VERSIONS")
@@ -473,7 +473,7 @@ namespace BelviLia
                     v1[i] = Convert.ToInt16(v[i]);
                 }
                 COMPATIBLE_FIRMWARE_MINOR_VERSIONS = v1;
-                FIRMWARE_MINOR_VERSION = (int)(COMPATIBLE_FIRMWARE_MINOR_VERSIONS[0]);
+                FIRMWARE_MINOR_VERSION = COMPATIBLE_FIRMWARE_MINOR_VERSIONS[0];
             }
 
             if (name == "BLOCKWARE_MAJOR_VERSION")
@@ -496,7 +496,7 @@ namespace BelviLia
                 COMPATIBLE_HARDWARE_VERSIONS = v1;
                 // As with firmware versions, the first listed hardware version becomes
                 // HARDWARE_VERSION.
-                HARDWARE_VERSION = (int)(COMPATIBLE_HARDWARE_VERSIONS[0]);
+                HARDWARE_VERSION = COMPATIBLE_HARDWARE_VERSIONS[0];
             }
 
             if (name == "COMPATIBLE_MEMORY_MAP_VERSIONS")
@@ -517,8 +517,7 @@ namespace BelviLia
 				// keeps the text exactly as written.
 				if (val.Length > 3) // caters for 0x and any src
 				{
-					int PRODUCT_CODEe = Convert.ToUInt16(val.Remove(0, 2), 16); //ignore preceeding 0x
-					PRODUCT_CODE = PRODUCT_CODEe;
+					PRODUCT_CODE = Convert.ToUInt16(val.Remove(0, 2), 16); //ignore preceeding 0x
 					PRODUCT_CODE_HEX = val;
 				}
 				else // caters for PC160 and the src variety
@@ -837,33 +836,33 @@ namespace BelviLia
             } while (ItemNav.MoveToNext());
 
 
-            Output newInput = null;
+            Output newOutput = null;
             
           
             
-                newInput = new Output(defaults, processMINMax(MINA), processMINMax(MAXA));
-            newInput.shortName = shortName;
-            newInput.Name = name;
-            newInput.SecurityLevel = secLvl;
-            newInput.Persistent = persistent;
-            newInput.Volatile = Volatile;
-            newInput.Switched = switched;
-            newInput.SwitchSetting = switchSetting;
-            newInput.StatusItemName = status;
-            newInput.Description = description;
-            newInput.DisplayName = displayName;
-            newInput.SafeStart = safeStart;
-            newInput.decptpos = decpt;
-            newInput.valType = valType;
-            newInput.ValueType = valueType;
+                newOutput = new Output(defaults, processMINMax(MINA), processMINMax(MAXA));
+            newOutput.shortName = shortName;
+            newOutput.Name = name;
+            newOutput.SecurityLevel = secLvl;
+            newOutput.Persistent = persistent;
+            newOutput.Volatile = Volatile;
+            newOutput.Switched = switched;
+            newOutput.SwitchSetting = switchSetting;
+            newOutput.StatusItemName = status;
+            newOutput.Description = description;
+            newOutput.DisplayName = displayName;
+            newOutput.SafeStart = safeStart;
+            newOutput.decptpos = decpt;
+            newOutput.valType = valType;
+            newOutput.ValueType = valueType;
 
             foreach (string enumtype in enumtypes)
             {
-                newInput.EnumGroupName.Add(enumtype);
+                newOutput.EnumGroupName.Add(enumtype);
             }
        
 
-            PutOutputItem(newInput);
+            PutOutputItem(newOutput);
         }
 
         /// <summary>
@@ -998,9 +997,9 @@ namespace BelviLia
 			//We then iterate through the inputs and if they are persistant, use the persistant enumeration, else use the normal enumeration
 			//For outputs we only have Analog and Digital outputs, so we use their counter variables and increment
 			int blockInputsNum = 1;
-			int blockoutpersistant = 1;
+			int blockParametersNum = 1;
 			int blockOutputsNum = 1;
-			int blockoutVolatile = 1;
+			int blockVolatilesNum = 1;
 			foreach (string item in bInput)
 			{
 				// Inputs are looked up among those already read. IterateA handles elements in
@@ -1019,17 +1018,17 @@ namespace BelviLia
                 // second.
                 if (tmpItem.Persistent && !tmpItem.Volatile)
                 {
-                    tmpItem.parameterNumber = blockoutpersistant;
-                    blockoutpersistant++;
+                    tmpItem.parameterNumber = blockParametersNum;
+                    blockParametersNum++;
                     tmpItem.inputNumber = blockInputsNum;
                     blockInputsNum++;
                 }
                 else if (tmpItem.Persistent && tmpItem.Volatile)
                 {
-                    tmpItem.volatileNumber = blockoutVolatile;
-                    blockoutVolatile++;
-                    tmpItem.parameterNumber = blockoutpersistant;
-                    blockoutpersistant++;
+                    tmpItem.volatileNumber = blockVolatilesNum;
+                    blockVolatilesNum++;
+                    tmpItem.parameterNumber = blockParametersNum;
+                    blockParametersNum++;
                     tmpItem.inputNumber = blockInputsNum;
                     blockInputsNum++;
                 }
@@ -1079,17 +1078,17 @@ namespace BelviLia
             // and "UINT_MAX" → "65535"; any other text is returned as is.
             if (val == "INT_MIN")
             {
-                Int16 i = -32768;
+                Int16 i = Int16.MinValue;
                 val = i.ToString();
             }
             if (val == "INT_MAX")
             {
-                Int16 i = 32767;
+                Int16 i = Int16.MaxValue;
                 val = i.ToString();
             }
             if (val == "UINT_MAX")
             {
-                UInt16 i = 65535;
+                UInt16 i = UInt16.MaxValue;
                 val = i.ToString();
             }
 
