@@ -417,7 +417,7 @@ namespace VelvaVio.ViewModel.Base
                                 if (App.Instance.CloseOffpagesMode == true && connection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "OffPageConnector")
                                     {
                                         var offpageSourceEndDI = connection.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
-                                        var ospgSEtCLZ = offpageSourceEndDI.offscreenBlock;
+                                        var sourceOffscreenBlock = offpageSourceEndDI.offscreenBlock;
                                         
                                         foreach (DesignerItem dipg in itemsList)
                                         {
@@ -425,7 +425,7 @@ namespace VelvaVio.ViewModel.Base
 
                                                 // Only markers listed in theseOffpages of the source
                                                 // marker's offscreenBlock are matched.
-                                                if (ospgSEtCLZ.theseOffpages.Contains(dipg))
+                                                if (sourceOffscreenBlock.theseOffpages.Contains(dipg))
                                                 {
                                                     var dipgconns = new List<Connector>();
                                                     designerCanvas.GetConnectors(dipg, dipgconns);
@@ -544,10 +544,10 @@ namespace VelvaVio.ViewModel.Base
                         {
                             thisaction = ActionTypes.eDeleteConn
                         };
-                        var mdvRRP1 = new PropertyInvoker<Connection>("Connection", remConn);
-                        var CoapF1 = new PropertyToChange<Connection>(PropertyType.eConnection, mdvRRP1, remConn, remConn);
+                        var remConnInvoker = new PropertyInvoker<Connection>("Connection", remConn);
+                        var remConnChange = new PropertyToChange<Connection>(PropertyType.eConnection, remConnInvoker, remConn, remConn);
 
-                        operation.AffectedProperties.Add(CoapF1);
+                        operation.AffectedProperties.Add(remConnChange);
                         operation.targetCanvas = designerCanvas;
                         App.Instance.RecordAction(operation);
                         operation.applyAction(ref App.Instance.UndoRedoIndex);
@@ -582,10 +582,10 @@ namespace VelvaVio.ViewModel.Base
                                     {
                                         thisaction = ActionTypes.eDeleteConn
                                     };
-                                    var mdvRRP1 = new PropertyInvoker<Connection>("Connection", remConn);
-                                    var CoapF1 = new PropertyToChange<Connection>(PropertyType.eConnection, mdvRRP1, remConn, remConn);
+                                    var remConnInvoker = new PropertyInvoker<Connection>("Connection", remConn);
+                                    var remConnChange = new PropertyToChange<Connection>(PropertyType.eConnection, remConnInvoker, remConn, remConn);
 
-                                    operation.AffectedProperties.Add(CoapF1);
+                                    operation.AffectedProperties.Add(remConnChange);
                                     operation.targetCanvas = designerCanvas;
                                     App.Instance.RecordAction(operation);
                                     operation.applyAction(ref App.Instance.UndoRedoIndex);
@@ -596,10 +596,10 @@ namespace VelvaVio.ViewModel.Base
                             {
                                 thisaction = ActionTypes.eDeleteItem
                             };
-                            var mRJgdvRP = new PropertyInvoker<DesignerItem>("DesignerItem", item);
-                            var COJajF = new PropertyToChange<DesignerItem>(PropertyType.eDesignerItem, mRJgdvRP, item, item);
+                            var itemInvoker = new PropertyInvoker<DesignerItem>("DesignerItem", item);
+                            var itemChange = new PropertyToChange<DesignerItem>(PropertyType.eDesignerItem, itemInvoker, item, item);
 
-                            operation1.AffectedProperties.Add(COJajF);
+                            operation1.AffectedProperties.Add(itemChange);
                             operation1.targetCanvas = designerCanvas;
                             App.Instance.RecordAction(operation1);
                             operation1.applyAction(ref App.Instance.UndoRedoIndex);
@@ -620,18 +620,18 @@ namespace VelvaVio.ViewModel.Base
 
                         DesignerItem addthis = designerCanvas.canVMod.insertJunctionAtPoint(modifyconn,connRemoveAdd[modifyconn].connVMod.SinkCt.conVMod.PositionPt, designerCanvas);
                         Canvas.SetTop(connRemoveAdd[modifyconn].connVMod.SinkCt.conVMod.ParentDesignerItemDI, connRemoveAdd[modifyconn].connVMod.SinkCt.conVMod.PositionPt.Y + 40);
-                        var addtiems = new List<Connector>();
+                        var junctionConnectors = new List<Connector>();
 
-                        designerCanvas.GetConnectors(addthis, addtiems);
+                        designerCanvas.GetConnectors(addthis, junctionConnectors);
 
 
 
-                        foreach (Connector conhj in addtiems)
+                        foreach (Connector junctionConnector in junctionConnectors)
                         {
-                            if (conhj.OrientationCO == ConnectorOrientation.Bottom)
+                            if (junctionConnector.OrientationCO == ConnectorOrientation.Bottom)
                             {
                                 
-                                connRemoveAdd[modifyconn].connVMod.SourceCt = conhj;
+                                connRemoveAdd[modifyconn].connVMod.SourceCt = junctionConnector;
                                 connRemoveAdd[modifyconn].connVMod.SourceTxtVisibilityVb = Visibility.Hidden;
                             }
                         }
