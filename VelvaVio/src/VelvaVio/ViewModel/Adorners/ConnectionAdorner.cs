@@ -228,9 +228,9 @@ namespace VelvaVio.ViewModel.Adorners
                                 // linked without asking.
                                 if (tempConStart.conVMod.ParentDesignerItemDI.OffPageName == null)
                                 {
-                                    OffPageScreen opstwo = new OffPageScreen(tempConStart.conVMod.ParentDesignerItemDI);
-                                    var teemp1s = opstwo.ShowDialog();
-                                    if (teemp1s == true)
+                                    OffPageScreen offPageScreen = new OffPageScreen(tempConStart.conVMod.ParentDesignerItemDI);
+                                    var result_name = offPageScreen.ShowDialog();
+                                    if (result_name == true)
                                     {
                                         connection.connVMod.OutputBi = newTempCon.connVMod.OutputBi;
 
