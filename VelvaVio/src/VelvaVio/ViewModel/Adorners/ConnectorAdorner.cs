@@ -881,7 +881,7 @@ namespace VelvaVio.ViewModel.Adorners
                         // The tangent of the parent connection is taken at the connector's
                         // fractional position along it. The anchor angle is derived from that
                         // tangent.
-                        newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.PathGeometryPG.GetPointAtFractionLength((double)newConnection.connVMod.SourceCt.conVMod.ConnectorLocationFractionDB, out position, out tangent);
+                        newConnection.connVMod.SourceCt.conVMod.branchConnectionSource.connVMod.PathGeometryPG.GetPointAtFractionLength(newConnection.connVMod.SourceCt.conVMod.ConnectorLocationFractionDB, out position, out tangent);
                         // Math.Atan2 returns radians, and multiplying by 180/π turns them into
                         // degrees. The tangent is negated, so the angle describes the direction
                         // pointing back along the parent connection. For example, a downward
