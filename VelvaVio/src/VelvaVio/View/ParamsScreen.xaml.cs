@@ -331,12 +331,12 @@ namespace VelvaVio.View
                 {
 
                     Command.Action a = new Command.Action() { thisaction = Command.ActionTypes.eEditConfirm };
-                    Command.PropertyInvoker<string> magicalPI = new Command.PropertyInvoker<string>("Value", thisItem);
+                    Command.PropertyInvoker<string> valueInvoker = new Command.PropertyInvoker<string>("Value", thisItem);
 
                     // Stored as a whole-number string, with the previous Value kept for undo. For
                     // non-bit types the value is already truncated. A bit value like 0.6 rounds to
                     // "1".
-                    Command.PropertyToChange<string> changedProp = new Command.PropertyToChange<string>(Command.PropertyType.eString, magicalPI, newVal.ToString("0"), thisItem.Value);
+                    Command.PropertyToChange<string> changedProp = new Command.PropertyToChange<string>(Command.PropertyType.eString, valueInvoker, newVal.ToString("0"), thisItem.Value);
                     a.AffectedProperties.Add(changedProp);
                     a.targetCanvas = (View.DesignerCanvas.DesignerCanvas)this.thisItem.Parent;
                     a.applyAction(ref UndoRedoIndex);
