@@ -77,20 +77,20 @@ namespace VelvaVio.Command
                         }
                         break;
                     case ActionTypes.eCreateMultipleItem:
-                        List<PropertyToChange<DesignerItem>> tets = new List<PropertyToChange<DesignerItem>>();
+                        List<PropertyToChange<DesignerItem>> createdItems = new List<PropertyToChange<DesignerItem>>();
 
                         foreach (PropertyToChange<DesignerItem> item in AffectedProperties)
                         {
-                            tets.Add(item);
+                            createdItems.Add(item);
                             targetCanvas.canVMod.addItemtoCanvas(item.NewValue, targetCanvas);
                         }
                         break;
                     case ActionTypes.eCreateMultipleConn:
-                        List<PropertyToChange<Connection>> connold = new List<PropertyToChange<Connection>>();
+                        List<PropertyToChange<Connection>> createdConns = new List<PropertyToChange<Connection>>();
 
                         foreach (PropertyToChange<Connection> item in AffectedProperties)
                         {
-                            connold.Add(item);
+                            createdConns.Add(item);
                             // Multiple connections are added with AddConnToCanvas2, while a single
                             // connection at eMakeConnection uses AddConnToCanvas.
                             targetCanvas.canVMod.AddConnToCanvas2(item.NewValue, targetCanvas);
@@ -109,11 +109,11 @@ namespace VelvaVio.Command
                         targetCanvas.canVMod.insertItem(first.NewValue, targetCanvas, second.NewValue, third.NewValue, fourth.NewValue);
                         break;
                     case ActionTypes.eDeleteItem:
-                        List<PropertyToChange<DesignerItem>> newold = new List<PropertyToChange<DesignerItem>>();
+                        List<PropertyToChange<DesignerItem>> deletedItems = new List<PropertyToChange<DesignerItem>>();
 
                         foreach (PropertyToChange<DesignerItem> item in AffectedProperties)
                         {
-                            newold.Add(item);
+                            deletedItems.Add(item);
                             // Deletion uses the canvas the item currently sits on, not
                             // targetCanvas; an item without a DesignerCanvas parent throws here.
                             DesignerCanvas canvas = (DesignerCanvas)item.NewValue.Parent;
@@ -127,11 +127,11 @@ namespace VelvaVio.Command
                         }
                         break;
                     case ActionTypes.eDeleteConn:
-                        List<PropertyToChange<Connection>> tets3 = new List<PropertyToChange<Connection>>();
+                        List<PropertyToChange<Connection>> deletedConns = new List<PropertyToChange<Connection>>();
 
                         foreach (PropertyToChange<Connection> item in AffectedProperties)
                         {
-                            tets3.Add(item);
+                            deletedConns.Add(item);
                             DesignerCanvas canvas = targetCanvas;
                             // Connections are always removed from targetCanvas.
                             canvas.canVMod.DeleteConnection(item.NewValue, canvas);
@@ -244,11 +244,11 @@ namespace VelvaVio.Command
                         }
                         break;
                     case ActionTypes.eCreateMultipleItem:
-                        List<PropertyToChange<DesignerItem>> newnew = new List<PropertyToChange<DesignerItem>>();
+                        List<PropertyToChange<DesignerItem>> createdItems = new List<PropertyToChange<DesignerItem>>();
 
                         foreach (PropertyToChange<DesignerItem> item in AffectedProperties)
                         {
-                            newnew.Add(item);
+                            createdItems.Add(item);
                             DesignerCanvas canvas = (DesignerCanvas)item.NewValue.Parent;
                             canvas.canVMod.DeleteDesignerItem(item.NewValue, canvas);
                         }
@@ -278,11 +278,11 @@ namespace VelvaVio.Command
                         break;
                     
                     case ActionTypes.eDeleteConn:
-                        List<PropertyToChange<Connection>> connold = new List<PropertyToChange<Connection>>();
+                        List<PropertyToChange<Connection>> deletedConns = new List<PropertyToChange<Connection>>();
 
                         foreach (PropertyToChange<Connection> item in AffectedProperties)
                         {
-                            connold.Add(item);
+                            deletedConns.Add(item);
                             DesignerCanvas canvas = targetCanvas;
                             // Restores each deleted connection to targetCanvas.
                             canvas.canVMod.AddConnToCanvas(item.NewValue, canvas);
@@ -290,11 +290,11 @@ namespace VelvaVio.Command
                         break;
 
                     case ActionTypes.eCreateMultipleConn:
-                        List<PropertyToChange<Connection>> connold2 = new List<PropertyToChange<Connection>>();
+                        List<PropertyToChange<Connection>> createdConns = new List<PropertyToChange<Connection>>();
 
                         foreach (PropertyToChange<Connection> item in AffectedProperties)
                         {
-                            connold2.Add(item);
+                            createdConns.Add(item);
                             DesignerCanvas canvas = targetCanvas;
                             // Undoing connection creation removes the connections from
                             // targetCanvas.
@@ -304,11 +304,11 @@ namespace VelvaVio.Command
                         break;
 
                     case ActionTypes.eMakeConnection:
-                        List<PropertyToChange<Connection>> connold3 = new List<PropertyToChange<Connection>>();
+                        List<PropertyToChange<Connection>> madeConns = new List<PropertyToChange<Connection>>();
 
                         foreach (PropertyToChange<Connection> item in AffectedProperties)
                         {
-                            connold3.Add(item);
+                            madeConns.Add(item);
                             DesignerCanvas canvas = targetCanvas;
                             canvas.canVMod.DeleteConnection(item.NewValue, canvas);
                         }
