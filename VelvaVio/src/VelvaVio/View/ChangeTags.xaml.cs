@@ -211,9 +211,9 @@ namespace VelvaVio.View
                         foreach (var key in Tag.multiStates.Keys)
                         {
                             List<TextBox> txB = new List<TextBox>();
-                            foreach (TextBox naam in multistateGrid.Children.OfType<TextBox>())
+                            foreach (TextBox textBox in multistateGrid.Children.OfType<TextBox>())
                             {
-                                txB.Add(naam);
+                                txB.Add(textBox);
                             }
                             foreach (TextBox item in txB)
                             {
@@ -350,12 +350,12 @@ namespace VelvaVio.View
                     {
                         // Children is copied to a list first because removing from a
                         // UIElementCollection while enumerating it throws.
-                        List<Label> lbB = new List<Label>();
-                        foreach (Label naam in multistateGrid.Children.OfType<Label>())
+                        List<Label> labels = new List<Label>();
+                        foreach (Label label in multistateGrid.Children.OfType<Label>())
                         {
-                            lbB.Add(naam);
+                            labels.Add(label);
                         }
-                        foreach (Label item in lbB)
+                        foreach (Label item in labels)
                         {
                             if (item.Tag != null)
                             {
@@ -367,9 +367,9 @@ namespace VelvaVio.View
                         }
 
                         List<TextBox> txB = new List<TextBox>();
-                        foreach (TextBox naam in multistateGrid.Children.OfType<TextBox>())
+                        foreach (TextBox textBox in multistateGrid.Children.OfType<TextBox>())
                         {
-                            txB.Add(naam);
+                            txB.Add(textBox);
                         }
                         foreach (TextBox item in txB)
                         {
@@ -1061,9 +1061,9 @@ namespace VelvaVio.View
                 string[] txtArray = new string[2];
 
                 List<TextBox> txB = new List<TextBox>();
-                foreach (TextBox naam in multistateGrid.Children.OfType<TextBox>())
+                foreach (TextBox textBox in multistateGrid.Children.OfType<TextBox>())
                 {
-                    txB.Add(naam);
+                    txB.Add(textBox);
                 }
                 foreach (TextBox item in txB)
                 {
@@ -1117,9 +1117,9 @@ namespace VelvaVio.View
                 // assignment runs statesTB_TextChanged, which creates the row text boxes this loop
                 // fills.
                 List<TextBox> txB = new List<TextBox>();
-                foreach (TextBox naam in multistateGrid.Children.OfType<TextBox>())
+                foreach (TextBox textBox in multistateGrid.Children.OfType<TextBox>())
                 {
-                    txB.Add(naam);
+                    txB.Add(textBox);
                 }
 
                 // A line with fewer than two tab-separated columns is skipped, and that row's
@@ -1171,9 +1171,9 @@ namespace VelvaVio.View
                 String[] lines = new String[Convert.ToInt16(statesTB.Text) + 1];
                 lines[0] = "Data    Text";
                 List<TextBox> txB = new List<TextBox>();
-                foreach (TextBox naam in multistateGrid.Children.OfType<TextBox>())
+                foreach (TextBox textBox in multistateGrid.Children.OfType<TextBox>())
                 {
-                    txB.Add(naam);
+                    txB.Add(textBox);
                 }
                 for (int i = 1; i < lines.Length; i++)
                 {
