@@ -30,18 +30,18 @@ namespace VelvaVio.View
 
             // The grid and the default pick at index 0 both come from this filtered list, not from
             // Inblock.Inputs.
-            List<BlockItem> tempit = new List<BlockItem>();
+            List<BlockItem> retentiveInputs = new List<BlockItem>();
 
             foreach (BlockItem vm in Inblock.Inputs)
             {
                 if (vm.Retentive)
                 {
-                    tempit.Add(vm);
+                    retentiveInputs.Add(vm);
                 }
             }
 
 
-            inputdgrid.ItemsSource = tempit;
+            inputdgrid.ItemsSource = retentiveInputs;
 
             
 
