@@ -64,7 +64,6 @@ namespace VelvaVio.View.DesignerCanvas
         {
             get
             {
-                Boolean tempos = this.ossource;
                 return this.ossource;
             }
             set
