@@ -37,14 +37,14 @@ namespace VelvaVio.View
 
             // Parent must be a DesignerCanvas. The target controller decides which node manager's
             // connector list fills the grid.
-            DesignerCanvas.DesignerCanvas PCis = (DesignerCanvas.DesignerCanvas)thisoffpage.Parent;
-            if (PCis.canVMod.TargetController == ControllerType.FSC)
+            DesignerCanvas.DesignerCanvas parentCanvas = (DesignerCanvas.DesignerCanvas)thisoffpage.Parent;
+            if (parentCanvas.canVMod.TargetController == ControllerType.FSC)
             {
-                offGrid.ItemsSource = PCis.canVMod.fscNMtoUse.OffpageConnectors.offPageConnectors;
+                offGrid.ItemsSource = parentCanvas.canVMod.fscNMtoUse.OffpageConnectors.offPageConnectors;
             }
-            if(PCis.canVMod.TargetController == ControllerType.PC4)
+            if(parentCanvas.canVMod.TargetController == ControllerType.PC4)
             {
-                offGrid.ItemsSource = PCis.canVMod.pcc4NMtoUse.offpageconnectors.offPageConnectors;
+                offGrid.ItemsSource = parentCanvas.canVMod.pcc4NMtoUse.offpageconnectors.offPageConnectors;
             }
             thisblock = thisoffpage;
             if(thisblock.offscreenBlock != null)
@@ -198,7 +198,7 @@ namespace VelvaVio.View
         private void confirm_button_Click(object sender, RoutedEventArgs e)
         {
 
-            DesignerCanvas.DesignerCanvas PCis = (DesignerCanvas.DesignerCanvas)thisblock.Parent;
+            DesignerCanvas.DesignerCanvas parentCanvas = (DesignerCanvas.DesignerCanvas)thisblock.Parent;
             
             if (offGrid.SelectedIndex != -1)
             {
@@ -235,28 +235,28 @@ namespace VelvaVio.View
                 {
                     thisblock.offscreenBlock.removeItem(thisblock);
                 }
-                if (PCis.canVMod.TargetController == ControllerType.PC4)
+                if (parentCanvas.canVMod.TargetController == ControllerType.PC4)
                 {
-                    if (PCis.canVMod.pcc4NMtoUse.offpageconnectors.offpageconnectorNames.Contains(textbox1.Text))
+                    if (parentCanvas.canVMod.pcc4NMtoUse.offpageconnectors.offpageconnectorNames.Contains(textbox1.Text))
                     {
-                        OffPageConnector thisOffpage = PCis.canVMod.pcc4NMtoUse.offpageconnectors.getOFFpageConnector(textbox1.Text);
+                        OffPageConnector thisOffpage = parentCanvas.canVMod.pcc4NMtoUse.offpageconnectors.getOFFpageConnector(textbox1.Text);
                         thisOffpage.addItem(thisblock);
                     }
                     else
                     {
-                        OffPageConnector newOffpage = new OffPageConnector(thisblock, textbox1.Text, PCis.canVMod.pcc4NMtoUse.offpageconnectors);
+                        OffPageConnector newOffpage = new OffPageConnector(thisblock, textbox1.Text, parentCanvas.canVMod.pcc4NMtoUse.offpageconnectors);
                     }
                 }
-                if (PCis.canVMod.TargetController == ControllerType.FSC)
+                if (parentCanvas.canVMod.TargetController == ControllerType.FSC)
                 {
-                    if (PCis.canVMod.fscNMtoUse.OffpageConnectors.offpageconnectorNames.Contains(textbox1.Text))
+                    if (parentCanvas.canVMod.fscNMtoUse.OffpageConnectors.offpageconnectorNames.Contains(textbox1.Text))
                     {
-                        OffPageConnector thisOffpage = PCis.canVMod.fscNMtoUse.OffpageConnectors.getOFFpageConnector(textbox1.Text);
+                        OffPageConnector thisOffpage = parentCanvas.canVMod.fscNMtoUse.OffpageConnectors.getOFFpageConnector(textbox1.Text);
                         thisOffpage.addItem(thisblock);
                     }
                     else
                     {
-                        OffPageConnector newOffpage = new OffPageConnector(thisblock, textbox1.Text, PCis.canVMod.fscNMtoUse.OffpageConnectors);
+                        OffPageConnector newOffpage = new OffPageConnector(thisblock, textbox1.Text, parentCanvas.canVMod.fscNMtoUse.OffpageConnectors);
                     }
                 }
                 // OffPageName is set only after the connector has been found or created, so the
@@ -314,13 +314,13 @@ namespace VelvaVio.View
 
             thisblock.Width = BD.Width;
             thisblock.Height = BD.Height;
-            if (PCis.canVMod.TargetController == ControllerType.PC4 && PCis.canVMod.pcc4NMtoUse.Nodes.Count > 0)
+            if (parentCanvas.canVMod.TargetController == ControllerType.PC4 && parentCanvas.canVMod.pcc4NMtoUse.Nodes.Count > 0)
             {
-                PCis.canVMod.pcc4NMtoUse.quickCheck();
+                parentCanvas.canVMod.pcc4NMtoUse.quickCheck();
             }
-            if (PCis.canVMod.TargetController == ControllerType.FSC && PCis.canVMod.fscNMtoUse.Nodes.Count > 0)
+            if (parentCanvas.canVMod.TargetController == ControllerType.FSC && parentCanvas.canVMod.fscNMtoUse.Nodes.Count > 0)
             {
-                PCis.canVMod.fscNMtoUse.QuickCheck();
+                parentCanvas.canVMod.fscNMtoUse.QuickCheck();
             }
         }
     }
