@@ -24,8 +24,8 @@ namespace DraveZa.View
         private BlockItem SelectedOutput;
         private BlockVM Outblock;
         private BlockVM Inblock;
-        private DesignerItem InputBloxen;
-        private DesignerItem OutputBloxen;
+        private DesignerItem InputBlockItem;
+        private DesignerItem OutputBlockItem;
         private bool isInputDiscrete;
         private bool isOutputDiscrete;
 
@@ -43,8 +43,8 @@ namespace DraveZa.View
             this.thisconnection = newThis;
             this.Outblock = (BlockVM)outputBlock.Content;
             this.Inblock = (BlockVM)inputBlock.Content;
-            this.InputBloxen = inputBlock;
-            this.OutputBloxen = outputBlock;
+            this.InputBlockItem = inputBlock;
+            this.OutputBlockItem = outputBlock;
             this.InitializeComponent();
             // The filtered lists are always built, but they are only shown outside debug mode;
             // debug mode binds the full collections so hidden items can be picked too.
@@ -216,17 +216,17 @@ namespace DraveZa.View
         /// </summary>
         private void buildBlacklist()
         {
-            //Blacklist InputBloxen's connections
+            //Blacklist InputBlockItem's connections
             Blacklist = new List<string>();
             List<Connector> connectors = new List<Connector>();
-            ((DesignerCanvas.DesignerCanvas)InputBloxen.Parent).GetConnectors(InputBloxen, connectors);
+            ((DesignerCanvas.DesignerCanvas)InputBlockItem.Parent).GetConnectors(InputBlockItem, connectors);
             foreach (Connector c in connectors)
             {//Loops through each of the connector toz which the parent block is connected 
                 foreach (Connection con in c.conVMod.ConnectionsLt)
                 {//Loops through the connections of the connector
                     // Connections whose source is the input block itself are ignored, so its own
                     // outgoing links do not lock its inputs.
-                    if (con.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBloxen)
+                    if (con.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBlockItem)
                     {//if the connection does not come from the input block itself
                         for (int i = 0; i < this.inputdgrid.Items.Count; i++)
                         {//loops through the items on the input datagrid

@@ -21,7 +21,7 @@ namespace DraveZa.View
         private Connection thisconnection;
         private BlockItem SelectedInput;
         private BlockVM Inblock;
-        private DesignerItem InputBloxen;
+        private DesignerItem InputBlockItem;
 
         /// <summary>
         ///  Tis constructors initializes a new instance of the InScreen class
@@ -55,7 +55,7 @@ namespace DraveZa.View
             }
             
             this.inputdgrid.PreviewKeyDown += dgrid_KeyDown;
-            this.InputBloxen = inputBlock;
+            this.InputBlockItem = inputBlock;
             
             // Both lists must exist before the preselection switch, which reads and extends
             // Blacklist.
@@ -313,14 +313,14 @@ namespace DraveZa.View
         private void buildBlacklist()
         {
             Blacklist = new List<string>();
-            //Blacklist InputBloxen's connections
+            //Blacklist InputBlockItem's connections
             List<Connector> connectors = new List<Connector>();
-            ((DesignerCanvas.DesignerCanvas)(InputBloxen.Parent)).GetConnectors(InputBloxen, connectors);
+            ((DesignerCanvas.DesignerCanvas)(InputBlockItem.Parent)).GetConnectors(InputBlockItem, connectors);
             foreach (Connector c in connectors)
             {//Loops through each of the connector to which the parent block is connected 
                 foreach (Connection con in c.conVMod.ConnectionsLt)
                 {//Loops through the connections of the connector
-                    if (con.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBloxen)
+                    if (con.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBlockItem)
                     {//As long as the connection does not return to the same block
                         for (int i = 0; i < this.inputdgrid.Items.Count; i++)
                         {//Compares the input datagrid with the blacklisted connections

@@ -24,8 +24,8 @@ namespace VelvaVio.View
         BlockItem SelectedOutput;
         BlockVM Outblock;
         BlockVM Inblock;
-        DesignerItem InputBloxen;
-        DesignerItem OutputBloxen;
+        DesignerItem InputBlockItem;
+        DesignerItem OutputBlockItem;
         public bool valid = true;
         private bool isInputDiscrete;
         private bool isOutputDiscrete;
@@ -45,8 +45,8 @@ namespace VelvaVio.View
             thisconnection = newThis;
             Outblock = (BlockVM)outputBlock.Content;
             Inblock = (BlockVM)inputBlock.Content;
-            InputBloxen = inputBlock;
-            OutputBloxen = outputBlock;
+            InputBlockItem = inputBlock;
+            OutputBlockItem = outputBlock;
             InitializeComponent();
 
             foreach (BlockItem i in Inblock.Inputs)
@@ -197,13 +197,13 @@ namespace VelvaVio.View
         {
             Blacklist = new List<string>();
             List<Connector> buffer = new List<Connector>();
-            DesignerCanvas.DesignerCanvas parentdc = (DesignerCanvas.DesignerCanvas)InputBloxen.Parent;
-            parentdc.GetConnectors(InputBloxen, buffer);
+            DesignerCanvas.DesignerCanvas parentdc = (DesignerCanvas.DesignerCanvas)InputBlockItem.Parent;
+            parentdc.GetConnectors(InputBlockItem, buffer);
             foreach (Connector c in buffer)
             {
                 foreach (Connection conn in c.conVMod.ConnectionsLt)
                 {
-                    if (conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBloxen)
+                    if (conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBlockItem)
                     {
                         for (int i = 0; i < inputdgrid.Items.Count; i++)
                         {

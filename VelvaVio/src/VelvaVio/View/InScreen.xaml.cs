@@ -21,7 +21,7 @@ namespace VelvaVio.View
         Connection thisconnection;
         BlockItem SelectedInput;
         BlockVM Inblock;
-        DesignerItem InputBloxen;
+        DesignerItem InputBlockItem;
         List<BlockItem> items = new List<BlockItem>();
         /// <summary>
         /// Lists the sink block's visible inputs and builds both blacklists. It then preselects an
@@ -48,7 +48,7 @@ namespace VelvaVio.View
             inputdgrid.PreviewKeyDown += dgrid_KeyDown;
             // Must be set before buildBlacklist and buildTagBlacklist, which read its parent
             // canvas.
-            InputBloxen = inputBlock;
+            InputBlockItem = inputBlock;
             buildBlacklist();
             buildTagBlacklist();
             DesignerItem d;
@@ -275,13 +275,13 @@ namespace VelvaVio.View
 
             Blacklist = new List<string>();
             List<Connector> buffer = new List<Connector>();
-            DesignerCanvas.DesignerCanvas parentdc = (DesignerCanvas.DesignerCanvas)InputBloxen.Parent;
-            parentdc.GetConnectors(InputBloxen, buffer);
+            DesignerCanvas.DesignerCanvas parentdc = (DesignerCanvas.DesignerCanvas)InputBlockItem.Parent;
+            parentdc.GetConnectors(InputBlockItem, buffer);
             foreach (Connector c in buffer)
             {
                 foreach (Connection conn in c.conVMod.ConnectionsLt)
                 {
-                    if (conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBloxen)
+                    if (conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI != InputBlockItem)
                     {
                         for (int i = 0; i < inputdgrid.Items.Count; i++)
                         {
@@ -325,7 +325,7 @@ namespace VelvaVio.View
         private void buildTagBlacklist()
         {
             TagBlacklist = new List<string>();
-            DesignerCanvas.DesignerCanvas dc = (DesignerCanvas.DesignerCanvas)InputBloxen.Parent;
+            DesignerCanvas.DesignerCanvas dc = (DesignerCanvas.DesignerCanvas)InputBlockItem.Parent;
             if (dc.canVMod.TargetController == ControllerType.PCC)
             {
                 foreach (BlockItem i in Inblock.Inputs)
