@@ -4807,50 +4807,42 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.DisplayName, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res01 = System.Text.RegularExpressions.Regex.Replace(item.dt.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.DisplayName = res01;                               
+                                    item.dt.DisplayName = System.Text.RegularExpressions.Regex.Replace(item.dt.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
 
                                 if (Regex.IsMatch(item.dt.dataLabel, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res02 = System.Text.RegularExpressions.Regex.Replace(item.dt.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.dataLabel = res02;
+                                    item.dt.dataLabel = System.Text.RegularExpressions.Regex.Replace(item.dt.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
 
                                 if (Regex.IsMatch(item.dt.dataDescription, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res03 = System.Text.RegularExpressions.Regex.Replace(item.dt.dataDescription, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.dataDescription = res03;
+                                    item.dt.dataDescription = System.Text.RegularExpressions.Regex.Replace(item.dt.dataDescription, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
 
                                 if (Regex.IsMatch(item.dt.OnState, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res04 = System.Text.RegularExpressions.Regex.Replace(item.dt.OnState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.OnState = res04;
+                                    item.dt.OnState = System.Text.RegularExpressions.Regex.Replace(item.dt.OnState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
 
                                 if (Regex.IsMatch(item.dt.OffState, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res05 = System.Text.RegularExpressions.Regex.Replace(item.dt.OffState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.OffState = res05;
+                                    item.dt.OffState = System.Text.RegularExpressions.Regex.Replace(item.dt.OffState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
 
                                 if (Regex.IsMatch(item.dt.Units, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res06 = System.Text.RegularExpressions.Regex.Replace(item.dt.Units, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.Units = res06;
+                                    item.dt.Units = System.Text.RegularExpressions.Regex.Replace(item.dt.Units, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
 
                                 if (Regex.IsMatch(item.Comments, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res07 = System.Text.RegularExpressions.Regex.Replace(item.Comments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.Comments = res07;
+                                    item.Comments = System.Text.RegularExpressions.Regex.Replace(item.Comments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
 
                                 if (Regex.IsMatch(item.ShortComments, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res08 = System.Text.RegularExpressions.Regex.Replace(item.ShortComments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.ShortComments = res08;
+                                    item.ShortComments = System.Text.RegularExpressions.Regex.Replace(item.ShortComments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4864,8 +4856,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.DisplayName, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res01 = System.Text.RegularExpressions.Regex.Replace(item.dt.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.DisplayName = res01;
+                                    item.dt.DisplayName = System.Text.RegularExpressions.Regex.Replace(item.dt.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4879,8 +4870,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.dataLabel, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res02 = System.Text.RegularExpressions.Regex.Replace(item.dt.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.dataLabel = res02;
+                                    item.dt.dataLabel = System.Text.RegularExpressions.Regex.Replace(item.dt.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4894,8 +4884,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.displayFrom, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res09 = System.Text.RegularExpressions.Regex.Replace(item.dt.displayFrom, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.displayFrom = res09;
+                                    item.dt.displayFrom = System.Text.RegularExpressions.Regex.Replace(item.dt.displayFrom, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4909,8 +4898,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.displayTo, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res10 = System.Text.RegularExpressions.Regex.Replace(item.dt.displayTo, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.displayTo = res10;
+                                    item.dt.displayTo = System.Text.RegularExpressions.Regex.Replace(item.dt.displayTo, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4924,8 +4912,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.minValue, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res11 = System.Text.RegularExpressions.Regex.Replace(item.dt.minValue, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.minValue = res11;
+                                    item.dt.minValue = System.Text.RegularExpressions.Regex.Replace(item.dt.minValue, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4939,8 +4926,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.maxValue, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res12 = System.Text.RegularExpressions.Regex.Replace(item.dt.maxValue, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.maxValue = res12;
+                                    item.dt.maxValue = System.Text.RegularExpressions.Regex.Replace(item.dt.maxValue, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4954,8 +4940,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.digitsbeforeDP, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res13 = System.Text.RegularExpressions.Regex.Replace(item.dt.digitsbeforeDP, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.digitsbeforeDP = res13;
+                                    item.dt.digitsbeforeDP = System.Text.RegularExpressions.Regex.Replace(item.dt.digitsbeforeDP, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4969,8 +4954,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.digitsafterDP, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res14 = System.Text.RegularExpressions.Regex.Replace(item.dt.digitsafterDP, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.digitsafterDP = res14;
+                                    item.dt.digitsafterDP = System.Text.RegularExpressions.Regex.Replace(item.dt.digitsafterDP, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4984,8 +4968,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.signMode, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res15 = System.Text.RegularExpressions.Regex.Replace(item.dt.signMode, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.signMode = res15;
+                                    item.dt.signMode = System.Text.RegularExpressions.Regex.Replace(item.dt.signMode, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -4999,8 +4982,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.dt.units, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res16 = System.Text.RegularExpressions.Regex.Replace(item.dt.units, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.dt.units = res16;
+                                    item.dt.units = System.Text.RegularExpressions.Regex.Replace(item.dt.units, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
@@ -5013,50 +4995,43 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.at.DisplayName, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res01 = System.Text.RegularExpressions.Regex.Replace(item.at.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.at.DisplayName = res01;
+                                    item.at.DisplayName = System.Text.RegularExpressions.Regex.Replace(item.at.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
 
                                 if (Regex.IsMatch(item.at.dataLabel, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res02 = System.Text.RegularExpressions.Regex.Replace(item.at.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.at.dataLabel = res02;
+                                    item.at.dataLabel = System.Text.RegularExpressions.Regex.Replace(item.at.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
 
                                 if (Regex.IsMatch(item.at.OnState, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res04 = System.Text.RegularExpressions.Regex.Replace(item.at.OnState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.at.OnState = res04;
+                                    item.at.OnState = System.Text.RegularExpressions.Regex.Replace(item.at.OnState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
 
                                 if (Regex.IsMatch(item.at.OffState, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res05 = System.Text.RegularExpressions.Regex.Replace(item.at.OffState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.at.OffState = res05;
+                                    item.at.OffState = System.Text.RegularExpressions.Regex.Replace(item.at.OffState, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
 
                                 if (Regex.IsMatch(item.at.Units, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res06 = System.Text.RegularExpressions.Regex.Replace(item.at.Units, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.at.Units = res06;
+                                    item.at.Units = System.Text.RegularExpressions.Regex.Replace(item.at.Units, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
 
                                 if (Regex.IsMatch(item.Comments, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res07 = System.Text.RegularExpressions.Regex.Replace(item.Comments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.Comments = res07;
+                                    item.Comments = System.Text.RegularExpressions.Regex.Replace(item.Comments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
 
                                 if (Regex.IsMatch(item.ShortComments, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res08 = System.Text.RegularExpressions.Regex.Replace(item.ShortComments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.ShortComments = res08;
+                                    item.ShortComments = System.Text.RegularExpressions.Regex.Replace(item.ShortComments, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
                             }
@@ -5071,15 +5046,13 @@ namespace VelvaVio.View
                             {
                                 if (this.atNames.GetValueOrDefault() && Regex.IsMatch(item.at.DisplayName, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res01 = System.Text.RegularExpressions.Regex.Replace(item.at.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.at.DisplayName = res01;
+                                    item.at.DisplayName = System.Text.RegularExpressions.Regex.Replace(item.at.DisplayName, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
 
                                 if (this.atLabels.GetValueOrDefault() && Regex.IsMatch(item.at.dataLabel, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res02 = System.Text.RegularExpressions.Regex.Replace(item.at.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.at.dataLabel = res02;
+                                    item.at.dataLabel = System.Text.RegularExpressions.Regex.Replace(item.at.dataLabel, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                     item.at.CompileTag();
                                 }
                             }
@@ -5095,8 +5068,7 @@ namespace VelvaVio.View
                             {
                                 if (Regex.IsMatch(item.MultiTag.Name, actualSearchText, this.GetRegExOptions()))
                                 {
-                                    string res17 = System.Text.RegularExpressions.Regex.Replace(item.MultiTag.Name, actualSearchText, this.replaceWithText, this.GetRegExOptions());
-                                    item.MultiTag.Name = res17;
+                                    item.MultiTag.Name = System.Text.RegularExpressions.Regex.Replace(item.MultiTag.Name, actualSearchText, this.replaceWithText, this.GetRegExOptions());
                                 }
                             }
                         }
