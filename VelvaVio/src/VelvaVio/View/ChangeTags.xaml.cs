@@ -554,18 +554,18 @@ namespace VelvaVio.View
 
 
                 // The tag block must sit directly on a DesignerCanvas, or the cast throws.
-                DesignerCanvas.DesignerCanvas CVS = (DesignerCanvas.DesignerCanvas)des.Parent;
+                DesignerCanvas.DesignerCanvas parentCanvas = (DesignerCanvas.DesignerCanvas)des.Parent;
 
-                ModbusList MLTS = CVS.canVMod.MDBUSLINK;
+                ModbusList modbusList = parentCanvas.canVMod.MDBUSLINK;
 
-                List<int> regUse = MLTS.usedRegs.Keys.ToList();
-                List<int> coilUse = MLTS.usedCoils.Keys.ToList();
+                List<int> regUse = modbusList.usedRegs.Keys.ToList();
+                List<int> coilUse = modbusList.usedCoils.Keys.ToList();
 
-                List<Connector> LtofDesigners = new List<Connector>();
+                List<Connector> connectors = new List<Connector>();
 
-                LtofDesigners = new List<Connector>();
+                connectors = new List<Connector>();
 
-                ((DesignerCanvas.DesignerCanvas)des.Parent).GetConnectors(des, LtofDesigners);
+                ((DesignerCanvas.DesignerCanvas)des.Parent).GetConnectors(des, connectors);
 
 
                 if (modbusModeCB.IsChecked.GetValueOrDefault())
@@ -578,44 +578,44 @@ namespace VelvaVio.View
                             // usedRegs maps a register number to the block that owns it. Every
                             // mode first releases this block's own entry, and only Manual claims
                             // one again.
-                            if (CVS.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
+                            if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (CVS.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
                                 {
-                                    CVS.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
+                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
                             }
 
                             break;
                         case 1:
                             item.addressMode = "History";
-                            if (CVS.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
+                            if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (CVS.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
                                 {
-                                    CVS.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
+                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
                             }
                             break;
                         case 2:
                             item.addressMode = "Other";
 
-                            if (CVS.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
+                            if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (CVS.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
                                 {
-                                    CVS.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
+                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
                             }
                             break;
                         case 3:
                             item.addressMode = "Manual";
 
-                            if (CVS.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
+                            if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (CVS.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
                                 {
-                                    CVS.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
+                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
                             }
 
@@ -625,17 +625,17 @@ namespace VelvaVio.View
                             // It is therefore still in usedRegs only when another block holds it,
                             // and in that case this block moves to the next free register from
                             // findnextavailableRegister.
-                            if (!CVS.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)))
+                            if (!parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)))
                             {
-                                CVS.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), des);
+                                parentCanvas.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), des);
                             }
                             else
                             {
-                                if (CVS.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] != des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] != des)
                                 {
 
-                                    item.sourceAddress = CVS.canVMod.MDBUSLINK.findnextavailableRegister().ToString();
-                                    CVS.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), des);
+                                    item.sourceAddress = parentCanvas.canVMod.MDBUSLINK.findnextavailableRegister().ToString();
+                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), des);
                                 }
                             }
 
@@ -643,11 +643,11 @@ namespace VelvaVio.View
                         default:
                             item.addressMode = "Other";
 
-                            if (CVS.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
+                            if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (CVS.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
                                 {
-                                    CVS.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
+                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
                             }
                             break;
@@ -672,7 +672,7 @@ namespace VelvaVio.View
                     // connectors; any other access removes it.
                     if (item.access == "Read and Write")
                     {
-                        foreach (var co in LtofDesigners)
+                        foreach (var co in connectors)
                         {
                             foreach (var a in co.conVMod.ConnectionsLt)
                             {
@@ -686,7 +686,7 @@ namespace VelvaVio.View
                     else
                     {
 
-                        foreach (var co in LtofDesigners)
+                        foreach (var co in connectors)
                         {
                             foreach (var a in co.conVMod.ConnectionsLt)
                             {
@@ -942,7 +942,7 @@ namespace VelvaVio.View
                 }
 
                 // TagNode is set before CreateTag so the tag is created against the canvas node.
-                item.TagNode = CVS.canVMod.Node;
+                item.TagNode = parentCanvas.canVMod.Node;
                 item.CreateTag();
 
                 if (newConnection)
