@@ -1283,10 +1283,10 @@ namespace VelvaVio.View
                 // Resizing happens only when the block's content is a Grid whose first child is a
                 // Border holding a TextBlock, and the comments are saved only on that path.
                 // Content that is not a Grid makes the cast throw.
-                UIElement then = myContent.Children[0];
-                if (then.GetType() == typeof(Border))
+                UIElement firstChild = myContent.Children[0];
+                if (firstChild.GetType() == typeof(Border))
                 {
-                    Border target = then as Border;
+                    Border target = firstChild as Border;
                     if (target != null)
                     {
                         //sizing and formatting
