@@ -21,7 +21,7 @@ namespace DraveZa.ViewModel
         /// The Block this view was built from. It stays null when the parameterless constructor is
         /// used.
         /// </summary>
-        Block IAM;
+        Block sourceBlock;
 
 
 
@@ -156,7 +156,7 @@ namespace DraveZa.ViewModel
         /// </summary>
         public BlockVM(Block item)
         {
-            IAM = item;
+            sourceBlock = item;
 
             // Mouse hit testing passes through the block to whatever lies beneath it on the
             // canvas.
@@ -199,7 +199,7 @@ namespace DraveZa.ViewModel
         }
 
         /// <summary>
-        /// Leaves IAM, UniqueID and the occupied arrays unset. Inputs and Outputs are the empty
+        /// Leaves sourceBlock, UniqueID and the occupied arrays unset. Inputs and Outputs are the empty
         /// field initialisers.
         /// </summary>
         public BlockVM()
@@ -212,13 +212,13 @@ namespace DraveZa.ViewModel
         /// <summary>
         /// The view itself is a new element, with its own visual tree and no parent. Its data is a
         /// shallow copy. The copy shares Inputs, Outputs, both occupied arrays, the
-        /// brushes and IAM with the original, so editing a parameter through either instance
+        /// brushes and sourceBlock with the original, so editing a parameter through either instance
         /// affects both. Use CloneInputs to get a separate input list.
         /// </summary>
         public BlockVM Clone()
         {
             BlockVM l = new BlockVM();
-            l.IAM = IAM;
+            l.sourceBlock = sourceBlock;
             l.UniqueID = UniqueID;
             l.IDName = IDName;
             l.DisplayName = DisplayName;

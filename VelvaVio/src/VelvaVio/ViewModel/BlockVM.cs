@@ -17,7 +17,7 @@ namespace VelvaVio.ViewModel
     /// </summary>
     public class BlockVM : Border
     {
-        Block IAM;
+        Block sourceBlock;
 
         public Guid UniqueID     { get; set; }
         public string IDName { get; set; }
@@ -193,7 +193,7 @@ namespace VelvaVio.ViewModel
         /// </summary>
         public BlockVM(Block item)
         {
-            IAM = item;
+            sourceBlock = item;
             // With hit testing off, clicks over the box reach whatever lies beneath it in the
             // diagram.
             this.IsHitTestVisible = false;
