@@ -440,8 +440,8 @@ namespace VelvaVio.ViewModel.Base
                                                                 // runs from that wire's source straight to this
                                                                 // connection's sink.
                                                                 if (dipgcon.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "Block" || dipgcon.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot") { 
-                                                                Connector sinkconnectern = connection.connVMod.SinkCt;
-                                                                Connection connection1 = new Connection(dipgcon.connVMod.SourceCt, sinkconnectern);
+                                                                Connector sinkConnector = connection.connVMod.SinkCt;
+                                                                Connection connection1 = new Connection(dipgcon.connVMod.SourceCt, sinkConnector);
                                                                 connection1.connVMod.ID = Guid.NewGuid();
                                                                 // Of the marker's incoming wire, only sourceaddNum
                                                                 // is kept. Both names end up taken from the InputBi
