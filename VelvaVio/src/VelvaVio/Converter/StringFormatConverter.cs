@@ -21,8 +21,7 @@ namespace VelvaVio.Converter
                 Int32 Decimals = System.Convert.ToInt32(values[3].ToString());
                 // For example, 1234 with exponent 2 and 1 decimal gives 12.34, shown as "12.3".
                 Double result =  val / Math.Pow(10, exponent);
-                string formatedNum = result.ToString(Decimals > 0 ? "0." + new string('0', Decimals): "0");
-                return formatedNum;
+                return result.ToString(Decimals > 0 ? "0." + new string('0', Decimals): "0");
             }
             return values[0];
         }
