@@ -378,9 +378,9 @@ namespace VelvaVio.ViewModel.Base
 
 
                                 // A copy of all items on the canvas, rebuilt for each connector.
-                                IEnumerable<DesignerItem> itemss = from item1 in designerCanvas.Children.OfType<DesignerItem>() select item1;
+                                IEnumerable<DesignerItem> canvasItems = from item1 in designerCanvas.Children.OfType<DesignerItem>() select item1;
 
-                                foreach (DesignerItem item1 in itemss)
+                                foreach (DesignerItem item1 in canvasItems)
                                 {
                                     itemsList.Add(item1);
                                 }
