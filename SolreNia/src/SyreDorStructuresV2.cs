@@ -1812,7 +1812,7 @@ namespace SolreNia
             public byte ValueDPAtTrigger;
             public byte[] ValueUnitsStringAtTrigger = new byte[6];
             /// <summary>
-            /// Only the 10 row slots exist here. Each row's length comes from the abcdef argument
+            /// Only the 10 row slots exist here. Each row's length comes from the rowLength argument
             /// when parsing.
             /// </summary>
             public uint[][] Data = new uint[10][];
@@ -1843,12 +1843,12 @@ namespace SolreNia
                 d.Add(Data);
                 return d.ToArray();
             }
-            public void FromByteArray(byte[] data, int abcdef) { FromByteArray(data.AsEnumerable(), abcdef); }
+            public void FromByteArray(byte[] data, int rowLength) { FromByteArray(data.AsEnumerable(), rowLength); }
             /// <summary>
-            /// abcdef is the length of each row of Data. The record does not carry it, so the
+            /// rowLength is the length of each row of Data. The record does not carry it, so the
             /// caller must supply the same value that produced the bytes.
             /// </summary>
-            public void FromByteArray(IEnumerable<byte> data, int abcdef)
+            public void FromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 FirstRun = data.Grab(out data);
                 ID = data.Grab(out data);
@@ -1869,14 +1869,14 @@ namespace SolreNia
                 ValueAtTrigger = BitConverter.ToSingle(data.Grab(4, out data), 0);
                 ValueDPAtTrigger = data.Grab(out data);
                 ValueUnitsStringAtTrigger = data.Grab(6, out data);
-                // Reads 10 rows of abcdef uints, row by row, 4 bytes each: 40 * abcdef bytes after
-                // the 113-byte fixed part. For example, abcdef = 3 gives 113 + 120 = 233 bytes in
+                // Reads 10 rows of rowLength uints, row by row, 4 bytes each: 40 * rowLength bytes after
+                // the 113-byte fixed part. For example, rowLength = 3 gives 113 + 120 = 233 bytes in
                 // total. The captured data is advanced inside the lambdas, so the eager ToArray
                 // calls are what keep the reads in order.
-                Data = new uint[10][].Select(x => x = new uint[abcdef].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray();
+                Data = new uint[10][].Select(x => x = new uint[rowLength].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray();
             }
-            public static tsAlarmData CreateFromByteArray(byte[] data, int abcdef) { return CreateFromByteArray(data.AsEnumerable(), abcdef); }
-            public static tsAlarmData CreateFromByteArray(IEnumerable<byte> data, int abcdef)
+            public static tsAlarmData CreateFromByteArray(byte[] data, int rowLength) { return CreateFromByteArray(data.AsEnumerable(), rowLength); }
+            public static tsAlarmData CreateFromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 return new tsAlarmData()
                 {
@@ -1899,7 +1899,7 @@ namespace SolreNia
                     ValueAtTrigger = BitConverter.ToSingle(data.Grab(4, out data), 0),
                     ValueDPAtTrigger = data.Grab(out data),
                     ValueUnitsStringAtTrigger = data.Grab(6, out data),
-                    Data = new uint[10][].Select(x => x = new uint[abcdef].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray(),
+                    Data = new uint[10][].Select(x => x = new uint[rowLength].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray(),
                 };
             }
         }
@@ -1967,7 +1967,7 @@ namespace SolreNia
         }
 
         /// <summary>
-        /// Live alarm table. Its size is not fixed: the caller passes abcdef, the number of entries
+        /// Live alarm table. Its size is not fixed: the caller passes rowLength, the number of entries
         /// per row, to the readers, and it must match what the sender wrote.
         /// </summary>
         public class tsActiveAlarms
@@ -1991,13 +1991,13 @@ namespace SolreNia
                 var d = new List<byte>() { Count, AckRequired, ResetRequired, LastCount };
                 d.Add(LastCRC);
                 // Flattens the rows in the same row-major order FromByteArray reads them. Every
-                // row must be non-null, and every row must hold the same abcdef count the reader
+                // row must be non-null, and every row must hold the same rowLength count the reader
                 // will use, or the layout will not round-trip.
                 d.Add(ActiveAlarms.SelectMany(x => x.SelectMany(y => y.ToByteArray())).ToArray()); //SELECTMANY FLATTENS OUT THE RESULT
                 return d.ToArray();
             }
-            public void FromByteArray(byte[] data, int abcdef) { FromByteArray(data.AsEnumerable(), abcdef); }
-            public void FromByteArray(IEnumerable<byte> data, int abcdef)
+            public void FromByteArray(byte[] data, int rowLength) { FromByteArray(data.AsEnumerable(), rowLength); }
+            public void FromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 Count = data.Grab(out data);
                 AckRequired = data.Grab(out data);
@@ -2006,16 +2006,16 @@ namespace SolreNia
                 // Everything read so far is a 6-byte preamble: four single bytes, then a 2-byte
                 // LastCRC. ActiveAlarms starts at byte 6.
                 LastCRC = BitConverter.ToUInt16(data.Grab(2, out data), 0);
-                // Builds MAX_NUM_ACTIVE_ALARMS (20) rows of abcdef entries each, and each entry is
+                // Builds MAX_NUM_ACTIVE_ALARMS (20) rows of rowLength entries each, and each entry is
                 // exactly SIZE_OF_tsAlarmHistoryEntry (105) bytes. The full record is 6 + 20 *
-                // abcdef * 105 bytes. For example, abcdef = 2 gives 6 + 4200 = 4206. The lambdas
+                // rowLength * 105 bytes. For example, rowLength = 2 gives 6 + 4200 = 4206. The lambdas
                 // capture and reassign data, so the entries are consumed in row-major order. That
                 // only works because each ToArray forces the reads to happen right away, in
                 // sequence; a lazy query would read in the wrong order or more than once.
-                ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[abcdef].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray();
+                ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[rowLength].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray();
             }
-            public static tsActiveAlarms CreateFromByteArray(byte[] data, int abcdef) { return CreateFromByteArray(data.AsEnumerable(), abcdef); }
-            public static tsActiveAlarms CreateFromByteArray(IEnumerable<byte> data, int abcdef)
+            public static tsActiveAlarms CreateFromByteArray(byte[] data, int rowLength) { return CreateFromByteArray(data.AsEnumerable(), rowLength); }
+            public static tsActiveAlarms CreateFromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 return new tsActiveAlarms()
                 {
@@ -2024,7 +2024,7 @@ namespace SolreNia
                     ResetRequired = data.Grab(out data),
                     LastCount = data.Grab(out data),
                     LastCRC = BitConverter.ToUInt16(data.Grab(2, out data), 0),
-                    ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[abcdef].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray(),
+                    ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[rowLength].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray(),
                 };
             }
         }

@@ -2253,7 +2253,7 @@ namespace SolreNia
 
         }
         /// <summary>
-        /// A fixed 145-byte part, then 10 rows of UInt32 words whose row length is given by abcdef
+        /// A fixed 145-byte part, then 10 rows of UInt32 words whose row length is given by rowLength
         /// when reading.
         /// </summary>
         public class tsAlarmData
@@ -2310,18 +2310,18 @@ namespace SolreNia
                 Common.Add(Result, ValueAtTrigger);
                 Result.Add(ValueDPAtTrigger);
                 Common.Add(Result, ValueUnitsStringAtTrigger);
-                // Data is written as it stands. FromByteArray expects 10 rows of abcdef words
-                // each, so every row must have the same length as the abcdef passed when reading
+                // Data is written as it stands. FromByteArray expects 10 rows of rowLength words
+                // each, so every row must have the same length as the rowLength passed when reading
                 // back.
                 Common.Add(Result, Data);
 
                 return Result.ToArray();
             }
-            public void FromByteArray(byte[] data, int abcdef)
+            public void FromByteArray(byte[] data, int rowLength)
             {
-                FromByteArray(data.AsEnumerable(), abcdef);
+                FromByteArray(data.AsEnumerable(), rowLength);
             }
-            public void FromByteArray(IEnumerable<byte> data, int abcdef)
+            public void FromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 FirstRun = Common.Grab(data, out data);
                 ID = Common.Grab(data, out data);
@@ -2342,8 +2342,8 @@ namespace SolreNia
                 ValueAtTrigger = BitConverter.ToSingle(Common.Grab(data, 4, out data), 0);
                 ValueDPAtTrigger = Common.Grab(data, out data);
                 ValueUnitsStringAtTrigger = Common.Grab(data, SyreDorStructuresV3.ALARM_UNITS_MESSAGE_SIZE, out data);
-                // Each of the 10 rows reads abcdef UInt32 words in turn, so this block takes 10 *
-                // abcdef * 4 bytes. With abcdef = 3 that is 120 bytes after the fixed 145-byte
+                // Each of the 10 rows reads rowLength UInt32 words in turn, so this block takes 10 *
+                // rowLength * 4 bytes. With rowLength = 3 that is 120 bytes after the fixed 145-byte
                 // prefix. The lambdas assign the captured data through out, and ToArray forces the
                 // reads in order. Removing either ToArray leaves the reads lazy, so later fields
                 // would be read from the wrong place.
@@ -2352,19 +2352,19 @@ namespace SolreNia
                             .Select
                             (
                                 x =>
-                                    x = new UInt32[abcdef]
+                                    x = new UInt32[rowLength]
                                             .Select(y => y = BitConverter.ToUInt32(Common.Grab(data, 4, out data), 0))
                                             .ToArray()
                             )
                         .ToArray();
             }
 
-            public static tsAlarmData CreateFromByteArray(byte[] data, int abcdef)
+            public static tsAlarmData CreateFromByteArray(byte[] data, int rowLength)
             {
-                return CreateFromByteArray(data.AsEnumerable(), abcdef);
+                return CreateFromByteArray(data.AsEnumerable(), rowLength);
             }
 
-            public static tsAlarmData CreateFromByteArray(IEnumerable<byte> data, int abcdef)
+            public static tsAlarmData CreateFromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 return new tsAlarmData()
                 {
@@ -2392,7 +2392,7 @@ namespace SolreNia
                             .Select
                             (
                                 x =>
-                                    x = new UInt32[abcdef]
+                                    x = new UInt32[rowLength]
                                             .Select(y => y = BitConverter.ToUInt32(Common.Grab(data, 4, out data), 0))
                                             .ToArray()
                             )
@@ -2523,11 +2523,11 @@ namespace SolreNia
 
                 return Result.ToArray();
             }
-            public void FromByteArray(byte[] data, int abcdef)
+            public void FromByteArray(byte[] data, int rowLength)
             {
-                FromByteArray(data.AsEnumerable(), abcdef);
+                FromByteArray(data.AsEnumerable(), rowLength);
             }
-            public void FromByteArray(IEnumerable<byte> data, int abcdef)
+            public void FromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 Count = Common.Grab(data, out data);
                 AckRequired = Common.Grab(data, out data);
@@ -2535,9 +2535,9 @@ namespace SolreNia
                 LastCount = Common.Grab(data, out data);
                 LastCRC = BitConverter.ToUInt16(Common.Grab(data, 2, out data), 0);
 
-                // Reads MAX_NUM_ACTIVE_ALARMS rows of abcdef entries, each
-                // SIZE_OF_tsAlarmHistoryEntry bytes long. That is 20 * abcdef * 137 bytes after
-                // the 6-byte prefix; with abcdef = 2 it is 5480 bytes. The order of the reads
+                // Reads MAX_NUM_ACTIVE_ALARMS rows of rowLength entries, each
+                // SIZE_OF_tsAlarmHistoryEntry bytes long. That is 20 * rowLength * 137 bytes after
+                // the 6-byte prefix; with rowLength = 2 it is 5480 bytes. The order of the reads
                 // comes only from ToArray enumerating the captured data in sequence.
                 ActiveAlarms =
                     new SyreDorStructuresV3
@@ -2546,7 +2546,7 @@ namespace SolreNia
                         (
                             x =>
                                 x = new SyreDorStructuresV3
-                                    .tsAlarmHistoryEntry[abcdef]
+                                    .tsAlarmHistoryEntry[rowLength]
                                         .Select
                                         (
                                             y =>
@@ -2560,12 +2560,12 @@ namespace SolreNia
                 ;
             }
 
-            public static tsActiveAlarms CreateFromByteArray(byte[] data, int abcdef)
+            public static tsActiveAlarms CreateFromByteArray(byte[] data, int rowLength)
             {
-                return CreateFromByteArray(data.AsEnumerable(), abcdef);
+                return CreateFromByteArray(data.AsEnumerable(), rowLength);
             }
 
-            public static tsActiveAlarms CreateFromByteArray(IEnumerable<byte> data, int abcdef)
+            public static tsActiveAlarms CreateFromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 return new tsActiveAlarms()
                 {
@@ -2581,7 +2581,7 @@ namespace SolreNia
                             (
                                 x =>
                                     x = new SyreDorStructuresV3
-                                        .tsAlarmHistoryEntry[abcdef]
+                                        .tsAlarmHistoryEntry[rowLength]
                                             .Select
                                             (
                                                 y =>
