@@ -1245,7 +1245,7 @@ namespace SolreNia
             /// <summary>
             /// 64 is the same value as MAX_HANDLE_MESSAGE_SIZE.
             /// </summary>
-            public byte[] Message = new byte[64];
+            public byte[] Message = new byte[MAX_HANDLE_MESSAGE_SIZE];
 
             public byte[] ToByteArray()
             {
@@ -1268,7 +1268,7 @@ namespace SolreNia
                 UseHighWord = data.Grab(out data);
                 CurrentValue = data.Grab(4, out data);
                 NewValue = data.Grab(4, out data);
-                Message = data.Grab(64, out data);
+                Message = data.Grab(MAX_HANDLE_MESSAGE_SIZE, out data);
             }
             public static tsHMIItemHandle CreateFromByteArray(byte[] data) { return CreateFromByteArray(data.AsEnumerable()); }
             public static tsHMIItemHandle CreateFromByteArray(IEnumerable<byte> data)
@@ -1282,7 +1282,7 @@ namespace SolreNia
                     UseHighWord = data.Grab(out data),
                     CurrentValue = data.Grab(4, out data),
                     NewValue = data.Grab(4, out data),
-                    Message = data.Grab(64, out data),
+                    Message = data.Grab(MAX_HANDLE_MESSAGE_SIZE, out data),
                 };
             }
         }
@@ -1743,13 +1743,11 @@ namespace SolreNia
             public void FromByteArray(byte[] data) { FromByteArray(data.AsEnumerable()); }
             public void FromByteArray(IEnumerable<byte> data)
             {
-                // The literal sizes here (7, 6, 64, 12, 6) equal the ALARM_* constants and the
-                // tsAlarmTime length. If those constants change, these literals must change with
-                // them.
+                // 7 is the size of tsAlarmTime.
                 TimeStamp = tsAlarmTime.CreateFromByteArray(data.Grab(7, out data));
-                UnitIDString = data.Grab(6, out data);
-                Message = data.Grab(64, out data);
-                StateMessage = data.Grab(12, out data);
+                UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data);
+                Message = data.Grab(ALARM_MESSAGE_SIZE, out data);
+                StateMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data);
                 IsAlarm = data.Grab(out data);
                 ID = data.Grab(out data);
                 ValueExists= data.Grab(out data);
@@ -1757,7 +1755,7 @@ namespace SolreNia
                 // 16-bit and 32-bit values are.
                 Value = BitConverter.ToSingle(data.Grab(4, out data), 0);
                 ValueDP = data.Grab(out data);
-                ValueUnitsString = data.Grab(6, out data);
+                ValueUnitsString = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data);
                 CRC = BitConverter.ToUInt16(data.Grab(2, out data), 0);
             }
             public static tsAlarmHistoryEntry CreateFromByteArray(byte[] data) { return CreateFromByteArray(data.AsEnumerable()); }
@@ -1766,15 +1764,15 @@ namespace SolreNia
                 return new tsAlarmHistoryEntry()
                 {
                     TimeStamp = tsAlarmTime.CreateFromByteArray(data.Grab(7, out data)),
-                    UnitIDString = data.Grab(6, out data),
-                    Message = data.Grab(64, out data),
-                    StateMessage = data.Grab(12, out data),
+                    UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data),
+                    Message = data.Grab(ALARM_MESSAGE_SIZE, out data),
+                    StateMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data),
                     IsAlarm = data.Grab(out data),
                     ID = data.Grab(out data),
                     ValueExists = data.Grab(out data),
                     Value = BitConverter.ToSingle(data.Grab(4, out data), 0),
                     ValueDP = data.Grab(out data),
-                    ValueUnitsString = data.Grab(6, out data),
+                    ValueUnitsString = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data),
                     CRC = BitConverter.ToUInt16(data.Grab(2, out data), 0),
                 };
             }
@@ -1806,11 +1804,11 @@ namespace SolreNia
             public byte AckRequested;
             public byte ResetRequired;
             public byte SilenceRequired;
-            public byte[] CustomMessage = new byte[64];
-            public byte[] UnitIDString = new byte[6];
+            public byte[] CustomMessage = new byte[ALARM_MESSAGE_SIZE];
+            public byte[] UnitIDString = new byte[ALARM_UNIT_ID_SIZE];
             public float ValueAtTrigger;
             public byte ValueDPAtTrigger;
-            public byte[] ValueUnitsStringAtTrigger = new byte[6];
+            public byte[] ValueUnitsStringAtTrigger = new byte[ALARM_UNITS_MESSAGE_SIZE];
             /// <summary>
             /// Only the 10 row slots exist here. Each row's length comes from the rowLength argument
             /// when parsing.
@@ -1864,11 +1862,11 @@ namespace SolreNia
                 AckRequested = data.Grab(out data);
                 ResetRequired = data.Grab(out data);
                 SilenceRequired = data.Grab(out data);
-                CustomMessage = data.Grab(64, out data);
-                UnitIDString = data.Grab(6, out data);
+                CustomMessage = data.Grab(ALARM_MESSAGE_SIZE, out data);
+                UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data);
                 ValueAtTrigger = BitConverter.ToSingle(data.Grab(4, out data), 0);
                 ValueDPAtTrigger = data.Grab(out data);
-                ValueUnitsStringAtTrigger = data.Grab(6, out data);
+                ValueUnitsStringAtTrigger = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data);
                 // Reads 10 rows of rowLength uints, row by row, 4 bytes each: 40 * rowLength bytes after
                 // the 113-byte fixed part. For example, rowLength = 3 gives 113 + 120 = 233 bytes in
                 // total. The captured data is advanced inside the lambdas, so the eager ToArray
@@ -1894,11 +1892,11 @@ namespace SolreNia
                     AckRequested = data.Grab(out data),
                     ResetRequired = data.Grab(out data),
                     SilenceRequired = data.Grab(out data),
-                    CustomMessage = data.Grab(64, out data),
-                    UnitIDString = data.Grab(6, out data),
+                    CustomMessage = data.Grab(ALARM_MESSAGE_SIZE, out data),
+                    UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data),
                     ValueAtTrigger = BitConverter.ToSingle(data.Grab(4, out data), 0),
                     ValueDPAtTrigger = data.Grab(out data),
-                    ValueUnitsStringAtTrigger = data.Grab(6, out data),
+                    ValueUnitsStringAtTrigger = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data),
                     Data = new uint[10][].Select(x => x = new uint[rowLength].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray(),
                 };
             }
@@ -1912,9 +1910,9 @@ namespace SolreNia
         {
             public byte IsAlarm;
             public byte CustomMessage;
-            public byte[] Message = new byte[64];
-            public byte[] TriggerMessage = new byte[12];
-            public byte[] ClearMessage = new byte[12];
+            public byte[] Message = new byte[ALARM_MESSAGE_SIZE];
+            public byte[] TriggerMessage = new byte[ALARM_STATE_MESSAGE_SIZE];
+            public byte[] ClearMessage = new byte[ALARM_STATE_MESSAGE_SIZE];
             public uint OutVar;
             public uint UnitIDParam;
             public byte ValueExists;
@@ -1938,9 +1936,9 @@ namespace SolreNia
             {
                 IsAlarm = data.Grab(out data);
                 CustomMessage = data.Grab(out data);
-                Message = data.Grab(64, out data);
-                TriggerMessage = data.Grab(12, out data);
-                ClearMessage = data.Grab(12, out data);
+                Message = data.Grab(ALARM_MESSAGE_SIZE, out data);
+                TriggerMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data);
+                ClearMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data);
                 OutVar = BitConverter.ToUInt32(data.Grab(4, out data), 0);
                 UnitIDParam = BitConverter.ToUInt32(data.Grab(4, out data), 0);
                 ValueExists= data.Grab(out data);
@@ -1955,9 +1953,9 @@ namespace SolreNia
                 {
                     IsAlarm = data.Grab(out data),
                     CustomMessage = data.Grab(out data),
-                    Message = data.Grab(64, out data),
-                    TriggerMessage = data.Grab(12, out data),
-                    ClearMessage = data.Grab(12, out data),
+                    Message = data.Grab(ALARM_MESSAGE_SIZE, out data),
+                    TriggerMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data),
+                    ClearMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data),
                     OutVar = BitConverter.ToUInt32(data.Grab(4, out data), 0),
                     UnitIDParam = BitConverter.ToUInt32(data.Grab(4, out data), 0),
                     ValueExists= data.Grab(out data),
