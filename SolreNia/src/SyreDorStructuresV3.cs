@@ -274,7 +274,7 @@ namespace SolreNia
             /// Sized to 16, the same as MODEL_ID_STRING_LEN and STRING_ITEM_DEFAULT_SIZE. The
             /// reader uses STRING_ITEM_DEFAULT_SIZE, so the two constants must stay equal.
             /// </summary>
-            public byte[] ModelIDString { get; set; } = new byte[16];
+            public byte[] ModelIDString { get; set; } = new byte[MODEL_ID_STRING_LEN];
             
 
             public byte[] ToByteArray()
@@ -1708,9 +1708,7 @@ namespace SolreNia
                 UseHighWord = Common.Grab(data, out data);
                 CurrentValue = Common.Grab(data, 4, out data);
                 NewValue = Common.Grab(data, 4, out data);
-                // The literal 64 equals MAX_HANDLE_MESSAGE_SIZE and must follow it if that
-                // constant changes.
-                Message = Common.Grab(data, 64, out data);
+                Message = Common.Grab(data, MAX_HANDLE_MESSAGE_SIZE, out data);
             }
 
             public static tsHMIItemHandle CreateFromByteArray(byte[] data)
@@ -1729,7 +1727,7 @@ namespace SolreNia
                     UseHighWord = Common.Grab(data, out data),
                     CurrentValue = Common.Grab(data, 4, out data),
                     NewValue = Common.Grab(data, 4, out data),
-                    Message = Common.Grab(data, 64, out data),
+                    Message = Common.Grab(data, MAX_HANDLE_MESSAGE_SIZE, out data),
                 };
             }
         }
