@@ -24,7 +24,7 @@ namespace SolreNia
             try
             {
                 var found = new List<string>();
-                var found1 = new List<string>();
+                var foundAlt = new List<string>();
                 string machineName = Environment.MachineName;
                 var scope = new ManagementScope(@"\\" + machineName + @"\root\cimv2");
 
@@ -57,7 +57,7 @@ namespace SolreNia
                         {
                             string devId = obj["DeviceID"].ToString();
 
-                            found1.Add(devId);
+                            foundAlt.Add(devId);
                         }
                     }
                     catch (Exception) { }
@@ -148,7 +148,7 @@ namespace SolreNia
                     catch (Exception) { }
                 }
 
-                foreach (var name in found1)
+                foreach (var name in foundAlt)
                 {
                     try
                     {
