@@ -197,7 +197,7 @@ namespace DraveZa_Library
         /// </summary>
         public void ProcessGlobalLimit(XPathNavigator ItemNav)
         {
-            string attributre = ItemNav.GetAttribute("id", "");
+            string attributeId = ItemNav.GetAttribute("id", "");
             string sValue = null;
             ItemNav.MoveToFirstChild();
             do
@@ -215,7 +215,7 @@ namespace DraveZa_Library
                 }
             } while (ItemNav.MoveToNext());
                 
-            if(attributre == "PRODUCT_CODE")
+            if(attributeId == "PRODUCT_CODE")
             {
                 // Values longer than three characters are treated as prefixed hex. The first two
                 // characters are dropped and the rest is parsed base 16; for example, "0x1A2B"
@@ -528,9 +528,9 @@ namespace DraveZa_Library
                 rval.Forceable = Forceable;
                 rval.displayInBlock = DisplayInBlock;
 
-            foreach (string eunamename in EnumTypeName)
+            foreach (string enumGroupName in EnumTypeName)
             {
-                rval.EnumGroupName.Add(eunamename);
+                rval.EnumGroupName.Add(enumGroupName);
             }
 
                 return rval;           
