@@ -1194,7 +1194,7 @@ namespace SolreNia
                     d =>
                         {
                             // Each word goes out as 4 bytes in host order, in array order.
-                            Common.Add(temp, (UInt32)d);
+                            Common.Add(temp, d);
                         }
                 );
 
