@@ -1245,7 +1245,7 @@ namespace SolreNia
             /// <summary>
             /// 64 is the same value as MAX_HANDLE_MESSAGE_SIZE.
             /// </summary>
-            public byte[] Message = new byte[64];
+            public byte[] Message = new byte[MAX_HANDLE_MESSAGE_SIZE];
 
             public byte[] ToByteArray()
             {
@@ -1268,7 +1268,7 @@ namespace SolreNia
                 UseHighWord = data.Grab(out data);
                 CurrentValue = data.Grab(4, out data);
                 NewValue = data.Grab(4, out data);
-                Message = data.Grab(64, out data);
+                Message = data.Grab(MAX_HANDLE_MESSAGE_SIZE, out data);
             }
             public static tsHMIItemHandle CreateFromByteArray(byte[] data) { return CreateFromByteArray(data.AsEnumerable()); }
             public static tsHMIItemHandle CreateFromByteArray(IEnumerable<byte> data)
@@ -1282,7 +1282,7 @@ namespace SolreNia
                     UseHighWord = data.Grab(out data),
                     CurrentValue = data.Grab(4, out data),
                     NewValue = data.Grab(4, out data),
-                    Message = data.Grab(64, out data),
+                    Message = data.Grab(MAX_HANDLE_MESSAGE_SIZE, out data),
                 };
             }
         }
@@ -1743,13 +1743,11 @@ namespace SolreNia
             public void FromByteArray(byte[] data) { FromByteArray(data.AsEnumerable()); }
             public void FromByteArray(IEnumerable<byte> data)
             {
-                // The literal sizes here (7, 6, 64, 12, 6) equal the ALARM_* constants and the
-                // tsAlarmTime length. If those constants change, these literals must change with
-                // them.
+                // 7 is the size of tsAlarmTime.
                 TimeStamp = tsAlarmTime.CreateFromByteArray(data.Grab(7, out data));
-                UnitIDString = data.Grab(6, out data);
-                Message = data.Grab(64, out data);
-                StateMessage = data.Grab(12, out data);
+                UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data);
+                Message = data.Grab(ALARM_MESSAGE_SIZE, out data);
+                StateMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data);
                 IsAlarm = data.Grab(out data);
                 ID = data.Grab(out data);
                 ValueExists= data.Grab(out data);
@@ -1757,7 +1755,7 @@ namespace SolreNia
                 // 16-bit and 32-bit values are.
                 Value = BitConverter.ToSingle(data.Grab(4, out data), 0);
                 ValueDP = data.Grab(out data);
-                ValueUnitsString = data.Grab(6, out data);
+                ValueUnitsString = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data);
                 CRC = BitConverter.ToUInt16(data.Grab(2, out data), 0);
             }
             public static tsAlarmHistoryEntry CreateFromByteArray(byte[] data) { return CreateFromByteArray(data.AsEnumerable()); }
@@ -1766,15 +1764,15 @@ namespace SolreNia
                 return new tsAlarmHistoryEntry()
                 {
                     TimeStamp = tsAlarmTime.CreateFromByteArray(data.Grab(7, out data)),
-                    UnitIDString = data.Grab(6, out data),
-                    Message = data.Grab(64, out data),
-                    StateMessage = data.Grab(12, out data),
+                    UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data),
+                    Message = data.Grab(ALARM_MESSAGE_SIZE, out data),
+                    StateMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data),
                     IsAlarm = data.Grab(out data),
                     ID = data.Grab(out data),
                     ValueExists = data.Grab(out data),
                     Value = BitConverter.ToSingle(data.Grab(4, out data), 0),
                     ValueDP = data.Grab(out data),
-                    ValueUnitsString = data.Grab(6, out data),
+                    ValueUnitsString = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data),
                     CRC = BitConverter.ToUInt16(data.Grab(2, out data), 0),
                 };
             }
@@ -1806,13 +1804,13 @@ namespace SolreNia
             public byte AckRequested;
             public byte ResetRequired;
             public byte SilenceRequired;
-            public byte[] CustomMessage = new byte[64];
-            public byte[] UnitIDString = new byte[6];
+            public byte[] CustomMessage = new byte[ALARM_MESSAGE_SIZE];
+            public byte[] UnitIDString = new byte[ALARM_UNIT_ID_SIZE];
             public float ValueAtTrigger;
             public byte ValueDPAtTrigger;
-            public byte[] ValueUnitsStringAtTrigger = new byte[6];
+            public byte[] ValueUnitsStringAtTrigger = new byte[ALARM_UNITS_MESSAGE_SIZE];
             /// <summary>
-            /// Only the 10 row slots exist here. Each row's length comes from the abcdef argument
+            /// Only the 10 row slots exist here. Each row's length comes from the rowLength argument
             /// when parsing.
             /// </summary>
             public uint[][] Data = new uint[10][];
@@ -1843,12 +1841,12 @@ namespace SolreNia
                 d.Add(Data);
                 return d.ToArray();
             }
-            public void FromByteArray(byte[] data, int abcdef) { FromByteArray(data.AsEnumerable(), abcdef); }
+            public void FromByteArray(byte[] data, int rowLength) { FromByteArray(data.AsEnumerable(), rowLength); }
             /// <summary>
-            /// abcdef is the length of each row of Data. The record does not carry it, so the
+            /// rowLength is the length of each row of Data. The record does not carry it, so the
             /// caller must supply the same value that produced the bytes.
             /// </summary>
-            public void FromByteArray(IEnumerable<byte> data, int abcdef)
+            public void FromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 FirstRun = data.Grab(out data);
                 ID = data.Grab(out data);
@@ -1864,19 +1862,19 @@ namespace SolreNia
                 AckRequested = data.Grab(out data);
                 ResetRequired = data.Grab(out data);
                 SilenceRequired = data.Grab(out data);
-                CustomMessage = data.Grab(64, out data);
-                UnitIDString = data.Grab(6, out data);
+                CustomMessage = data.Grab(ALARM_MESSAGE_SIZE, out data);
+                UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data);
                 ValueAtTrigger = BitConverter.ToSingle(data.Grab(4, out data), 0);
                 ValueDPAtTrigger = data.Grab(out data);
-                ValueUnitsStringAtTrigger = data.Grab(6, out data);
-                // Reads 10 rows of abcdef uints, row by row, 4 bytes each: 40 * abcdef bytes after
-                // the 113-byte fixed part. For example, abcdef = 3 gives 113 + 120 = 233 bytes in
+                ValueUnitsStringAtTrigger = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data);
+                // Reads 10 rows of rowLength uints, row by row, 4 bytes each: 40 * rowLength bytes after
+                // the 113-byte fixed part. For example, rowLength = 3 gives 113 + 120 = 233 bytes in
                 // total. The captured data is advanced inside the lambdas, so the eager ToArray
                 // calls are what keep the reads in order.
-                Data = new uint[10][].Select(x => x = new uint[abcdef].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray();
+                Data = new uint[10][].Select(x => x = new uint[rowLength].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray();
             }
-            public static tsAlarmData CreateFromByteArray(byte[] data, int abcdef) { return CreateFromByteArray(data.AsEnumerable(), abcdef); }
-            public static tsAlarmData CreateFromByteArray(IEnumerable<byte> data, int abcdef)
+            public static tsAlarmData CreateFromByteArray(byte[] data, int rowLength) { return CreateFromByteArray(data.AsEnumerable(), rowLength); }
+            public static tsAlarmData CreateFromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 return new tsAlarmData()
                 {
@@ -1894,12 +1892,12 @@ namespace SolreNia
                     AckRequested = data.Grab(out data),
                     ResetRequired = data.Grab(out data),
                     SilenceRequired = data.Grab(out data),
-                    CustomMessage = data.Grab(64, out data),
-                    UnitIDString = data.Grab(6, out data),
+                    CustomMessage = data.Grab(ALARM_MESSAGE_SIZE, out data),
+                    UnitIDString = data.Grab(ALARM_UNIT_ID_SIZE, out data),
                     ValueAtTrigger = BitConverter.ToSingle(data.Grab(4, out data), 0),
                     ValueDPAtTrigger = data.Grab(out data),
-                    ValueUnitsStringAtTrigger = data.Grab(6, out data),
-                    Data = new uint[10][].Select(x => x = new uint[abcdef].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray(),
+                    ValueUnitsStringAtTrigger = data.Grab(ALARM_UNITS_MESSAGE_SIZE, out data),
+                    Data = new uint[10][].Select(x => x = new uint[rowLength].Select(y => y = BitConverter.ToUInt32(data.Grab(4, out data), 0)).ToArray()).ToArray(),
                 };
             }
         }
@@ -1912,9 +1910,9 @@ namespace SolreNia
         {
             public byte IsAlarm;
             public byte CustomMessage;
-            public byte[] Message = new byte[64];
-            public byte[] TriggerMessage = new byte[12];
-            public byte[] ClearMessage = new byte[12];
+            public byte[] Message = new byte[ALARM_MESSAGE_SIZE];
+            public byte[] TriggerMessage = new byte[ALARM_STATE_MESSAGE_SIZE];
+            public byte[] ClearMessage = new byte[ALARM_STATE_MESSAGE_SIZE];
             public uint OutVar;
             public uint UnitIDParam;
             public byte ValueExists;
@@ -1938,9 +1936,9 @@ namespace SolreNia
             {
                 IsAlarm = data.Grab(out data);
                 CustomMessage = data.Grab(out data);
-                Message = data.Grab(64, out data);
-                TriggerMessage = data.Grab(12, out data);
-                ClearMessage = data.Grab(12, out data);
+                Message = data.Grab(ALARM_MESSAGE_SIZE, out data);
+                TriggerMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data);
+                ClearMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data);
                 OutVar = BitConverter.ToUInt32(data.Grab(4, out data), 0);
                 UnitIDParam = BitConverter.ToUInt32(data.Grab(4, out data), 0);
                 ValueExists= data.Grab(out data);
@@ -1955,9 +1953,9 @@ namespace SolreNia
                 {
                     IsAlarm = data.Grab(out data),
                     CustomMessage = data.Grab(out data),
-                    Message = data.Grab(64, out data),
-                    TriggerMessage = data.Grab(12, out data),
-                    ClearMessage = data.Grab(12, out data),
+                    Message = data.Grab(ALARM_MESSAGE_SIZE, out data),
+                    TriggerMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data),
+                    ClearMessage = data.Grab(ALARM_STATE_MESSAGE_SIZE, out data),
                     OutVar = BitConverter.ToUInt32(data.Grab(4, out data), 0),
                     UnitIDParam = BitConverter.ToUInt32(data.Grab(4, out data), 0),
                     ValueExists= data.Grab(out data),
@@ -1967,7 +1965,7 @@ namespace SolreNia
         }
 
         /// <summary>
-        /// Live alarm table. Its size is not fixed: the caller passes abcdef, the number of entries
+        /// Live alarm table. Its size is not fixed: the caller passes rowLength, the number of entries
         /// per row, to the readers, and it must match what the sender wrote.
         /// </summary>
         public class tsActiveAlarms
@@ -1991,13 +1989,13 @@ namespace SolreNia
                 var d = new List<byte>() { Count, AckRequired, ResetRequired, LastCount };
                 d.Add(LastCRC);
                 // Flattens the rows in the same row-major order FromByteArray reads them. Every
-                // row must be non-null, and every row must hold the same abcdef count the reader
+                // row must be non-null, and every row must hold the same rowLength count the reader
                 // will use, or the layout will not round-trip.
                 d.Add(ActiveAlarms.SelectMany(x => x.SelectMany(y => y.ToByteArray())).ToArray()); //SELECTMANY FLATTENS OUT THE RESULT
                 return d.ToArray();
             }
-            public void FromByteArray(byte[] data, int abcdef) { FromByteArray(data.AsEnumerable(), abcdef); }
-            public void FromByteArray(IEnumerable<byte> data, int abcdef)
+            public void FromByteArray(byte[] data, int rowLength) { FromByteArray(data.AsEnumerable(), rowLength); }
+            public void FromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 Count = data.Grab(out data);
                 AckRequired = data.Grab(out data);
@@ -2006,16 +2004,16 @@ namespace SolreNia
                 // Everything read so far is a 6-byte preamble: four single bytes, then a 2-byte
                 // LastCRC. ActiveAlarms starts at byte 6.
                 LastCRC = BitConverter.ToUInt16(data.Grab(2, out data), 0);
-                // Builds MAX_NUM_ACTIVE_ALARMS (20) rows of abcdef entries each, and each entry is
+                // Builds MAX_NUM_ACTIVE_ALARMS (20) rows of rowLength entries each, and each entry is
                 // exactly SIZE_OF_tsAlarmHistoryEntry (105) bytes. The full record is 6 + 20 *
-                // abcdef * 105 bytes. For example, abcdef = 2 gives 6 + 4200 = 4206. The lambdas
+                // rowLength * 105 bytes. For example, rowLength = 2 gives 6 + 4200 = 4206. The lambdas
                 // capture and reassign data, so the entries are consumed in row-major order. That
                 // only works because each ToArray forces the reads to happen right away, in
                 // sequence; a lazy query would read in the wrong order or more than once.
-                ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[abcdef].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray();
+                ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[rowLength].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray();
             }
-            public static tsActiveAlarms CreateFromByteArray(byte[] data, int abcdef) { return CreateFromByteArray(data.AsEnumerable(), abcdef); }
-            public static tsActiveAlarms CreateFromByteArray(IEnumerable<byte> data, int abcdef)
+            public static tsActiveAlarms CreateFromByteArray(byte[] data, int rowLength) { return CreateFromByteArray(data.AsEnumerable(), rowLength); }
+            public static tsActiveAlarms CreateFromByteArray(IEnumerable<byte> data, int rowLength)
             {
                 return new tsActiveAlarms()
                 {
@@ -2024,7 +2022,7 @@ namespace SolreNia
                     ResetRequired = data.Grab(out data),
                     LastCount = data.Grab(out data),
                     LastCRC = BitConverter.ToUInt16(data.Grab(2, out data), 0),
-                    ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[abcdef].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray(),
+                    ActiveAlarms = new tsAlarmHistoryEntry[MAX_NUM_ACTIVE_ALARMS][].Select(x => x = new tsAlarmHistoryEntry[rowLength].Select(y => (y = tsAlarmHistoryEntry.CreateFromByteArray(data.Grab(SIZE_OF_tsAlarmHistoryEntry, out data)))).ToArray()).ToArray(),
                 };
             }
         }
