@@ -90,7 +90,7 @@ namespace VelvaVio.FSCBufferObjects
 
 		private void btnOK_Click(object sender, RoutedEventArgs e)
 		{
-            bool yieldsOutcome = false;
+            bool fieldTooLong = false;
 
             GlobalVariables.JobNumber = txtJobNumber.Text;
             GlobalVariables.JobName = txtJobName.Text;
@@ -109,7 +109,7 @@ namespace VelvaVio.FSCBufferObjects
 			else
 			{
                 MessageBox.Show("Blockware ID can not be longer than 16 characters.", "Blockware ID too long", MessageBoxButton.OK);
-                yieldsOutcome = true;
+                fieldTooLong = true;
             }
             if (txtBlockwareVersion.Text.Length <= 16)
             {
@@ -118,7 +118,7 @@ namespace VelvaVio.FSCBufferObjects
             else
             {
                 MessageBox.Show("Blockware Version can not be longer than 16 characters.", "Blockware Version too long", MessageBoxButton.OK);
-                yieldsOutcome = true;
+                fieldTooLong = true;
             }
             if (txtBlockwareDescription.Text.Length <= 32)
             {
@@ -127,10 +127,10 @@ namespace VelvaVio.FSCBufferObjects
             else
             {
                 MessageBox.Show("Blockware Description can not be longer than 32 character.", "Blockware Description too long", MessageBoxButton.OK);
-                yieldsOutcome = true;
+                fieldTooLong = true;
             }
 
-            if (!yieldsOutcome)
+            if (!fieldTooLong)
             {
 				this.Close();
 			}

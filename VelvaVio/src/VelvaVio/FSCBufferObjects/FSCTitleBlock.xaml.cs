@@ -54,14 +54,14 @@ namespace VelvaVio.FSCBufferObjects
                 // The last backslash piece is the file name and the rest joined back is the
                 // folder, e.g. "C:\Jobs\plant.fsc" gives "plant.fsc" and "C:\Jobs". A name with no
                 // backslash gives an empty folder.
-                String[] tadd = GlobalVariables.FileName.Split('\\');
-                fileNametxt.Content = tadd[tadd.Length - 1];
-                string[] addemup = new string[tadd.Length - 1];
-                for (int ii = 0; ii < addemup.Length; ii++)
+                String[] pathParts = GlobalVariables.FileName.Split('\\');
+                fileNametxt.Content = pathParts[pathParts.Length - 1];
+                string[] folderParts = new string[pathParts.Length - 1];
+                for (int ii = 0; ii < folderParts.Length; ii++)
                 {
-                    addemup[ii] = tadd[ii];
+                    folderParts[ii] = pathParts[ii];
                 }
-                folderNametxt.Content = String.Join("\\", addemup);
+                folderNametxt.Content = String.Join("\\", folderParts);
             }
             //This line the Revision/Software Version Tags.
             versionInfo.Content = "Made with FSC Draw Ver: " + fscdver + " for FSC Firmware Ver : " + Majorver.ToString() + "." + Minorver.ToString();
@@ -93,11 +93,11 @@ namespace VelvaVio.FSCBufferObjects
             
             if (GlobalVariables.FileName != null)
             {
-                String[] tadd = GlobalVariables.FileName.Split('\\');
-                fileNametxt.Content = tadd[tadd.Length - 1];
+                String[] pathParts = GlobalVariables.FileName.Split('\\');
+                fileNametxt.Content = pathParts[pathParts.Length - 1];
                 // The rest joined back is the folder, as in the constructor; a name with no
                 // backslash gives an empty folder.
-                folderNametxt.Content = String.Join("\\", tadd, 0, tadd.Length - 1);
+                folderNametxt.Content = String.Join("\\", pathParts, 0, pathParts.Length - 1);
             }
 
             versionInfo.Content = "Made with FSC Draw Ver: " + fscdver + " for FSC Firmware Ver : " + Majorver.ToString() + "." + Minorver.ToString();

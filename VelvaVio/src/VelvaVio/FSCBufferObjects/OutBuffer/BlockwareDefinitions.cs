@@ -20,7 +20,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
         /// The node whose maps are built. It is set first in the constructor and read for the node
         /// number in the text summary.
         /// </summary>
-        public FSCNode NODEEEE;
+        public FSCNode Node;
         /// <summary>
         /// Totals taken from the node at construction, written to both text files unchanged.
         /// </summary>
@@ -113,8 +113,8 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
             List<string> textoutputBlockservelistShort = new List<string>();
             string textblockserve = null;
             string textblockserveShort = null;
-            textoutputBlockservelist.Add("Node : " + NODEEEE.NodeNumber.ToString());
-            textoutputBlockservelistShort.Add("Node : " + NODEEEE.NodeNumber.ToString());
+            textoutputBlockservelist.Add("Node : " + Node.NodeNumber.ToString());
+            textoutputBlockservelistShort.Add("Node : " + Node.NodeNumber.ToString());
 
             textoutputBlockservelist.Add("Blocks | Max : " + BelviLia.GlobalVariables.MAX_NUM_BLOCKS.ToString());  
             textoutputBlockservelistShort.Add("Blocks | Max : " + BelviLia.GlobalVariables.MAX_NUM_BLOCKS.ToString());
@@ -365,7 +365,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
 
             textoutputBlockservelist.Add("Modbus Registers | Max : " + BelviLia.GlobalVariables.MAX_MODBUS_REGISTERS.ToString());
             textoutputBlockservelistShort.Add("Modbus Registers | Max : " + BelviLia.GlobalVariables.MAX_MODBUS_REGISTERS.ToString());
-            // The register dictionary comes from the node manager rather than from NODEEEE, so the
+            // The register dictionary comes from the node manager rather than from Node, so the
             // count is the same whichever node is summarized.
             Dictionary<uint, string[]> FSCmodbusRegisters = nmtoUse.MDBList.FSCmodbusRegisters;
             textoutputBlockservelist.Add("[Currently Using " + FSCmodbusRegisters.Count.ToString() + "]");
@@ -404,7 +404,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
             // Retentive and volatile lists come first, then the remote lists for every node, then
             // this node's outputs. The input addresses and broadcast lists come last because they
             // look names up in all of these.
-            NODEEEE = thisNode;
+            Node = thisNode;
             usedBlockStorage = thisNode.GetBlockStorageTotal();
             usedRetentiveStorage = thisNode.GetBlockRetentiveStorageTotal();
             // This fills only blockwareFunctionSequence and ordereredFunctionNames, and no later
