@@ -328,8 +328,7 @@ namespace USBSerial
                 }
                 catch (Exception) { throw; }
             });
-            T retStructure = completeBuffer.ToStrucure<T>();
-            return retStructure;
+            return completeBuffer.ToStrucure<T>();
         }
         /// <summary>
         /// Write only; no reply is read. Every failure surfaces with the same generic message.

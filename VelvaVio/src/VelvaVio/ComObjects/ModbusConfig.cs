@@ -43,7 +43,7 @@ namespace VelvaVio.ComObjects
             // Registers are keyed 400001 to 465535, so index is 400000 plus i.
             for (uint i = 1; i <= 65535; i++) //check for if there is a value for this number in the dictionary, add string to List
             {
-                uint index = 400000 + (uint)i;
+                uint index = 400000 + i;
 
                 if (allRegs.ContainsKey(index))
                 {
@@ -110,7 +110,7 @@ namespace VelvaVio.ComObjects
 
             for (uint i = 1; i <= 65535; i++) //check for if there is a value for this number in the dictionary, add string to List
             {
-                uint index = (uint)i;
+                uint index = i;
                 if (allCoils.ContainsKey(index))
                 {
                     var thisRegister = allCoils;
