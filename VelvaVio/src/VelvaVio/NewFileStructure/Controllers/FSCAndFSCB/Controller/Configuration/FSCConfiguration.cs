@@ -487,18 +487,17 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
 
                         // The item lives on another node, so it is encoded as a remote reference
                         // into AnalogRemote and not as a block/item pair.
-                        VisualBlock targetBlock5 = nmtoUse.Nodes[(Convert.ToInt16(modVal[0]))].BlockNumberList.FindBlockNumber(Convert.ToInt16(modVal[2]));
+                        VisualBlock targetBlock = nmtoUse.Nodes[(Convert.ToInt16(modVal[0]))].BlockNumberList.FindBlockNumber(Convert.ToInt16(modVal[2]));
 
-                        if (targetBlock5 != null)
+                        if (targetBlock != null)
                         {
 
 
-                            // Both branches build the same word. Only the names of the locals
-                            // differ.
-                            if (targetBlock5.Inputs.Count < Convert.ToInt16(modVal[3]) + 1)
+                            // Both branches build the same word.
+                            if (targetBlock.Inputs.Count < Convert.ToInt16(modVal[3]) + 1)
                             {
-                                int p16 = 8;
-                                int offset16 = 0;
+                                int remoteArrayType = 8;
+                                int remoteOffset = 0;
                                 // This writes "1" into the array held by the MDBList dictionary,
                                 // so the entry stays marked remote after this build.
                                 modVal[1] = "1";
@@ -511,7 +510,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                                     // word points at entry 0.
                                     if (anarem[i] == ("N" + modVal[0] + ".B" + modVal[2] + ".It" + modVal[3]))
                                     {
-                                        offset16 = i;
+                                        remoteOffset = i;
                                     }
                                 }
 
@@ -521,9 +520,9 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                                 // offset, and the low nibble holds the value 8. For example,
                                 // offset 2 gives (2<<4) + 8 + 0x8000 = 0x8028. Offsets of 2048 or
                                 // more overflow into bit 15.
-                                UInt16 bnumshift = (UInt16)((offset16) << 4);
+                                UInt16 bnumshift = (UInt16)((remoteOffset) << 4);
 
-                                UInt16 inumshift = (UInt16)(p16);
+                                UInt16 inumshift = (UInt16)(remoteArrayType);
 
                                 UInt16 finalintteger = (UInt16)(bnumshift + inumshift);
 
@@ -531,14 +530,14 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
 
                                 modRegBytes[ii] = finalintteger;
 
-                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + offset16 + " Array : " + p16);
+                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + remoteOffset + " Array : " + remoteArrayType);
 
                             }
 
                             else
                             {
-                                int p14 = 8;
-                                int offset14 = 0;
+                                int remoteArrayType = 8;
+                                int remoteOffset = 0;
                                 modVal[1] = "1";
                                 var anarem = blockwareDefinition.AnalogRemote.ToArray();
 
@@ -546,15 +545,15 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                                 {
                                     if (anarem[i] == ("N" + modVal[0] + ".B" + modVal[2] + ".It" + modVal[3]))
                                     {
-                                        offset14 = i;
+                                        remoteOffset = i;
                                     }
                                 }
 
                                 UInt16 localRemotebit = (UInt16)((Convert.ToInt16(modVal[1])) << 15 & 0x8000);
 
-                                UInt16 bnumshift = (UInt16)((offset14) << 4);
+                                UInt16 bnumshift = (UInt16)((remoteOffset) << 4);
 
-                                UInt16 inumshift = (UInt16)(p14);
+                                UInt16 inumshift = (UInt16)(remoteArrayType);
 
                                 UInt16 finalintteger = (UInt16)(bnumshift + inumshift);
 
@@ -562,7 +561,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
 
                                 modRegBytes[ii] = finalintteger;
 
-                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + offset14 + " Array : " + p14);
+                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + remoteOffset + " Array : " + remoteArrayType);
 
                             }
 
@@ -662,15 +661,15 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                     else
                     {
 
-                        VisualBlock targetBlock6 = nmtoUse.Nodes[(Convert.ToInt16(modVal[0]))].BlockNumberList.FindBlockNumber(Convert.ToInt16(modVal[2]));
+                        VisualBlock targetBlock = nmtoUse.Nodes[(Convert.ToInt16(modVal[0]))].BlockNumberList.FindBlockNumber(Convert.ToInt16(modVal[2]));
 
-                        if (targetBlock6 != null)
+                        if (targetBlock != null)
                         {
 
-                            if (targetBlock6.Inputs.Count < Convert.ToInt16(modVal[3]) + 1)
+                            if (targetBlock.Inputs.Count < Convert.ToInt16(modVal[3]) + 1)
                             {
-                                int p16 = 7;
-                                int offset16 = 0;
+                                int remoteArrayType = 7;
+                                int remoteOffset = 0;
                                 // This changes the shared MDBList entry in the same way as the
                                 // register build does.
                                 modVal[1] = "1";
@@ -680,7 +679,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                                 {
                                     if (disrem[i] == ("N" + modVal[0] + ".B" + modVal[2] + ".It" + modVal[3]))
                                     {
-                                        offset16 = i;
+                                        remoteOffset = i;
                                     }
                                 }
 
@@ -688,9 +687,9 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                                 UInt16 localRemotebit = (UInt16)((Convert.ToInt16(modVal[1])) << 15 & 0x8000);
 
                                 // Example: offset 3 gives (3<<4) + 7 + 0x8000 = 0x8037.
-                                UInt16 bnumshift = (UInt16)((offset16) << 4);
+                                UInt16 bnumshift = (UInt16)((remoteOffset) << 4);
 
-                                UInt16 inumshift = (UInt16)(p16);
+                                UInt16 inumshift = (UInt16)(remoteArrayType);
 
                                 UInt16 finalintteger = (UInt16)(bnumshift + inumshift);
 
@@ -698,14 +697,14 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
 
                                 modRegBytes[ii] = finalintteger;
 
-                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + offset16 + " Array : " + p16);
+                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + remoteOffset + " Array : " + remoteArrayType);
 
                             }
 
                             else
                             {
-                                int p15 = 7;
-                                int offset15 = 0;
+                                int remoteArrayType = 7;
+                                int remoteOffset = 0;
                                 modVal[1] = "1";
                                 var disrem = blockwareDefinition.DiscreteRemote.ToArray();
 
@@ -713,15 +712,15 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                                 {
                                     if (disrem[i] == ("N" + modVal[0] + ".B" + modVal[2] + ".It" + modVal[3]))
                                     {
-                                        offset15 = i;
+                                        remoteOffset = i;
                                     }
                                 }
 
                                 UInt16 localRemotebit = (UInt16)((Convert.ToInt16(modVal[1])) << 15 & 0x8000);
 
-                                UInt16 bnumshift = (UInt16)((offset15) << 4);
+                                UInt16 bnumshift = (UInt16)((remoteOffset) << 4);
 
-                                UInt16 inumshift = (UInt16)(p15);
+                                UInt16 inumshift = (UInt16)(remoteArrayType);
 
                                 UInt16 finalintteger = (UInt16)(bnumshift + inumshift);
 
@@ -729,7 +728,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
 
                                 modRegBytes[ii] = finalintteger;
 
-                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + offset15 + " Array : " + p15);
+                                text.Add("Address : " + kk + " Node : " + modVal[0] + " Local/Remote : " + modVal[1] + " Offset : " + remoteOffset + " Array : " + remoteArrayType);
 
                             }
 
