@@ -1043,7 +1043,7 @@ namespace VelvaVio.ComObjects
             // after another. Each block is a BlockRuntime header followed by NumItems item
             // structs. BlockPointerSpace and any trailing padding are never read, and
             // BlockPointerSpace is left null in the result.
-            ConfigStruct.ConfigWithProtectedMemory thisClasses = new ConfigStruct.ConfigWithProtectedMemory();
+            ConfigStruct.ConfigWithProtectedMemory config = new ConfigStruct.ConfigWithProtectedMemory();
             ConfigStruct.Config temporaryStruct = new ConfigStruct.Config();
             int classSize = System.Runtime.InteropServices.Marshal.SizeOf(temporaryStruct);
             IntPtr intPtrclass = System.Runtime.InteropServices.Marshal.AllocHGlobal(classSize);
@@ -1057,23 +1057,23 @@ namespace VelvaVio.ComObjects
             temporaryStruct = (ConfigStruct.Config)System.Runtime.InteropServices.Marshal.PtrToStructure(intPtrclass, temporaryStruct.GetType());
             System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtrclass);
 
-            thisClasses.BlockDataCRC = temporaryStruct.BlockDataCRC;
-            thisClasses.Blockware_Maj_Ver = temporaryStruct.Blockware_Maj_Ver;
-            thisClasses.CRC = temporaryStruct.CRC;
-            thisClasses.Error = temporaryStruct.Error;
-            thisClasses.LastBlock = temporaryStruct.LastBlock;
-            thisClasses.ModbusPanelCRC = temporaryStruct.ModbusPanelCRC;
-            thisClasses.Name = temporaryStruct.Name;
-            thisClasses.NullTerminator = temporaryStruct.NullTerminator;
-            thisClasses.PLINK_IA_Enabled = temporaryStruct.PLINK_IA_Enabled;
-            thisClasses.TagsLayoutID = temporaryStruct.TagsLayoutID;
-            thisClasses.Updating = temporaryStruct.Updating;
-            thisClasses.UserVersion = temporaryStruct.UserVersion;
+            config.BlockDataCRC = temporaryStruct.BlockDataCRC;
+            config.Blockware_Maj_Ver = temporaryStruct.Blockware_Maj_Ver;
+            config.CRC = temporaryStruct.CRC;
+            config.Error = temporaryStruct.Error;
+            config.LastBlock = temporaryStruct.LastBlock;
+            config.ModbusPanelCRC = temporaryStruct.ModbusPanelCRC;
+            config.Name = temporaryStruct.Name;
+            config.NullTerminator = temporaryStruct.NullTerminator;
+            config.PLINK_IA_Enabled = temporaryStruct.PLINK_IA_Enabled;
+            config.TagsLayoutID = temporaryStruct.TagsLayoutID;
+            config.Updating = temporaryStruct.Updating;
+            config.UserVersion = temporaryStruct.UserVersion;
             // Blocks is sized LastBlock + 1 rather than 1000, so LastBlock 4 reads five blocks.
             // The image must hold that many blocks packed in order. If it holds fewer, later reads
             // run into the pointer space or padding, and a too-short arr makes Marshal.Copy throw.
-            thisClasses.Blocks = new BlockRuntimeWithProtectedMemory[thisClasses.LastBlock + 1];
-            for (int i = 0; i < thisClasses.LastBlock + 1; i++)
+            config.Blocks = new BlockRuntimeWithProtectedMemory[config.LastBlock + 1];
+            for (int i = 0; i < config.LastBlock + 1; i++)
             {
                 BlockRuntime tempBlock = new BlockRuntime();
                 Int32 rawBlocksize = System.Runtime.InteropServices.Marshal.SizeOf(tempBlock);
@@ -1082,49 +1082,49 @@ namespace VelvaVio.ComObjects
                 arrOffset += rawBlocksize;
                 tempBlock = (BlockRuntime)System.Runtime.InteropServices.Marshal.PtrToStructure(tempBlockPtr, tempBlock.GetType());
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(tempBlockPtr);
-                thisClasses.Blocks[i].Alignment1 = tempBlock.Alignment1;
-                thisClasses.Blocks[i].Alignment2 = tempBlock.Alignment2;
-                thisClasses.Blocks[i].Alignment3 = tempBlock.Alignment3;
-                thisClasses.Blocks[i].Alignment4 = tempBlock.Alignment4;
-                thisClasses.Blocks[i].Alignment5 = tempBlock.Alignment5;
-                thisClasses.Blocks[i].BlockFuncNum = tempBlock.BlockFuncNum;
-                thisClasses.Blocks[i].BlockVersion = tempBlock.BlockVersion;
-                thisClasses.Blocks[i].CRC = tempBlock.CRC;
-                thisClasses.Blocks[i].FirstRun = tempBlock.FirstRun;
-                thisClasses.Blocks[i].Message = tempBlock.Message;
-                thisClasses.Blocks[i].Name = tempBlock.Name;
-                thisClasses.Blocks[i].NullTerminator1 = tempBlock.NullTerminator1;
-                thisClasses.Blocks[i].NullTerminator2 = tempBlock.NullTerminator2;
-                thisClasses.Blocks[i].NumItems = tempBlock.NumItems;
-                thisClasses.Blocks[i].UniqueID1 = tempBlock.UniqueID1;
-                thisClasses.Blocks[i].UniqueID10 = tempBlock.UniqueID10;
-                thisClasses.Blocks[i].UniqueID11 = tempBlock.UniqueID11;
-                thisClasses.Blocks[i].UniqueID12 = tempBlock.UniqueID12;
-                thisClasses.Blocks[i].UniqueID13 = tempBlock.UniqueID13;
-                thisClasses.Blocks[i].UniqueID14 = tempBlock.UniqueID14;
-                thisClasses.Blocks[i].UniqueID15 = tempBlock.UniqueID15;
-                thisClasses.Blocks[i].UniqueID16 = tempBlock.UniqueID16;
-                thisClasses.Blocks[i].UniqueID2 = tempBlock.UniqueID2;
-                thisClasses.Blocks[i].UniqueID3 = tempBlock.UniqueID3;
-                thisClasses.Blocks[i].UniqueID4 = tempBlock.UniqueID4;
-                thisClasses.Blocks[i].UniqueID5 = tempBlock.UniqueID5;
-                thisClasses.Blocks[i].UniqueID6 = tempBlock.UniqueID6;
-                thisClasses.Blocks[i].UniqueID7 = tempBlock.UniqueID7;
-                thisClasses.Blocks[i].UniqueID8 = tempBlock.UniqueID8;
-                thisClasses.Blocks[i].UniqueID9 = tempBlock.UniqueID9;
-                thisClasses.Blocks[i].Updating = tempBlock.Updating;
+                config.Blocks[i].Alignment1 = tempBlock.Alignment1;
+                config.Blocks[i].Alignment2 = tempBlock.Alignment2;
+                config.Blocks[i].Alignment3 = tempBlock.Alignment3;
+                config.Blocks[i].Alignment4 = tempBlock.Alignment4;
+                config.Blocks[i].Alignment5 = tempBlock.Alignment5;
+                config.Blocks[i].BlockFuncNum = tempBlock.BlockFuncNum;
+                config.Blocks[i].BlockVersion = tempBlock.BlockVersion;
+                config.Blocks[i].CRC = tempBlock.CRC;
+                config.Blocks[i].FirstRun = tempBlock.FirstRun;
+                config.Blocks[i].Message = tempBlock.Message;
+                config.Blocks[i].Name = tempBlock.Name;
+                config.Blocks[i].NullTerminator1 = tempBlock.NullTerminator1;
+                config.Blocks[i].NullTerminator2 = tempBlock.NullTerminator2;
+                config.Blocks[i].NumItems = tempBlock.NumItems;
+                config.Blocks[i].UniqueID1 = tempBlock.UniqueID1;
+                config.Blocks[i].UniqueID10 = tempBlock.UniqueID10;
+                config.Blocks[i].UniqueID11 = tempBlock.UniqueID11;
+                config.Blocks[i].UniqueID12 = tempBlock.UniqueID12;
+                config.Blocks[i].UniqueID13 = tempBlock.UniqueID13;
+                config.Blocks[i].UniqueID14 = tempBlock.UniqueID14;
+                config.Blocks[i].UniqueID15 = tempBlock.UniqueID15;
+                config.Blocks[i].UniqueID16 = tempBlock.UniqueID16;
+                config.Blocks[i].UniqueID2 = tempBlock.UniqueID2;
+                config.Blocks[i].UniqueID3 = tempBlock.UniqueID3;
+                config.Blocks[i].UniqueID4 = tempBlock.UniqueID4;
+                config.Blocks[i].UniqueID5 = tempBlock.UniqueID5;
+                config.Blocks[i].UniqueID6 = tempBlock.UniqueID6;
+                config.Blocks[i].UniqueID7 = tempBlock.UniqueID7;
+                config.Blocks[i].UniqueID8 = tempBlock.UniqueID8;
+                config.Blocks[i].UniqueID9 = tempBlock.UniqueID9;
+                config.Blocks[i].Updating = tempBlock.Updating;
                 // The item bytes are NumItems times the marshalled item size, matching how
                 // getBlockItemArray packed them. getItemListFromBytes can turn them back into
                 // items.
-                thisClasses.Blocks[i].Items = new Byte[(thisClasses.Blocks[i].NumItems * System.Runtime.InteropServices.Marshal.SizeOf(new BlockItemRuntime()))];
-                for (int j = 0; j < thisClasses.Blocks[i].Items.Length; j++)
+                config.Blocks[i].Items = new Byte[(config.Blocks[i].NumItems * System.Runtime.InteropServices.Marshal.SizeOf(new BlockItemRuntime()))];
+                for (int j = 0; j < config.Blocks[i].Items.Length; j++)
                 {
-                    thisClasses.Blocks[i].Items[j] = arr[arrOffset + j];
+                    config.Blocks[i].Items[j] = arr[arrOffset + j];
                 }
-                arrOffset += thisClasses.Blocks[i].Items.Length;
+                arrOffset += config.Blocks[i].Items.Length;
             }
 
-            return thisClasses;
+            return config;
         }
     }
 }
