@@ -828,13 +828,11 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 // "true", packs as 0.
                 if (i == "1")
                 {
-                    bool tt = true;
-                    b.Add(tt);
+                    b.Add(true);
                 }
                 else
                 {
-                    bool tf = false;
-                    b.Add(tf);
+                    b.Add(false);
                 }
             }
 
@@ -917,13 +915,11 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
             {
                 if (i == "1")
                 {
-                    bool tt = true;
-                    b.Add(tt);
+                    b.Add(true);
                 }
                 else
                 {
-                    bool tf = false;
-                    b.Add(tf);
+                    b.Add(false);
                 }
             }
 

@@ -870,13 +870,11 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
             {
                 if (item == "1")
                 {
-                    bool item_bool = true;
-                    bool_list.Add(item_bool);
+                    bool_list.Add(true);
                 }
                 else
                 {
-                    bool item_bool = false;
-                    bool_list.Add(item_bool);
+                    bool_list.Add(false);
                 }
             }
 
@@ -958,13 +956,11 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
             {
                 if (item == "1")
                 {
-                    bool item_bool = true;
-                    bool_list.Add(item_bool);
+                    bool_list.Add(true);
                 }
                 else
                 {
-                    bool item_bool = false;
-                    bool_list.Add(item_bool);
+                    bool_list.Add(false);
                 }
             }
 
