@@ -98,10 +98,10 @@ namespace VelvaVio
             BlockVM highest = null ;
             for (var i = 0; i < blocks.Count; i++)
             {
-                foreach (BlockVM designerItem in blocks)
+                foreach (BlockVM block in blocks)
                 {
-                    if (highest == null) { highest = designerItem; }
-                    else if (designerItem.blockNumber > highest.blockNumber) { highest = designerItem; }
+                    if (highest == null) { highest = block; }
+                    else if (block.blockNumber > highest.blockNumber) { highest = block; }
                 }
             }
             if (highest != null) { Highest = highest.blockNumber; }
@@ -196,9 +196,9 @@ namespace VelvaVio
                     {
                         foreach (DesignerItem d in allDiitems)
                         {
-                            var designerItem = (BlockVM)d.Content;
+                            var block = (BlockVM)d.Content;
                             if (highestDi == null) { highestDi = d; }
-                            else if (designerItem.blockNumber > ((BlockVM)highestDi.Content).blockNumber) { highestDi = d; }
+                            else if (block.blockNumber > ((BlockVM)highestDi.Content).blockNumber) { highestDi = d; }
                         }
                     }
                     if (highestDi != null)
