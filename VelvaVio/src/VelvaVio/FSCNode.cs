@@ -114,7 +114,7 @@ namespace VelvaVio
 
         public void CompareConfigurations()
         {
-            var noAllFiles = false;
+            var parameters = false;
             const bool FSC = true;
 
             var application = App.Instance;
@@ -123,10 +123,10 @@ namespace VelvaVio
             // the comparison.
             if (nodeSelector.ShowDialogIfNeeded() != true) return;
             var options = new FSCBufferObjects.CompareOptions();
-            // If the options dialog is cancelled, noAllFiles stays false.
+            // If the options dialog is cancelled, parameters stays false.
             if (options.ShowDialog() == true)
             {
-                noAllFiles = options.all;
+                parameters = options.all;
             }
             var logList = new List<string>();
 
@@ -169,7 +169,7 @@ namespace VelvaVio
                         list2,
                         node2,
                         false,
-                        noAllFiles, 
+                        parameters, 
                         FSC);
                     foreach (var line in inputConResults)
                     {
