@@ -74,9 +74,7 @@ namespace VelvaVio
                 // The read string goes to readmodbusConfig and the original string to
                 // originalModbusConfig. Swapping them would reverse the direction of the network
                 // settings copy.
-                bool different =
-                Compare2files(original, convertFunctions1.newConStruct, convertFunctions2.newConStruct, original.LoadedDef, false, combstring2, combstring1);
-            return different;
+            return Compare2files(original, convertFunctions1.newConStruct, convertFunctions2.newConStruct, original.LoadedDef, false, combstring2, combstring1);
         }
         /// <summary>
         /// The flag for copy mode decides the side effects. When it is false, the log is written to
