@@ -163,8 +163,7 @@ namespace VelvaVio
         {
             // Column row for the [String.0.1] section. Every name row below must keep these 15
             // fields in this order.
-            string DefaultName = "Name,Value,Extent,Length,Encode,Access,Sim,OnWrite,Label,Desc,Class,FormType,ColType,Color / Color,Sec / Access";
-            return DefaultName;
+            return "Name,Value,Extent,Length,Encode,Access,Sim,OnWrite,Label,Desc,Class,FormType,ColType,Color / Color,Sec / Access";
         }
 
         /// <summary>
