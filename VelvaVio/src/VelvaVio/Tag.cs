@@ -160,13 +160,13 @@ namespace VelvaVio
                             {
                                 if (NMtoUse.offpageconnectors.offpageconnectorNames.Contains(TagBlock.at.DisplayName))
                                 {
-                                    OffPageConnector tidx = NMtoUse.offpageconnectors.getOFFpageConnector(TagBlock.at.DisplayName);
-                                    tidx.addItem(TagBlock);
+                                    OffPageConnector existingOffpage = NMtoUse.offpageconnectors.getOFFpageConnector(TagBlock.at.DisplayName);
+                                    existingOffpage.addItem(TagBlock);
                                     TagBlock.OffPageName = TagBlock.at.DisplayName;
                                     TagBlock.isOffscreenSource = true;
                                     // Source is overwritten, so the block made off-page most
                                     // recently becomes the source for that name.
-                                    tidx.Source = TagBlock;
+                                    existingOffpage.Source = TagBlock;
                                 }
                                 else
                                 {
@@ -180,11 +180,11 @@ namespace VelvaVio
                             {
                                 if (FSCNMtoUse.OffpageConnectors.offpageconnectorNames.Contains(TagBlock.at.DisplayName))
                                 {
-                                    OffPageConnector tidx = FSCNMtoUse.OffpageConnectors.getOFFpageConnector(TagBlock.at.DisplayName);
-                                    tidx.addItem(TagBlock);
+                                    OffPageConnector existingOffpage = FSCNMtoUse.OffpageConnectors.getOFFpageConnector(TagBlock.at.DisplayName);
+                                    existingOffpage.addItem(TagBlock);
                                     TagBlock.OffPageName = TagBlock.at.DisplayName;
                                     TagBlock.isOffscreenSource = true;
-                                    tidx.Source = TagBlock;
+                                    existingOffpage.Source = TagBlock;
                                 }
                                 else
                                 {
@@ -204,11 +204,11 @@ namespace VelvaVio
                             {
                                 if (NMtoUse.offpageconnectors.offpageconnectorNames.Contains(TagBlock.dt.DisplayName))
                                 {
-                                    OffPageConnector tidx = NMtoUse.offpageconnectors.getOFFpageConnector(TagBlock.dt.DisplayName);
-                                    tidx.addItem(TagBlock);
+                                    OffPageConnector existingOffpage = NMtoUse.offpageconnectors.getOFFpageConnector(TagBlock.dt.DisplayName);
+                                    existingOffpage.addItem(TagBlock);
                                     TagBlock.OffPageName = TagBlock.dt.DisplayName;
                                     TagBlock.isOffscreenSource = true;
-                                    tidx.Source = TagBlock;
+                                    existingOffpage.Source = TagBlock;
                                 }
                                 else
                                 {
@@ -222,11 +222,11 @@ namespace VelvaVio
                             {
                                 if (FSCNMtoUse.OffpageConnectors.offpageconnectorNames.Contains(TagBlock.dt.DisplayName))
                                 {
-                                    OffPageConnector tidx = FSCNMtoUse.OffpageConnectors.getOFFpageConnector(TagBlock.dt.DisplayName);
-                                    tidx.addItem(TagBlock);
+                                    OffPageConnector existingOffpage = FSCNMtoUse.OffpageConnectors.getOFFpageConnector(TagBlock.dt.DisplayName);
+                                    existingOffpage.addItem(TagBlock);
                                     TagBlock.OffPageName = TagBlock.dt.DisplayName;
                                     TagBlock.isOffscreenSource = true;
-                                    tidx.Source = TagBlock;
+                                    existingOffpage.Source = TagBlock;
                                 }
                                 else
                                 {
@@ -258,12 +258,12 @@ namespace VelvaVio
             {
                 if (value != null)
                 {
-                    string message = value;
+                    string newName = value;
                     char x = '&';
                     // The name is spliced into XAML text without escaping, and a bare & would make
                     // that text fail to parse, so it is replaced with _. The stored name is the
                     // replaced one.
-                    message = message.Replace(x, '_');
+                    newName = newName.Replace(x, '_');
                     string oldname = name;
                     // Captured before cleanupOffPage runs, because cleanupOffPage resets
                     // offpageable to false; the saved flag decides whether to re-register at the
@@ -286,15 +286,15 @@ namespace VelvaVio
                             // the spaces.
                             if (coreBlock.Contains("Text=\"Tag\""))
                             {
-                                xaml = coreBlock.Replace("Text=\"Tag\"", "Text=\"" + message + "\"");
+                                xaml = coreBlock.Replace("Text=\"Tag\"", "Text=\"" + newName + "\"");
                             }
                             else if (coreBlock.Contains("Text=\"" + oldname + "\""))
                             {
-                                xaml = coreBlock.Replace("Text=\"" + oldname + "\"", "Text=\"" + message + "\"");
+                                xaml = coreBlock.Replace("Text=\"" + oldname + "\"", "Text=\"" + newName + "\"");
                             }
                             else if (coreBlock.Contains("Text=\" " + oldname + " \""))
                             {
-                                xaml = coreBlock.Replace("Text=\" " + oldname + " \"", "Text=\"" + message + "\"");
+                                xaml = coreBlock.Replace("Text=\" " + oldname + " \"", "Text=\"" + newName + "\"");
                             }
                             else if (coreBlock.Contains("Text=\""))
                             {
@@ -303,11 +303,11 @@ namespace VelvaVio
                                 // Any other content is reloaded unchanged.
                                 if (TagBlock.Content.GetType() == typeof(Border))
                                 {
-                                    Border stuff = (Border)TagBlock.Content;
-                                    TextBlock text = (TextBlock)stuff.Child;
-                                    text.Text = message;
-                                    stuff.Child = text;
-                                    TagBlock.Content = stuff;
+                                    Border border = (Border)TagBlock.Content;
+                                    TextBlock text = (TextBlock)border.Child;
+                                    text.Text = newName;
+                                    border.Child = text;
+                                    TagBlock.Content = border;
                                     xaml = XamlWriter.Save(TagBlock.Content);
                                 }
                                 else
@@ -323,7 +323,7 @@ namespace VelvaVio
                                 // is a self-closing element. The Text attribute and the closing
                                 // tags are then appended to that element.
                                 xaml = coreBlock.Substring(0, coreBlock.Length - 11);
-                                xaml = xaml + "Text=\"" + message + "\"" + "/></Border>";
+                                xaml = xaml + "Text=\"" + newName + "\"" + "/></Border>";
                             }
                             // Reloading builds a new object tree and replaces the content, so any
                             // reference held to the old content or its TextBlock no longer reaches
@@ -335,7 +335,7 @@ namespace VelvaVio
                     }
                     // Stored even when the value was unchanged or TagBlock is null, so a tag
                     // without a block still keeps its name.
-                    name = message;
+                    name = newName;
                     if (isOffpage)
                     {
                         // Re-adds the block to the off-page connectors. The connector names come
@@ -359,9 +359,9 @@ namespace VelvaVio
             {
                 if (value != null)
                 {
-                    string message = value;
+                    string newName = value;
                     char x = '&';
-                    message = message.Replace(x, '_');
+                    newName = newName.Replace(x, '_');
                     string oldname = name;
                     bool isOffPage = offpageable;
                     if (value != oldname)
@@ -373,39 +373,39 @@ namespace VelvaVio
                             string xaml = null;
                             if (coreBlock.Contains("Text=\"Alarm Tag\""))
                             {
-                                xaml = coreBlock.Replace("Text=\"Alarm Tag\"", "Text=\"" + message + "\"");
+                                xaml = coreBlock.Replace("Text=\"Alarm Tag\"", "Text=\"" + newName + "\"");
                             }
                             else if (coreBlock.Contains("Text=\"" + oldname + "\""))
                             {
-                                xaml = coreBlock.Replace("Text=\"" + oldname + "\"", "Text=\"" + message + "\"");
+                                xaml = coreBlock.Replace("Text=\"" + oldname + "\"", "Text=\"" + newName + "\"");
                             }
                             else if (coreBlock.Contains("Text=\" " + oldname + " \""))
                             {
-                                xaml = coreBlock.Replace("Text=\" " + oldname + " \"", "Text=\"" + message + "\"");
+                                xaml = coreBlock.Replace("Text=\" " + oldname + " \"", "Text=\"" + newName + "\"");
                             }
                             else if (coreBlock.Contains("Text=\""))
                             {
                                 // Unlike DisplayName, there is no type check here. The content
                                 // must be a Border holding a TextBlock, or the cast throws
                                 // InvalidCastException.
-                                Border stuff = (Border)this.TagBlock.Content;
-                                TextBlock text = (TextBlock)stuff.Child;
-                                text.Text = message;
-                                stuff.Child = text;
-                                this.TagBlock.Content = stuff;
+                                Border border = (Border)this.TagBlock.Content;
+                                TextBlock text = (TextBlock)border.Child;
+                                text.Text = newName;
+                                border.Child = text;
+                                this.TagBlock.Content = border;
                                 xaml = XamlWriter.Save(this.TagBlock.Content);
                             }
                             else
                             {
                                 xaml = coreBlock.Substring(0, coreBlock.Length - 11);
-                                xaml = xaml + "Text=\"" + message + "\"" + "/></Border>";
+                                xaml = xaml + "Text=\"" + newName + "\"" + "/></Border>";
                             }
                             object temp = XamlReader.Load(XmlReader.Create(new StringReader(xaml)));
                             this.TagBlock.Content = temp;
 
                         }
                     }
-                    name = message;
+                    name = newName;
                     if (isOffPage)
                     {
                         this.OffPageable = true;
@@ -619,7 +619,7 @@ namespace VelvaVio
             }
         }
         public Dictionary<int, string[]> multiStates { get; set; }
-        Dictionary<string, string> thitoinh;
+        Dictionary<string, string> _thingsToInherit;
 
         public Dictionary<string, string> thingsToInherit
         {
@@ -627,17 +627,17 @@ namespace VelvaVio
             {
                 // Created on first read; assigning null makes the next read return a new empty
                 // dictionary.
-                if (thitoinh == null)
+                if (_thingsToInherit == null)
                 {
-                    thitoinh = new Dictionary<string, string>();
+                    _thingsToInherit = new Dictionary<string, string>();
                 }
-                return thitoinh;
+                return _thingsToInherit;
             }
             set
             {
-                if (thitoinh != value)
+                if (_thingsToInherit != value)
                 {
-                    thitoinh = value;
+                    _thingsToInherit = value;
                 }
             }
         }
@@ -765,19 +765,19 @@ namespace VelvaVio
                 // toward zero. Min 12345 with divisor 10 gives 1234, and -15 gives -1. A divisor
                 // of 0 leaves them as given. Text that is not an integer throws FormatException,
                 // and null converts to 0.
-                long tidx = Convert.ToInt64(this.minValue);
+                long scaledMin = Convert.ToInt64(this.minValue);
                 if (this.tagReadDivisor != 0)
                 {
-                    tidx /= tagReadDivisor;
+                    scaledMin /= tagReadDivisor;
                 }
-                this.minValue = tidx.ToString();
+                this.minValue = scaledMin.ToString();
                 this.maxValue = inout.Max;
-                long tidx2 = Convert.ToInt64(this.maxValue);
+                long scaledMax = Convert.ToInt64(this.maxValue);
                 if (this.tagReadDivisor != 0)
                 {
-                    tidx2 /= tagReadDivisor;
+                    scaledMax /= tagReadDivisor;
                 }
-                this.maxValue = tidx2.ToString();
+                this.maxValue = scaledMax.ToString();
                 this.digitsafterDP = (inout.DefaultTagDecPt).ToString();
                 // Five digits in total, so DefaultTagDecPt 2 gives 3 digits before the point and 2
                 // after.
