@@ -1066,21 +1066,21 @@ namespace VelvaVio
 		/// </summary>
 		public void LoadBlockExpanders()
 		{
-			var tempb = new ObservableCollection<BlockVM>();
+			var expanders = new ObservableCollection<BlockVM>();
 
 			foreach (BelviLia.Block blck in ((FSCItemSet) BlockBox).GetAllBlocks())
 			{
 				var temp = new BlockVM(FSCBlocktoPCC4BlockConverter(blck));
 
-				tempb.Add(temp);
+				expanders.Add(temp);
 			}
 
-			var newValue = App.Instance;
+			var app = App.Instance;
 
 			// Without an App instance the collection is built but not published. The StartWindow
 			// resource "Bloxen" is replaced as a whole, not edited in place.
-			if (newValue != null)
-				((FrameworkElement) newValue.StartWindow).Resources["Bloxen"] = tempb;
+			if (app != null)
+				((FrameworkElement) app.StartWindow).Resources["Bloxen"] = expanders;
 		}
 
 
