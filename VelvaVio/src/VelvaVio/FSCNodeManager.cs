@@ -1503,22 +1503,22 @@ namespace VelvaVio
 
 				foreach (var node in root.Elements("Nodes").Elements("Node"))
 				{
-					var temp = new FSCNode();
+					var newNode = new FSCNode();
 
-					temp.NodeNumber = Convert.ToInt16(node.Element("NodeNumber").Value);
-					temp.Description = node.Element("Description").Value;
+					newNode.NodeNumber = Convert.ToInt16(node.Element("NodeNumber").Value);
+					newNode.Description = node.Element("Description").Value;
 
 					// A present NextBlockNum requires BlockIncrement too. When NextBlockNum is
 					// absent, both keep the defaults of a new FSCNode.
 					if (node.Element("NextBlockNum") != null)
 					{
-						temp.NextBlockNumber = Convert.ToInt16(node.Element("NextBlockNum")?.Value);
-						temp.NextBlockincrement = Convert.ToInt16(node.Element("BlockIncrement").Value);
+						newNode.NextBlockNumber = Convert.ToInt16(node.Element("NextBlockNum")?.Value);
+						newNode.NextBlockincrement = Convert.ToInt16(node.Element("BlockIncrement").Value);
 					}
 
 					// AddNode ignores a repeated node number, so the first Node element with that
 					// number wins.
-					AddNode(temp);
+					AddNode(newNode);
 				}
 
 				// Files with no Node elements hold the whole drawing at the root. It is opened as
@@ -1635,18 +1635,18 @@ namespace VelvaVio
 				// Compared nodes go into this manager's own Nodes dictionary.
 				foreach (var node in root.Elements("Nodes").Elements("Node"))
 				{
-					var temp = new FSCNode();
+					var newNode = new FSCNode();
 
-					temp.NodeNumber = Convert.ToInt16(node.Element("NodeNumber").Value);
-					temp.Description = node.Element("Description").Value;
+					newNode.NodeNumber = Convert.ToInt16(node.Element("NodeNumber").Value);
+					newNode.Description = node.Element("Description").Value;
 
 					if (node.Element("NextBlockNum") != null)
 					{
-						temp.NextBlockNumber = Convert.ToInt16(node.Element("NextBlockNum")?.Value);
-						temp.NextBlockincrement = Convert.ToInt16(node.Element("BlockIncrement").Value);
+						newNode.NextBlockNumber = Convert.ToInt16(node.Element("NextBlockNum")?.Value);
+						newNode.NextBlockincrement = Convert.ToInt16(node.Element("BlockIncrement").Value);
 					}
 
-					AddNode(temp);
+					AddNode(newNode);
 				}
 
 				if (Nodes.Count != 0)
