@@ -1701,9 +1701,9 @@ namespace VelvaVio
 			int outOutputNumber, string newvalue)
 		{
 			// NodeNumber must be a key of Nodes, or the indexer throws.
-			foreach (var nd in Nodes[NodeNumber].NodePages.Keys)
+			foreach (var page in Nodes[NodeNumber].NodePages.Keys)
 			{
-				var can = Nodes[NodeNumber].NodePages[nd];
+				var can = Nodes[NodeNumber].NodePages[page];
 				var items = new List<DesignerItem>();
 				foreach (var item in can.Children.OfType<DesignerItem>())
 				{
@@ -1713,15 +1713,15 @@ namespace VelvaVio
 				foreach (var item in items)
 					if (item.itemType == "Block")
 					{
-						var value = can.canVMod.BlockVMtoVisualBlockConverter((BlockVM) item.Content,
+						var visualBlock = can.canVMod.BlockVMtoVisualBlockConverter((BlockVM) item.Content,
 							(FSCItemSet) GlobalVariables.LoadedItemDef);
 
-						if ((newvalue != null) && (value.blockNumber == inBlockNumber))
+						if ((newvalue != null) && (visualBlock.blockNumber == inBlockNumber))
 						{
 							// initemNumber is 1-based, so 1 addresses Inputs[0]. A null newvalue
 							// changes nothing.
-							value.Inputs[initemNumber - 1].Value = newvalue.ToString();
-							value.changeTextBlock();
+							visualBlock.Inputs[initemNumber - 1].Value = newvalue.ToString();
+							visualBlock.changeTextBlock();
 						}
 					}
 			}
@@ -1953,11 +1953,11 @@ namespace VelvaVio
 
 			// Every block is checked even after a failure, so all mismatches are logged in one
 			// pass. The result is true only when no block failed.
-			foreach (var node in dcs.NodePages.Keys)
-				foreach (var item in dcs.NodePages[node].Children.OfType<DesignerItem>())
+			foreach (var page in dcs.NodePages.Keys)
+				foreach (var item in dcs.NodePages[page].Children.OfType<DesignerItem>())
 					if (item.itemType == "Block")
 					{
-						var block = dcs.NodePages[node].canVMod.BlockVMtoVisualBlockConverter(item, set);
+						var block = dcs.NodePages[page].canVMod.BlockVMtoVisualBlockConverter(item, set);
 
 
 						if (BlockVersionCheck(block, set, eCheck))
