@@ -1113,11 +1113,11 @@ namespace VelvaVio
                                     && connec.connVMod.InputBi != null)
                                 {
                                     BlockVM thisTestBlock = (BlockVM)(connec.connVMod.SinkCt.conVMod.ParentDesignerItemDI.Content);
-                                    int outputNum = connec.connVMod.InputBi.itemID;
+                                    int inputNum = connec.connVMod.InputBi.itemID;
                                     // InputBi.itemID is used as an index into Inputs, so it must
                                     // be the input's position in that list. A tag may feed a block
                                     // input only when that input is Retentive.
-                                    if (!thisTestBlock.Inputs[outputNum].Retentive)
+                                    if (!thisTestBlock.Inputs[inputNum].Retentive)
                                     {
                                         AddError("Tag assigned to block input", "Tag " + item.dt.DisplayName + " is assigned to block input.", item);
                                         ret = false;
@@ -1216,8 +1216,8 @@ namespace VelvaVio
                                     && connec.connVMod.InputBi != null)
                                 {
                                     BlockVM thisTestBlock = (BlockVM)(connec.connVMod.SinkCt.conVMod.ParentDesignerItemDI.Content);
-                                    int outputNum = connec.connVMod.InputBi.itemID;
-                                    if (!thisTestBlock.Inputs[outputNum].Retentive)
+                                    int inputNum = connec.connVMod.InputBi.itemID;
+                                    if (!thisTestBlock.Inputs[inputNum].Retentive)
                                     {
                                         AddError("Tag assigned to block input", "Tag " + item.at.DisplayName + " is assigned to block input.", item);
                                         ret = false;
