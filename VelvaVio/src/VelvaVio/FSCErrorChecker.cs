@@ -406,7 +406,7 @@ namespace VelvaVio
                     // layout.
                     currentNode.BlockNumberList.MakeNumberedBlockLists(currentNode, BelviLia.CompareVariables.LoadedItemSet);
 
-                    Dictionary<int, VisualBlock> dictmany = new Dictionary<int, VisualBlock>();
+                    Dictionary<int, VisualBlock> countAndDttoBlocks = new Dictionary<int, VisualBlock>();
 
                     // Only COUNT and DTTO blocks are collected. Each name test is separate, and
                     // keys come from a dictionary, so Add never sees a duplicate key.
@@ -414,18 +414,18 @@ namespace VelvaVio
                     {
                         if (thisitem.Value.DisplayName == "COUNT")
                         {
-                            dictmany.Add(thisitem.Key, thisitem.Value);
+                            countAndDttoBlocks.Add(thisitem.Key, thisitem.Value);
                         }
                         if (thisitem.Value.DisplayName == "DTTO")
                         {
-                            dictmany.Add(thisitem.Key, thisitem.Value);
+                            countAndDttoBlocks.Add(thisitem.Key, thisitem.Value);
                         }
                     }
 
                     bool normal = true;
-                    if (dictmany.Count > 0)
+                    if (countAndDttoBlocks.Count > 0)
                     {
-                        foreach (int intkey in dictmany.Keys)
+                        foreach (int intkey in countAndDttoBlocks.Keys)
                         {
                             // A COUNT or DTTO block at key k conflicts with the block at key k + 1
                             // when that block has any block storage. When k + 1 is absent, there
@@ -448,7 +448,7 @@ namespace VelvaVio
                                             }
                                         }
                                     }
-                                    AddError("BlockStorageOutOfRange", "Block " + dictmany[intkey].blockNumber.ToString() + ":" + dictmany[intkey].DisplayName + " is interfering with Block " + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].blockNumber.ToString() + ":" + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].DisplayName + ".  Convert to Firmware version 5.", null);
+                                    AddError("BlockStorageOutOfRange", "Block " + countAndDttoBlocks[intkey].blockNumber.ToString() + ":" + countAndDttoBlocks[intkey].DisplayName + " is interfering with Block " + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].blockNumber.ToString() + ":" + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].DisplayName + ".  Convert to Firmware version 5.", null);
                                     ret = false;
                                 }
                             }
@@ -481,24 +481,24 @@ namespace VelvaVio
 
                     currentNode.BlockNumberList.MakeNumberedBlockLists(currentNode, BelviLia.GlobalVariables.LoadedItemDef);
 
-                    Dictionary<int, VisualBlock> dictmany = new Dictionary<int, VisualBlock>();
+                    Dictionary<int, VisualBlock> countAndDttoBlocks = new Dictionary<int, VisualBlock>();
 
                     foreach (var thisitem in currentNode.BlockNumberList.NumberedVisualBlockList)
                     {
                         if (thisitem.Value.DisplayName == "COUNT")
                         {
-                            dictmany.Add(thisitem.Key, thisitem.Value);
+                            countAndDttoBlocks.Add(thisitem.Key, thisitem.Value);
                         }
                         if (thisitem.Value.DisplayName == "DTTO")
                         {
-                            dictmany.Add(thisitem.Key, thisitem.Value);
+                            countAndDttoBlocks.Add(thisitem.Key, thisitem.Value);
                         }
                     }
 
                     bool normal = true;
-                    if (dictmany.Count > 0)
+                    if (countAndDttoBlocks.Count > 0)
                     {
-                        foreach (int intkey in dictmany.Keys)
+                        foreach (int intkey in countAndDttoBlocks.Keys)
                         {
                             if (currentNode.BlockNumberList.NumberedVisualBlockList.ContainsKey(intkey + 1))
                             {
@@ -517,7 +517,7 @@ namespace VelvaVio
                                         }
                                     }
 
-                                    AddError("BlockStorageOutOfRange", "Block " + dictmany[intkey].blockNumber.ToString() + ":" + dictmany[intkey].DisplayName + " is interfering with Block " + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].blockNumber.ToString() + ":" + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].DisplayName + ".  Convert to Firmware version 5.", null);
+                                    AddError("BlockStorageOutOfRange", "Block " + countAndDttoBlocks[intkey].blockNumber.ToString() + ":" + countAndDttoBlocks[intkey].DisplayName + " is interfering with Block " + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].blockNumber.ToString() + ":" + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].DisplayName + ".  Convert to Firmware version 5.", null);
                                     ret = false;
                                 }
                             }
@@ -583,24 +583,24 @@ namespace VelvaVio
                         }
 
 
-                        Dictionary<int, VisualBlock> dictmany = new Dictionary<int, VisualBlock>();
+                        Dictionary<int, VisualBlock> countAndDttoBlocks = new Dictionary<int, VisualBlock>();
 
                         foreach (var thisitem in currentNode.BlockNumberList.NumberedVisualBlockList)
                         {
                             if (thisitem.Value.DisplayName == "COUNT")
                             {
-                                dictmany.Add(thisitem.Key, thisitem.Value);
+                                countAndDttoBlocks.Add(thisitem.Key, thisitem.Value);
                             }
                             if (thisitem.Value.DisplayName == "DTTO")
                             {
-                                dictmany.Add(thisitem.Key, thisitem.Value);
+                                countAndDttoBlocks.Add(thisitem.Key, thisitem.Value);
                             }
                         }
 
                         bool normal = true;
-                        if (dictmany.Count > 0)
+                        if (countAndDttoBlocks.Count > 0)
                         {
-                            foreach (int intkey in dictmany.Keys)
+                            foreach (int intkey in countAndDttoBlocks.Keys)
                             {
                                 if (currentNode.BlockNumberList.NumberedVisualBlockList.ContainsKey(intkey + 1))
                                 {
@@ -618,7 +618,7 @@ namespace VelvaVio
                                                 }
                                             }
                                         }
-                                        AddError("BlockStorageOutOfRange", "Block " + dictmany[intkey].blockNumber.ToString() + ":" + dictmany[intkey].DisplayName + " is interfering with Block " + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].blockNumber.ToString() + ":" + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].DisplayName + ".  Convert to Firmware version 5.", null);
+                                        AddError("BlockStorageOutOfRange", "Block " + countAndDttoBlocks[intkey].blockNumber.ToString() + ":" + countAndDttoBlocks[intkey].DisplayName + " is interfering with Block " + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].blockNumber.ToString() + ":" + currentNode.BlockNumberList.NumberedVisualBlockList[intkey + 1].DisplayName + ".  Convert to Firmware version 5.", null);
                                         ret = false;
                                     }
                                 }
