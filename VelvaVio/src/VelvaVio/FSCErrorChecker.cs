@@ -86,7 +86,6 @@ namespace VelvaVio
 
         public void AddError(String name, String message, DesignerItem target)
         {
-            String[] errormessage = { name, message };
             ErrorPoint er = new ErrorPoint(name, message, target);
             // An entry the log already contains is not added again, so repeated checks do not
             // multiply entries.
