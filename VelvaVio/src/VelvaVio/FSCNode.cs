@@ -212,7 +212,7 @@ namespace VelvaVio
 
         public int GetBlockRetentiveStorageTotal()
         {
-            var totalBlockStorage = 0;
+            var totalBlockRetentiveStorage = 0;
             // Unlike GetBlockStorageTotal, this has no exception handling, so a conversion failure
             // here propagates to the caller. It also converts with the loaded item definition
             // rather than this node's ItemDef.
@@ -223,11 +223,11 @@ namespace VelvaVio
                     if (designerItem.itemType == "Block")
                     {
                         var visualBlock = NodePages[key].canVMod.BlockVMtoVisualBlockConverter(designerItem, GlobalVariables.LoadedItemDef);
-                        totalBlockStorage = totalBlockStorage + (visualBlock.blockRetStorage);
+                        totalBlockRetentiveStorage = totalBlockRetentiveStorage + (visualBlock.blockRetStorage);
                     }
                 }
             }
-            return totalBlockStorage;
+            return totalBlockRetentiveStorage;
         }
 
         public List<VisualBlock> UpdateVisualBlockInputs(List<VisualBlock> visualBlocks)
