@@ -355,10 +355,10 @@ namespace VelvaVio.ComObjects
                             // source block and item then stay 0. It returns false when any source
                             // was found. So RemoteLocal is 0 for an unconnected item and 1 for a
                             // connected one.
-                            Boolean connectedInLocal = getSourceDetails(numberedLists, blockIndex, currentItem, out tempsource);
+                            Boolean inputHasNoSource = getSourceDetails(numberedLists, blockIndex, currentItem, out tempsource);
                             source.Alignment = 0;
                             source.Alignment2 = 0;
-                            if (connectedInLocal == true)
+                            if (inputHasNoSource == true)
                             {
                                 source.RemoteLocal = 0;
                             }
@@ -450,8 +450,8 @@ namespace VelvaVio.ComObjects
 
                             BlockItemSource source = new BlockItemSource();
                             UInt16[] tempsource;
-                            Boolean connectedLocalOut = getSourceDetails(numberedLists, blockIndex, currentItem, out tempsource);
-                            if (connectedLocalOut == true)
+                            Boolean outputHasNoSource = getSourceDetails(numberedLists, blockIndex, currentItem, out tempsource);
+                            if (outputHasNoSource == true)
                             {
                                 source.RemoteLocal = 0;
                             }
@@ -736,7 +736,7 @@ namespace VelvaVio.ComObjects
             // item. Each match overwrites source, so when several connections match, the last one
             // scanned wins. Returns true with source left at 0,0 when nothing matches or the block
             // has no parent canvas.
-            Boolean connectedLocal = true;
+            Boolean noSourceFound = true;
 
             source = new UInt16[2];
             
@@ -770,14 +770,14 @@ namespace VelvaVio.ComObjects
                             BlockVM outputBlock = (BlockVM)tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
                             source[0] = (UInt16)outputBlock.blockNumber;
                             source[1] = tracedConnection.connVMod.OutputBi.itemID;
-                            connectedLocal = false;
+                            noSourceFound = false;
                         }
                         if (tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI == designerItem && connection.connVMod.InputBi == item && tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "Block")
                         {
                             BlockVM outputBlock = (BlockVM)tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
                             source[0] = (UInt16)outputBlock.blockNumber;
                             source[1] = tracedConnection.connVMod.OutputBi.itemID;
-                            connectedLocal = false;
+                            noSourceFound = false;
                         }
                         // An off-page connector stands in for a block elsewhere. The number and
                         // item come from its offscreenBlock's SourceBlock and SourceOut.
@@ -788,7 +788,7 @@ namespace VelvaVio.ComObjects
                             BlockVM outputBlock = (BlockVM)offPageItem.offscreenBlock.SourceBlock.Content;
                             source[0] = (UInt16)outputBlock.blockNumber;
                             source[1] = offPageItem.offscreenBlock.SourceOut.itemID;
-                            connectedLocal = false;
+                            noSourceFound = false;
                         }
                     }
                     else
@@ -807,14 +807,14 @@ namespace VelvaVio.ComObjects
                                     BlockVM outputBlock = (BlockVM)tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
                                     source[0] = (UInt16)outputBlock.blockNumber;
                                     source[1] = tracedConnection.connVMod.OutputBi.itemID;
-                                    connectedLocal = false;
+                                    noSourceFound = false;
                                 }
                                 if (tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI == designerItem && connection.connVMod.InputBi == item && tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "Block")
                                 {
                                     BlockVM outputBlock = (BlockVM)tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
                                     source[0] = (UInt16)outputBlock.blockNumber;
                                     source[1] = tracedConnection.connVMod.OutputBi.itemID;
-                                    connectedLocal = false;
+                                    noSourceFound = false;
                                 }
                                 if (tracedConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "OffPageConnector" && connection.connVMod.InputBi == item)
                                 {
@@ -822,7 +822,7 @@ namespace VelvaVio.ComObjects
                                     BlockVM outputBlock = (BlockVM)offPageItem.offscreenBlock.SourceBlock.Content;
                                     source[0] = (UInt16)outputBlock.blockNumber;
                                     source[1] = offPageItem.offscreenBlock.SourceOut.itemID;
-                                    connectedLocal = false;
+                                    noSourceFound = false;
                                 }
                             }
                             //if the parent designeritem of the source connector is a block
@@ -832,7 +832,7 @@ namespace VelvaVio.ComObjects
                                 BlockVM outputBlock = (BlockVM)connection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
                                 source[0] = (UInt16)outputBlock.blockNumber;
                                 source[1] = connection.connVMod.OutputBi.itemID;
-                                connectedLocal = false;
+                                noSourceFound = false;
                             }
                             //if the parent designeritem of the source connector is an off page connector
                             if (connection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "OffPageConnector")
@@ -841,7 +841,7 @@ namespace VelvaVio.ComObjects
                                 BlockVM outputBlock = (BlockVM)offPageItem.offscreenBlock.SourceBlock.Content;
                                 source[0] = (UInt16)outputBlock.blockNumber;
                                 source[1] = offPageItem.offscreenBlock.SourceOut.itemID;
-                                connectedLocal = false;
+                                noSourceFound = false;
                             }
                         }
                         //if the connecion was traced from itself, a special case
@@ -854,7 +854,7 @@ namespace VelvaVio.ComObjects
                                 BlockVM outputBlock = (BlockVM)connection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
                                 source[0] = (UInt16)outputBlock.blockNumber;
                                 source[1] = connection.connVMod.OutputBi.itemID;
-                                connectedLocal = false;
+                                noSourceFound = false;
                             }
                             if (connection.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "OffPageConnector")
                             {
@@ -862,7 +862,7 @@ namespace VelvaVio.ComObjects
                                 BlockVM outputBlock = (BlockVM)offPageItem.offscreenBlock.SourceBlock.Content;
                                 source[0] = (UInt16)outputBlock.blockNumber;
                                 source[1] = offPageItem.offscreenBlock.SourceOut.itemID;
-                                connectedLocal = false;
+                                noSourceFound = false;
                             }
                         }
 
@@ -871,7 +871,7 @@ namespace VelvaVio.ComObjects
             }
 
 
-            return connectedLocal;
+            return noSourceFound;
         }
        
 
