@@ -47,31 +47,29 @@ namespace VelvaVio.ComObjects
 
                 if (allRegs.ContainsKey(index))
                 {
-                    var thisReg = allRegs;
                     // Entries of other nodes are skipped. Convert.ToInt16 throws if field 0 is not
                     // a number in short range.
-                    if (Convert.ToInt16(thisReg[index][0]) == thisNode.NodeNumber)
+                    if (Convert.ToInt16(allRegs[index][0]) == thisNode.NodeNumber)
                     {
                         // Line format: address, fields 5 to 12, field 4, then fields 2 and 3
                         // joined by a dot. Each entry needs at least 13 fields.
                         modbusRegisters.Add(index.ToString() + ","
-                            + thisReg[index][5] + ","
-                            + thisReg[index][6] + ","
-                            + thisReg[index][7] + ","
-                            + thisReg[index][8] + ","
-                            + thisReg[index][9] + ","
-                            + thisReg[index][10] + ","
-                            + thisReg[index][11] + ","
-                            + thisReg[index][12] + ","
-                            + thisReg[index][4] + ","
-                            + thisReg[index][2] + "." + thisReg[index][3]);
+                            + allRegs[index][5] + ","
+                            + allRegs[index][6] + ","
+                            + allRegs[index][7] + ","
+                            + allRegs[index][8] + ","
+                            + allRegs[index][9] + ","
+                            + allRegs[index][10] + ","
+                            + allRegs[index][11] + ","
+                            + allRegs[index][12] + ","
+                            + allRegs[index][4] + ","
+                            + allRegs[index][2] + "." + allRegs[index][3]);
                     }
                 }
                 else
                 {
                     // make sure old indexes don't hold onto old values
-                    UInt16 val1 = 0;
-                    intBuffer1[i] = val1;
+                    intBuffer1[i] = 0;
                 }
             }
 
@@ -113,27 +111,25 @@ namespace VelvaVio.ComObjects
                 uint index = i;
                 if (allCoils.ContainsKey(index))
                 {
-                    var thisRegister = allCoils;
-                    if (Convert.ToInt16(thisRegister[index][0]) == thisNode.NodeNumber)
+                    if (Convert.ToInt16(allCoils[index][0]) == thisNode.NodeNumber)
                     {
                         modbusCoils.Add(index.ToString() + ","
-                            + thisRegister[index][5] + ","
-                            + thisRegister[index][6] + ","
-                            + thisRegister[index][7] + ","
-                            + thisRegister[index][8] + ","
-                            + thisRegister[index][9] + ","
-                            + thisRegister[index][10] + ","
-                            + thisRegister[index][11] + ","
-                            + thisRegister[index][12] + ","
-                            + thisRegister[index][4] + ","
-                            + thisRegister[index][2] + "." + thisRegister[index][3]);
+                            + allCoils[index][5] + ","
+                            + allCoils[index][6] + ","
+                            + allCoils[index][7] + ","
+                            + allCoils[index][8] + ","
+                            + allCoils[index][9] + ","
+                            + allCoils[index][10] + ","
+                            + allCoils[index][11] + ","
+                            + allCoils[index][12] + ","
+                            + allCoils[index][4] + ","
+                            + allCoils[index][2] + "." + allCoils[index][3]);
                     }
                      
                 }else
                 {
                     // make sure old indexes don't hold onto old values
-                    UInt16 val2 = 0;
-                    intBuffer2[i] = val2;
+                    intBuffer2[i] = 0;
                 }
             }
 
