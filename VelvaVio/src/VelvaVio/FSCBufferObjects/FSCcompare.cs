@@ -112,11 +112,11 @@ namespace VelvaVio.FSCBufferObjects
                         FSCConfiguration readBuff = latter.BuildNodeData(readnode);
 
                         // check crcs
-                        bool localCRCbad = LocalBuff.IsCRCValid();
+                        bool localCRCValid = LocalBuff.IsCRCValid();
                         // Holds IsCRCValid's result, so true means the check passed. Both buffers
                         // must pass before anything is compared.
-                        bool readCRCbad = readBuff.IsCRCValid();
-                        if (localCRCbad == true && readCRCbad == true)
+                        bool readCRCValid = readBuff.IsCRCValid();
+                        if (localCRCValid == true && readCRCValid == true)
                         {
                             // Begin building strings:
                             // Add filename info
@@ -286,10 +286,10 @@ namespace VelvaVio.FSCBufferObjects
                 FSCConfiguration LocalBuff = app.FSCNodeManager.BuildNodeData(node);
                 FSCConfiguration readBuff = nodeData;
                 // Only the local buffer's CRC is checked here. The read data is used as passed in.
-                bool localCRCbad = LocalBuff.IsCRCValid();
+                bool localCRCValid = LocalBuff.IsCRCValid();
 
                 //Kick off the compare
-                if (localCRCbad == true)
+                if (localCRCValid == true)
                 {
                     //Add the pertinate information to the log
                     strings.Add("FSC Compare Log");
