@@ -444,7 +444,7 @@ namespace VelvaVio.FSCBufferObjects
         public static List<string> CompareInputConnection(FSCConfiguration LocalBuff, FSCConfiguration CompBuff, BlocklistIn blocklistLocal, BlocklistIn blocklistRead, FSCNode LocalNode, bool parameterCopy, bool param, bool input)
         {
             App app = App.Instance;
-            bool first = true;
+            bool noInputDifference = true;
             // Get analog retentive
             List<int> RetAnalogLocal = new List<int>();
             InValueConversions.ConvertAnalogValuesToIntValues(LocalBuff.AnalogRetentive.Data, out RetAnalogLocal);
@@ -713,7 +713,7 @@ namespace VelvaVio.FSCBufferObjects
                             + "                               " + LocalBlockOutput
                             + "       " + ReadBlockOutput);
 
-                        first = false;
+                        noInputDifference = false;
                         // If parameter copy is enabled:
                         // Local: the file in the app in the computer memory
                         // Read:  the other config being compared
@@ -784,11 +784,11 @@ namespace VelvaVio.FSCBufferObjects
                         if (parameterCopy == true && param == true)
                         {
                             // A parameter is imported only while no input difference has been
-                            // reported earlier in this loop. Once an input row sets first to
+                            // reported earlier in this loop. Once an input row sets noInputDifference to
                             // false, each later differing parameter shows the mismatch message
                             // instead. Parameters at lower positions than that input have already
                             // been imported by then.
-                            if (first == true)
+                            if (noInputDifference == true)
                             {
                                 switch (AnalogRPACReadDisplay[i][0])
                                 {
