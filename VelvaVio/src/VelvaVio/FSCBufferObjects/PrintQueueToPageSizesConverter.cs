@@ -18,8 +18,7 @@ namespace VelvaVio.FSCBufferObjects
                 {
                     PrintQueue printQueue = (PrintQueue)value;
                     PrintCapabilities printCapabilities = printQueue.GetPrintCapabilities();
-                    ICollection<PageMediaSize> pageSizes = printCapabilities.PageMediaSizeCapability;
-                    return pageSizes;
+                    return printCapabilities.PageMediaSizeCapability;
                 }
                 return null;
             }
