@@ -118,7 +118,7 @@ namespace VelvaVio.FSCBufferObjects
 
                         // firmList stays parallel to the list items, and ok_Click indexes it with
                         // the selected position.
-                        firmList.Add((Int16)(Convert.ToInt16(tableLine)));
+                        firmList.Add(Convert.ToInt16(tableLine));
                     }
                 }
 

@@ -164,7 +164,7 @@ namespace VelvaVio.FSCBufferObjects
                         memMaplistBox.Items.Add(GlobalVariables.FirmwareCompatibilityTable[tableLine][IfirmwareIndex]);
                         
                         // Row keys above 32767 throw on this conversion.
-                        firmList.Add((Int16)(Convert.ToInt16(tableLine)));
+                        firmList.Add(Convert.ToInt16(tableLine));
                     }
                 }
 
