@@ -328,20 +328,20 @@ namespace VelvaVio.FSCBufferObjects
 
             //Get highest selected index, check if items are selected
             int selectedIndex = listBoxVersions.SelectedIndex;
-            int blockItemsSelected = listBoxVersions.Items.Count-1;
+            int lastVersionIndex = listBoxVersions.Items.Count-1;
            
             int memMapIndex = memMaplistBox.SelectedIndex;
             
             //If nothing is selected, select the firmware / blockware compatible memory map
             if (selectedIndex == -1)
             {
-                selectedVersion = m_verList[blockItemsSelected];
+                selectedVersion = m_verList[lastVersionIndex];
                 // Setting SelectedIndex raises SelectionChanged, and its handler also reloads the
                 // firmware list and starts the storyboard.
-                listBoxVersions.SelectedIndex = blockItemsSelected;
+                listBoxVersions.SelectedIndex = lastVersionIndex;
                 LoadAvailableFirmwareTargets();
-                int mmItemsSelected = firmList.Count - 1;
-                if (mmItemsSelected < 0)
+                int lastFirmwareIndex = firmList.Count - 1;
+                if (lastFirmwareIndex < 0)
                 {
                     MessageBox.Show(this, "No firmware in the compatibility table matches blockware version " + selectedVersion + ".");
                     return;
@@ -349,7 +349,7 @@ namespace VelvaVio.FSCBufferObjects
                 
                     // firmList holds row keys, so the firmware number is read back from that table
                     // row.
-                    selectedFirmware = Convert.ToInt16(GlobalVariables.FirmwareCompatibilityTable[firmList[mmItemsSelected]][IfirmwareIndex]);
+                    selectedFirmware = Convert.ToInt16(GlobalVariables.FirmwareCompatibilityTable[firmList[lastFirmwareIndex]][IfirmwareIndex]);
                     selectedMemoryMap = getMemMapfromBlockandFirm(selectedVersion, selectedFirmware);
                 
                 DialogResult = true;
@@ -363,14 +363,14 @@ namespace VelvaVio.FSCBufferObjects
                 if (memMapIndex == -1)
                 {
                     LoadAvailableFirmwareTargets();
-                    int mmItemsSelected = firmList.Count - 1;
-                    if (mmItemsSelected < 0)
+                    int lastFirmwareIndex = firmList.Count - 1;
+                    if (lastFirmwareIndex < 0)
                     {
                         MessageBox.Show(this, "No firmware in the compatibility table matches blockware version " + selectedVersion + ".");
                         return;
                     }
                     
-                        selectedFirmware = Convert.ToInt16(GlobalVariables.FirmwareCompatibilityTable[firmList[mmItemsSelected]][IfirmwareIndex]);
+                        selectedFirmware = Convert.ToInt16(GlobalVariables.FirmwareCompatibilityTable[firmList[lastFirmwareIndex]][IfirmwareIndex]);
                         selectedMemoryMap = getMemMapfromBlockandFirm(selectedVersion, selectedFirmware);
                 }
                 else
