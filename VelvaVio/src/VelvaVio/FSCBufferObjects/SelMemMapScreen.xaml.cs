@@ -154,7 +154,6 @@ namespace VelvaVio.FSCBufferObjects
         {
             //Get highest selected index, check if items are selected
             int selectedIndex = listBoxVersions.SelectedIndex;
-            int blockItemsSelected = listBoxVersions.Items.Count;
             //Select memory map
             if (selectedIndex != -1)
             {
