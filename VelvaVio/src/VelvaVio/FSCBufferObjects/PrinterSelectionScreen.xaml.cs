@@ -123,10 +123,10 @@ namespace VelvaVio.FSCBufferObjects
 
                 // Every Write between BeginBatchWrite and EndBatchWrite goes into the same
                 // document.
-                XpsDocumentWriter T = PrintQueue.CreateXpsDocumentWriter(selectedPrintQueue);
+                XpsDocumentWriter xpsWriter = PrintQueue.CreateXpsDocumentWriter(selectedPrintQueue);
                 // This is the prefered way to print a doccument. This lets you print mult-page docs 
-                VisualsToXpsDocument dpd = (VisualsToXpsDocument)T.CreateVisualsCollator();
-                dpd.BeginBatchWrite();
+                VisualsToXpsDocument visualsCollator = (VisualsToXpsDocument)xpsWriter.CreateVisualsCollator();
+                visualsCollator.BeginBatchWrite();
                 ObservableCollection<DesignerCanvas> canvas_list = new ObservableCollection<DesignerCanvas>();
                 foreach (int nodeAdr in ndman.Nodes.Keys)
                     foreach (int pgAdr in ndman.Nodes[nodeAdr].NodePages.Keys)
@@ -173,7 +173,7 @@ namespace VelvaVio.FSCBufferObjects
                         // and arranged here before it is written.
                         border.Measure(sz);
                         border.Arrange(new Rect(new Point(capabilities.PageImageableArea.OriginWidth, capabilities.PageImageableArea.OriginHeight), sz));
-                    dpd.Write(dc);
+                    visualsCollator.Write(dc);
                         // The border must leave this container before it can go back to its old
                         // parent.
                         dc.Children.Remove(border);
@@ -189,7 +189,7 @@ namespace VelvaVio.FSCBufferObjects
 
 
                 // The batch is finished here, after every page has been written.
-                dpd.EndBatchWrite();
+                visualsCollator.EndBatchWrite();
                 this.Close();
         }
     }
