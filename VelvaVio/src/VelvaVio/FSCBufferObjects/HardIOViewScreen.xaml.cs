@@ -198,11 +198,11 @@ namespace VelvaVio.FSCBufferObjects
                             {
                                 _16_Address = Convert.ToInt32(dout.Address) - 40000;
                             }
-                            byte[] result = Helper.CvtUInt16ToByte2(Convert.ToUInt16(Conn.ReadReg(Convert.ToInt32(_16_Address))));
+                            byte[] result = Helper.CvtUInt16ToByte2(Convert.ToUInt16(Conn.ReadReg(_16_Address)));
                             int gotoBit;
                             gotoBit = 0x1 << dout.bitLocation;
                             String bitSet = ((result[1] & gotoBit) > 0) ? "On" : "Off";
-                            dout.readValue = bitSet.ToString();
+                            dout.readValue = bitSet;
                         }
                         //Writing high byte
                         if (dout.bitLocation >= 8)
@@ -216,11 +216,11 @@ namespace VelvaVio.FSCBufferObjects
                             {
                                 _16_Address = Convert.ToInt32(dout.Address) - 40000;
                             }
-                            byte[] result = Helper.CvtUInt16ToByte2(Convert.ToUInt16(Conn.ReadReg(Convert.ToInt32(_16_Address))));
+                            byte[] result = Helper.CvtUInt16ToByte2(Convert.ToUInt16(Conn.ReadReg(_16_Address)));
                             int gotoBit;
                             gotoBit = 0x1 << (dout.bitLocation - 8);
                             String bitSet = ((result[0] & gotoBit) > 0) ? "On" : "Off";
-                            dout.readValue = bitSet.ToString();
+                            dout.readValue = bitSet;
                         }
                     }
                     // Writing the Discrete Input Phantoms
@@ -242,7 +242,7 @@ namespace VelvaVio.FSCBufferObjects
                             int gotoBit;
                             gotoBit = 0x1 << din.bitLocation;
                             String bitSet = ((result[1] & gotoBit) > 0) ? "On" : "Off";
-                            din.readValue = bitSet.ToString();
+                            din.readValue = bitSet;
                         }
                         //Writing for high byte bit
                         if (din.bitLocation >= 8)
@@ -260,7 +260,7 @@ namespace VelvaVio.FSCBufferObjects
                             int gotoBit;
                             gotoBit = 0x1 << (din.bitLocation - 8);
                             String bitSet = ((result[0] & gotoBit) > 0) ? "On" : "Off";
-                            din.readValue = bitSet.ToString();
+                            din.readValue = bitSet;
                         }
                     }
                     // The values have already been written to the shared tags on this thread. Only
