@@ -121,8 +121,7 @@ namespace VelvaVio.FSCBufferObjects
                 dinGrid.ItemsSource = phantoms.NodedDins[index];
                 doutGrid.ItemsSource = phantoms.NodedRouts[index];
             }
-            Thread thread = new Thread(updateLiveValues);
-            theThread = thread;
+            theThread = new Thread(updateLiveValues);
             theThread.Start();
         }
         public delegate void ReadWatchValues();
