@@ -281,8 +281,8 @@ namespace VelvaVio.FSCBufferObjects.InBuffer
                             // The CRC word is zeroed here and then removed before the CRC is
                             // taken, so its value never affects the result.
                             tempconfigCRCOffset = j * 2;
-                            ConfigDataCRCOut[j * 2] = (byte)0;
-                            ConfigDataCRCOut[j * 2 + 1] = (byte)0;
+                            ConfigDataCRCOut[j * 2] = 0;
+                            ConfigDataCRCOut[j * 2 + 1] = 0;
                             break;
                         case "ConfigFirmwareMajorVersion":
                             // Every field is written low byte first, the same layout
