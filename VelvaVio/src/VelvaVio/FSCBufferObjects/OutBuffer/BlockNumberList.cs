@@ -51,7 +51,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
         public int AddBlock(VisualBlock nI, DesignerCanvas dc)
         {
             App currApp = App.Instance;
-            FSCNode nTemp = currApp.FSCNodeManager.Nodes[dc.canVMod.Node];
+            FSCNode canvasNode = currApp.FSCNodeManager.Nodes[dc.canVMod.Node];
 
             // Both boxes are read again on every call. Convert.ToInt16 throws on text that is not
             // numeric or lies outside -32768 to 32767.
@@ -71,7 +71,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
 
                 string nextnum = (nnum + _incrementer).ToString();
                 currApp.StartWindow.nextBlockNumber.Text = nextnum;
-                nTemp.NextBlockNumber = nnum + _incrementer;
+                canvasNode.NextBlockNumber = nnum + _incrementer;
             }
             else
             {
@@ -81,7 +81,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
 
 
                 currApp.StartWindow.nextBlockNumber.Text = (nnum + _incrementer).ToString();
-                nTemp.NextBlockNumber = nnum + _incrementer;
+                canvasNode.NextBlockNumber = nnum + _incrementer;
             }
 
             return nI.blockNumber;
@@ -157,13 +157,13 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 // Blocks from every page of the node are collected, so numbering covers the node,
                 // not one page. The two lists stay index-aligned: the i-th item converts to the
                 // i-th block.
-                foreach (var hh in node.NodePages.Keys)
+                foreach (var pageKey in node.NodePages.Keys)
                 {
-                    foreach (DesignerItem ii in node.NodePages[hh].Children.OfType<DesignerItem>())
+                    foreach (DesignerItem ii in node.NodePages[pageKey].Children.OfType<DesignerItem>())
                     {
                         if (ii.itemType == "Block")
                         {
-                            VisualBlock vb = node.NodePages[hh].canVMod.BlockVMtoVisualBlockConverter(ii, set);
+                            VisualBlock vb = node.NodePages[pageKey].canVMod.BlockVMtoVisualBlockConverter(ii, set);
                             designerItemsOnCanvas.Add(ii);
 
                             blocksOnCanvas.Add(vb);
@@ -228,31 +228,31 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 }
                 if (!errorOccured)
                 {
-                    DesignerItem dI = null;
+                    DesignerItem highestItem = null;
                     // This picks the designer item whose block has the highest number.
                     for (int j = 0; j < designerItemsOnCanvas.Count; j++)
                     {
                         foreach (DesignerItem iii in designerItemsOnCanvas)
                         {
-                            VisualBlock vB2 = blocksOnCanvas[designerItemsOnCanvas.IndexOf(iii)];
-                            if (dI == null)
+                            VisualBlock candidateBlock = blocksOnCanvas[designerItemsOnCanvas.IndexOf(iii)];
+                            if (highestItem == null)
                             {
-                                dI = iii;
+                                highestItem = iii;
                             }
                             else
                             {
-                                if (vB2.blockNumber > blocksOnCanvas[designerItemsOnCanvas.IndexOf(dI)].blockNumber)
+                                if (candidateBlock.blockNumber > blocksOnCanvas[designerItemsOnCanvas.IndexOf(highestItem)].blockNumber)
                                 {
-                                    dI = iii;
+                                    highestItem = iii;
                                 }
                             }
                         }
                     }
 
                     // Reaching here means at least one block exists, since the empty case set
-                    // errorOccured, so dI is set.
-                    int number = blocksOnCanvas[designerItemsOnCanvas.IndexOf(dI)].blockNumber;
-                    if (dI != null)
+                    // errorOccured, so highestItem is set.
+                    int number = blocksOnCanvas[designerItemsOnCanvas.IndexOf(highestItem)].blockNumber;
+                    if (highestItem != null)
                     {
 
                         for (int i = 4; i <= number; i++)
