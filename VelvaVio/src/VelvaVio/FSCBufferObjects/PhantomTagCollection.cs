@@ -86,10 +86,10 @@ namespace VelvaVio.FSCBufferObjects
                     }
                     // The address depends only on the channel's group, so every node gets the same
                     // address here. The node index i is passed separately.
-                    PhantomTag Pdj1 = new PhantomTag(false, false, true, j, i, NodedDINaddress);
-                    PhantomDin.Add(Pdj1);
-                    PhantomTag Pdj2 = new PhantomTag(true, false, true, j, i, NodedDINaddress);
-                    PhantomDin.Add(Pdj2);
+                    PhantomTag nonRawTag = new PhantomTag(false, false, true, j, i, NodedDINaddress);
+                    PhantomDin.Add(nonRawTag);
+                    PhantomTag rawTag = new PhantomTag(true, false, true, j, i, NodedDINaddress);
+                    PhantomDin.Add(rawTag);
 
 
                 }
@@ -108,10 +108,10 @@ namespace VelvaVio.FSCBufferObjects
                         }
                     }
                     // The relay pair follows the same false-then-true order as the digital inputs.
-                    PhantomTag Pdj1 = new PhantomTag(false, false, false, j, i, NodedDOUTaddress);
-                    PhantomRout.Add(Pdj1);
-                    PhantomTag Pdj2 = new PhantomTag(true, false, false, j, i, NodedDOUTaddress);
-                    PhantomRout.Add(Pdj2);
+                    PhantomTag nonRawTag = new PhantomTag(false, false, false, j, i, NodedDOUTaddress);
+                    PhantomRout.Add(nonRawTag);
+                    PhantomTag rawTag = new PhantomTag(true, false, false, j, i, NodedDOUTaddress);
+                    PhantomRout.Add(rawTag);
                 }
 
                 for(int j=1; j <= AInTotal; j++)
@@ -128,10 +128,10 @@ namespace VelvaVio.FSCBufferObjects
                     }
                     // The analog input pair is in the same false-then-true order, so channel j
                     // sits at indices 2j-2 and 2j-1.
-                    PhantomTag Ptj1 = new PhantomTag(false, true, true, j, i, NodedAINaddress);
-                    PhantomAin.Add(Ptj1);
-                    PhantomTag Ptj2 = new PhantomTag(true, true, true, j, i, NodedAINaddress);
-                    PhantomAin.Add(Ptj2);
+                    PhantomTag nonRawTag = new PhantomTag(false, true, true, j, i, NodedAINaddress);
+                    PhantomAin.Add(nonRawTag);
+                    PhantomTag rawTag = new PhantomTag(true, true, true, j, i, NodedAINaddress);
+                    PhantomAin.Add(rawTag);
 
                 }
                 for (int j = 1; j <= AOutTotal; j++)
@@ -145,10 +145,10 @@ namespace VelvaVio.FSCBufferObjects
                             NodedAOUTaddress = t.findAddress();
                         }
                     }
-                    PhantomTag Ptj1 = new PhantomTag(false, true, false, j, i, NodedAOUTaddress);
-                    PhantomAout.Add(Ptj1);
-                    PhantomTag Ptj2 = new PhantomTag(true, true, false, j, i, NodedAOUTaddress);
-                    PhantomAout.Add(Ptj2);
+                    PhantomTag nonRawTag = new PhantomTag(false, true, false, j, i, NodedAOUTaddress);
+                    PhantomAout.Add(nonRawTag);
+                    PhantomTag rawTag = new PhantomTag(true, true, false, j, i, NodedAOUTaddress);
+                    PhantomAout.Add(rawTag);
                 }
 
                 // The lists are appended in node order, so a list's position equals its node
@@ -202,8 +202,8 @@ namespace VelvaVio.FSCBufferObjects
                         }
                     }
                     // There is one entry per channel here, so channel j is at index j-1.
-                    PhantomTag Pdj2 = new PhantomTag(true, false, true, j, i, NodedDINaddress);
-                    PhantomDin.Add(Pdj2);
+                    PhantomTag rawTag = new PhantomTag(true, false, true, j, i, NodedDINaddress);
+                    PhantomDin.Add(rawTag);
 
 
                 }
@@ -219,8 +219,8 @@ namespace VelvaVio.FSCBufferObjects
                             NodedDOUTaddress = t.findAddress();
                         }
                     }
-                    PhantomTag Pdj2 = new PhantomTag(true, false, false, j, i, NodedDOUTaddress);
-                    PhantomRout.Add(Pdj2);
+                    PhantomTag rawTag = new PhantomTag(true, false, false, j, i, NodedDOUTaddress);
+                    PhantomRout.Add(rawTag);
                 }
 
                 for (int j = 1; j <= AInTotal; j++)
@@ -233,8 +233,8 @@ namespace VelvaVio.FSCBufferObjects
                             NodedAINaddress = t.findAddress();
                         }
                     }
-                    PhantomTag Ptj2 = new PhantomTag(true, true, true, j, i, NodedAINaddress);
-                    PhantomAin.Add(Ptj2);
+                    PhantomTag rawTag = new PhantomTag(true, true, true, j, i, NodedAINaddress);
+                    PhantomAin.Add(rawTag);
 
                 }
                 for (int j = 1; j <= AOutTotal; j++)
@@ -247,8 +247,8 @@ namespace VelvaVio.FSCBufferObjects
                             NodedAOUTaddress = t.findAddress();
                         }
                     }
-                    PhantomTag Ptj2 = new PhantomTag(true, true, false, j, i, NodedAOUTaddress);
-                    PhantomAout.Add(Ptj2);
+                    PhantomTag rawTag = new PhantomTag(true, true, false, j, i, NodedAOUTaddress);
+                    PhantomAout.Add(rawTag);
                 }
 
                 NodedDins.Add(PhantomDin);
