@@ -1048,33 +1048,33 @@ namespace VelvaVio.FSCBufferObjects
         /// </summary>
         public void buildAllTags(FSCNodeManager Nodes)
         {
-            foreach (List<PhantomTag> pdj in NodedDins)
+            foreach (List<PhantomTag> nodeTags in NodedDins)
             {
-                foreach (PhantomTag pt in pdj)
+                foreach (PhantomTag pt in nodeTags)
                 {
                     pt.buildTag();
                 }
             }
 
-            foreach (List<PhantomTag> pdj in NodedRouts)
+            foreach (List<PhantomTag> nodeTags in NodedRouts)
             {
-                foreach (PhantomTag pt in pdj)
+                foreach (PhantomTag pt in nodeTags)
                 {
                     pt.buildTag();
                 }
             }
 
-            foreach (List<PhantomTag> ptc in NodedAins)
+            foreach (List<PhantomTag> nodeTags in NodedAins)
             {
-                foreach (PhantomTag pt in ptc)
+                foreach (PhantomTag pt in nodeTags)
                 {
                     pt.buildTag();
                 }
             }
 
-            foreach (List<PhantomTag> ptc in NodedAouts)
+            foreach (List<PhantomTag> nodeTags in NodedAouts)
             {
-                foreach (PhantomTag pt in ptc)
+                foreach (PhantomTag pt in nodeTags)
                 {
                     pt.buildTag();
                 }
