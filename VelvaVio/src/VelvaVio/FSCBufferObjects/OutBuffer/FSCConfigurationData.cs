@@ -168,9 +168,9 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                         nmtoUse.MDBList.createModbuslists();
                         // When the tag name check fails, the sections are left unbuilt, or as a
                         // previous build left them, and the configuration is marked invalid.
-                        bool tcs = nmtoUse.CheckTagNames();
+                        bool tagNamesValid = nmtoUse.CheckTagNames();
 
-                        if (tcs)
+                        if (tagNamesValid)
                         {
                             BlockwareDefinitions.textoutputBlockwareDefs();
                             BlockSequence = BuildBlockSequence(BlockwareDefinitions);
