@@ -19,16 +19,16 @@ namespace VelvaVio.FSCBufferObjects.InBuffer
         /// </summary>
         public bool makeblocklist(byte[] blocksequence, FSCItemSet thisSet)
         {
-            foreach (byte j in blocksequence)
+            foreach (byte functionNum in blocksequence)
             {
                 bool found = false;
-                foreach (Block k in thisSet.GetAllBlocks())
+                foreach (Block candidate in thisSet.GetAllBlocks())
                 {
                     // Every block in the set with this function number is cloned and added, so a
                     // number shared by two blocks adds both.
-                    if (System.Convert.ToInt16(j) == k.FunctionNum)
+                    if (System.Convert.ToInt16(functionNum) == candidate.FunctionNum)
                     {
-                        tempblockList.Add((Block)k.Clone());
+                        tempblockList.Add((Block)candidate.Clone());
                         found = true;
                     }
                 }
@@ -44,9 +44,9 @@ namespace VelvaVio.FSCBufferObjects.InBuffer
 	// Block numbers are zero-based positions in the built list, and they give the "B" part of
 	// output names.
 	int i = 0;
-            	foreach (Block j in tempblockList)
+            	foreach (Block block in tempblockList)
             	{
-            		VisualBlock vb = new VisualBlock(j);
+            		VisualBlock vb = new VisualBlock(block);
             		vb.blockNumber = i;
 			finalBlockList.Add(vb);
 			i++;
