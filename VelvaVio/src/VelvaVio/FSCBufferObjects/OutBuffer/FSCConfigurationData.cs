@@ -284,8 +284,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 }
             }
 
-            FSCItem item = new FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return item;
+            return new FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildDiscreteBroadcastList(BlockwareDefinitions blockwareDefinition)
@@ -312,8 +311,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildAnalogBroadcastList(BlockwareDefinitions blockwareDefinition)
@@ -336,8 +334,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildAnalogRemoteStart(BlockwareDefinitions blockwareDefinition)
@@ -373,8 +370,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildDiscreteRemoteStart(BlockwareDefinitions blockwareDefinition)
@@ -408,8 +404,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildBlockSequence(BlockwareDefinitions blockwareDefinition)
@@ -427,8 +422,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
             Console.WriteLine(BelviLia.CRC16.CRCrev16(b.ToArray()));
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildModbusRegisters(BlockwareDefinitions blockwareDefinition)
@@ -580,9 +574,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
 
             BelviLia.FileIO.WriteToTextFile(strVersionFile, outputstring);
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(Info1.ToArray(), CRC16.CRCrev16(Info1.ToArray()));
-
-            return retVal;
+            return new FSCConfigurationData.FSCItem(Info1.ToArray(), CRC16.CRCrev16(Info1.ToArray()));
         }
 
         FSCItem BuildModbusCoils(BlockwareDefinitions blockwareDefinition)
@@ -716,9 +708,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
 
             BelviLia.FileIO.WriteToTextFile(strVersionFile, outputstring);
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(Info1.ToArray(), CRC16.CRCrev16(Info1.ToArray()));
-
-            return retVal;
+            return new FSCConfigurationData.FSCItem(Info1.ToArray(), CRC16.CRCrev16(Info1.ToArray()));
         }
 
         FSCItem BuildAnalogRetentive(BlockwareDefinitions blockwareDefinition)
@@ -758,8 +748,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildAnalogRetentiveVolatile(BlockwareDefinitions blockwareDefinition)
@@ -798,8 +787,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         FSCItem BuildDiscreteRetentive(BlockwareDefinitions blockwareDefinition)
@@ -887,8 +875,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
             }
 
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(Arr, CRC16.CRCrev16(Arr));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(Arr, CRC16.CRCrev16(Arr));
         }
 
         FSCItem BuildDiscreteRetentiveVolatile(BlockwareDefinitions blockwareDefinition)
@@ -970,8 +957,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
             }
 
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(Arr, CRC16.CRCrev16(Arr));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(Arr, CRC16.CRCrev16(Arr));
         }
 
         FSCItem BuildInputConnections(BlockwareDefinitions blockwareDefinition)
@@ -996,8 +982,7 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
                 _isValidCRC = false;
             }
 
-            FSCConfigurationData.FSCItem retVal = new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
-            return retVal;
+            return new FSCConfigurationData.FSCItem(b.ToArray(), CRC16.CRCrev16(b.ToArray()));
         }
 
         #endregion
