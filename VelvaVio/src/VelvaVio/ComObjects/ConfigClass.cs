@@ -729,7 +729,7 @@ namespace VelvaVio.ComObjects
         /// <param name="blockIndex">Block that is connected to item</param>
         /// <param name="item">BlockItem with a source</param>
         /// <param name="source">Array of length 2 that holds blocknumber and item number of the source block item</param>
-        /// <returns>If the Item has a local connection</returns>
+        /// <returns>True when no source was found</returns>
         private Boolean getSourceDetails(BlockNumberList bNum, int blockIndex, BlockItem item, out UInt16 [] source)
         {
             // Scans every connection on this block's connectors for one whose input item is this
