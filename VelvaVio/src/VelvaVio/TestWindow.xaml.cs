@@ -2207,19 +2207,19 @@ namespace VelvaVio
                                                         }
                                                         if (okcontinue == MessageBoxResult.Yes)
                                                         {
-                                                            FSC1Connection FScondc = await FSC1Connection.CreateAsync();
+                                                            FSC1Connection connection = await FSC1Connection.CreateAsync();
                                                             // This check comes after connecting because SD-card
                                                             // presence and node number are read from the
                                                             // controller. Either condition returns before
                                                             // anything is sent.
-                                                            if (FScondc.IsSDCardPresent)
+                                                            if (connection.IsSDCardPresent)
                                                             {
                                                                 MessageBox.Show("Please remove the SD card before attempting to write", "Error SD Card Detected", MessageBoxButton.OK);
                                                                 return;
                                                             }
-                                                            else if (FScondc.NodeNumber != nodeToWrite.NodeNumber)
+                                                            else if (connection.NodeNumber != nodeToWrite.NodeNumber)
                                                             {
-                                                                MessageBox.Show($"The node you're attempting to write to, node {FScondc.NodeNumber}, does not match the node number of the drawing you've selected, node {nodeToWrite.NodeNumber}", "Error Node Number Mismatch", MessageBoxButton.OK);
+                                                                MessageBox.Show($"The node you're attempting to write to, node {connection.NodeNumber}, does not match the node number of the drawing you've selected, node {nodeToWrite.NodeNumber}", "Error Node Number Mismatch", MessageBoxButton.OK);
                                                                 return;
                                                             }
 
@@ -2244,17 +2244,17 @@ namespace VelvaVio
                                                         }
                                                         if (okcontinue == MessageBoxResult.Yes)
                                                         {
-                                                            FSCBConnection FSCBcondc = await FSCBConnection.CreateAsync();
+                                                            FSCBConnection connection = await FSCBConnection.CreateAsync();
                                                             // As with FSC1, an SD card or a node-number mismatch
                                                             // returns before anything is sent.
-                                                            if (FSCBcondc.IsSDCardPresent)
+                                                            if (connection.IsSDCardPresent)
                                                             {
                                                                 MessageBox.Show("Please remove the SD card before attempting to write", "Error SD Card Detected", MessageBoxButton.OK);
                                                                 return;
                                                             }
-                                                            else if (FSCBcondc.NodeNumber != nodeToWrite.NodeNumber)
+                                                            else if (connection.NodeNumber != nodeToWrite.NodeNumber)
                                                             {
-                                                                MessageBox.Show($"The node you're attempting to write to, node {FSCBcondc.NodeNumber}, does not match the node number of the drawing you've selected, node {nodeToWrite.NodeNumber}", "Error Node Number Mismatch", MessageBoxButton.OK);
+                                                                MessageBox.Show($"The node you're attempting to write to, node {connection.NodeNumber}, does not match the node number of the drawing you've selected, node {nodeToWrite.NodeNumber}", "Error Node Number Mismatch", MessageBoxButton.OK);
                                                                 return;
                                                             }
 
