@@ -1149,8 +1149,8 @@ namespace VelvaVio
                                 {
                                     // The raw register is read unsigned and then cast to short, so
                                     // 65535 shows as -1 and 32768 as -32768.
-                                    short InOutValeval = (short)(Convert.ToUInt16(RegAddressToBlockItem[ConnectionToArrayLocation[conInp][1]][11]));
-                                    String InOutVal = InOutValeval.ToString();
+                                    short signedValue = (short)(Convert.ToUInt16(RegAddressToBlockItem[ConnectionToArrayLocation[conInp][1]][11]));
+                                    String InOutVal = signedValue.ToString();
                                     //manipulate value for decimals and other crap
                                     conInp.connVMod.InputBi.readValue = this.convert(conInp.connVMod.InputBi, InOutVal);
                                     conInp.connVMod.LiveValueTxT = " " + conInp.connVMod.InputBi.readValue + " ";
@@ -1219,8 +1219,8 @@ namespace VelvaVio
                             {
                                 try
                                 {
-                                    short InOutValueeval = (short)(Convert.ToUInt16(RegAddressToBlockItem[ConnectionToArrayLocation[conInp][1]][11]));
-                                    String InOutVal = InOutValueeval.ToString();
+                                    short signedValue = (short)(Convert.ToUInt16(RegAddressToBlockItem[ConnectionToArrayLocation[conInp][1]][11]));
+                                    String InOutVal = signedValue.ToString();
                                     //manipulate value for decimals and other crap
                                     conInp.connVMod.OutputBi.readValue = this.convert(conInp.connVMod.OutputBi, InOutVal);
                                     conInp.connVMod.LiveValueTxT = " " + conInp.connVMod.OutputBi.readValue + " ";
