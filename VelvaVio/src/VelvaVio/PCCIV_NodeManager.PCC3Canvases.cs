@@ -60,12 +60,12 @@ namespace VelvaVio
             XElement comments;
             XElement Left;
             XElement Top;
-            XElement Top1;
+            XElement TopY;
             XElement Width;
             XElement Height;
             Guid iD;
             XElement ID;
-            XElement ID1;
+            XElement IDY;
             XElement zIndex;
             XElement IsGroup;
             XElement ParentID;
@@ -429,7 +429,7 @@ namespace VelvaVio
                             // both 30 tall. So the X flag sits directly above the Y flag in the
                             // tag column.
                             Top = new XElement("Top", TagY - 30);
-                            Top1 = new XElement("Top", TagY);
+                            TopY = new XElement("Top", TagY);
                             if (block.FunctionNum != 42)
                             {
                                 TagY -= 25;
@@ -437,7 +437,7 @@ namespace VelvaVio
                             Width = new XElement("Width", 120);
                             Height = new XElement("Height", 30);
                             ID = new XElement("ID", tempMTagX.UniqueID);
-                            ID1 = new XElement("ID", tempMTagY.UniqueID);
+                            IDY = new XElement("ID", tempMTagY.UniqueID);
                             zIndex = new XElement("zIndex", 0);
                             IsGroup = new XElement("IsGroup", false);
                             ParentID = new XElement("ParentID", "00000000-0000-0000-0000-000000000000");
@@ -586,10 +586,10 @@ namespace VelvaVio
                             // and the X item keeps the originals.
                             designerItemY.Add(comments);
                             designerItemY.Add(Left);
-                            designerItemY.Add(Top1);
+                            designerItemY.Add(TopY);
                             designerItemY.Add(Width);
                             designerItemY.Add(Height);
-                            designerItemY.Add(ID1);
+                            designerItemY.Add(IDY);
                             designerItemY.Add(zIndex);
                             designerItemY.Add(IsGroup);
                             designerItemY.Add(ParentID);
@@ -734,7 +734,7 @@ namespace VelvaVio
                             comments = new XElement("Comments", "");
                             Left = new XElement("Left", TagX);
                             Top = new XElement("Top", TagY - 30);
-                            Top1 = new XElement("Top", TagY);
+                            TopY = new XElement("Top", TagY);
                             if (block.FunctionNum != 41)
                             {
                                 TagY -= 25;
@@ -742,7 +742,7 @@ namespace VelvaVio
                             Width = new XElement("Width", 120);
                             Height = new XElement("Height", 30);
                             ID = new XElement("ID", tempMTagT.UniqueID);
-                            ID1 = new XElement("ID", tempMTagY.UniqueID);
+                            IDY = new XElement("ID", tempMTagY.UniqueID);
                             zIndex = new XElement("zIndex", 0);
                             IsGroup = new XElement("IsGroup", false);
                             ParentID = new XElement("ParentID", "00000000-0000-0000-0000-000000000000");
@@ -875,10 +875,10 @@ namespace VelvaVio
                             designerItemY.Add(dataTagsY);
                             designerItemY.Add(comments);
                             designerItemY.Add(Left);
-                            designerItemY.Add(Top1);
+                            designerItemY.Add(TopY);
                             designerItemY.Add(Width);
                             designerItemY.Add(Height);
-                            designerItemY.Add(ID1);
+                            designerItemY.Add(IDY);
                             designerItemY.Add(zIndex);
                             designerItemY.Add(IsGroup);
                             designerItemY.Add(ParentID);
