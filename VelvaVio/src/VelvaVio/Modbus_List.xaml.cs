@@ -801,7 +801,7 @@ namespace VelvaVio
                     }
                 }
                 // Register keys land at 400000 plus the five-digit address: "7" gives 400007.
-                uint regKey = (uint)(Convert.ToUInt32(adjustedAdd));
+                uint regKey = Convert.ToUInt32(adjustedAdd);
                 // Every row in modbusRegisters and modbusCoils has this layout. 0 is the node, 1
                 // local/remote, 2 a name or the block id text, 3 the CRC or item ID, 4 the display
                 // name, 5 the buffer position, 6 valType, 7 digits after the decimal point, 8 word
@@ -2137,7 +2137,7 @@ namespace VelvaVio
                                 }
                                 // A non-digit address throws here, and the catch at the end
                                 // handles it.
-                                uint regKey = (uint)Convert.ToUInt32(sourceAdd);
+                                uint regKey = Convert.ToUInt32(sourceAdd);
                                 List<View.DesignerCanvas.Connector> acconnectors = new List<View.DesignerCanvas.Connector>();
                                 thisCanvasMember.GetConnectors(dc, acconnectors);
                                 foreach (View.DesignerCanvas.Connector c in acconnectors)
