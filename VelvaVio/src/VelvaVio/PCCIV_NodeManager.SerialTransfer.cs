@@ -801,7 +801,7 @@ namespace VelvaVio
                             {
                                 if (ex.GetType() == typeof(SlaveException))
                                 {
-                                    if (((SlaveException)((object)ex)).SlaveExceptionCode == 0)
+                                    if (((SlaveException)ex).SlaveExceptionCode == 0)
                                     {
                                         if (tempattempt > 0)
                                         {
