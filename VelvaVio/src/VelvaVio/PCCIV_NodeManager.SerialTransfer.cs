@@ -58,22 +58,22 @@ namespace VelvaVio
                 int tempCounter = 0;
                 ushort tempCRC = 0;
                 bool serialError = false;
-                ushort baudAddedDelay = 1000;
+                ushort packetLength = 1000;
                 try
                 {
                     switch (SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5TransferSpeedReg - 1), 1)[0])
                     {
                         case 0:
-                            baudAddedDelay = 1000;
+                            packetLength = 1000;
                             break;
                         case 1:
-                            baudAddedDelay = 4000;
+                            packetLength = 4000;
                             break;
                         case 65:
-                            baudAddedDelay = 1000;
+                            packetLength = 1000;
                             break;
                         default:
-                            baudAddedDelay = 1000;
+                            packetLength = 1000;
                             break;
                     }
                 }
@@ -130,16 +130,16 @@ namespace VelvaVio
                 configInitByteArray[startCommandBytes.Length + 1] = Convert.ToByte((tempCRC & 0x00FF));
 
 
-                int menuConfigPackets = configBytes.Length / baudAddedDelay;
-                if (configBytes.Length % baudAddedDelay > 0)
+                int menuConfigPackets = configBytes.Length / packetLength;
+                if (configBytes.Length % packetLength > 0)
                 {
                     menuConfigPackets ++;
                 }
                 ushort confignum = Convert.ToUInt16(menuConfigPackets);
                 packagesToSend += menuConfigPackets;
 
-                ushort modbusconfignum = Convert.ToUInt16(modbusConfigBytes.Length / baudAddedDelay);
-                if (modbusConfigBytes.Length % baudAddedDelay > 0)
+                ushort modbusconfignum = Convert.ToUInt16(modbusConfigBytes.Length / packetLength);
+                if (modbusConfigBytes.Length % packetLength > 0)
                 {
                     modbusconfignum++;
                 }
@@ -150,8 +150,8 @@ namespace VelvaVio
                 packagesToSend += modbusconfignum;
 
 
-                ushort panelConfigNum = Convert.ToUInt16(panelConfigBytes.Length / baudAddedDelay);
-                if (panelConfigBytes.Length % baudAddedDelay > 0)
+                ushort panelConfigNum = Convert.ToUInt16(panelConfigBytes.Length / packetLength);
+                if (panelConfigBytes.Length % packetLength > 0)
                 {
                     panelConfigNum++;
                 }
@@ -159,8 +159,8 @@ namespace VelvaVio
                 modbusConfigLength = Convert.ToUInt16(Convert.ToUInt16(menuConfigPackets) + Convert.ToUInt16(modbusconfignum) + Convert.ToInt16(panelConfigNum));
                 packagesToSend += panelConfigNum;
 
-                ushort compConfig = Convert.ToUInt16(CompConfigFileBytes.Length / baudAddedDelay);
-                if (CompConfigFileBytes.Length % baudAddedDelay > 0)
+                ushort compConfig = Convert.ToUInt16(CompConfigFileBytes.Length / packetLength);
+                if (CompConfigFileBytes.Length % packetLength > 0)
                 {
                     compConfig++;
                 }
@@ -224,21 +224,21 @@ namespace VelvaVio
                         {
                             break;
                         }
-                        ushort add = baudAddedDelay;
+                        ushort add = packetLength;
                         if (i + 1 == menuConfigPackets)
                         {
-                            if (configBytes.Length % baudAddedDelay > 0)
+                            if (configBytes.Length % packetLength > 0)
                             {
-                                add = Convert.ToUInt16(configBytes.Length % baudAddedDelay);
+                                add = Convert.ToUInt16(configBytes.Length % packetLength);
                             }
                             else
                             {
-                                add = baudAddedDelay;
+                                add = packetLength;
                             }
                         }
                         else
                         {
-                            add = baudAddedDelay;
+                            add = packetLength;
                         }
                         byte[] configDataPacketBytes = new byte[add + 4];
 
@@ -276,21 +276,21 @@ namespace VelvaVio
 
                         byte[] modbusConfigPacketBytes;
 
-                        ushort add = baudAddedDelay;
+                        ushort add = packetLength;
                         if (i + 1 == modbusconfignum)
                         {
-                            if (modbusConfigBytes.Length % baudAddedDelay > 0)
+                            if (modbusConfigBytes.Length % packetLength > 0)
                             {
-                                add = Convert.ToUInt16(modbusConfigBytes.Length % baudAddedDelay);
+                                add = Convert.ToUInt16(modbusConfigBytes.Length % packetLength);
                             }
                             else
                             {
-                                add = baudAddedDelay;
+                                add = packetLength;
                             }
                         }
                         else
                         {
-                            add = baudAddedDelay;
+                            add = packetLength;
                         }
 
 
@@ -329,21 +329,21 @@ namespace VelvaVio
                     {
                         byte[] modbusConfigPacketBytes;
 
-                        ushort add = baudAddedDelay;
+                        ushort add = packetLength;
                         if (i + 1 == panelConfigNum)
                         {
-                            if (panelConfigBytes.Length % baudAddedDelay > 0)
+                            if (panelConfigBytes.Length % packetLength > 0)
                             {
-                                add = Convert.ToUInt16(panelConfigBytes.Length % baudAddedDelay);
+                                add = Convert.ToUInt16(panelConfigBytes.Length % packetLength);
                             }
                             else
                             {
-                                add = baudAddedDelay;
+                                add = packetLength;
                             }
                         }
                         else
                         {
-                            add = baudAddedDelay;
+                            add = packetLength;
                         }
 
 
@@ -382,21 +382,21 @@ namespace VelvaVio
                     for (ushort i = 0; i < compConfig; i++)
                     {
                         byte[] modbusConfigPacketBytes;
-                        ushort add = baudAddedDelay;
+                        ushort add = packetLength;
                         if (i + 1 == compConfig)
                         {
-                            if (CompConfigFileBytes.Length % baudAddedDelay > 0)
+                            if (CompConfigFileBytes.Length % packetLength > 0)
                             {
-                                add = Convert.ToUInt16(CompConfigFileBytes.Length % baudAddedDelay);
+                                add = Convert.ToUInt16(CompConfigFileBytes.Length % packetLength);
                             }
                             else
                             {
-                                add = baudAddedDelay;
+                                add = packetLength;
                             }
                         }
                         else
                         {
-                            add = baudAddedDelay;
+                            add = packetLength;
                         }
 
 
@@ -635,7 +635,7 @@ namespace VelvaVio
                 ushort tempCRC = 0;
                 ushort[] readValue = new ushort[0];
                 bool serialError = false;
-                ushort baudAddedDelay = 1000;
+                ushort packetLength = 1000;
 
                 uint counter = 0;
                 uint configNum = 0;
@@ -701,31 +701,31 @@ namespace VelvaVio
 
                 if (serialError == false)
                 {
-                    menuConfigPackets = Convert.ToUInt16(configBytes.Length / baudAddedDelay);
-                    if (configBytes.Length % baudAddedDelay > 0)
+                    menuConfigPackets = Convert.ToUInt16(configBytes.Length / packetLength);
+                    if (configBytes.Length % packetLength > 0)
                     {
                         menuConfigPackets ++;
                     }
                     packagesToSend += menuConfigPackets;
 
 
-                    modbusconfignum = Convert.ToUInt16(modbusConfigBytes.Length / baudAddedDelay);
-                    if (modbusConfigBytes.Length % baudAddedDelay > 0)
+                    modbusconfignum = Convert.ToUInt16(modbusConfigBytes.Length / packetLength);
+                    if (modbusConfigBytes.Length % packetLength > 0)
                     {
                         modbusconfignum ++;
                     }
                     packagesToSend += modbusconfignum;
 
-                    panelconfignum = Convert.ToUInt16(panelConfigBytes.Length / baudAddedDelay);
-                    if (panelConfigBytes.Length % baudAddedDelay > 0)
+                    panelconfignum = Convert.ToUInt16(panelConfigBytes.Length / packetLength);
+                    if (panelConfigBytes.Length % packetLength > 0)
                     {
                         panelconfignum++;
                     }
                     packagesToSend += panelconfignum;
 
 
-                    compConfignum = Convert.ToUInt16(CompConfigFileBytes.Length / baudAddedDelay);
-                    if (CompConfigFileBytes.Length % baudAddedDelay > 0)
+                    compConfignum = Convert.ToUInt16(CompConfigFileBytes.Length / packetLength);
+                    if (CompConfigFileBytes.Length % packetLength > 0)
                     {
                         compConfignum++;
                     }
@@ -752,23 +752,23 @@ namespace VelvaVio
 
                         ushort[] readDataValues;
 
-                        ushort blockLength = baudAddedDelay;
+                        ushort blockLength = packetLength;
 
                         if (i + 1 == menuConfigPackets)
                         {
-                            if (configBytes.Length % baudAddedDelay > 0)
+                            if (configBytes.Length % packetLength > 0)
                             {
 
-                                blockLength = (UInt16)(configBytes.Length % baudAddedDelay);
+                                blockLength = (UInt16)(configBytes.Length % packetLength);
                             }
                             else
                             {
-                                blockLength = baudAddedDelay;
+                                blockLength = packetLength;
                             }
                         }
                         else
                         {
-                            blockLength = baudAddedDelay;
+                            blockLength = packetLength;
                         }
 
                         do
@@ -793,7 +793,7 @@ namespace VelvaVio
 
                                 for (UInt16 c = 0; c < blockLength; c++)
                                 {
-                                    configBytes[(baudAddedDelay * i) + c] = configReadPacketBytes[c];
+                                    configBytes[(packetLength * i) + c] = configReadPacketBytes[c];
                                 }
 
                             }
@@ -858,23 +858,23 @@ namespace VelvaVio
                         ushort[] readDataValues;
 
 
-                        ushort blockLength = baudAddedDelay;
+                        ushort blockLength = packetLength;
 
                         if (i + 1 == modbusconfignum)
                         {
-                            if (modbusConfigBytes.Length % baudAddedDelay > 0)
+                            if (modbusConfigBytes.Length % packetLength > 0)
                             {
 
-                                blockLength = (UInt16)(modbusConfigBytes.Length % baudAddedDelay);
+                                blockLength = (UInt16)(modbusConfigBytes.Length % packetLength);
                             }
                             else
                             {
-                                blockLength = baudAddedDelay;
+                                blockLength = packetLength;
                             }
                         }
                         else
                         {
-                            blockLength = baudAddedDelay;
+                            blockLength = packetLength;
                         }
 
                         do
@@ -899,7 +899,7 @@ namespace VelvaVio
 
                                 for (UInt16 c = 0; c < blockLength; c++)
                                 {
-                                    modbusConfigBytes[(baudAddedDelay * i) + c] = configReadPacketBytes[c];
+                                    modbusConfigBytes[(packetLength * i) + c] = configReadPacketBytes[c];
                                 }
 
                             }
@@ -941,23 +941,23 @@ namespace VelvaVio
                         ushort[] readDataValues;
 
 
-                        ushort blockLength = baudAddedDelay;
+                        ushort blockLength = packetLength;
 
                         if (i + 1 == panelconfignum)
                         {
-                            if (panelConfigBytes.Length % baudAddedDelay > 0)
+                            if (panelConfigBytes.Length % packetLength > 0)
                             {
 
-                                blockLength = (UInt16)(panelConfigBytes.Length % baudAddedDelay);
+                                blockLength = (UInt16)(panelConfigBytes.Length % packetLength);
                             }
                             else
                             {
-                                blockLength = baudAddedDelay;
+                                blockLength = packetLength;
                             }
                         }
                         else
                         {
-                            blockLength = baudAddedDelay;
+                            blockLength = packetLength;
                         }
 
                         do
@@ -982,7 +982,7 @@ namespace VelvaVio
 
                                 for (UInt16 c = 0; c < blockLength; c++)
                                 {
-                                    panelConfigBytes[(baudAddedDelay * i) + c] = configReadPacketBytes[c];
+                                    panelConfigBytes[(packetLength * i) + c] = configReadPacketBytes[c];
                                 }
 
                             }
@@ -1025,23 +1025,23 @@ namespace VelvaVio
                         ushort[] readDataValues;
 
 
-                        ushort blockLength = baudAddedDelay;
+                        ushort blockLength = packetLength;
 
                         if (i + 1 == compConfignum)
                         {
-                            if (CompConfigFileBytes.Length % baudAddedDelay > 0)
+                            if (CompConfigFileBytes.Length % packetLength > 0)
                             {
 
-                                blockLength = (UInt16)(CompConfigFileBytes.Length % baudAddedDelay);
+                                blockLength = (UInt16)(CompConfigFileBytes.Length % packetLength);
                             }
                             else
                             {
-                                blockLength = baudAddedDelay;
+                                blockLength = packetLength;
                             }
                         }
                         else
                         {
-                            blockLength = baudAddedDelay;
+                            blockLength = packetLength;
                         }
 
                         do
@@ -1066,7 +1066,7 @@ namespace VelvaVio
 
                                 for (UInt16 c = 0; c < blockLength; c++)
                                 {
-                                    CompConfigFileBytes[(baudAddedDelay * i) + c] = configReadPacketBytes[c];
+                                    CompConfigFileBytes[(packetLength * i) + c] = configReadPacketBytes[c];
                                 }
 
                             }
