@@ -191,18 +191,18 @@ namespace VelvaVio {
 
                                     if(conAtb.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "Block")
                                     {
-                                        BlockVM onlyMaster = (BlockVM)conAtb.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
-                                        if (onlyMaster != null && onlyMaster.FunctionNum == PBBlock.FunctionNumber)
+                                        BlockVM sourceBlock = (BlockVM)conAtb.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
+                                        if (sourceBlock != null && sourceBlock.FunctionNum == PBBlock.FunctionNumber)
                                         {
-                                            for (int i = 0; i < onlyMaster.Inputs.Count; i++)
+                                            for (int i = 0; i < sourceBlock.Inputs.Count; i++)
                                             {
-                                                if (((DingoItem)onlyMaster.Inputs[i]).DisplayName == "PBHidden1RENAMEME"
-                                                   && onlyMaster.Inputs[i].itemID == 3) //WARNING: if support for the PB block is changed and the PBHidden RENAMEME moves indexes ... this will break.... plan accordingly
+                                                if (((DingoItem)sourceBlock.Inputs[i]).DisplayName == "PBHidden1RENAMEME"
+                                                   && sourceBlock.Inputs[i].itemID == 3) //WARNING: if support for the PB block is changed and the PBHidden RENAMEME moves indexes ... this will break.... plan accordingly
                                                 {
                                                     // The Type is stored as its integer value in text
                                                     // form; an enum value of 2 becomes "2".
-                                                    onlyMaster.Inputs[i].Value = ((int)PB.Type).ToString();
-                                                    conAtb.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content = onlyMaster;
+                                                    sourceBlock.Inputs[i].Value = ((int)PB.Type).ToString();
+                                                    conAtb.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content = sourceBlock;
                                                     foundPB = true;
                                                 }
 
@@ -216,16 +216,16 @@ namespace VelvaVio {
                                 {
                                     if(conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "Block")
                                     {
-                                        BlockVM onlyMaster = (BlockVM)conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
-                                        if (onlyMaster != null && onlyMaster.FunctionNum == PBBlock.FunctionNumber)
+                                        BlockVM sourceBlock = (BlockVM)conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content;
+                                        if (sourceBlock != null && sourceBlock.FunctionNum == PBBlock.FunctionNumber)
                                         {
-                                            for (int i = 0; i < onlyMaster.Inputs.Count; i++)
+                                            for (int i = 0; i < sourceBlock.Inputs.Count; i++)
                                             {
-                                                if (((DingoItem)onlyMaster.Inputs[i]).DisplayName == "PBHidden1RENAMEME"
-                                                   && onlyMaster.Inputs[i].itemID == 3) //WARNING: if support for the PB block is changed and the PBHidden RENAMEME moves indexes ... this will break.... plan accordingly
+                                                if (((DingoItem)sourceBlock.Inputs[i]).DisplayName == "PBHidden1RENAMEME"
+                                                   && sourceBlock.Inputs[i].itemID == 3) //WARNING: if support for the PB block is changed and the PBHidden RENAMEME moves indexes ... this will break.... plan accordingly
                                                 {
-                                                    onlyMaster.Inputs[i].Value = ((int)PB.Type).ToString();
-                                                    conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content = onlyMaster;
+                                                    sourceBlock.Inputs[i].Value = ((int)PB.Type).ToString();
+                                                    conn.connVMod.SourceCt.conVMod.ParentDesignerItemDI.Content = sourceBlock;
                                                     foundPB = true;
                                                 }
 
