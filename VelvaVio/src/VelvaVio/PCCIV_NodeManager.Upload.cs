@@ -70,23 +70,23 @@ namespace VelvaVio {
                     {
 
 
-                        ushort[] DD001res = null;
-                        ushort[] DD002res = null;
-                        ushort[] DD003res = null;
-                        ushort[] DD004res = null;
+                        ushort[] octet1 = null;
+                        ushort[] octet2 = null;
+                        ushort[] octet3 = null;
+                        ushort[] octet4 = null;
 
 
                         // The A5versionOctet values are one-based register numbers turned into
                         // zero-based Modbus addresses. A value of 0 or above 65536 makes
                         // Convert.ToUInt16 throw.
-                        DD001res = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet1 - 1), 1);
-                        DD002res = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet2 - 1), 1);
-                        DD003res = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet3 - 1), 1);
-                        DD004res = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet4 - 1), 1);
+                        octet1 = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet1 - 1), 1);
+                        octet2 = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet2 - 1), 1);
+                        octet3 = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet3 - 1), 1);
+                        octet4 = SerialMaster.ReadHoldingRegisters(17, Convert.ToUInt16(A5versionOctet4 - 1), 1);
 
 
 
-                        text = DD001res[0].ToString() + "." + DD002res[0].ToString() + "." + DD003res[0].ToString() + "." + DD004res[0].ToString();
+                        text = octet1[0].ToString() + "." + octet2[0].ToString() + "." + octet3[0].ToString() + "." + octet4[0].ToString();
 
 
 
