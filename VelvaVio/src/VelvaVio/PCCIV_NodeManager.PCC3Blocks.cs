@@ -458,7 +458,7 @@ namespace VelvaVio
                 }
             }
 
-            int tag2 = 0;
+            int quickMessageTagCount = 0;
             foreach (System.Data.DataRow row in newDB.ImportedPCC3ConfigQuickMessages.Rows)
             {
                 // Columns are read by position, with 2 as the block number and 3 as the parameter
@@ -476,14 +476,14 @@ namespace VelvaVio
                         {
                             if (item.Hidden == false && item.Retentive == true)
                             {
-                                // An input the PLINK pass already tagged keeps its address. tag2
+                                // An input the PLINK pass already tagged keeps its address. quickMessageTagCount
                                 // only advances when a tag is created, so addresses run 1300,
                                 // 1301, 1302… with no gaps, and the third tagged input gets 1302.
                                 if (item.LegacyParamID == whatParam && item.AutoConvertCreateTag == false)//don't stepon SET/MON pair
                                 {
                                     item.AutoConvertCreateTag = true;
-                                    item.AutoConvertTagAddress = 1300 + tag2;
-                                    tag2++;
+                                    item.AutoConvertTagAddress = 1300 + quickMessageTagCount;
+                                    quickMessageTagCount++;
                                 }
                             }
                         }
