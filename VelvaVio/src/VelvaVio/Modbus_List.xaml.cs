@@ -2605,28 +2605,28 @@ namespace VelvaVio
                     }
 
                     //quick and dirty crc check for the given lists
-                    string test = "";
+                    string checksumText = "";
                     // The checksum text is each key's decimal form followed by all its field
                     // strings, registers first and then coils, with no separators. It depends on
                     // the order keys come out of each dictionary. A null register field throws
                     // here, and the catch turns that into a 0 return.
                     foreach (uint d in modbusRegisters.Keys)
                     {
-                        test += d.ToString();
+                        checksumText += d.ToString();
                         for (uint j = 0; j < modbusRegisters[d].Length; j++)
-                        test += modbusRegisters[d][j].ToString();
+                        checksumText += modbusRegisters[d][j].ToString();
                     }
                     foreach (uint d in modbusCoils.Keys)
                     {
-                        test += d.ToString();
+                        checksumText += d.ToString();
                         // Null fields in coil rows are skipped rather than appended.
                         for (uint j = 0; j < modbusCoils[d].Length; j++)
                             if(modbusCoils.ContainsKey(d) && modbusCoils[d][j] != null)
-                                test += modbusCoils[d][j].ToString();
+                                checksumText += modbusCoils[d][j].ToString();
                     }
                     // CRC16.CRCrev16 runs over the ASCII bytes of the text. ASCII encoding turns
                     // any non-ASCII character in a name into '?' before it is hashed.
-                    return  CRC16.CRCrev16(System.Text.Encoding.ASCII.GetBytes(test));
+                    return  CRC16.CRCrev16(System.Text.Encoding.ASCII.GetBytes(checksumText));
                 }
                 // With no canvas nothing is built and 0 is returned, the same value the catch
                 // returns on failure. A real checksum can also be 0.
