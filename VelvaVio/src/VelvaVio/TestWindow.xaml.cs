@@ -1899,8 +1899,8 @@ namespace VelvaVio
             {
                 if (doc.thisCanvas.canVMod.TargetController == ControllerType.PCC4 && this.ViewModel.PCC44NodeManager != null && this.ViewModel.PCC44NodeManager.Nodes.Count > 0)
                 {
-                    AboutPage test = new AboutPage(this.ViewModel.PCC44NodeManager);
-                    test.ShowDialog();
+                    AboutPage aboutPage = new AboutPage(this.ViewModel.PCC44NodeManager);
+                    aboutPage.ShowDialog();
                 }
                 if (doc.thisCanvas.canVMod.TargetController == ControllerType.FSC && this.ViewModel.FSCNodeManager != null && this.ViewModel.FSCNodeManager.Nodes.Count > 0)
                 {
