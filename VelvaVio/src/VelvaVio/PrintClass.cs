@@ -308,9 +308,9 @@ namespace VelvaVio
                         myFixedDocument.DocumentPaginator.PageSize = pageSize;
 
                         // Finally add the page to the FixedDocument
-                        PageContent test = new PageContent();
-                        ((System.Windows.Markup.IAddChild)test).AddChild(page);
-                        myFixedDocument.Pages.Add(test);
+                        PageContent pageContent = new PageContent();
+                        ((System.Windows.Markup.IAddChild)pageContent).AddChild(page);
+                        myFixedDocument.Pages.Add(pageContent);
 
                         ReportedImages.Add(p);
 
@@ -443,9 +443,9 @@ namespace VelvaVio
                     myFixedDocument.DocumentPaginator.PageSize = pageSize;
 
                     // Finally add the page to the FixedDocument
-                    PageContent test = new PageContent();
-                    ((System.Windows.Markup.IAddChild)test).AddChild(page);
-                    myFixedDocument.Pages.Add(test);
+                    PageContent pageContent = new PageContent();
+                    ((System.Windows.Markup.IAddChild)pageContent).AddChild(page);
+                    myFixedDocument.Pages.Add(pageContent);
 
                     ReportedImages.Add(p);
 
