@@ -334,15 +334,15 @@ namespace VelvaVio
             if (ErrorLog.Count > 0)
             {
                 passed = false;
-                string read = "Error Report :";
+                string report = "Error Report :";
                 foreach (ErrorPoint error in ErrorLog)
                 {
-                    read += "\n";
-                    read += error.ErrorName + " : " + error.ErrorMessage;
+                    report += "\n";
+                    report += error.ErrorName + " : " + error.ErrorMessage;
                 }
-                read += "\n\nWould you like to save this Error Report";
+                report += "\n\nWould you like to save this Error Report";
 
-                View.ErrorScreen eS = new View.ErrorScreen(read, caption);
+                View.ErrorScreen eS = new View.ErrorScreen(report, caption);
                 eS.Show();
                 
             }
@@ -423,16 +423,16 @@ namespace VelvaVio
                         {
                             if (!bnumList.OccupiedBlocks.Contains(i))
                             {
-                                var iterate = thisBlock.blockNumber;
+                                var oldBlockNumber = thisBlock.blockNumber;
                                 thisBlock.blockNumber = i;
                                 thisBlock.changeTextBlock(dc.canVMod.TargetController);
                                 bnumList.OccupiedBlocks.Add(i);
                                 // The old number is released so the occupied list follows the new
                                 // one.
-                                bnumList.OccupiedBlocks.Remove(iterate);
+                                bnumList.OccupiedBlocks.Remove(oldBlockNumber);
 
                                 item.Content = thisBlock;
-                                AddError("Exceeding Max Block Number", "Changed Block Number " + iterate.ToString() + " on PCCIV_Node " + dc.canVMod.Node + 
+                                AddError("Exceeding Max Block Number", "Changed Block Number " + oldBlockNumber.ToString() + " on PCCIV_Node " + dc.canVMod.Node + 
                                     " to " + i.ToString(), item);
                                 break;
                             }
