@@ -516,9 +516,8 @@ namespace VelvaVio
         /// page width: 816 by 1056 paper and a 1200 by 800 page give min(816/1200, 1056/800) =
         /// 0.68, so the factor is 68.
         /// </summary>
-        public static void AdjustFlowDocumentToPage(DocumentPaginator documentPaginator, System.Printing.PrintTicket printQueue, DocumentPaginator secondPaginator)
+        public static void AdjustFlowDocumentToPage(DocumentPaginator documentPaginator, System.Printing.PrintTicket printTicket, DocumentPaginator secondPaginator)
         {
-            System.Printing.PrintTicket printTicket = printQueue;
             // The local names are crossed: pageHeight holds the media width and pageWidth the
             // media height. The swap below undoes this, so PageSize ends up as media width by
             // media height. Both media sizes must have values or .Value throws.
