@@ -518,13 +518,12 @@ namespace VelvaVio
         /// </summary>
         public static void AdjustFlowDocumentToPage(DocumentPaginator documentPaginator, System.Printing.PrintTicket printTicket, DocumentPaginator secondPaginator)
         {
-            // The local names are crossed: pageHeight holds the media width and pageWidth the
-            // media height. The swap below undoes this, so PageSize ends up as media width by
-            // media height. Both media sizes must have values or .Value throws.
-            double pageHeight = printTicket.PageMediaSize.Width.Value;
-            double pageWidth = printTicket.PageMediaSize.Height.Value;
-            double height = pageWidth;
-            double width = pageHeight;
+            // PageSize ends up as media width by media height. Both media sizes must have
+            // values or .Value throws.
+            double mediaWidth = printTicket.PageMediaSize.Width.Value;
+            double mediaHeight = printTicket.PageMediaSize.Height.Value;
+            double height = mediaHeight;
+            double width = mediaWidth;
             double factor = Math.Min((width / secondPaginator.PageSize.Width), (height / secondPaginator.PageSize.Height));
             documentPaginator.PageSize = new Size(width, height);
             printTicket.PageScalingFactor = Convert.ToInt32(factor * 100);
