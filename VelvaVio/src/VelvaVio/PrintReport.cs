@@ -549,7 +549,7 @@ namespace VelvaVio
                     // digits. They are written as absolute values behind one leading minus, so -34
                     // with decPt 2 and DisplayDecPt 1 gives "-0.3". Convert.ToInt32 of 10^i throws
                     // OverflowException once i reaches 10.
-                    Int64 digit = (Int64)(System.Convert.ToInt64(tempInt / (System.Convert.ToInt32(System.Math.Pow(10, (System.Convert.ToDouble(i)))))));
+                    Int64 digit = System.Convert.ToInt64(tempInt / (System.Convert.ToInt32(System.Math.Pow(10, (System.Convert.ToDouble(i))))));
                     if (digit < 0)
                     {
                         retString += (System.Math.Abs(digit)).ToString();
