@@ -308,9 +308,9 @@ namespace VelvaVio
                         myFixedDocument.DocumentPaginator.PageSize = pageSize;
 
                         // Finally add the page to the FixedDocument
-                        PageContent test = new PageContent();
-                        ((System.Windows.Markup.IAddChild)test).AddChild(page);
-                        myFixedDocument.Pages.Add(test);
+                        PageContent pageContent = new PageContent();
+                        ((System.Windows.Markup.IAddChild)pageContent).AddChild(page);
+                        myFixedDocument.Pages.Add(pageContent);
 
                         ReportedImages.Add(p);
 
@@ -443,9 +443,9 @@ namespace VelvaVio
                     myFixedDocument.DocumentPaginator.PageSize = pageSize;
 
                     // Finally add the page to the FixedDocument
-                    PageContent test = new PageContent();
-                    ((System.Windows.Markup.IAddChild)test).AddChild(page);
-                    myFixedDocument.Pages.Add(test);
+                    PageContent pageContent = new PageContent();
+                    ((System.Windows.Markup.IAddChild)pageContent).AddChild(page);
+                    myFixedDocument.Pages.Add(pageContent);
 
                     ReportedImages.Add(p);
 
@@ -516,16 +516,14 @@ namespace VelvaVio
         /// page width: 816 by 1056 paper and a 1200 by 800 page give min(816/1200, 1056/800) =
         /// 0.68, so the factor is 68.
         /// </summary>
-        public static void AdjustFlowDocumentToPage(DocumentPaginator documentPaginator, System.Printing.PrintTicket printQueue, DocumentPaginator secondPaginator)
+        public static void AdjustFlowDocumentToPage(DocumentPaginator documentPaginator, System.Printing.PrintTicket printTicket, DocumentPaginator secondPaginator)
         {
-            System.Printing.PrintTicket printTicket = printQueue;
-            // The local names are crossed: pageHeight holds the media width and pageWidth the
-            // media height. The swap below undoes this, so PageSize ends up as media width by
-            // media height. Both media sizes must have values or .Value throws.
-            double pageHeight = printTicket.PageMediaSize.Width.Value;
-            double pageWidth = printTicket.PageMediaSize.Height.Value;
-            double height = pageWidth;
-            double width = pageHeight;
+            // PageSize ends up as media width by media height. Both media sizes must have
+            // values or .Value throws.
+            double mediaWidth = printTicket.PageMediaSize.Width.Value;
+            double mediaHeight = printTicket.PageMediaSize.Height.Value;
+            double height = mediaHeight;
+            double width = mediaWidth;
             double factor = Math.Min((width / secondPaginator.PageSize.Width), (height / secondPaginator.PageSize.Height));
             documentPaginator.PageSize = new Size(width, height);
             printTicket.PageScalingFactor = Convert.ToInt32(factor * 100);
