@@ -9,7 +9,7 @@ namespace DraveZa.View
 {
     public partial class NewFileScreen : Window
     {
-        NodeManager Nodes;
+        NodeManager nodeManager;
         public int nodeNum { get; set; }
         public bool newNodeBl;
         /// <summary>
@@ -21,7 +21,7 @@ namespace DraveZa.View
             this.Owner = App.Instance.StartWindow;
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             InitializeComponent();
-            Nodes = thisNodeManager;
+            nodeManager = thisNodeManager;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -16,7 +16,7 @@ namespace DraveZa.View
         /// Shared node registry; new nodes are added through App.Instance.thisNodeManager, which
         /// may or may not be this same instance.
         /// </summary>
-        NodeManager Nodes;
+        NodeManager nodeManager;
         #endregion
 
 
@@ -25,7 +25,7 @@ namespace DraveZa.View
             this.Owner = App.Instance.StartWindow;
             this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             InitializeComponent();
-            this.Nodes = thisNodeManager;
+            this.nodeManager = thisNodeManager;
 
         }
         public int nodeNum { get; set; }
@@ -34,7 +34,7 @@ namespace DraveZa.View
             // Calling InitializeComponent again reloads the XAML content before the node list is
             // bound.
             InitializeComponent();
-            visNodesGrid.ItemsSource = Nodes.Nodes;
+            visNodesGrid.ItemsSource = nodeManager.Nodes;
 
             ((Storyboard)this.Resources["newPageStoryboard"]).Begin();
         }

@@ -7,7 +7,7 @@ namespace DraveZa.View
 {
     public partial class NodeSelectPage : Window
     {
-        private NodeManager Nodes;
+        private NodeManager nodeManager;
         public Node SelectedNode;
 
         public NodeSelectPage(NodeManager thismanager)
@@ -15,11 +15,11 @@ namespace DraveZa.View
             App app = App.Instance;
             this.Owner = app.StartWindow;
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-            Nodes = thismanager;
+            nodeManager = thismanager;
             InitializeComponent();
             // Rows are the manager's key/value pairs, which is why Button_Click casts SelectedItem
             // to KeyValuePair<int, Node>.
-            visNodesGrid.ItemsSource = Nodes.Nodes;
+            visNodesGrid.ItemsSource = nodeManager.Nodes;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -9,7 +9,7 @@ namespace VelvaVio.View
     public partial class NewFileScreen : Window
     {
         public int nodeNum { get; set; }
-        PCCIV_NodeManager Nodes;
+        PCCIV_NodeManager nodeManager;
         public bool newNodeBl = false;
 
         public NewFileScreen(PCCIV_NodeManager thisNodeManager)
@@ -21,7 +21,7 @@ namespace VelvaVio.View
 
             InitializeComponent();
 
-            Nodes = thisNodeManager;
+            nodeManager = thisNodeManager;
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {

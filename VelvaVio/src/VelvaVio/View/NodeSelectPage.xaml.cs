@@ -8,7 +8,7 @@ namespace VelvaVio.View
     /// </summary>
     public partial class NodeSelectPage : Window
     {
-        PCCIV_NodeManager Nodes;
+        PCCIV_NodeManager nodeManager;
         public PCCIV_Node SelectedNode;
 
         public NodeSelectPage(PCCIV_NodeManager thismanager)
@@ -19,13 +19,13 @@ namespace VelvaVio.View
             Owner = application.StartWindow;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            Nodes = thismanager;
+            nodeManager = thismanager;
 
             InitializeComponent();
 
-            // Rows are key/value pairs from Nodes.Nodes, which is why Button_Click casts
+            // Rows are key/value pairs from nodeManager.Nodes, which is why Button_Click casts
             // SelectedItem to KeyValuePair<int, PCCIV_Node>.
-            visNodesGrid.ItemsSource = Nodes.Nodes;
+            visNodesGrid.ItemsSource = nodeManager.Nodes;
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {

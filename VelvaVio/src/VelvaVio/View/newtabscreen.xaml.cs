@@ -15,8 +15,8 @@ namespace VelvaVio.View
         /// <summary>
         /// Only one manager is set, chosen by the constructor; thisDevice says which one.
         /// </summary>
-        private PCCIV_NodeManager Nodes;
-        private FSCNodeManager fscNodes;
+        private PCCIV_NodeManager nodeManager;
+        private FSCNodeManager fscNodeManager;
         /// <summary>
         /// Outputs for the caller: the chosen node (SelectedNode for PCC4, fscSelectedNode for
         /// FSC), newNodeBl and nodeNum.
@@ -33,7 +33,7 @@ namespace VelvaVio.View
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             InitializeComponent();
 
-            Nodes = thisNodeManager;
+            nodeManager = thisNodeManager;
             thisDevice = ControllerType.PCC4;
         }
 
@@ -42,7 +42,7 @@ namespace VelvaVio.View
             this.Owner = App.Instance.StartWindow as Window;
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             InitializeComponent();
-            fscNodes = thisNodeManager;
+            fscNodeManager = thisNodeManager;
             thisDevice = ControllerType.FSC;
         }
 
@@ -56,10 +56,10 @@ namespace VelvaVio.View
                 case ControllerType.PCC4:
                     // Items must be KeyValuePair<int, node>: the grid binds Key and
                     // Value.Description, and newPageOkBt_Click casts to that type.
-                    this.visNodesGrid.ItemsSource = Nodes.Nodes;  // load up nodes for binding the data grid
+                    this.visNodesGrid.ItemsSource = nodeManager.Nodes;  // load up nodes for binding the data grid
                     break;
                 case ControllerType.FSC:
-                    this.visNodesGrid.ItemsSource = fscNodes.Nodes;  // load up nodes for binding the data grid
+                    this.visNodesGrid.ItemsSource = fscNodeManager.Nodes;  // load up nodes for binding the data grid
                     break;
             }
             
