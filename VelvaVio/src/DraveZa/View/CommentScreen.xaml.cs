@@ -10,7 +10,7 @@ namespace DraveZa.View
         /// Comment block being edited; its Content is expected to be a TextBlock, or the casts
         /// throw InvalidCastException.
         /// </summary>
-        private DesignerItem tochange;
+        private DesignerItem commentItem;
 
         public CommentScreen(DesignerItem item )
         {
@@ -18,7 +18,7 @@ namespace DraveZa.View
             Owner = (Window)DraveZa.App.Instance.StartWindow;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             InitializeComponent();
-            tochange = item;
+            commentItem = item;
             TextBlock tb = (TextBlock)item.Content;
             Comment.Text = tb.Text;
         }
@@ -26,11 +26,11 @@ namespace DraveZa.View
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            TextBlock tb = (TextBlock)tochange.Content;
+            TextBlock tb = (TextBlock)commentItem.Content;
             tb.Text = Comment.Text;
             // Reassigning the same TextBlock leaves Content unchanged; the text edit above already
             // shows on the canvas.
-            tochange.Content = tb;
+            commentItem.Content = tb;
             Close();
         }
     }

@@ -14,7 +14,7 @@ namespace VelvaVio.View
         /// Content must be a TextBlock, because any other content makes the casts here and in
         /// Button_Click throw InvalidCastException.
         /// </summary>
-        DesignerItem tochange;
+        DesignerItem commentItem;
         public CommentScreen(DesignerItem item)
         {
             // StartWindow must be a Window, and Owner is what lets CenterOwner place the dialog
@@ -22,7 +22,7 @@ namespace VelvaVio.View
             Owner = (Window)App.Instance.StartWindow;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             InitializeComponent();
-            this.tochange = item;
+            this.commentItem = item;
             TextBlock toChange = (TextBlock)item.Content;
            
             Comment.Text = toChange.Text;
@@ -30,9 +30,9 @@ namespace VelvaVio.View
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            TextBlock toChange = (TextBlock)tochange.Content;
+            TextBlock toChange = (TextBlock)commentItem.Content;
             toChange.Text = Comment.Text;
-            tochange.Content = toChange;
+            commentItem.Content = toChange;
             
             Close();
         }
