@@ -60,13 +60,13 @@ namespace VelvaVio.View
 
             KeyValuePair<int, string> val = (KeyValuePair<int, string>) combo.SelectedItem;
             
-            ControllerType ConvertString;
+            ControllerType parsedController;
 
             // Enum.TryParse accepts the numeric string, so the key maps back to its own enum
             // value.
-            if (Enum.TryParse(val.Key.ToString(), out ConvertString))
+            if (Enum.TryParse(val.Key.ToString(), out parsedController))
             {
-                SelectedController = ConvertString;
+                SelectedController = parsedController;
             }
 
         }
