@@ -490,16 +490,16 @@ namespace VelvaVio.View.DesignerCanvas
             #region Flag Depiction - Data Tags a
             if (this.itemType == "DataTagFlag" && this.dt != null)
             {
-                DesignerCanvas parent1 = (DesignerCanvas)this.Parent;
+                DesignerCanvas canvas = (DesignerCanvas)this.Parent;
 
-                List<Connector> SourceCons = new List<Connector>();
-                parent1.GetConnectors(this, SourceCons);
+                List<Connector> connectors = new List<Connector>();
+                canvas.GetConnectors(this, connectors);
 
-                foreach (Connector c3 in SourceCons)
+                foreach (Connector connector in connectors)
                 {
                     // blockInput is set when this item is the source of any wire on its
                     // connectors. This method only ever sets it to true, never back to false.
-                    foreach (Connection con in c3.conVMod.ConnectionsLt)
+                    foreach (Connection con in connector.conVMod.ConnectionsLt)
                     {
                         if (con.connVMod.SourceCt.conVMod.ParentDesignerItemDI == this)
                         {
@@ -508,18 +508,16 @@ namespace VelvaVio.View.DesignerCanvas
                     }
                 }
 
-                bool bloinput = this.dt.blockInput;
-
-                DataTagPage params2 = new DataTagPage(this.dt, bloinput);
-                params2.ShowDialog();
+                DataTagPage dataTagPage = new DataTagPage(this.dt, this.dt.blockInput);
+                dataTagPage.ShowDialog();
             }
             #endregion
 
             #region Flag Depiction - Data Tags m
             if (this.itemType == "MultiTagFlag" && this.MultiTag != null && this.MultiTag.ItemToTagList != null)
             {
-                MultiTagPage params2 = new MultiTagPage(this.MultiTag);
-                params2.ShowDialog();
+                MultiTagPage multiTagPage = new MultiTagPage(this.MultiTag);
+                multiTagPage.ShowDialog();
             }
             #endregion
 
@@ -534,9 +532,8 @@ namespace VelvaVio.View.DesignerCanvas
             #region Alarm Tags
             if (this.itemType == "AlarmTagFlag" && this.at != null)
             {
-                bool bloinput = this.at.blockInput;
-                AlarmTagPage params1 = new AlarmTagPage(this.at, bloinput);
-                params1.ShowDialog();
+                AlarmTagPage alarmTagPage = new AlarmTagPage(this.at, this.at.blockInput);
+                alarmTagPage.ShowDialog();
             }
             #endregion
 
@@ -571,8 +568,8 @@ namespace VelvaVio.View.DesignerCanvas
                 {
                     if (canvas.canVMod.TargetController == ControllerType.PCCIV)
                     {
-                        AboutPage appContents = new AboutPage(canvas.canVMod.pcc4NMtoUse);
-                        appContents.ShowDialog();
+                        AboutPage aboutPage = new AboutPage(canvas.canVMod.pcc4NMtoUse);
+                        aboutPage.ShowDialog();
                     }
 
                     if (canvas.canVMod.TargetController == ControllerType.FSC)
@@ -603,18 +600,18 @@ namespace VelvaVio.View.DesignerCanvas
         /// </summary>
         public void cleanIncomingConnections(Connector Source)
         {
-            List<Connector> SourceCons1 = new List<Connector>();
-            DesignerCanvas canvas1 = (DesignerCanvas)this.Parent;
-            canvas1.GetConnectors(this, SourceCons1);
+            List<Connector> connectors = new List<Connector>();
+            DesignerCanvas canvas = (DesignerCanvas)this.Parent;
+            canvas.GetConnectors(this, connectors);
 
 
             List<Connection> removeMe = new List<Connection>();
-            foreach (Connector c3 in SourceCons1)
+            foreach (Connector connector in connectors)
             {
-                c3.Connector_LayoutUpdated();
-                foreach (Connection con in c3.conVMod.ConnectionsLt)
+                connector.Connector_LayoutUpdated();
+                foreach (Connection con in connector.conVMod.ConnectionsLt)
                 {
-                    if (con.connVMod.SinkCt == c3 && con.connVMod.SourceCt != Source)
+                    if (con.connVMod.SinkCt == connector && con.connVMod.SourceCt != Source)
                     {
                         removeMe.Add(con);
                     }
@@ -622,16 +619,16 @@ namespace VelvaVio.View.DesignerCanvas
             }
             // Wires are collected first and removed afterwards, because unloading and removing
             // them while enumerating would change the collections being iterated.
-            foreach (Connection con1 in removeMe)
+            foreach (Connection connection in removeMe)
             {
-                con1.unloadConnection();
-                canvas1.Children.Remove(con1);
+                connection.unloadConnection();
+                canvas.Children.Remove(connection);
 
                 // The Contains check lets a wire that is already gone from the view model list
                 // pass without error.
-                if (canvas1.canVMod.ConnectionsLt.Contains(con1))
+                if (canvas.canVMod.ConnectionsLt.Contains(connection))
                 {
-                    canvas1.canVMod.ConnectionsLt.Remove(con1);
+                    canvas.canVMod.ConnectionsLt.Remove(connection);
                 }
             }
         }
