@@ -157,7 +157,6 @@ namespace VelvaVio.View.DesignerCanvas
             if (this.connVMod.SinkCt == null)
                 return;
             DesignerCanvas designer = (DesignerCanvas)this.connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
-            Point joiner = this.connvmod.ConnectorLocationPt;
             designer.canVMod.insertJunctionAtPoint(this, this.connvmod.ConnectorLocationPt, designer);
         }
 
@@ -166,7 +165,6 @@ namespace VelvaVio.View.DesignerCanvas
             if (this.connVMod.SinkCt == null)
                 return;
             DesignerCanvas designer = (DesignerCanvas)this.connVMod.SinkCt.conVMod.ParentDesignerItemDI.Parent;
-            Point joiner = this.connvmod.ConnectorLocationPt;
             designer.canVMod.insertOffpageAtPoint(this, this.connvmod.ConnectorLocationPt, designer);
         }
 
