@@ -1045,9 +1045,9 @@ namespace VelvaVio.View
 
                     if (thisnode != null)
                     {
-                        foreach (int thisKey in thisnode.NodePages.Keys)
+                        foreach (int pageKey in thisnode.NodePages.Keys)
                         {
-                            foreach (DesignerItem item in thisnode.NodePages[thisKey].Children.OfType<DesignerItem>())
+                            foreach (DesignerItem item in thisnode.NodePages[pageKey].Children.OfType<DesignerItem>())
                             {
                                 if (this.searchMT.GetValueOrDefault())
                                 {
@@ -1556,11 +1556,11 @@ namespace VelvaVio.View
                 }
                 else if (this.allNodes.GetValueOrDefault())
                 {
-                    foreach (int thisKey1 in NodestoSearch.Nodes.Keys)
+                    foreach (int nodeKey in NodestoSearch.Nodes.Keys)
                     {
-                        foreach (int thisKey in NodestoSearch.Nodes[thisKey1].NodePages.Keys)
+                        foreach (int pageKey in NodestoSearch.Nodes[nodeKey].NodePages.Keys)
                         {
-                            foreach (DesignerItem item in NodestoSearch.Nodes[thisKey1].NodePages[thisKey].Children.OfType<DesignerItem>())
+                            foreach (DesignerItem item in NodestoSearch.Nodes[nodeKey].NodePages[pageKey].Children.OfType<DesignerItem>())
                             {
                                 if (this.searchMT.GetValueOrDefault())
                                 {
@@ -2070,11 +2070,11 @@ namespace VelvaVio.View
                 }
                 else if (this.selection.GetValueOrDefault())
                 {
-                    foreach (int thisKey1 in NodestoSearch.Nodes.Keys)
+                    foreach (int nodeKey in NodestoSearch.Nodes.Keys)
                     {
-                        foreach (int thisKey in NodestoSearch.Nodes[thisKey1].NodePages.Keys)
+                        foreach (int pageKey in NodestoSearch.Nodes[nodeKey].NodePages.Keys)
                         {
-                            foreach (DesignerItem item in NodestoSearch.Nodes[thisKey1].NodePages[thisKey].Children.OfType<DesignerItem>())
+                            foreach (DesignerItem item in NodestoSearch.Nodes[nodeKey].NodePages[pageKey].Children.OfType<DesignerItem>())
                             {
                                 if (item.IsSelected == true)
                                 {
@@ -3114,9 +3114,9 @@ namespace VelvaVio.View
 
                     if (thisnode != null)
                     {
-                        foreach (int thisKey in thisnode.NodePages.Keys)
+                        foreach (int pageKey in thisnode.NodePages.Keys)
                         {
-                            foreach (DesignerItem item in thisnode.NodePages[thisKey].Children.OfType<DesignerItem>())
+                            foreach (DesignerItem item in thisnode.NodePages[pageKey].Children.OfType<DesignerItem>())
                             {
                                 if (this.searchMT.GetValueOrDefault())
                                 {
@@ -3626,11 +3626,11 @@ namespace VelvaVio.View
                 }
                 else if (this.allNodes.GetValueOrDefault())
                 {
-                    foreach (int thisKey1 in FSCNodestoSearch.Nodes.Keys)
+                    foreach (int nodeKey in FSCNodestoSearch.Nodes.Keys)
                     {
-                        foreach (int thisKey in FSCNodestoSearch.Nodes[thisKey1].NodePages.Keys)
+                        foreach (int pageKey in FSCNodestoSearch.Nodes[nodeKey].NodePages.Keys)
                         {
-                            foreach (DesignerItem item in FSCNodestoSearch.Nodes[thisKey1].NodePages[thisKey].Children.OfType<DesignerItem>())
+                            foreach (DesignerItem item in FSCNodestoSearch.Nodes[nodeKey].NodePages[pageKey].Children.OfType<DesignerItem>())
                             {
                                 if (this.searchMT.GetValueOrDefault())
                                 {
@@ -4141,11 +4141,11 @@ namespace VelvaVio.View
                 }
                 else if (this.selection.GetValueOrDefault())
                 {
-                    foreach (int thisKey1 in FSCNodestoSearch.Nodes.Keys)
+                    foreach (int nodeKey in FSCNodestoSearch.Nodes.Keys)
                     {
-                        foreach (int thisKey in FSCNodestoSearch.Nodes[thisKey1].NodePages.Keys)
+                        foreach (int pageKey in FSCNodestoSearch.Nodes[nodeKey].NodePages.Keys)
                         {
-                            foreach (DesignerItem item in FSCNodestoSearch.Nodes[thisKey1].NodePages[thisKey].Children.OfType<DesignerItem>())
+                            foreach (DesignerItem item in FSCNodestoSearch.Nodes[nodeKey].NodePages[pageKey].Children.OfType<DesignerItem>())
                             {
                                 if (item.IsSelected == true)
                                 {
