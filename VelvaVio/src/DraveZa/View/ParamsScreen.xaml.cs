@@ -31,7 +31,7 @@ namespace DraveZa.View
         DesignerItem thisItem;
         BlockVM thisBlock;
         int newNum;
-        List<BlockItem> temp;
+        List<BlockItem> editedInputs;
         bool InEditMode;
         public ParamsScreen(DesignerItem item)
         {
@@ -43,7 +43,7 @@ namespace DraveZa.View
             thisBlock = (BlockVM)item.Content;
             // The grid binds to this clone, so cell edits never touch thisBlock.Inputs until they
             // are confirmed.
-            this.temp = thisBlock.CloneInputs();
+            this.editedInputs = thisBlock.CloneInputs();
 
             dgrid.BeginningEdit += dgrid_BeginningEdit;
             dgrid.CellEditEnding += dgrid_CellEditEnding;
@@ -74,16 +74,16 @@ namespace DraveZa.View
             numbers.Add(Key.NumPad9, '9');
             #endregion
             // Hidden items are shown only in debug mode; otherwise the grid gets a filtered list
-            // that still holds the same BlockItem objects as temp, so edits made there still land
-            // in temp.
+            // that still holds the same BlockItem objects as editedInputs, so edits made there still land
+            // in editedInputs.
             if (App.Instance.DebugMode)
             {
-                dgrid.ItemsSource = temp;
+                dgrid.ItemsSource = editedInputs;
             }
             else
             {
                 var tmpList = new List<BlockItem>();
-                foreach (BlockItem bi in temp)
+                foreach (BlockItem bi in editedInputs)
                 {
                     if (!bi.Hidden)
                         tmpList.Add(bi);
@@ -367,7 +367,7 @@ namespace DraveZa.View
                 return;
             }
             newNum = parsedNum;
-            thisBlock.Inputs = this.temp;
+            thisBlock.Inputs = this.editedInputs;
             thisBlock.blockNumber = newNum;
             thisItem.Comments = commenttxtBox.Text;
 

@@ -25,7 +25,7 @@ namespace VelvaVio.View
         /// Working copy of the block's inputs. The grid rows are these same objects, so grid edits
         /// land here. They reach the block only when changes are confirmed.
         /// </summary>
-        private List<BlockItem> temp;
+        private List<BlockItem> editedInputs;
         /// <summary>
         /// Character to put in the cell when a keystroke starts an edit. It must cover every key
         /// IsKeyADigit accepts, or the lookup throws KeyNotFoundException.
@@ -50,21 +50,21 @@ namespace VelvaVio.View
             thisItem = item;
             // The item's content must be a BlockVM, or this cast throws.
             thisBlock = (ViewModel.BlockVM)item.Content;
-            temp = thisBlock.CloneInputs();
+            editedInputs = thisBlock.CloneInputs();
 
-            List<BlockItem> TheseTags = new List<BlockItem>();
+            List<BlockItem> visibleInputs = new List<BlockItem>();
 
-            // Hidden inputs stay in temp and are written back on confirm. They are only left out
+            // Hidden inputs stay in editedInputs and are written back on confirm. They are only left out
             // of the grid.
-            foreach (BlockItem i in temp){
+            foreach (BlockItem i in editedInputs){
                 if (i.Hidden == false)
                 {
-                    TheseTags.Add(i);
+                    visibleInputs.Add(i);
                 }
             }
 
 
-            dgrid.ItemsSource = TheseTags;
+            dgrid.ItemsSource = visibleInputs;
             blockNumtxtBox.Text = thisBlock.blockNumber.ToString();
             commenttxtBox.Text = item.Comments;
             dgrid.BeginningEdit += dgrid_BeginningEdit;
@@ -411,7 +411,7 @@ namespace VelvaVio.View
 
 
 
-            thisBlock.Inputs = temp;
+            thisBlock.Inputs = editedInputs;
             thisBlock.blockNumber = newNum;
             thisItem.Comments = commenttxtBox.Text;
 
