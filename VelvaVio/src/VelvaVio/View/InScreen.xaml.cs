@@ -51,7 +51,7 @@ namespace VelvaVio.View
             InputBlockItem = inputBlock;
             buildBlacklist();
             buildTagBlacklist();
-            DesignerItem d;
+            DesignerItem sourceItem;
             BlockItem importDataSource;
             // When the source has no parent item or is an adjoiner dot, trace back through the
             // adjoiner to the connection that really drives it, and use that connection's source
@@ -59,17 +59,17 @@ namespace VelvaVio.View
             if (newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI == null || newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI.itemType == "AdjoinerDot")
             {
                 Connection adjoinerConnection = newThis.connVMod.traceBackAdjoiner();
-                d = adjoinerConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
+                sourceItem = adjoinerConnection.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
                 importDataSource = adjoinerConnection.connVMod.OutputBi;
             }
             else
             {
-                d = newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
+                sourceItem = newThis.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
                 importDataSource = newThis.connVMod.OutputBi;
             }
 
             // Unknown item types leave nothing preselected.
-            switch (d.itemType)
+            switch (sourceItem.itemType)
             {
                 case "Block":
                     // Select the first input not used elsewhere whose DefaultTagType matches the
@@ -181,9 +181,9 @@ namespace VelvaVio.View
                         {
                             if (al.Retentive)
                             {
-                                if (d.dt != null)
+                                if (sourceItem.dt != null)
                                 {
-                                    Tag t = d.dt;
+                                    Tag t = sourceItem.dt;
                                     if (t.valType != null)
                                     {
                                         if (al.DefaultTagType == t.valType)
@@ -205,15 +205,15 @@ namespace VelvaVio.View
                     // target controller type, FSC or PCC.
                     foreach (BlockItem al in inputdgrid.Items)
                     {
-                        DesignerCanvas.DesignerCanvas dc = (DesignerCanvas.DesignerCanvas)d.Parent;
+                        DesignerCanvas.DesignerCanvas dc = (DesignerCanvas.DesignerCanvas)sourceItem.Parent;
                         OffPageConnector gottenOffPage = null;
                         if (dc.canVMod.TargetController == ControllerType.FSC)
                         {
-                            gottenOffPage = dc.canVMod.fscNMtoUse.OffpageConnectors.getOFFpageConnector(d.OffPageName);
+                            gottenOffPage = dc.canVMod.fscNMtoUse.OffpageConnectors.getOFFpageConnector(sourceItem.OffPageName);
                         }
                         if (dc.canVMod.TargetController == ControllerType.PCC)
                         {
-                            gottenOffPage = dc.canVMod.pcc4NMtoUse.offpageconnectors.getOFFpageConnector(d.OffPageName);
+                            gottenOffPage = dc.canVMod.pcc4NMtoUse.offpageconnectors.getOFFpageConnector(sourceItem.OffPageName);
                         }
                         // With a source item, SourceOut becomes the OutputBi of the last incoming
                         // connection that comes from a parent item other than the source itself.
