@@ -550,11 +550,11 @@ namespace VelvaVio.View
           
             foreach (var item in Tags)
             {
-                var des = item.TagBlock;
+                var tagBlock = item.TagBlock;
 
 
                 // The tag block must sit directly on a DesignerCanvas, or the cast throws.
-                DesignerCanvas.DesignerCanvas parentCanvas = (DesignerCanvas.DesignerCanvas)des.Parent;
+                DesignerCanvas.DesignerCanvas parentCanvas = (DesignerCanvas.DesignerCanvas)tagBlock.Parent;
 
                 ModbusList modbusList = parentCanvas.canVMod.MDBUSLINK;
 
@@ -565,7 +565,7 @@ namespace VelvaVio.View
 
                 connectors = new List<Connector>();
 
-                ((DesignerCanvas.DesignerCanvas)des.Parent).GetConnectors(des, connectors);
+                ((DesignerCanvas.DesignerCanvas)tagBlock.Parent).GetConnectors(tagBlock, connectors);
 
 
                 if (modbusModeCB.IsChecked.GetValueOrDefault())
@@ -580,7 +580,7 @@ namespace VelvaVio.View
                             // one again.
                             if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == tagBlock)
                                 {
                                     parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
@@ -591,7 +591,7 @@ namespace VelvaVio.View
                             item.addressMode = "History";
                             if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == tagBlock)
                                 {
                                     parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
@@ -602,7 +602,7 @@ namespace VelvaVio.View
 
                             if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == tagBlock)
                                 {
                                     parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
@@ -613,7 +613,7 @@ namespace VelvaVio.View
 
                             if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == tagBlock)
                                 {
                                     parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
@@ -627,15 +627,15 @@ namespace VelvaVio.View
                             // findnextavailableRegister.
                             if (!parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)))
                             {
-                                parentCanvas.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), des);
+                                parentCanvas.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), tagBlock);
                             }
                             else
                             {
-                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] != des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] != tagBlock)
                                 {
 
                                     item.sourceAddress = parentCanvas.canVMod.MDBUSLINK.findnextavailableRegister().ToString();
-                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), des);
+                                    parentCanvas.canVMod.MDBUSLINK.usedRegs.Add(Convert.ToInt16(item.sourceAddress), tagBlock);
                                 }
                             }
 
@@ -645,7 +645,7 @@ namespace VelvaVio.View
 
                             if (parentCanvas.canVMod.MDBUSLINK.usedRegs.ContainsKey(Convert.ToInt16(item.sourceAddress)) && item.sourceAddress != null)
                             {
-                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == des)
+                                if (parentCanvas.canVMod.MDBUSLINK.usedRegs[Convert.ToInt16(item.sourceAddress)] == tagBlock)
                                 {
                                     parentCanvas.canVMod.MDBUSLINK.usedRegs.Remove(Convert.ToInt16(item.sourceAddress));
                                 }
@@ -947,15 +947,15 @@ namespace VelvaVio.View
 
                 if (newConnection)
                 {
-                    des.valType = valueType;
+                    tagBlock.valType = valueType;
                 }
 
-                if (des.itemType == "MultiTagFlag")
+                if (tagBlock.itemType == "MultiTagFlag")
                 {
 
                     // A multi-tag block holds a Grid whose first child is the Border, while a
                     // data-tag block below holds the Border directly.
-                    Grid topGrid = (Grid)des.Content;
+                    Grid topGrid = (Grid)tagBlock.Content;
 
                     object obj = topGrid.Children[0];
                     Border rect = null;
@@ -997,17 +997,17 @@ namespace VelvaVio.View
                         topGrid.Height = rect.Height;
                         topGrid.Width = rect.Width;
 
-                        des.Width = rect.Width;
-                        des.Height = rect.Height;
+                        tagBlock.Width = rect.Width;
+                        tagBlock.Height = rect.Height;
 
                         // The tooltip is refreshed after the tag values and size have changed.
-                        des.updateToolTip();
+                        tagBlock.updateToolTip();
                     }
 
                 }
-                if (des.itemType == "DataTagFlag")
+                if (tagBlock.itemType == "DataTagFlag")
                 {
-                    var rect = (Border)des.Content;
+                    var rect = (Border)tagBlock.Content;
 
 
                     var textblock = (TextBlock)rect.Child;
@@ -1029,10 +1029,10 @@ namespace VelvaVio.View
                     textblock.Height = result.Height;
                     rect.Width = 20 * (range) + 5;
                     rect.Height = 25;
-                    des.Width = rect.Width;
-                    des.Height = rect.Height;
+                    tagBlock.Width = rect.Width;
+                    tagBlock.Height = rect.Height;
 
-                    des.updateToolTip();
+                    tagBlock.updateToolTip();
 
 
                     // Comments are applied only to DataTagFlag blocks.
