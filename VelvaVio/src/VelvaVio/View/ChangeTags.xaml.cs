@@ -958,17 +958,17 @@ namespace VelvaVio.View
                     Grid topGrid = (Grid)tagBlock.Content;
 
                     object obj = topGrid.Children[0];
-                    Border rect = null;
+                    Border border = null;
 
                     if (obj.GetType() == typeof(Border))
                     {
-                        rect = obj as Border;
+                        border = obj as Border;
                     }
 
-                    if (rect != null)
+                    if (border != null)
                     {
                         int Minimum = 40;
-                        var textblock = (TextBlock)rect.Child; 
+                        var textblock = (TextBlock)border.Child; 
                         textblock.VerticalAlignment = VerticalAlignment.Center;
 
                         // The text is measured with the text block's own font so the border fits
@@ -990,15 +990,15 @@ namespace VelvaVio.View
                         range = range + 1;
                         textblock.Width = result.Width;
                         textblock.Height = result.Height;
-                        rect.Width = 20 * (range) + 5;
-                        rect.Height = 20;
+                        border.Width = 20 * (range) + 5;
+                        border.Height = 20;
 
 
-                        topGrid.Height = rect.Height;
-                        topGrid.Width = rect.Width;
+                        topGrid.Height = border.Height;
+                        topGrid.Width = border.Width;
 
-                        tagBlock.Width = rect.Width;
-                        tagBlock.Height = rect.Height;
+                        tagBlock.Width = border.Width;
+                        tagBlock.Height = border.Height;
 
                         // The tooltip is refreshed after the tag values and size have changed.
                         tagBlock.updateToolTip();
@@ -1007,10 +1007,10 @@ namespace VelvaVio.View
                 }
                 if (tagBlock.itemType == "DataTagFlag")
                 {
-                    var rect = (Border)tagBlock.Content;
+                    var border = (Border)tagBlock.Content;
 
 
-                    var textblock = (TextBlock)rect.Child;
+                    var textblock = (TextBlock)border.Child;
                     textblock.VerticalAlignment = VerticalAlignment.Center;
 
                     var formatedtext = new FormattedText(textblock.Text,
@@ -1027,10 +1027,10 @@ namespace VelvaVio.View
                     range = range + 1;
                     textblock.Width = result.Width;
                     textblock.Height = result.Height;
-                    rect.Width = 20 * (range) + 5;
-                    rect.Height = 25;
-                    tagBlock.Width = rect.Width;
-                    tagBlock.Height = rect.Height;
+                    border.Width = 20 * (range) + 5;
+                    border.Height = 25;
+                    tagBlock.Width = border.Width;
+                    tagBlock.Height = border.Height;
 
                     tagBlock.updateToolTip();
 
