@@ -178,7 +178,7 @@ namespace VelvaVio.ViewModel
                 var layer = System.Windows.Documents.AdornerLayer.GetAdornerLayer(canvas);
                 if (layer != null)
                 {
-                    ConnectorAdorner adorner = (ConnectorAdorner)new ConnectorAdorner(canvas, connector);
+                    ConnectorAdorner adorner = new ConnectorAdorner(canvas, connector);
                     if (adorner != null)
                         layer.Add(adorner);
                 }
