@@ -74,11 +74,11 @@ namespace VelvaVio.ViewModel
                 {
                     // Only BlockVM content carries inputs and outputs. Otherwise both lists stay
                     // null.
-                    BlockVM x = (BlockVM)Content;
+                    BlockVM block = (BlockVM)Content;
 
-                    dragObj.Inputs = x.Inputs;
+                    dragObj.Inputs = block.Inputs;
 
-                    dragObj.Outputs = x.Outputs;
+                    dragObj.Outputs = block.Outputs;
 
                 }
 
