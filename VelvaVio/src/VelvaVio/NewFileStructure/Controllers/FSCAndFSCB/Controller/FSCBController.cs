@@ -392,10 +392,9 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                     // multiple of 16 bytes of the last packet.
                     if (packetData.Key == packetDataByPacketNumber.Last().Key)
                     {
-                        int bytesToWrite = curentPacketSize;
-                        int numberOfRows = bytesToWrite / 16;
+                        int numberOfRows = curentPacketSize / 16;
 
-                        if ((bytesToWrite % 16) != 0)
+                        if ((curentPacketSize % 16) != 0)
                         {
                             numberOfRows++;
                         }
