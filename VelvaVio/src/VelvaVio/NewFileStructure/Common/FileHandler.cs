@@ -30,7 +30,7 @@ namespace VelvaVio.NewFileStructure.Common
         public static FSCConfiguration LoadPFSCR(string filePath)
         {
             string contents = Read(filePath);
-            int firmwareMajor = default(int);
+            int blockwareMajor = default(int);
             int memoryMapVersion = default(int);
             // The header is everything before the first ':'. A file with no ':' gives -1 here, and
             // Substring then throws ArgumentOutOfRangeException.
@@ -43,7 +43,7 @@ namespace VelvaVio.NewFileStructure.Common
                     // Remove(0, 7) strips a 7-character tag such as "/BWMaj/", so the tag must
                     // start the line. The rest must parse as Int16 or Convert throws. A missing
                     // tag leaves the value at 0.
-                    firmwareMajor = Convert.ToInt16(line.Remove(0, 7));
+                    blockwareMajor = Convert.ToInt16(line.Remove(0, 7));
                 }
                 if (line.Contains("/MMVer/"))
                 {
@@ -51,10 +51,10 @@ namespace VelvaVio.NewFileStructure.Common
                 }
             }
             
-            var memMod = new BelviLia.FSCMemModifier(BelviLia.FSCItemDef.GetItemDef(firmwareMajor));
+            var memMod = new BelviLia.FSCMemModifier(BelviLia.FSCItemDef.GetItemDef(blockwareMajor));
             memMod.getAvailableMaps();
             var memMap = memMod.GetMemMap(memoryMapVersion);
-            var itemDef = BelviLia.FSCItemDef.GetMemAdjustedItemDef(firmwareMajor, memMap);
+            var itemDef = BelviLia.FSCItemDef.GetMemAdjustedItemDef(blockwareMajor, memMap);
             // Sections are split on ':' and empty pieces are dropped, so an empty section would
             // vanish and shift every later section down by one position.
             IEnumerable<string> hexStrings = contents.Substring(indexOfFirstColon).Split(':').Where(element => element != string.Empty);
