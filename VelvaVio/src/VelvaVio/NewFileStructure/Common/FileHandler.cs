@@ -108,7 +108,7 @@ namespace VelvaVio.NewFileStructure.Common
 
         private static List<Tag> LoadGenericFSCSystemTags(string filePath, FSCNodeManager nodeManager)
         {
-            var lessProtoTags = new List<Tag>();
+            var systemTags = new List<Tag>();
             string currentGroup = string.Empty;
             List<string> currentCategories = new List<string>();
             bool gettingCategories = false;
@@ -135,15 +135,15 @@ namespace VelvaVio.NewFileStructure.Common
                 string[] splitLine = line.Split(',');
                 // The first field is the tag name, and the whole split line is kept as Values,
                 // name included.
-                var lpt = new Tag(splitLine.First(), currentGroup, nodeManager)
+                var systemTag = new Tag(splitLine.First(), currentGroup, nodeManager)
                 {
                     Categories = currentCategories.ToArray(),
                     Values = splitLine
                 };
-                lessProtoTags.Add(lpt);
+                systemTags.Add(systemTag);
             }
 
-            return lessProtoTags;
+            return systemTags;
         }
 
         /// <summary>
