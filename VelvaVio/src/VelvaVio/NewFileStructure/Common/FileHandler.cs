@@ -186,7 +186,7 @@ namespace VelvaVio.NewFileStructure.Common
                 "[String.0.1]",
             };
 
-            var nonConformingTagSets = new Dictionary<string, string>();
+            var systemTagsOnOIT = new Dictionary<string, string>();
             var systemTagCata = new Dictionary<string, List<Tag>>();
 
             foreach (var systemTag in systemTags)
@@ -219,14 +219,12 @@ namespace VelvaVio.NewFileStructure.Common
                     fullTagSet += "\n" + string.Join(",", tag.Values);
                 }
 
-                nonConformingTagSets.Add(tagSet, fullTagSet);
+                systemTagsOnOIT.Add(tagSet, fullTagSet);
             }
 
-            var systemTagsOnOIT = nonConformingTagSets;
-
-            var node = nodeManager.BuildTagLists();
-            var analogTagList = node.analogs;
-            var discreteTagList = node.discretes;
+            var tagLists = nodeManager.BuildTagLists();
+            var analogTagList = tagLists.analogs;
+            var discreteTagList = tagLists.discretes;
 
             foreach (var analogTag in analogTagList)
             {
@@ -354,12 +352,12 @@ namespace VelvaVio.NewFileStructure.Common
                 stringTags.Add(systemTagsOnOIT["[String.0.1]"]);
             }
 
-            List<string> analogTagsWithoutSetPoint = new List<string>();
+            List<string> unknownSystemTagSets = new List<string>();
             foreach (KeyValuePair<string, string> set in systemTagsOnOIT)
             {
                 if (!knownSectionNames.Contains(set.Key))
                 {
-                    analogTagsWithoutSetPoint.Add(set.Value + "\n\n");
+                    unknownSystemTagSets.Add(set.Value + "\n\n");
                 }
             }
 
@@ -394,9 +392,9 @@ namespace VelvaVio.NewFileStructure.Common
 
             fileContents += "\n";
             fileContents += "\n";
-            if (analogTagsWithoutSetPoint.Count > 0)
+            if (unknownSystemTagSets.Count > 0)
             {
-                fileContents += string.Join("\n", analogTagsWithoutSetPoint.ToArray());
+                fileContents += string.Join("\n", unknownSystemTagSets.ToArray());
             }
 
             fileContents += "\n";
@@ -411,7 +409,7 @@ namespace VelvaVio.NewFileStructure.Common
             fileContents += "\n";
 
             var phantomTags = new PhantomTagCollection(systemTags);
-            var discreteDrawOverrideTags = new List<string>
+            var drawOverrideTags = new List<string>
             {
                 "[Flag.5.2]\n",
                 "Name,Value,Extent,FlagTreatAs,TakeBit,Manipulate,Access,Sim,OnWrite,HasSP,Label,Desc,Class,FormType,Format / On,Format / Off,ColType,Color / On,Color / Off,Event1 / Mode,Event2 / Mode,Trigger1 / Mode,Trigger2 / Mode,Sec / Access"
@@ -423,7 +421,7 @@ namespace VelvaVio.NewFileStructure.Common
                 foreach (var virtualTag in rack)
                 {
                     virtualTag.buildTag();
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
                 }
             }
 
@@ -432,21 +430,21 @@ namespace VelvaVio.NewFileStructure.Common
                 foreach (var virtualTag in rack)
                 {
                     virtualTag.buildTag();
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
                 }
             }
 
             // Numeric overrides share this list. Their own section header and column header sit
             // after the Flag overrides.
-            discreteDrawOverrideTags.Add("[Numeric.1.0]\n");
-            discreteDrawOverrideTags.Add(
+            drawOverrideTags.Add("[Numeric.1.0]\n");
+            drawOverrideTags.Add(
                 "Name,Value,Extent,Manipulate,TreatAs,Access,RdMode,ScaleTo,DataMin,DataMax,DispMin,DispMax,Sim,OnWrite,HasSP,Label,Desc,Class,FormType,LimitMin,LimitMax,LimitType,Format / Radix,Format / Signed,Format / Before,Format / After,Format / Leading,Format / Group,Format / Prefix,Format / Units,ColType,Event1 / Mode,Event2 / Mode,Trigger1 / Mode,Trigger2 / Mode,QuickPlot / Mode,Sec / Access");
             foreach (var rack in phantomTags.NodedAins)
             {
                 foreach (var virtualTag in rack)
                 {
                     virtualTag.buildTag();
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
                 }
             }
 
@@ -455,12 +453,12 @@ namespace VelvaVio.NewFileStructure.Common
                 foreach (var virtualTag in rack)
                 {
                     virtualTag.buildTag();
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.CommaSeperatedTagInfo));
                 }
             }
 
             // DO NOT check if the lists have more than the default table headers
-            foreach (var list in new[] { discreteDrawOverrideTags })
+            foreach (var list in new[] { drawOverrideTags })
             {
                 if (list.Count > 0)
                 {
@@ -491,9 +489,9 @@ namespace VelvaVio.NewFileStructure.Common
             string fileContents = string.Empty;
             var simpleTagsOnOIT = new List<string>();
 
-            var node = nodeManager.BuildTagLists();
-            var analogTagList = node.analogs;
-            var discreteTagList = node.discretes;
+            var tagLists = nodeManager.BuildTagLists();
+            var analogTagList = tagLists.analogs;
+            var discreteTagList = tagLists.discretes;
 
             foreach (var analogTag in analogTagList)
             {
@@ -527,7 +525,7 @@ namespace VelvaVio.NewFileStructure.Common
             
             // Format is Name,Address
             var phantomTags = new PhantomTagCollection(systemTags);
-            var discreteDrawOverrideTags = new List<string>();
+            var drawOverrideTags = new List<string>();
 
             phantomTags.scanForOverrides(nodeManager);
             foreach (var rack in phantomTags.NodedDins)
@@ -537,7 +535,7 @@ namespace VelvaVio.NewFileStructure.Common
                     virtualTag.buildTag();
                     // Each override row is just Name,Address, with no section headers, in the
                     // order Din, Rout, Ain, Aout.
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
                 }
             }
 
@@ -546,7 +544,7 @@ namespace VelvaVio.NewFileStructure.Common
                 foreach (var virtualTag in rack)
                 {
                     virtualTag.buildTag();
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
                 }
             }
             
@@ -555,7 +553,7 @@ namespace VelvaVio.NewFileStructure.Common
                 foreach (var virtualTag in rack)
                 {
                     virtualTag.buildTag();
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
                 }
             }
 
@@ -564,13 +562,13 @@ namespace VelvaVio.NewFileStructure.Common
                 foreach (var virtualTag in rack)
                 {
                     virtualTag.buildTag();
-                    discreteDrawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
+                    drawOverrideTags.Add(string.Join(",", virtualTag.Name, virtualTag.Address));
                 }
             }
 
-            if (discreteDrawOverrideTags.Count > 0)
+            if (drawOverrideTags.Count > 0)
             {
-                fileContents += string.Join("\n", discreteDrawOverrideTags);
+                fileContents += string.Join("\n", drawOverrideTags);
             }
 
             return fileContents;
