@@ -131,8 +131,7 @@ namespace VelvaVio.NewFileStructure.Communication.Protocols.FCP
 
 				public static FSCBReadSystemInfoResponse Create()
 				{
-					FSCBReadSystemInfoResponse r = new FSCBReadSystemInfoResponse();
-					return r;
+					return new FSCBReadSystemInfoResponse();
 				}
 			}
 
