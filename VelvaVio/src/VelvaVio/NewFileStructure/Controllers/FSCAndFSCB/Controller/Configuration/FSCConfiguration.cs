@@ -129,7 +129,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                 }
 
 
-                bool portsFound = false;
+                bool blockNumberingFailed = false;
 
                 // Stops at the first existing node for which MakeNumberedBlockLists reports true.
                 // Nodes numbered MAX_NUM_NODES or higher are never visited.
@@ -137,16 +137,16 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                 {
                     if (_nodes.ContainsKey(ii))
                     {
-                        portsFound = _nodes[ii].BlockNumberList.MakeNumberedBlockLists(_nodes[ii], ItemDef);
+                        blockNumberingFailed = _nodes[ii].BlockNumberList.MakeNumberedBlockLists(_nodes[ii], ItemDef);
                     }
 
-                    if (portsFound) break;
+                    if (blockNumberingFailed) break;
                 }
 
                 // The result for the current node replaces the loop's result, so only this node's
                 // outcome decides whether the build goes ahead.
-                portsFound = _node.BlockNumberList.MakeNumberedBlockLists(_node, this.ItemDef);
-                if (_node.BlockNumberList.NumberedVisualBlockList != null && !portsFound)
+                blockNumberingFailed = _node.BlockNumberList.MakeNumberedBlockLists(_node, this.ItemDef);
+                if (_node.BlockNumberList.NumberedVisualBlockList != null && !blockNumberingFailed)
                 {
                     this.BlockwareDefinitions = new BlockwareDefinitions(this._nodes, this._node, this.ItemDef);
 
