@@ -571,8 +571,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                 }
                 else
                 {
-                    UInt16 assignout = 0x0;
-                    modRegBytes[ii] = assignout;
+                    modRegBytes[ii] = 0x0;
                 }
             }
 
@@ -738,8 +737,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configurat
                 }
                 else
                 {
-                    UInt16 assignout = 0x0;
-                    modRegBytes[ii] = assignout;
+                    modRegBytes[ii] = 0x0;
                 }
             }
 
