@@ -394,10 +394,10 @@ namespace VelvaVio.ViewModel
         public VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration.FSCConfiguration FSCNodeFromConfiguration(string filePath)
         {
             Status = "Generating Serial Number...";
-            VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration.FSCConfiguration node = VelvaVio.NewFileStructure.Common.FileHandler.LoadPFSCR(filePath);
+            VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller.Configuration.FSCConfiguration configuration = VelvaVio.NewFileStructure.Common.FileHandler.LoadPFSCR(filePath);
             Status = "Generated";
             RunClearStatusInBackground(3000);
-            return node;
+            return configuration;
         }
         public void PrintDrawing()
         {
