@@ -661,14 +661,14 @@ namespace VelvaVio.ViewModel
             var destinationList = TypeUtilities.TryGetList(dropInfo.TargetCollection);
             if (dropInfo.VisualTarget is ItemsControl itemsControl)
             {
-                var isEditable = itemsControl.Items as IEditableCollectionView;
+                var editableItems = itemsControl.Items as IEditableCollectionView;
                 {
-                    if (isEditable != null)
+                    if (editableItems != null)
                     {
                         // This keeps the new-item placeholder row at its edge. Index 0 moves to 1
                         // when the placeholder is at the beginning, and an index equal to Count
                         // moves down one when it is at the end.
-                        var newItemPlaceholderPosition = isEditable.NewItemPlaceholderPosition;
+                        var newItemPlaceholderPosition = editableItems.NewItemPlaceholderPosition;
                         if (newItemPlaceholderPosition == NewItemPlaceholderPosition.AtBeginning
                             && insertIndex == 0)
                         {
