@@ -512,10 +512,10 @@ namespace VelvaVio.ViewModel
                 // current tag.
                 if (xDis.Element("SourceTag") != null)
                 {
-                    string thing = xDis.Element("SourceTag").Value;
+                    string sourceTagName = xDis.Element("SourceTag").Value;
                     foreach (Tag t in ListOfAnalogTags)
                     {
-                        if (t.DisplayName == thing)
+                        if (t.DisplayName == sourceTagName)
                         {
                             Dis.SourceCollection.Cast<DisChannel>().ElementAt(num).SourceTag = t;
                         }
@@ -553,12 +553,12 @@ namespace VelvaVio.ViewModel
 
                 if (xAlm.Element("SourceTag") != null)
                 {
-                    string thing = xAlm.Element("SourceTag").Value;
+                    string sourceTagName = xAlm.Element("SourceTag").Value;
                     // Alarm channels only take discrete tags, so a saved name that now belongs to
                     // an analog tag is not restored.
                     foreach (Tag t in ListOfDiscreteTags)
                     {
-                        if (t.DisplayName == thing)
+                        if (t.DisplayName == sourceTagName)
                         {
                             Alm.SourceCollection.Cast<AlmChannel>().ElementAt(num).SourceTag = t; 
                         }
@@ -606,10 +606,10 @@ namespace VelvaVio.ViewModel
 
                 if (xPb.Element("SourceTag") != null)
                 {
-                    string thing = xPb.Element("SourceTag").Value;
+                    string sourceTagName = xPb.Element("SourceTag").Value;
                     foreach (Tag t in ListOfTags)
                     {
-                        if (t.DisplayName == thing)
+                        if (t.DisplayName == sourceTagName)
                         {
                             PBs.SourceCollection.Cast<PushButton>().ElementAt(num).SourceTag = t;
                         }
@@ -636,10 +636,10 @@ namespace VelvaVio.ViewModel
 
                 if (xled.Element("SourceTag") != null)
                 {
-                    string thing = xled.Element("SourceTag").Value;
+                    string sourceTagName = xled.Element("SourceTag").Value;
                     foreach (Tag t in ListOfTags)
                     {
-                        if (t.DisplayName == thing)
+                        if (t.DisplayName == sourceTagName)
                         {
                             LEDs.SourceCollection.Cast<LED>().ElementAt(num).SourceTag = t;
                         }
@@ -661,10 +661,10 @@ namespace VelvaVio.ViewModel
                         {
                             if (xlsbg.Element("SourceTag") != null)
                             {
-                                string thing = xlsbg.Element("SourceTag").Value;
+                                string sourceTagName = xlsbg.Element("SourceTag").Value;
                                 foreach (Tag t in ListOfTags)
                                 {
-                                    if (t.DisplayName == thing)
+                                    if (t.DisplayName == sourceTagName)
                                     {
                                         lsbg.SourceTag = t;
                                     }
@@ -709,10 +709,10 @@ namespace VelvaVio.ViewModel
 
                 if (xqp.Element("SourceTag") != null)
                 {
-                    string thing = xqp.Element("SourceTag").Value;
+                    string sourceTagName = xqp.Element("SourceTag").Value;
                     foreach (Tag t in ListOfTags)
                     {
-                        if (t.DisplayName == thing)
+                        if (t.DisplayName == sourceTagName)
                         {
                             QPs.SourceCollection.Cast<QuickParams>().ElementAt(num).SourceTag = t;
                         }
