@@ -622,8 +622,8 @@ namespace VelvaVio.ViewModel
         /// <returns></returns>
         public PathGeometry cleanupPaths(PathGeometry toClean)
         {
-            double xtemp;
-            double ytemp;
+            double xTolerance;
+            double yTolerance;
 
             
             PathGeometry toReturn = new PathGeometry();
@@ -633,9 +633,9 @@ namespace VelvaVio.ViewModel
             {
                 // Half the snap grid in each axis is the tolerance for the near-straight tests
                 // below.
-                Size temp = theDesigner.GetSnapGridSize();
-                xtemp = temp.Width / 2;
-                ytemp = temp.Height / 2;
+                Size snapGridSize = theDesigner.GetSnapGridSize();
+                xTolerance = snapGridSize.Width / 2;
+                yTolerance = snapGridSize.Height / 2;
 
                 // Only the first figure and its first segment are read, and that segment is taken
                 // as a PolyLineSegment. Any other figures or segments are left out of the result.
@@ -697,17 +697,17 @@ namespace VelvaVio.ViewModel
                         // vertical points, so the middle one goes. With a 10x10 grid the tolerance
                         // is 5, so (0,0),(0,20),(3,40) loses (0,20). The Y test below works the
                         // same way for nearly horizontal points.
-                        if (Math.Abs(sptlTemp[i].X - sptlTemp[i + 1].X) < xtemp)
+                        if (Math.Abs(sptlTemp[i].X - sptlTemp[i + 1].X) < xTolerance)
                         {
-                            if (Math.Abs(sptlTemp[i+1].X - sptlTemp[i+2].X)<xtemp)
+                            if (Math.Abs(sptlTemp[i+1].X - sptlTemp[i+2].X)<xTolerance)
                             {
                                 toRem.Add(sptlTemp[i + 1]);
                                 break;
                             }
                         }
-                        if (Math.Abs(sptlTemp[i].Y - sptlTemp[i + 1].Y) < ytemp)
+                        if (Math.Abs(sptlTemp[i].Y - sptlTemp[i + 1].Y) < yTolerance)
                         {
-                            if (Math.Abs(sptlTemp[i + 1].Y - sptlTemp[i + 2].Y) < ytemp)
+                            if (Math.Abs(sptlTemp[i + 1].Y - sptlTemp[i + 2].Y) < yTolerance)
                             {
                                 toRem.Add(sptlTemp[i + 1]);
                                 break;
@@ -746,38 +746,38 @@ namespace VelvaVio.ViewModel
             {
                 #region Non Manipulation
 
-                PathGeometry optTemp = new PathGeometry();
-                List<Point> startPoints;
+                PathGeometry routeGeometry = new PathGeometry();
+                List<Point> routePoints;
                 List<Point> sptlTemp = new List<Point>();
 
                 // Detour points force the route through them. Only such routes go through
                 // cleanupPaths below; plain routes are used as snapped.
                 if (Detours.Count > 0)
                 {
-                    startPoints = PathFinder.GetConnectionLineWithDetours(SourceCt.conVMod.GetInfo(this.SourceArrowSymbolAS), Detours, SinkCt.conVMod.GetInfo(this.SinkArrowSymbolAS), true);
+                    routePoints = PathFinder.GetConnectionLineWithDetours(SourceCt.conVMod.GetInfo(this.SourceArrowSymbolAS), Detours, SinkCt.conVMod.GetInfo(this.SinkArrowSymbolAS), true);
                 }
                 else
                 {
-                    startPoints = PathFinder.GetConnectionLine(SourceCt.conVMod.GetInfo(this.SourceArrowSymbolAS), SinkCt.conVMod.GetInfo(this.SinkArrowSymbolAS), true);
+                    routePoints = PathFinder.GetConnectionLine(SourceCt.conVMod.GetInfo(this.SourceArrowSymbolAS), SinkCt.conVMod.GetInfo(this.SinkArrowSymbolAS), true);
 
                 }
 
                 // For routes of more than three points, any point whose snapped X or Y is 40 or
                 // less is dropped. Routes of three or fewer points keep every point.
-                if (startPoints.Count > 3)
+                if (routePoints.Count > 3)
                 {
-                    foreach (var startPoint in startPoints)
+                    foreach (var routePoint in routePoints)
                     {
-                        if (SnapToGrid(startPoint).X > 40)
-                            if (SnapToGrid(startPoint).Y > 40)
-                                sptlTemp.Add(SnapToGrid(startPoint));
+                        if (SnapToGrid(routePoint).X > 40)
+                            if (SnapToGrid(routePoint).Y > 40)
+                                sptlTemp.Add(SnapToGrid(routePoint));
                     }
                 }
                 else
                 {
-                    foreach (var startPoint in startPoints)
+                    foreach (var routePoint in routePoints)
                     {
-                        sptlTemp.Add(SnapToGrid(startPoint));
+                        sptlTemp.Add(SnapToGrid(routePoint));
                     }
                 }
 
@@ -789,13 +789,13 @@ namespace VelvaVio.ViewModel
                         pFigOut.StartPoint = sptlTemp[0];
                         sptlTemp.Remove(sptlTemp[0]);
                         pFigOut.Segments.Add(new PolyLineSegment(sptlTemp, true));
-                        optTemp.Figures.Add(pFigOut);
+                        routeGeometry.Figures.Add(pFigOut);
                         // Assigning PathGeometryPG re-runs UpdateAnchorPosition through its
                         // setter, because each call builds a new geometry instance.
                         if (Detours.Count > 0)
-                            PathGeometryPG = cleanupPaths(optTemp);
+                            PathGeometryPG = cleanupPaths(routeGeometry);
                         else
-                            PathGeometryPG = optTemp;
+                            PathGeometryPG = routeGeometry;
                         // The length must follow the geometry assignment. OnMouseMove divides by
                         // it to turn a mouse position into a fraction along the path.
                         findPathGeometryLength();
@@ -868,7 +868,7 @@ namespace VelvaVio.ViewModel
             // from the figure's StartPoint for each segment. For (0,0),(0,30),(40,30) this gives
             // 30 + 40 = 70. Every segment must be a PolyLineSegment, and an absent geometry stores
             // 0.
-            double f = 0;
+            double length = 0;
             if (PathGeometryPG != null)
             {
                 for (int i = 0; i < PathGeometryPG.Figures.Count; i++)
@@ -880,13 +880,13 @@ namespace VelvaVio.ViewModel
                         for (int k = 0; k < tempPls.Points.Count; k++)
                         {
                             Point curr = tempPls.Points[k];
-                            f = f + (Math.Sqrt((Math.Pow((Math.Abs(prev.X - curr.X)), 2) + (Math.Pow((Math.Abs(prev.Y - curr.Y)), 2)))));
+                            length = length + (Math.Sqrt((Math.Pow((Math.Abs(prev.X - curr.X)), 2) + (Math.Pow((Math.Abs(prev.Y - curr.Y)), 2)))));
                             prev = tempPls.Points[k];
                         }
                     }
                 }
             }
-            this.PathGeomLengthDbl = f;
+            this.PathGeomLengthDbl = length;
         }
 
         /// <summary>
