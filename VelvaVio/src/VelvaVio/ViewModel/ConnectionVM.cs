@@ -1858,9 +1858,9 @@ namespace VelvaVio.ViewModel
             // ApplyTemplate makes sure the decorator's template parts exist before FindName looks
             // up BranchConnector.
             ConnectorDecorator.ApplyTemplate();
-            Connector children = ConnectorDecorator.Template.FindName("BranchConnector", ConnectorDecorator) as Connector;
+            Connector branchConnector = ConnectorDecorator.Template.FindName("BranchConnector", ConnectorDecorator) as Connector;
 
-            if (children != null)
+            if (branchConnector != null)
             {
 
                 DesignerCanvas parent = VisualTreeHelper.GetParent(conn) as DesignerCanvas;
@@ -1869,25 +1869,25 @@ namespace VelvaVio.ViewModel
                 // 70-long path gives about 0.57. A zero length gives a non-finite fraction.
                 findPathGeometryLength();
 
-                children.conVMod.ConnectorLocationFractionDB = ((findLengthUpToPoint(e.GetPosition(parent)) / this.connMod.pathGeomLength));
+                branchConnector.conVMod.ConnectorLocationFractionDB = ((findLengthUpToPoint(e.GetPosition(parent)) / this.connMod.pathGeomLength));
 
-                UpdateAnchorPosition(children);
+                UpdateAnchorPosition(branchConnector);
             }
 
 
-            if (e.MiddleButton == MouseButtonState.Pressed && children != null && children.IsMouseOver && children.conVMod.ConnectionsLt.Count != 0)
+            if (e.MiddleButton == MouseButtonState.Pressed && branchConnector != null && branchConnector.IsMouseOver && branchConnector.conVMod.ConnectionsLt.Count != 0)
             {
                 DesignerCanvas parent = VisualTreeHelper.GetParent(conn) as DesignerCanvas;
 
-                children.conVMod.ConnectorLocationFractionDB = ((findLengthUpToPoint(e.GetPosition(parent)) / this.connMod.pathGeomLength));
+                branchConnector.conVMod.ConnectorLocationFractionDB = ((findLengthUpToPoint(e.GetPosition(parent)) / this.connMod.pathGeomLength));
 
-                UpdateAnchorPosition(children);
+                UpdateAnchorPosition(branchConnector);
 
                 parent.canVMod.setConnectionConnectorDecoratorTemplate(conn);
 
-                if(children.conVMod.ConnectionsLt.Count != 0)
+                if(branchConnector.conVMod.ConnectionsLt.Count != 0)
                 { 
-                Connection alignWith = children.conVMod.ConnectionsLt[0];
+                Connection alignWith = branchConnector.conVMod.ConnectionsLt[0];
                 // The orientation faces the sink of the first branch connection along the dominant
                 // axis. A mouse at (0,0) with the sink at (100,20) gives Right; a mouse above the
                 // sink with the larger vertical gap gives Bottom. Equal gaps leave the orientation
@@ -1895,22 +1895,22 @@ namespace VelvaVio.ViewModel
                 if (e.GetPosition(conn).X < alignWith.connVMod.SinkCt.conVMod.PositionPt.X)
                 {
                     if (Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.X - e.GetPosition(conn).X) > Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.Y - e.GetPosition(conn).Y))
-                        children.conVMod.Orientation = ConnectorOrientation.Right;
+                        branchConnector.conVMod.Orientation = ConnectorOrientation.Right;
                 }
                 if (e.GetPosition(conn).X > alignWith.connVMod.SinkCt.conVMod.PositionPt.X)
                 {
                     if (Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.X - e.GetPosition(conn).X) > Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.Y - e.GetPosition(conn).Y))
-                        children.conVMod.Orientation = ConnectorOrientation.Left;
+                        branchConnector.conVMod.Orientation = ConnectorOrientation.Left;
                 }
                 if (e.GetPosition(conn).Y < alignWith.connVMod.SinkCt.conVMod.PositionPt.Y)
                 {
                     if (Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.X - e.GetPosition(conn).X) < Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.Y - e.GetPosition(conn).Y))
-                        children.conVMod.Orientation = ConnectorOrientation.Bottom;
+                        branchConnector.conVMod.Orientation = ConnectorOrientation.Bottom;
                 }
                 if (e.GetPosition(conn).Y > alignWith.connVMod.SinkCt.conVMod.PositionPt.Y)
                 {
                     if (Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.X - e.GetPosition(conn).X) < Math.Abs(alignWith.connVMod.SinkCt.conVMod.PositionPt.Y - e.GetPosition(conn).Y))
-                        children.conVMod.Orientation = ConnectorOrientation.Top;
+                        branchConnector.conVMod.Orientation = ConnectorOrientation.Top;
                 }
                 }
             }
