@@ -1805,21 +1805,21 @@ namespace VelvaVio.ViewModel.Adorners
                 }
                 else
                 {
-                    double temp1 = fixConnector.conVMod.PositionPt.X - dragConnector.conVMod.PositionPt.X;
-                    double temp2 = fixConnector.conVMod.PositionPt.Y - dragConnector.conVMod.PositionPt.Y;
-                    if (temp1 > 0 && Math.Abs(temp2) < Math.Abs(temp1))
+                    double dx = fixConnector.conVMod.PositionPt.X - dragConnector.conVMod.PositionPt.X;
+                    double dy = fixConnector.conVMod.PositionPt.Y - dragConnector.conVMod.PositionPt.Y;
+                    if (dx > 0 && Math.Abs(dy) < Math.Abs(dx))
                     {
                         TargetOrientation = ConnectorOrientation.Left;
                     }
-                    else if (temp1 < 0 && Math.Abs(temp2) < Math.Abs(temp1))
+                    else if (dx < 0 && Math.Abs(dy) < Math.Abs(dx))
                     {
                         TargetOrientation = ConnectorOrientation.Right;
                     }
-                    else if (temp2 > 0 && Math.Abs(temp1) < Math.Abs(temp2))
+                    else if (dy > 0 && Math.Abs(dx) < Math.Abs(dy))
                     {
                         TargetOrientation = ConnectorOrientation.Top;
                     }
-                    else if (temp2 < 0 && Math.Abs(temp1) < Math.Abs(temp2))
+                    else if (dy < 0 && Math.Abs(dx) < Math.Abs(dy))
                     {
                         TargetOrientation = ConnectorOrientation.Bottom;
                     }
