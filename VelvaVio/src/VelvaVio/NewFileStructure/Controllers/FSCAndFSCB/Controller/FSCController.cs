@@ -36,102 +36,102 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                     // Function 47 opens the configuration session and function 46 closes it. Every
                     // section is sent between the two. Any throw below skips the closing request
                     // on 46.
-                    if (Protocol.WriteToCustomModbusFunction(connection.Port, 47))
+                    if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.EnterConfigMode))
                     {
                         progressReporter.Update(2, "Writing Config Data");
                         // Configuration information goes through the NonStandard call. Every other
                         // section uses WriteToCustomModbusFunction.
-                        if (Protocol.WriteToCustomModbusFunctionNonStandard(connection.Port, 48, configuration.ConfigurationInfo.ConvertConfigurationInformationToBytes()) == false)
+                        if (Protocol.WriteToCustomModbusFunctionNonStandard(connection.Port, (int)ModbusCustomFunction.SendConfigInfo, configuration.ConfigurationInfo.ConvertConfigurationInformationToBytes()) == false)
                         {
                             throw new Exception("Could not send configuration data");
                         }
 
                         progressReporter.Update(3, "Writing Blockware Name");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 49, configuration.BlockwareName.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendBlockwareName, configuration.BlockwareName.Data) == false)
                         { 
                             throw new Exception("Could not send blockware name");
                         }
 
                         progressReporter.Update(4, "Writing Block Sequence");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 50, configuration.BlockSequence.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendBlockInfo, configuration.BlockSequence.Data) == false)
                         {
                             throw new Exception("Could not send block sequence");
                         }
 
                         progressReporter.Update(5, "Writing Analog Retentive");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 53, configuration.AnalogRetentive.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendAnalogRetentive, configuration.AnalogRetentive.Data) == false)
                         {
                             throw new Exception("Could not send analog retentive");
                         }
 
                         progressReporter.Update(6, "Writing Discrete Retentive");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 54, configuration.DiscreteRetentive.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendDiscreteRetentive, configuration.DiscreteRetentive.Data) == false)
                         {
                             throw new Exception("Could not send discrete retentive");
                         }
 
                         progressReporter.Update(7, "Writing Analog Retentive Volatile");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 56, configuration.AnalogRetentiveVolatile.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendAnalogRetentiveVolatile, configuration.AnalogRetentiveVolatile.Data) == false)
                         {
                             throw new Exception("Could not send analog retentive volatile");
                         }
 
                         progressReporter.Update(8, "Writing Discrete Retentive Volatile");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 57, configuration.DiscreteRetentiveVolatile.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendDiscreteRetentiveVolatile, configuration.DiscreteRetentiveVolatile.Data) == false)
                         {
                             throw new Exception("Could not send discrete retentive volatile");
                         }
 
                         progressReporter.Update(9, "Writing Remote Analog Start Offsets");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 75, configuration.RemoteAnalogStartOffsets.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendRemoteAnalogNodeStartOffsets, configuration.RemoteAnalogStartOffsets.Data) == false)
                         {
                             throw new Exception("Could not send remote analog start offsets");
                         }
 
                         progressReporter.Update(10, "Writing Remote Discrete Start Offsets");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 76, configuration.RemoteDiscreteStartOffsets.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendRemoteDiscreteNodeStartOffsets, configuration.RemoteDiscreteStartOffsets.Data) == false)
                         {
                             throw new Exception("Could not send remote discrete start offsets");
                         }
 
                         progressReporter.Update(11, "Writing Analog Broadcast List");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 73, configuration.AnalogBroadcastList.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendAnalogBroadcastList, configuration.AnalogBroadcastList.Data) == false)
                         {
                             throw new Exception("Could not send analog broadcast list");
                         }
 
                         progressReporter.Update(12, "Writing Discrete Broadcast List");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 74, configuration.DiscreteBroadcastList.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendDiscreteBroadcastList, configuration.DiscreteBroadcastList.Data) == false)
                         {
                             throw new Exception("Could not send discrete broadcast list");
                         }
 
                         progressReporter.Update(13, "Writing System Parameters");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 77, configuration.SystemParameters.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendSystemParameters, configuration.SystemParameters.Data) == false)
                         {
                             throw new Exception("Could not send system parameters");
                         }
 
                         progressReporter.Update(14, "Writing Input Connections");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 55, configuration.InputConnections.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendInputConnections, configuration.InputConnections.Data) == false)
                         {
                             throw new Exception("Could not send input connections");
                         }
 
                         progressReporter.Update(15, "Writing Modbus Registers");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 51, configuration.ModbusRegisters.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendModbusRegisters, configuration.ModbusRegisters.Data) == false)
                         {
                             throw new Exception("Could not send modbus registers");
                         }
 
                         progressReporter.Update(16, "Writing Modbus Coils");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 52, configuration.ModbusCoils.Data) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.SendModbusCoils, configuration.ModbusCoils.Data) == false)
                         {
                             throw new Exception("Could not send modbus coils");
                         }
 
                         progressReporter.Update(17, "Exiting Config Mode");
-                        if (Protocol.WriteToCustomModbusFunction(connection.Port, 46) == false)
+                        if (Protocol.WriteToCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ExitConfigMode) == false)
                         {
                             throw new Exception("Could not exit config mode");
                         }
@@ -192,35 +192,35 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                 // Each read replaces the buffer with the array the call returns. The allocations
                 // above only set the length requested; the final length is whatever the call gives
                 // back.
-                configurationInformation = Protocol.ReadFromCustomModbusFunction(connection.Port, 58, configurationInformation.Length);       //Get Configuration Information
+                configurationInformation = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveConfigInfo, configurationInformation.Length);       //Get Configuration Information
                 progressReporter.Update(2, "Reading Blockware Name");
-                blockwareName = Protocol.ReadFromCustomModbusFunction(connection.Port, 59, blockwareName.Length);                //Get BlockWare Name
+                blockwareName = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveBlockwareName, blockwareName.Length);                //Get BlockWare Name
                 progressReporter.Update(3, "Reading Block Sequence");
-                blockSequence = Protocol.ReadFromCustomModbusFunction(connection.Port, 60, blockSequence.Length);                 //Get Block Sequence Information
+                blockSequence = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveBlockInfo, blockSequence.Length);                 //Get Block Sequence Information
                 progressReporter.Update(4, "Reading Discrete Retentive");
-                discreteRetentive = Protocol.ReadFromCustomModbusFunction(connection.Port, 64, discreteRetentive.Length);       //Get Discrete Retentive Information
+                discreteRetentive = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveDiscreteRetentive, discreteRetentive.Length);       //Get Discrete Retentive Information
                 progressReporter.Update(5, "Reading Discrete Retentive Volatile");
-                discreteRetentiveVolatile = Protocol.ReadFromCustomModbusFunction(connection.Port, 67, discreteRetentiveVolatile.Length); //Get Discrete Retentive Volatile Information
+                discreteRetentiveVolatile = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveDiscreteRetentiveVolatile, discreteRetentiveVolatile.Length); //Get Discrete Retentive Volatile Information
                 progressReporter.Update(6, "Reading Analog Retentive");
-                analogRetentive = Protocol.ReadFromCustomModbusFunction(connection.Port, 63, analogRetentive.Length);             //Get Analog Retentive Information
+                analogRetentive = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveAnalogRetentive, analogRetentive.Length);             //Get Analog Retentive Information
                 progressReporter.Update(7, "Reading Analog Retentive Volatile");
-                analogRetentiveVolatile = Protocol.ReadFromCustomModbusFunction(connection.Port, 66, analogRetentiveVolatile.Length);//Get Analog Retentive Volatile Information
+                analogRetentiveVolatile = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveAnalogRetentiveVolatile, analogRetentiveVolatile.Length);//Get Analog Retentive Volatile Information
                 progressReporter.Update(8, "Reading Input Connections");
-                inputConnections = Protocol.ReadFromCustomModbusFunction(connection.Port, 65, inputConnections.Length);           //Get Input Connections Information
+                inputConnections = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveInputConnections, inputConnections.Length);           //Get Input Connections Information
                 progressReporter.Update(9, "Reading Modbus Registers");
-                modbusRegisters = Protocol.ReadFromCustomModbusFunction(connection.Port, 61, modbusRegisters.Length);             //Get Modbus Registers Information
+                modbusRegisters = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveModbusRegisters, modbusRegisters.Length);             //Get Modbus Registers Information
                 progressReporter.Update(10, "Reading Modbus Coils");
-                modbusCoils = Protocol.ReadFromCustomModbusFunction(connection.Port, 62, modbusCoils.Length);                     //Get Modbus Coils Information
+                modbusCoils = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveModbusCoils, modbusCoils.Length);                     //Get Modbus Coils Information
                 progressReporter.Update(11, "Reading Analog Broadcast");
-                analogBroadcast = Protocol.ReadFromCustomModbusFunction(connection.Port, 68, analogBroadcast.Length);           //Get Analog Broadcast Information
+                analogBroadcast = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveAnalogBroadcastList, analogBroadcast.Length);           //Get Analog Broadcast Information
                 progressReporter.Update(12, "Reading Discrete Broadcast");
-                discreteBroadcast = Protocol.ReadFromCustomModbusFunction(connection.Port, 69, discreteBroadcast.Length);       //Get Discrete Broadcast Information
+                discreteBroadcast = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveDiscreteBroadcastList, discreteBroadcast.Length);       //Get Discrete Broadcast Information
                 progressReporter.Update(13, "Reading Remote Analog Start");
-                remoteAnalogStart = Protocol.ReadFromCustomModbusFunction(connection.Port, 70, remoteAnalogStart.Length);     //Get Remote Analog Start Information
+                remoteAnalogStart = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveRemoteAnalogNodeStartOffsets, remoteAnalogStart.Length);     //Get Remote Analog Start Information
                 progressReporter.Update(14, "Reading Remote Discrete Start");
-                remoteDiscreteStart = Protocol.ReadFromCustomModbusFunction(connection.Port, 71, remoteDiscreteStart.Length); //Get Remote Discrete Start Information
+                remoteDiscreteStart = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveRemoteDiscreteNodeStartOffsets, remoteDiscreteStart.Length); //Get Remote Discrete Start Information
                 progressReporter.Update(15, "Reading System Parameters");
-                systemParameters = Protocol.ReadFromCustomModbusFunction(connection.Port, 72, systemParameters.Length);        //Get System Parameters Information
+                systemParameters = Protocol.ReadFromCustomModbusFunction(connection.Port, (int)ModbusCustomFunction.ReceiveSystemParameters, systemParameters.Length);        //Get System Parameters Information
 
                 // The item set passed here is CompareVariables.LoadedItemSet, not the ItemDef that
                 // sized the buffers above. Task.FromResult wraps the result because RunIO is given
