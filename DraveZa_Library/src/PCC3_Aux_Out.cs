@@ -18,7 +18,7 @@ namespace DraveZa_Library
         /// </summary>
         public object Clone()
         {
-            return (PCC3_Aux_Out)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 

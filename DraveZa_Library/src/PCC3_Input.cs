@@ -24,7 +24,7 @@ namespace DraveZa_Library
 
         public object Clone()
         {
-            return (PCC3_Input)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 }

@@ -28,7 +28,7 @@ namespace DraveZa_Library
         /// </summary>
         public object Clone()
         {
-            return (PCC3_Param)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 }
