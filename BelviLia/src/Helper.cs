@@ -86,20 +86,20 @@ namespace BelviLia
             if (nNumCoils <= (yCoils.Length * 8)) // enough coils in this response
             {
                 Coils = new UInt16[nNumCoils];
-                int ybitMask = 0x0;
-                int yNumBytes = 0;
+                int bitIndex = 0x0;
+                int byteIndex = 0;
                 for (int nCoil = 0; nCoil < nNumCoils; nCoil++)
                 {
-                    if (ybitMask == 8)
+                    if (bitIndex == 8)
                     {
-                        ybitMask = 0;
-                        yNumBytes += 1;
+                        bitIndex = 0;
+                        byteIndex += 1;
                     }
                     byte yMask = 0x01;
-                    yMask <<= ybitMask;
-                    if ((yCoils[yNumBytes] & yMask) != 0) Coils[nCoil] = 1;
+                    yMask <<= bitIndex;
+                    if ((yCoils[byteIndex] & yMask) != 0) Coils[nCoil] = 1;
                     else Coils[nCoil] = 0;
-                    ybitMask += 1;
+                    bitIndex += 1;
                 }
             }
             else
