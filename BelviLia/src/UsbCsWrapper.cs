@@ -356,12 +356,12 @@ namespace BelviLia
             // Thus to read everything off the line, we must keep trying a bit until we recieve an entire string.
             List<byte> yIn = new List<byte>();
             UInt32 DataInQueue = 1;
-            UInt32 RxBytes = 1;
             UInt32 TxBytes = 1;
+            UInt32 EventStatus = 1;
 
 
             //Peek at the queue to see how many bytes are available
-            FT_GetStatus(ftHandle, ref DataInQueue, ref RxBytes, ref TxBytes);
+            FT_GetStatus(ftHandle, ref DataInQueue, ref TxBytes, ref EventStatus);
 
             UInt32 BytesRead = 0;
             UInt32 i;
