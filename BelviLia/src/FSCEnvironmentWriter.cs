@@ -160,8 +160,8 @@ namespace BelviLia
                 List<FSCItem> failureReset = new List<FSCItem>();
                 foreach (String s in failures)
                 {
-                    FSCItem orig = Environment.GetItem(s);
-                    failureReset.Add(orig);
+                    FSCItem failedItem = Environment.GetItem(s);
+                    failureReset.Add(failedItem);
                 }
 
                 WriteWithReadback(failureReset, out exceptionReset, out failuresReset);
@@ -229,8 +229,8 @@ namespace BelviLia
                             List<FSCItem> nextToWrite = new List<FSCItem>();
                             foreach (String s in failuresReset)
                             {
-                                FSCItem orig = Environment.GetItem(s);
-                                nextToWrite.Add(orig);
+                                FSCItem failedItem = Environment.GetItem(s);
+                                nextToWrite.Add(failedItem);
                             }
                             nonTimeWrites = nextToWrite;
                         }
