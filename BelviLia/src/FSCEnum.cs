@@ -58,11 +58,11 @@ namespace BelviLia
             this.GroupName = name;
         }
 
-        public void AppendEnum(string key, string val)
+        public void AppendEnum(string key, string description)
         {
             // Values follow insertion order starting at 0, so GetEnum(int) can index Enums
             // directly by value.
-            Enums.Add(new FSCEnum(this, key, val, Enums.Count));
+            Enums.Add(new FSCEnum(this, key, description, Enums.Count));
         }
 
         /// <summary>

@@ -545,19 +545,19 @@ namespace BelviLia
 			while(EnumIter.MoveNext())
 			{
 				string EnumName = EnumIter.Current.GetAttribute("id", "");
-                string EnumValue;
+                string EnumDescription;
                 try
                 {
                     // An Enum element with no text node gets an empty value instead of failing the
                     // whole load.
-                    EnumValue = EnumIter.Current.SelectSingleNode("./text()").Value.Trim(m_common.whiteSpace);
+                    EnumDescription = EnumIter.Current.SelectSingleNode("./text()").Value.Trim(m_common.whiteSpace);
                 }
                 catch
                 {
-                    EnumValue = "";
+                    EnumDescription = "";
                 }
 				
-				EnumGroup.AppendEnum(EnumName, EnumValue);
+				EnumGroup.AppendEnum(EnumName, EnumDescription);
 			}
 
 			AddEnumGroup(EnumGroup);

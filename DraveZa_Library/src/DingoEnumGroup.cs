@@ -16,10 +16,10 @@ namespace DraveZa_Library
             GroupName = name;
         }
 
-        public void AppendEnum(string key, string val)
+        public void AppendEnum(string key, string description)
         {
             // Value is the count before adding, so enums are numbered 0, 1, 2 in append order.
-            Enums.Add(new DingoEnum(this, key, val, Enums.Count));
+            Enums.Add(new DingoEnum(this, key, description, Enums.Count));
         }
 
         /// <summary>

@@ -251,21 +251,21 @@ namespace DraveZa_Library
             while (iter.MoveNext())
             {
                 string id = iter.Current.GetAttribute("id", "");
-                string value;
+                string description;
                 try
                 {
-                    value = iter.Current.SelectSingleNode("./text()").Value.Trim(m_common.whiteSpace);
+                    description = iter.Current.SelectSingleNode("./text()").Value.Trim(m_common.whiteSpace);
                 }
                 catch
                 {
                     // An Enum element with no text gets an empty description instead of failing
                     // the load.
-                    value = "";
+                    description = "";
                 }
 
                 // Enum values are not read from the file. Each enum's value is its position within
                 // the group, starting at 0.
-                group.AppendEnum(id, value);
+                group.AppendEnum(id, description);
             }
 
             AddEnumGroup(group);
