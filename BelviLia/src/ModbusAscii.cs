@@ -1200,7 +1200,7 @@ namespace BelviLia
                 // Separate argument checking for clearer error messages
 
 
-                List<byte> sum =  new List<byte>();
+                List<byte> blockReply =  new List<byte>();
 
                 // Coil addresses are 1-based at the API. For example, coil 1 is sent as protocol
                 // address 0.
@@ -1249,18 +1249,18 @@ namespace BelviLia
                         throw new ModBusException(dataStream[1]);
 
                     for (int k = 0; k < dataStream.Length; k++)
-                        sum.Add(dataStream[k]);
+                        blockReply.Add(dataStream[k]);
 
                     // The address moves 128 coils forward for the next block.
                     addr = addr + 128;
 
 				    // This skips the function code and byte count and copies the coil bytes to the
 				    // end of the filled part of bResponse, which has room for every block's reply.
-				    Array.ConstrainedCopy(sum.ToArray(), 2, bResponse, arrayIndex, (sum.ToArray().Length - 2));
+				    Array.ConstrainedCopy(blockReply.ToArray(), 2, bResponse, arrayIndex, (blockReply.ToArray().Length - 2));
 
 
-			                arrayIndex = sum.ToArray().Length - 2 + arrayIndex;
-                    sum = new List<byte>();
+			                arrayIndex = blockReply.ToArray().Length - 2 + arrayIndex;
+                    blockReply = new List<byte>();
 
 
                 }	// end of for (numberOfBlocks)
