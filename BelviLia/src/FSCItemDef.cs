@@ -142,21 +142,21 @@ namespace BelviLia
 			for (int i = 0; i < Files.Length; i++)
 			{
 				//Get each item including the directory
-				string sItemName = System.IO.Path.GetFileName(Files[i]);
+				string sFileName = System.IO.Path.GetFileName(Files[i]);
 
 				//If item matches format of item def file we store it
-				if (sItemName.StartsWith(_sItemDefPrefix) && sItemName.EndsWith("A"))
+				if (sFileName.StartsWith(_sItemDefPrefix) && sFileName.EndsWith("A"))
 				{
 					// Strips the prefix and the trailing "A" to leave the version text. For
 					// example, "fscdef12A" has length 9 and the prefix length is 6, so
 					// Substring(6, 9 - 1 - 6 = 2) gives "12". A name such as "fscdefXA" also
 					// passes the filter and then makes short.Parse throw in LoadFSCDefs.
-					string tmpItemName = sItemName.Substring(_sItemDefPrefix.Length, sItemName.Length - 1 - _sItemDefPrefix.Length);
-					Versions.Add(tmpItemName);
+					string sVersion = sFileName.Substring(_sItemDefPrefix.Length, sFileName.Length - 1 - _sItemDefPrefix.Length);
+					Versions.Add(sVersion);
 				}
 				// Matched by exact name with no extension; this file is not a version definition
 				// and never adds to Versions.
-				if (sItemName == "fscdefFirmTable")
+				if (sFileName == "fscdefFirmTable")
 				{
 					Dictionary<int, string[]> firmTable = new Dictionary<int, string[]>();
 					// One table entry per line, keyed by line index from 0. Fields are split on
