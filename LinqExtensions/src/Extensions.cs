@@ -90,8 +90,7 @@ namespace LinqExtensions
             // padded. With the example above and padValue 0, the last group gains 2 zero bytes.
             if (padValue != null && size > lastSegmentSize && segmentedBytes.Count > 0)
             {
-                var pValue = padValue.Value;
-                segmentedBytes[segmentedBytes.Count - 1] = segmentedBytes.Last().Concat(Enumerable.Repeat(pValue, size - lastSegmentSize));
+                segmentedBytes[segmentedBytes.Count - 1] = segmentedBytes.Last().Concat(Enumerable.Repeat(padValue.Value, size - lastSegmentSize));
 
             }
             return segmentedBytes;
