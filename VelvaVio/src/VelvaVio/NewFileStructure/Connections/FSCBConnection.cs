@@ -134,7 +134,7 @@ namespace VelvaVio.NewFileStructure.Connections
 				{
 					Packet protocolVersionPacketRequest = Packet.Create();
 					protocolVersionPacketRequest.PacketType = PacketTypes.ProtocolVersionPacket;
-					protocolVersionPacketRequest.ProtocolVersion = 3;
+					protocolVersionPacketRequest.ProtocolVersion = FCPVersion1.ProtocolVersion;
 					// The CRC covers the first 62 bytes of the serialized packet, so it is set
 					// after every other field is filled.
 					protocolVersionPacketRequest.CRC = CRC16.CRCrev16(protocolVersionPacketRequest.ToBytes().Take(62).ToArray());
@@ -151,11 +151,11 @@ namespace VelvaVio.NewFileStructure.Connections
 						throw new Exception("Protocol version packet response CRC did not match");
 					}
 
-					if (ProtocolVersion == 3)
+					if (ProtocolVersion == FCPVersion1.ProtocolVersion)
 					{
 						Packet idPacketRequest = Packet.Create();
 						idPacketRequest.PacketType = PacketTypes.IDRequestPacket;
-						idPacketRequest.ProtocolVersion = 3;
+						idPacketRequest.ProtocolVersion = FCPVersion1.ProtocolVersion;
 						idPacketRequest.CRC = CRC16.CRCrev16(idPacketRequest.ToBytes().Take(62).ToArray());
 						IDPacket idPacketResponse = await Port.SendReceive<Packet>(idPacketRequest.ToBytes(), PacketTimeout).ContinueWith((task) =>
 						{
@@ -179,7 +179,7 @@ namespace VelvaVio.NewFileStructure.Connections
 
 						Packet fscbReadSystemInfoPacketRequest = Packet.Create();
 						fscbReadSystemInfoPacketRequest.PacketType = PacketTypes.FSCBReadSystemInfoRequestPacket;
-						fscbReadSystemInfoPacketRequest.ProtocolVersion = 3;
+						fscbReadSystemInfoPacketRequest.ProtocolVersion = FCPVersion1.ProtocolVersion;
 						fscbReadSystemInfoPacketRequest.CRC = CRC16.CRCrev16(fscbReadSystemInfoPacketRequest.ToBytes().Take(62).ToArray());
 						FSCBReadSystemInfoResponse response = await Port.SendReceive<Packet>(fscbReadSystemInfoPacketRequest.ToBytes(), PacketTimeout).ContinueWith((task) =>
 						{

@@ -291,7 +291,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                 Packet writeBlockwarePacket = Packet.Create();
 
                 writeBlockwarePacket.PacketType = PacketTypes.FSCBWriteBlockware;
-                writeBlockwarePacket.ProtocolVersion = 3;
+                writeBlockwarePacket.ProtocolVersion = FCPVersion1.ProtocolVersion;
 
                 WriteFSCBlockware writeBlockwareAreaCommand = WriteFSCBlockware.Create();
 
@@ -369,7 +369,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                 Packet readBlockwarePacket = Packet.Create();
 
                 readBlockwarePacket.PacketType = PacketTypes.FSCBReadBlockware;
-                readBlockwarePacket.ProtocolVersion = 3;
+                readBlockwarePacket.ProtocolVersion = FCPVersion1.ProtocolVersion;
 
                 int bytesSentOffset = 0;
                 // The result buffer is preallocated at the full size of the area. Each response is
@@ -451,7 +451,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
             {
                 Packet enterConfigPacket = Packet.Create();
                 enterConfigPacket.PacketType = PacketTypes.FSCBEnterConfigMode;
-                enterConfigPacket.ProtocolVersion = 3;
+                enterConfigPacket.ProtocolVersion = FCPVersion1.ProtocolVersion;
 
                 ushort crcResult = CRC16.CRCrev16(enterConfigPacket.ToBytes().Take(62).ToArray());
 
@@ -473,7 +473,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
             {
                 Packet exitConfigModePacket = Packet.Create();
                 exitConfigModePacket.PacketType = PacketTypes.FSCBExitConfigMode;
-                exitConfigModePacket.ProtocolVersion = 3;
+                exitConfigModePacket.ProtocolVersion = FCPVersion1.ProtocolVersion;
 
                 ushort crcResult = CRC16.CRCrev16(exitConfigModePacket.ToBytes().Take(62).ToArray());
 
