@@ -166,13 +166,13 @@ namespace VelvaVio.NewFileStructure.Communication.Protocols.FCP
 				/// <summary>
 				/// Must stay equal to ModelIDStringLength (16).
 				/// </summary>
-				[MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+				[MarshalAs(UnmanagedType.ByValArray, SizeConst = ModelIDStringLength)]
 				public Byte[] ModelIDString;
 
 				public static IDPacket Create()
 				{
 					IDPacket i = new IDPacket();
-					i.ModelIDString = new Byte[16];
+					i.ModelIDString = new Byte[ModelIDStringLength];
 
 					return i;
 				}
