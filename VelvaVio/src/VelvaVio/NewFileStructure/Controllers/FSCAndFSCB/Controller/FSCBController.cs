@@ -283,7 +283,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                 }
                 else
                 {
-                    maxBytes = 56;
+                    maxBytes = WriteFSCBBlockwareDataMaxSize;
                 }
 
                 // The packet and the command are created once and reused for every packet of the
@@ -494,7 +494,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
         {
             byte[] data = new byte[0];
             float itemByteSize = GetItemByteSize(blockwareArea, memoryMap);
-            int segmentSize = 56;
+            int segmentSize = WriteFSCBBlockwareDataMaxSize;
 
             switch (blockwareArea)
             {
@@ -564,7 +564,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
         {
             float itemByteSize = GetItemByteSize(blockwareArea, memoryMap);
             int numberOfItems = 0;
-            int segmentSize = 56;
+            int segmentSize = ReadFSCBBlockwareDataMaxSize;
 
             switch (blockwareArea)
             {
