@@ -785,24 +785,24 @@ namespace VelvaVio
                 switch (this.defaultTagType)
                 {
                     case "UINT16":
-                        valTypeIndex = 0;
-                        signIndex = 0;
+                        valTypeIndex = (int)TagValType.short_signed;
+                        signIndex = (int)TagSignType.unsigned;
                         break;
                     case "SINT16":
-                        valTypeIndex = 0;
-                        signIndex = 1;
+                        valTypeIndex = (int)TagValType.short_signed;
+                        signIndex = (int)TagSignType.signed;
                         break;
                     case "SINT32":
-                        valTypeIndex = 1;
-                        signIndex = 1;
+                        valTypeIndex = (int)TagValType.Long_integer;
+                        signIndex = (int)TagSignType.signed;
                         break;
                     case "UINT32":
-                        valTypeIndex = 1;
-                        signIndex = 0;
+                        valTypeIndex = (int)TagValType.Long_integer;
+                        signIndex = (int)TagSignType.unsigned;
                         break;
                     case "FLOAT":
-                        valTypeIndex = 2;
-                        signIndex = 0;
+                        valTypeIndex = (int)TagValType.Float;
+                        signIndex = (int)TagSignType.unsigned;
                         break;
                     case "BIT":
                         break;
@@ -896,24 +896,24 @@ namespace VelvaVio
                 switch (valType)
                 {
                     case "UINT16":
-                        valTypeIndex = 0;
-                        signIndex = 0;
+                        valTypeIndex = (int)TagValType.short_signed;
+                        signIndex = (int)TagSignType.unsigned;
                         break;
                     case "SINT16":
-                        valTypeIndex = 0;
-                        signIndex = 1;
+                        valTypeIndex = (int)TagValType.short_signed;
+                        signIndex = (int)TagSignType.signed;
                         break;
                     case "SINT32":
-                        valTypeIndex = 1;
-                        signIndex = 1;
+                        valTypeIndex = (int)TagValType.Long_integer;
+                        signIndex = (int)TagSignType.signed;
                         break;
                     case "UINT32":
-                        valTypeIndex = 1;
-                        signIndex = 0;
+                        valTypeIndex = (int)TagValType.Long_integer;
+                        signIndex = (int)TagSignType.unsigned;
                         break;
                     case "FLOAT":
-                        valTypeIndex = 2;
-                        signIndex = 0;
+                        valTypeIndex = (int)TagValType.Float;
+                        signIndex = (int)TagSignType.unsigned;
                         break;
                     default:
                         break;
@@ -932,19 +932,19 @@ namespace VelvaVio
                 // Index values other than 0, 1 and 2 leave valType and treatAs unchanged.
                 switch (valTypeIndex)
                 {
-                    case 0:
-                        if (signIndex == 0)
+                    case (int)TagValType.short_signed:
+                        if (signIndex == (int)TagSignType.unsigned)
                         { valType = "UINT16"; treatAs = "Unsigned Integer"; }
                         else
                         { valType = "SINT16"; treatAs = "Signed Integer"; }
                         break;
-                    case 1:
-                        if (signIndex == 0)
+                    case (int)TagValType.Long_integer:
+                        if (signIndex == (int)TagSignType.unsigned)
                         { valType = "UINT32"; treatAs = "Unsigned Integer"; }
                         else
                         { valType = "SINT32"; treatAs = "Signed Integer"; }
                         break;
-                    case 2:
+                    case (int)TagValType.Float:
                         valType = "FLOAT";
                         break;
                 }

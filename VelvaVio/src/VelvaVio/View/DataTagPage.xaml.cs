@@ -294,20 +294,20 @@ namespace VelvaVio.View
                 switch (NewDataTag.defaultTagType)
                 {
                     case "UINT16":
-                        NewDataTag.valTypeIndex = 0;
-                        NewDataTag.signIndex = 0;
+                        NewDataTag.valTypeIndex = (int)TagValType.short_signed;
+                        NewDataTag.signIndex = (int)TagSignType.unsigned;
                         break;
                     case "SINT16":
-                        NewDataTag.valTypeIndex = 0;
-                        NewDataTag.signIndex = 1;
+                        NewDataTag.valTypeIndex = (int)TagValType.short_signed;
+                        NewDataTag.signIndex = (int)TagSignType.signed;
                         break;
                     case "SINT32":
-                        NewDataTag.valTypeIndex = 1;
-                        NewDataTag.signIndex = 1;
+                        NewDataTag.valTypeIndex = (int)TagValType.Long_integer;
+                        NewDataTag.signIndex = (int)TagSignType.signed;
                         break;
                     case "FLOAT":
-                        NewDataTag.valTypeIndex = 2;
-                        NewDataTag.signIndex = 0;
+                        NewDataTag.valTypeIndex = (int)TagValType.Float;
+                        NewDataTag.signIndex = (int)TagSignType.unsigned;
                         break;
                 }
 

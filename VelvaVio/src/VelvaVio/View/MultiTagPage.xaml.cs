@@ -178,20 +178,20 @@ namespace VelvaVio.View
                     switch (t.defaultTagType)
                     {
                         case "UINT16":
-                            t.valTypeIndex = 0;
-                            t.signIndex = 0;
+                            t.valTypeIndex = (int)TagValType.short_signed;
+                            t.signIndex = (int)TagSignType.unsigned;
                             break;
                         case "SINT16":
-                            t.valTypeIndex = 0;
-                            t.signIndex = 1;
+                            t.valTypeIndex = (int)TagValType.short_signed;
+                            t.signIndex = (int)TagSignType.signed;
                             break;
                         case "SINT32":
-                            t.valTypeIndex = 1;
-                            t.signIndex = 1;
+                            t.valTypeIndex = (int)TagValType.Long_integer;
+                            t.signIndex = (int)TagSignType.signed;
                             break;
                         case "FLOAT":
-                            t.valTypeIndex = 2;
-                            t.signIndex = 0;//required by change but not used because float is always signed
+                            t.valTypeIndex = (int)TagValType.Float;
+                            t.signIndex = (int)TagSignType.unsigned;//required by change but not used because float is always signed
                             break;
                         case "BIT":
                         case "Bit":
