@@ -951,7 +951,7 @@ namespace VelvaVio
                 }
 
                 //Place output tags to the right of the block
-                var OutputX = CanvasX + BlockWidth + 100;
+                var OutputX = CanvasX + BlockWidth + distanceBetweenBlockAndIO;
                 // Output tags stack upward from CanvasY, in a column 100 units right of the
                 // block's right edge. For the first column and a 64-wide block, that column is at
                 // 464.
