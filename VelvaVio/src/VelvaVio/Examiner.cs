@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using DraveZa_Library;
+using InteropTest;
 using ModbusTCP;
 using Modbus.Device;
 using System.Threading;
@@ -709,31 +710,31 @@ namespace VelvaVio
             switch (type)
             {
                 case "BIT":
-                    return 0;
+                    return (byte)teDrawDataTypes.eBIT;
 
                 case "Bit":
-                    return 0;
+                    return (byte)teDrawDataTypes.eBIT;
 
                 case "UINT8":
-                    return 1;
+                    return (byte)teDrawDataTypes.eUINT8;
 
                 case "SINT8":
-                    return 2;
+                    return (byte)teDrawDataTypes.eSINT8;
 
                 case "UINT16":
-                    return 3;
+                    return (byte)teDrawDataTypes.eUINT16;
 
                 case "SINT16":
-                    return 4;
+                    return (byte)teDrawDataTypes.eSINT16;
 
                 case "UINT32":
-                    return 5;
+                    return (byte)teDrawDataTypes.eUINT32;
 
                 case "SINT32":
-                    return 6;
+                    return (byte)teDrawDataTypes.eSINT32;
 
                 case "FLOAT":
-                    return 7;
+                    return (byte)teDrawDataTypes.eFLOAT;
 
                 default:
                     return 0;
