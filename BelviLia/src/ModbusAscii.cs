@@ -1460,9 +1460,8 @@ namespace BelviLia
                 if (dataStream[0] > 128)    
                     throw new ModBusException(dataStream[1]);
 				
-				// The quantity echoed in the reply is at index 3 (high) and index 4 (low). Only
-				// the low byte is compared, so counts of 256 or more fail this check.
-				byte nresult = dataStream[4];
+				// The quantity echoed in the reply is at index 3 (high) and index 4 (low).
+				int nresult = dataStream[3] * 256 + dataStream[4];
 				
 				if (nresult != nvals)
 				    throw new IOException("Server set fewer than the requested number of coils");

@@ -61,6 +61,14 @@ namespace VelvaVio.Tests.BelviLiaTests
         }
 
         [Fact]
+        public void SetCoilsAcceptsAnEchoedCountOf256OrMore()
+        {
+            ModbusPeer peer = new ModbusPeer { Reply = pdu => pdu.Take(5).ToArray() };
+
+            Assert.Equal(300, new ModbusAscii(peer).SetCoils(1, new ushort[300]));
+        }
+
+        [Fact]
         public void ReadAllCoilsTakesCountsThatAreNotWholeBlocks()
         {
             ModbusPeer peer = new ModbusPeer { Reply = pdu => new byte[] { 1, 16 }.Concat(Enumerable.Repeat((byte)0x01, 16)).ToArray() };
