@@ -78,8 +78,10 @@ namespace BelviLia
             Rule left = stack.Pop();
             r = new BinaryExpression(s, left, right);
             break;
+          case TokenType.Item:
+            r = new ItemExpression(s);
+            break;
           default:
-            // Item tokens also land here, since the switch has no Item case.
             throw new ArgumentException(string.Format("Unrecognized token: {0}", s));
         }
         stack.Push(r);
@@ -310,6 +312,33 @@ namespace BelviLia
     public override IEnumerable<string> GetReferencedItems()
     {
       yield break; // enumerate no items
+    }
+  }
+  /// <summary>
+  /// A named item; it is printed by name and reported by GetReferencedItems so callers can fetch it.
+  /// </summary>
+  public class ItemExpression : Rule
+  {
+    private string Ident;
+
+    public ItemExpression(string ident)
+    {
+      Ident = ident;
+    }
+    public override short Eval(FSCItemSource env)
+    {
+      // Items carry no value a rule can evaluate, so Eval always throws, as functions do.
+      throw new NoSuchVariableException(string.Format("The Rule item {0} has no value to evaluate", Ident));
+    }
+
+    public override void PrettyPrintInternal(FSCItemSource env, int priority, StringBuilder sb)
+    {
+      sb.Append(Ident);
+    }
+
+    public override IEnumerable<string> GetReferencedItems()
+    {
+      yield return Ident;
     }
   }
   public class FunctionExpression : Rule

@@ -46,10 +46,18 @@ namespace VelvaVio.Tests.BelviLiaTests
         }
 
         [Fact]
+        public void ItemTokensAreReportedAsReferencedItems()
+        {
+            Rule rule = Rule.Parse("level 2 + limit <");
+
+            Assert.Equal(new[] { "level", "limit" }, rule.GetReferencedItems());
+            Assert.Equal("level + 2 < limit", rule.PrettyPrint(null));
+        }
+
+        [Fact]
         public void EmptyRuleIsTrueAndBadRulesAreRejected()
         {
             Assert.Equal(1, Rule.Parse("").Eval(null));
-            Assert.Throws<ArgumentException>(() => Rule.Parse("2 level +"));
             Assert.Throws<InvalidOperationException>(() => Rule.Parse("2 +"));
             Assert.Throws<NoSuchFunctionException>(() => Rule.Parse("3 fSqrt").Eval(null));
         }
