@@ -80,89 +80,89 @@ namespace BelviLia
         /// Opens a USB device on the specified port.  The port typically corresponds to the plug.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_Open(short uiPort, out UInt64 ftHandle);
+        private static extern UInt32 FT_Open(short uiPort, out IntPtr ftHandle);
 
         [DllImport("FTD2XX.dll", CharSet = CharSet.Ansi)]
-        private static extern UInt32 FT_OpenEx([MarshalAs(UnmanagedType.LPStr)] string pvArg1, UInt32 dwFlags, out UInt64 ftHandle);
+        private static extern UInt32 FT_OpenEx([MarshalAs(UnmanagedType.LPStr)] string pvArg1, UInt32 dwFlags, out IntPtr ftHandle);
 
         /// <summary>
         ///  The FT_Close function closes an open USB device.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_Close(UInt64 ftHandle);
+        private static extern UInt32 FT_Close(IntPtr ftHandle);
 
         /// <summary>
         /// The FT_Read function reads data from the receive queue of an FTD2XX driver. Only a single byte buffer will be returned.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_Read(UInt64 ftHandle, out byte lpBuffer, UInt32 dwBytesToRead, out UInt32 lpdwBytesReturned);
+        private static extern UInt32 FT_Read(IntPtr ftHandle, out byte lpBuffer, UInt32 dwBytesToRead, out UInt32 lpdwBytesReturned);
 
         /// <summary>
         /// This overload reads into a caller-supplied buffer whose size is given by dwBytesToRead
         /// (SizeParamIndex = 2).
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_Read(UInt64 ftHandle, [In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] lpBuffer, UInt32 dwBytesToRead, ref UInt32 lpdwBytesReturned);
+        private static extern UInt32 FT_Read(IntPtr ftHandle, [In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] lpBuffer, UInt32 dwBytesToRead, ref UInt32 lpdwBytesReturned);
 
         /// <summary>
         /// Write is the corresponding method for writing data to the send queue of an FTD2XX driver.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_Write(UInt64 ftHandle, byte[] lpBuffer, UInt32 dwBytesToRead, out UInt32 lpdwBytesWritten);
+        private static extern UInt32 FT_Write(IntPtr ftHandle, byte[] lpBuffer, UInt32 dwBytesToRead, out UInt32 lpdwBytesWritten);
 
         /// <summary>
         /// The FT_SetBaudRate function sets the baud rate for the device.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_SetBaudRate(UInt64 ftHandle, UInt32 dwBaudRate);
+        private static extern UInt32 FT_SetBaudRate(IntPtr ftHandle, UInt32 dwBaudRate);
 
         /// <summary>
         /// The FT_SetDataCharacteristics function sets the data characteristics for the device.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_SetDataCharacteristics(UInt64 ftHandle, byte uWordLength, byte uStopBits, byte uParity);
+        private static extern UInt32 FT_SetDataCharacteristics(IntPtr ftHandle, byte uWordLength, byte uStopBits, byte uParity);
 
         /// <summary>
         /// FT_SetFlowControl function sets the flow control for the device
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_SetFlowControl(UInt64 ftHandle, ushort usFlowControl, byte uXon, byte uXoff);
+        private static extern UInt32 FT_SetFlowControl(IntPtr ftHandle, ushort usFlowControl, byte uXon, byte uXoff);
 
         /// <summary>
         /// The FT_Purge function purges receive and transmit buffers in the device.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_Purge(UInt64 ftHandle, UInt32 dwMask);
+        private static extern UInt32 FT_Purge(IntPtr ftHandle, UInt32 dwMask);
 
         /// <summary>
         /// The FT_SetTimeouts function sets the read and write timeouts for the device.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_SetTimeouts(UInt64 ftHandle, UInt32 dwReadTimeout, UInt32 dwWriteTimeout);
+        private static extern UInt32 FT_SetTimeouts(IntPtr ftHandle, UInt32 dwReadTimeout, UInt32 dwWriteTimeout);
 
         /// <summary>
         /// Read the number of bytes currently in the buffer
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_GetQueueStatus(UInt64 ftHandle, ref UInt32 lpdwAmountInRxQueue);
+        private static extern UInt32 FT_GetQueueStatus(IntPtr ftHandle, ref UInt32 lpdwAmountInRxQueue);
 
         /// <summary>
         /// Read Status parameters, including read and write queue
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_GetStatus(UInt64 ftHandle, ref UInt32 lpdwAmountInRxQueue, ref UInt32 lpdwAmountInTxQueue, ref UInt32 lpdwEventStatus);
+        private static extern UInt32 FT_GetStatus(IntPtr ftHandle, ref UInt32 lpdwAmountInRxQueue, ref UInt32 lpdwAmountInTxQueue, ref UInt32 lpdwEventStatus);
 
         /// <summary>
         /// Set wait for events that are defined dwEventMask.  Must define a handle to signal when an event is detected.  Returns an unsafe pointer.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern unsafe UInt32 FT_SetEventNotification(UInt64 ftHandle, UInt32 dwEventMask, void* pvArg);
+        private static extern unsafe UInt32 FT_SetEventNotification(IntPtr ftHandle, UInt32 dwEventMask, void* pvArg);
 
         /// <summary>
         /// Send reset to the port.
         /// </summary>
         [DllImport("FTD2XX.dll", CharSet = CharSet.Unicode)]
-        private static extern UInt32 FT_ResetDevice(UInt64 ftHandle);
+        private static extern UInt32 FT_ResetDevice(IntPtr ftHandle);
 
         /// <summary>
         /// We need to iterate through found devices.
@@ -182,7 +182,7 @@ namespace BelviLia
             out UInt32 lpdwLocId,
             [MarshalAs(UnmanagedType.LPStr)] StringBuilder pcSerialNumber,
             [MarshalAs(UnmanagedType.LPStr)] StringBuilder pcDescription,
-            out UInt64 ftHandle
+            out IntPtr ftHandle
         );
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace BelviLia
             public UInt32 LocId;
             public StringBuilder SerialNumber = new StringBuilder(16);
             public StringBuilder Description = new StringBuilder(64);
-            public UInt64 ftHandle;
+            public IntPtr ftHandle;
         }
         #endregion
         /// <summary>
@@ -258,7 +258,7 @@ namespace BelviLia
             return usbsn.ToArray();
         }
 
-        private ulong ftHandle;
+        private IntPtr ftHandle;
         public string SerialNumber { get; private set; }
 
         /// <summary>
