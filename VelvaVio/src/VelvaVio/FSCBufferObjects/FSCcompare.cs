@@ -399,12 +399,16 @@ namespace VelvaVio.FSCBufferObjects
             CompInputList.Clear();
             // Add headings to block sequence list which does not use a strings class list.
             BlockComparisonTable.Add("Block                                                    File 1       File 2");
-            // Loop through all the values in the buffer
-            for (int i = 0; i < readBlockList.Count; i++)
+            // Differing block counts are a mismatch, so the caller skips the input comparison.
+            if (localList.Count != readBlockList.Count)
             {
-                // Only positions up to the read list's length are compared, so the local list must
-                // be at least as long. Otherwise indexing throws and the caller's catch shows its
-                // error message. Blocks whose functions differ add no inputs to the shared lists.
+                BlockComparisonTable.Add("            Block Count Mismatch                            " + localList.Count + "       " + readBlockList.Count);
+            }
+            // Loop through all the values in the buffer
+            for (int i = 0; i < Math.Min(localList.Count, readBlockList.Count); i++)
+            {
+                // Only positions both lists hold are compared. Blocks whose functions differ add
+                // no inputs to the shared lists.
                 if (readBlockList[i].FunctionNum != localList[i].FunctionNum)
                 {
                     //Different Function Numbers
