@@ -53,10 +53,21 @@ namespace VelvaVio.FSCBufferObjects.OutBuffer
             App currApp = App.Instance;
             FSCNode canvasNode = currApp.FSCNodeManager.Nodes[dc.canVMod.Node];
 
-            // Both boxes are read again on every call. Convert.ToInt16 throws on text that is not
-            // numeric or lies outside -32768 to 32767.
-            _incrementer = System.Convert.ToInt16(currApp.StartWindow.blockIncrement.Text);
-            int nnum = System.Convert.ToInt16(currApp.StartWindow.nextBlockNumber.Text);
+            // Both boxes are read again on every call. Text that is not a number from -32768 to
+            // 32767 is refused with a message, and the node's own next number and increment are
+            // used instead.
+            short parsedIncrement, parsedNext;
+            int nnum = canvasNode.NextBlockNumber;
+            _incrementer = canvasNode.NextBlockincrement;
+            if (short.TryParse(currApp.StartWindow.blockIncrement.Text, out parsedIncrement) && short.TryParse(currApp.StartWindow.nextBlockNumber.Text, out parsedNext))
+            {
+                _incrementer = parsedIncrement;
+                nnum = parsedNext;
+            }
+            else
+            {
+                MessageBox.Show("Block increment and next block number must be whole numbers from -32768 to 32767. The block is numbered " + nnum + ".", "Value is not Valid", MessageBoxButton.OK);
+            }
             // _totalBlocks counts additions from 5 up: a fresh counter (0) or 4 jumps to 5, so the
             // first call gives addNum 5, the next 6, then 7.
             if (_totalBlocks == 0 || _totalBlocks == 4)
