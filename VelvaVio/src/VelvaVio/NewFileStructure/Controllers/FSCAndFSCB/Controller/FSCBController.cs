@@ -226,7 +226,7 @@ namespace VelvaVio.NewFileStructure.Controllers.FSCAndFSCB.Controller
                 FSCConfiguration config = new FSCConfiguration(configurationInformation, blockwareName, blockSequence, discreteRetentive, discreteRetentiveVolatile, analogRetentive,
                     analogRetentiveVolatile, inputConnections, modbusRegisters, modbusCoils, analogBroadcastList, discreteBroadcastList, remoteAnalogStartOffsets, remoteDiscreteStartOffsets, systemParameters, itemDef);
 
-                if (((config.ConfigurationInfo.ConfigurationCRC != config.ConfigurationInfo.ConfigurationCRC) || (config.ConfigurationInfo.BlockwareNameCRC != config.BlockwareName.CRC) ||
+                if (((config.ConfigurationInfo.ConfigurationCRC != CRC16.CRCrev16(configurationInformation.Skip(2).ToArray())) || (config.ConfigurationInfo.BlockwareNameCRC != config.BlockwareName.CRC) ||
                     (config.ConfigurationInfo.BlockListCRC != config.BlockSequence.CRC) || (config.ConfigurationInfo.ModbusRegistersCRC != config.ModbusRegisters.CRC) || (config.ConfigurationInfo.ModbusCoilsCRC != config.ModbusCoils.CRC) || (config.ConfigurationInfo.InputsCRC != config.InputConnections.CRC) ||
                     (config.ConfigurationInfo.AnalogBroadcastListCRC != config.AnalogBroadcastList.CRC) || (config.ConfigurationInfo.DiscreteBroadcastListCRC != config.DiscreteBroadcastList.CRC) || (config.ConfigurationInfo.RemoteAnalogStartsCRC != config.RemoteAnalogStartOffsets.CRC) || 
                     (config.ConfigurationInfo.RemoteDiscreteStartsCRC != config.RemoteDiscreteStartOffsets.CRC)))
