@@ -749,9 +749,9 @@ namespace VelvaVio
                                 // this block's source.
                                 if (connec.connVMod.InputBi.Name == "bInNNDINInput")
                                 {
-                                    // Any connection on that input counts as a source, whatever
-                                    // kind of item it comes from. Only a source that is an
-                                    // off-page connector is checked further, for its node.
+                                    // Any connection on that input counts as a source. A source
+                                    // that is not an off-page connector, or one that stays on
+                                    // this node, is an error.
                                     anyOffPage = true;
                                     DesignerItem DT;
                                     // A null parent means the source is a join point, so the real
@@ -764,16 +764,13 @@ namespace VelvaVio
                                     {
                                         DT = connec.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
                                     }
-                                    if (DT.itemType == "OffPageConnector")
+                                    // The off-page connector's source canvas must belong to a
+                                    // different node. A direct wire, or a link that stays inside
+                                    // the same node, is an error for a node-net input.
+                                    if (DT.itemType != "OffPageConnector" || ((DesignerCanvas)DT.offscreenBlock.Source.Parent).canVMod.Node == dc.canVMod.Node)
                                     {
-                                        // The off-page connector's target canvas must belong to a
-                                        // different node. A link that stays inside the same node
-                                        // is an error for a node-net input.
-                                        if (((DesignerCanvas)DT.offscreenBlock.Source.Parent).canVMod.Node == dc.canVMod.Node)
-                                        {
-                                            AddError("Incomplete NNDIN", "The Input for NNDIN Block " + thisBlock.blockNumber.ToString() + " on Node " + dc.canVMod.Node.ToString() + " must come from another node through an Offpage Connector", item);
-                                            ret = 0;
-                                        }
+                                        AddError("Incomplete NNDIN", "The Input for NNDIN Block " + thisBlock.blockNumber.ToString() + " on Node " + dc.canVMod.Node.ToString() + " must come from another node through an Offpage Connector", item);
+                                        ret = 0;
                                     }
                                 }
                             }
@@ -813,14 +810,11 @@ namespace VelvaVio
                                     {
                                         DT = connec.connVMod.SourceCt.conVMod.ParentDesignerItemDI;
                                     }
-                                    if (DT.itemType == "OffPageConnector")
+                                    if (DT.itemType != "OffPageConnector" || ((DesignerCanvas)DT.offscreenBlock.Source.Parent).canVMod.Node == dc.canVMod.Node)
                                     {
-                                        if (((DesignerCanvas)DT.offscreenBlock.Source.Parent).canVMod.Node == dc.canVMod.Node)
-                                        {
-                                            AddError("Incomplete NNAIN", "The Input for NNAIN Block " + thisBlock.blockNumber.ToString() + " on Node " + dc.canVMod.Node.ToString() + " must come from another node through an Offpage Connector", item);
-                                            ret = 0;
+                                        AddError("Incomplete NNAIN", "The Input for NNAIN Block " + thisBlock.blockNumber.ToString() + " on Node " + dc.canVMod.Node.ToString() + " must come from another node through an Offpage Connector", item);
+                                        ret = 0;
 
-                                        }
                                     }
                                 }
                             }
