@@ -68,11 +68,20 @@ namespace DraveZa
             App app = App.Instance;
             Node node = NMtoUse.Nodes[dc.canVMod.Node];
 
-            // Convert.ToInt16 throws on text that is not a number or that falls outside the Int16
-            // range.
-            Incrementer = Convert.ToInt16(app.StartWindow.blockIncrement.Text);
-
-            int startBlockNumber = Convert.ToInt16(App.Instance.StartWindow.nextBlockNumber.Text);
+            // Text that is not a number from -32768 to 32767 is refused with a message, and the
+            // node's own next number and increment are used instead.
+            short parsedIncrement, parsedNext;
+            int startBlockNumber = node.nextBlocknum;
+            Incrementer = node.nextBlockincrement;
+            if (short.TryParse(app.StartWindow.blockIncrement.Text, out parsedIncrement) && short.TryParse(App.Instance.StartWindow.nextBlockNumber.Text, out parsedNext))
+            {
+                Incrementer = parsedIncrement;
+                startBlockNumber = parsedNext;
+            }
+            else
+            {
+                System.Windows.MessageBox.Show("Block increment and next block number must be whole numbers from -32768 to 32767. The block is numbered " + startBlockNumber + ".", "Value is not Valid", System.Windows.MessageBoxButton.OK);
+            }
 
             // addNum counts every block added since construction, including pastes that keep their
             // own number.

@@ -66,10 +66,21 @@ namespace VelvaVio
             var WindowInstance = App.Instance;
             PCCIV_Node dcs = NMtoUse.Nodes[dc.canVMod.Node];
 
-            // Convert.ToInt16 limits both fields to -32768..32767; empty, non-numeric or
-            // out-of-range text throws.
-            Incrementer = Convert.ToInt16(WindowInstance.StartWindow.blockIncrement.Text);
-            int bnInController = Convert.ToInt16(WindowInstance.StartWindow.nextBlockNumber.Text);
+            // Both fields must hold a number from -32768 to 32767. Empty, non-numeric or
+            // out-of-range text is refused with a message, and the node's own next number and
+            // increment are used instead.
+            short parsedIncrement, parsedNext;
+            int bnInController = dcs.nextBlocknum;
+            Incrementer = dcs.nextBlockincrement;
+            if (short.TryParse(WindowInstance.StartWindow.blockIncrement.Text, out parsedIncrement) && short.TryParse(WindowInstance.StartWindow.nextBlockNumber.Text, out parsedNext))
+            {
+                Incrementer = parsedIncrement;
+                bnInController = parsedNext;
+            }
+            else
+            {
+                MessageBox.Show("Block increment and next block number must be whole numbers from -32768 to 32767. The block is numbered " + bnInController + ".", "Value is not Valid", MessageBoxButton.OK);
+            }
 
             totalBlocks++;
             nI.addNum = totalBlocks;
