@@ -358,7 +358,9 @@ namespace VelvaVio.View
                     e.Cancel = true;
                 }
                 //If Values are not corrected then results maybe be undesirable
-                n.Text = oldVal.ToString();
+                // Put back in the typed form undoScaling reads: scaled down for non-bit types,
+                // with '.' as the separator.
+                n.Text = (thisItem.InternalType.ToLower() == "bit" ? oldVal : oldVal / Math.Pow(10.0, thisItem.InternalDecPt)).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             }
 
