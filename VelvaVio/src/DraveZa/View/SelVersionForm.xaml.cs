@@ -88,8 +88,8 @@ namespace DraveZa.View
            
             if (tempVer == -1)//when nothing is selected defaults to latest version
             {
-                this.LoadAvailableFirmwareTargets();//must populate the combo box to get all possible values
                 this.selectedVersion = this.m_verList[tempInd];
+                this.LoadAvailableFirmwareTargets();//must populate the combo box to get all possible values
                 // The firmware target is always the first entry after sorting, whatever the user
                 // picked in memMaplistBox.
                 this.selectedFirmware = this.firmList[0];

@@ -94,11 +94,11 @@ namespace VelvaVio.View
 
             if (index1 == -1)  // default version is the latest 
             {
-                LoadAvailableFirmwareTargets(); // initialize list
                 // Last entry after sorting. With no loaded releases this is -1 and the next line
                 // throws.
                 index1 = listBoxVersions.Items.Count - 1;
                 selectedVersion = m_verList[index1];
+                LoadAvailableFirmwareTargets(); // initialize list
                 // Throws ArgumentOutOfRangeException if the release has no firmware specs.
                 selectedFirmware = firmList[0];  // must default to the first one because the target may not actually be "selected"
                 // This raises SelectionChanged, which stores the same version again.
