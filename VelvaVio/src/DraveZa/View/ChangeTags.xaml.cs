@@ -385,8 +385,7 @@ namespace DraveZa.View {
 
         /// <summary>
         /// Applies each checked field to every selected point, then rebuilds its tag and resizes
-        /// its symbol. The multi-state limit, default and match type are written whatever their
-        /// boxes show.
+        /// its symbol.
         /// </summary>
         private void K_Button_Click(object sender, RoutedEventArgs e) {
             bool go = true;
@@ -597,13 +596,19 @@ namespace DraveZa.View {
                 }
 
                 //Only add multi states if there aren't any errors
-                item.Limit = limitTB.Text;
-                item.Multi_State_Default = defaultTB.Text;
-                item.MatchType = matchTypeCB.SelectedIndex;
+                if (limitCB.IsChecked == true) {
+                    item.Limit = limitTB.Text;
+                }
+                if (defaultCB.IsChecked == true) {
+                    item.Multi_State_Default = defaultTB.Text;
+                }
+                if (matchtypeLab.IsChecked == true) {
+                    item.MatchType = matchTypeCB.SelectedIndex;
+                }
                 // States are taken only when the count is numeric, and every selected point
                 // receives its own freshly built table.
                 short stateCount;
-                if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out stateCount)) {
+                if (statesCB.IsChecked == true && Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out stateCount)) {
                     item.multiStates = getMultiStates();
                 }
                 if (minValCB.IsChecked == true) {
@@ -728,7 +733,9 @@ namespace DraveZa.View {
                     tag.Height = temp.Height;
                     tag.updateToolTip();
                     // Only data flags take the comment box text; other symbols keep their comment.
-                    item.TagBlock.Comments = commentTxt.Text;
+                    if (commentCB.IsChecked == true) {
+                        item.TagBlock.Comments = commentTxt.Text;
+                    }
 
                 }
             }

@@ -852,11 +852,18 @@ namespace VelvaVio.View
                 }
 
 
-                // Unlike the other fields, these three have no checkbox and are written to every
-                // tag each time OK is pressed.
-                item.Limit = limitTB.Text;
-                item.Multi_State_Default = defaultTB.Text;
-                item.MatchType = matchTypeCB.SelectedIndex;
+                if (limitCB.IsChecked.GetValueOrDefault())
+                {
+                    item.Limit = limitTB.Text;
+                }
+                if (defaultCB.IsChecked.GetValueOrDefault())
+                {
+                    item.Multi_State_Default = defaultTB.Text;
+                }
+                if (matchtypeLab.IsChecked.GetValueOrDefault())
+                {
+                    item.MatchType = matchTypeCB.SelectedIndex;
+                }
 
 
 
@@ -864,10 +871,10 @@ namespace VelvaVio.View
 
 
 
-                // The state table is replaced only when the count box holds a count with no
-                // letters; otherwise each tag keeps its own table.
+                // The state table is replaced only when States is checked and the count box holds
+                // a count with no letters; otherwise each tag keeps its own table.
                 short parsedStates;
-                if (Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
+                if (statesCB.IsChecked.GetValueOrDefault() && Regex.Matches(statesTB.Text, "[a-zA-Z]").Count == 0 && statesTB.Text != "" && short.TryParse(statesTB.Text, out parsedStates))
                     item.multiStates = getMultiStates();
 
 
@@ -1036,7 +1043,10 @@ namespace VelvaVio.View
 
 
                     // Comments are applied only to DataTagFlag blocks.
-                    item.TagBlock.Comments = commentTxt.Text;
+                    if (commentCB.IsChecked.GetValueOrDefault())
+                    {
+                        item.TagBlock.Comments = commentTxt.Text;
+                    }
                    
                 }
             }
