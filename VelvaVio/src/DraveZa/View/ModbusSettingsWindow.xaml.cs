@@ -304,6 +304,9 @@ namespace DraveZa.View
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
+            // The box that still has focus has not had its range check yet.
+            if (Keyboard.FocusedElement is TextBox focusedBox && focusedBox != devAddressTB)
+                Addr_LostKeyboardFocus(focusedBox, null);
             // byte.TryParse accepts only 0-255; other text keeps the stored address.
             byte devAddress;
             if (byte.TryParse(devAddressTB.Text, out devAddress))

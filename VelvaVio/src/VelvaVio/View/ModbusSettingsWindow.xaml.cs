@@ -327,6 +327,9 @@ namespace VelvaVio.View
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
+            // The box that still has focus has not had its range check yet.
+            if (Keyboard.FocusedElement is TextBox focusedBox && focusedBox != devAddressTB)
+                Addr_LostKeyboardFocus(focusedBox, null);
 
             // byte.TryParse accepts only 0–255, the same range Addr_LostKeyboardFocus holds the
             // box to once focus leaves it; other text keeps the stored address.
