@@ -19,9 +19,13 @@ namespace DraveZa.View
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Non-numeric or empty text makes Convert.ToInt32 throw; the stored offset is
-            // unchanged then.
-            nodemanagerToUse.defaultOffset = Convert.ToInt32(offsetTB.Text);
+            // Non-numeric or empty text leaves the window open and the stored offset unchanged.
+            int offset;
+            if (!int.TryParse(offsetTB.Text, out offset))
+            {
+                return;
+            }
+            nodemanagerToUse.defaultOffset = offset;
             this.DialogResult = true;
             this.Close();
         }
