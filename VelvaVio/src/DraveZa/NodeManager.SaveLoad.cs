@@ -346,12 +346,13 @@ namespace DraveZa
         {
             OpenFileDialog ofd = new OpenFileDialog();
             ofd.Filter = "PCC4 Controller Files (*.pcc4)|*.pcc4|All Files (*.*)|*.*";
+            string openFileName = DrawFileInfo.FileName;
             if (ofd.ShowDialog() == true)
             {
                 try
                 {
                     // The file name and title bar change before the content is read. A failed load
-                    // still leaves the new name in place.
+                    // keeps the open drawing, so the catch puts its name and title back.
                     DrawFileInfo.FileName = ofd.FileName;
                     App.Instance.StartWindow.changeTitleBar();
                     if (FileChecker.CheckSignature(ofd.FileName, 3, "1F-8B-08"))
@@ -386,6 +387,8 @@ namespace DraveZa
                 }
                 catch (Exception e)
                 {
+                    DrawFileInfo.FileName = openFileName;
+                    App.Instance.StartWindow.changeTitleBar();
                     MessageBox.Show(Application.Current.MainWindow, e.StackTrace, e.Message, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }

@@ -577,6 +577,10 @@ namespace DraveZa
                     errorflag = true;
                 }
             }
+            if (errorflag)
+            {
+                MessageBox.Show("Config Write Failed", "Write Could Not Be Completed", MessageBoxButton.OK);
+            }
         }
 
         /// <summary>

@@ -1323,12 +1323,13 @@ namespace VelvaVio
 			var file = new OpenFileDialog();
 
 			file.Filter = "Fuel System Controller Files (*.pfsc/*.pfscs)|*.pfsc;*.pfscs;";
+			var openFileName = GlobalVariables.FileName;
 
 			if ((bool) file.ShowDialog())
 				try
 				{
-					// FileName is recorded before the read, so it stays set even when loading
-					// fails.
+					// FileName is recorded before the read. A failed read keeps the open design,
+					// so the catch puts its file name back.
 					GlobalVariables.FileName = file.FileName;
 
 					// The file is accepted either gzip-compressed or as plain XML. The two are
@@ -1347,6 +1348,7 @@ namespace VelvaVio
 				}
 				catch (Exception ex)
 				{
+					GlobalVariables.FileName = openFileName;
 					MessageBox.Show(ex.StackTrace, ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
 				}
 

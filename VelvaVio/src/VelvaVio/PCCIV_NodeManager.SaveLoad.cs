@@ -370,11 +370,12 @@ namespace VelvaVio
             {
                 Filter = "PCC4 Controller Files (*.pcc4)|*.pcc4|All Files (*.*)|*.*"
             };
+            string openFileName = DrawFileInfo.FileName;
             if (openFileDialog.ShowDialog() == true)
                 try
                 {
-                    // Set before reading, so FileName and the title bar hold the chosen path even
-                    // when loading fails and null is returned.
+                    // Set before reading. A failed read keeps the open design, so the catch puts
+                    // its file name and title back.
                     DrawFileInfo.FileName = openFileDialog.FileName;
                     App.Instance.StartWindow.ChangeTitleBar();
                     if (PCCIV_NodeManager.FileChecker.CheckSignature(openFileDialog.FileName, 3, "1F-8B-08"))
@@ -405,7 +406,12 @@ namespace VelvaVio
                     else
                         return XElement.Load(openFileDialog.FileName);
                 }
-                catch (Exception ex) { MessageBox.Show(System.Windows.Application.Current.MainWindow, ex.StackTrace, ex.Message, MessageBoxButton.OK, MessageBoxImage.Error); }
+                catch (Exception ex)
+                {
+                    DrawFileInfo.FileName = openFileName;
+                    App.Instance.StartWindow.ChangeTitleBar();
+                    MessageBox.Show(System.Windows.Application.Current.MainWindow, ex.StackTrace, ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             return null;
         }
 

@@ -467,7 +467,8 @@ namespace VelvaVio {
 
         /// <summary>
         /// This sends configBytes and then modbusConfigBytes as blocks of at most 4000 bytes,
-        /// framed by init and finished messages. It stops at the first null reply or failed block.
+        /// framed by init and finished messages. It stops at the first null reply or failed block and
+        /// tells the user.
         /// For example, a 9000-byte config goes as blocks 0, 1 and 2 of 4000, 4000 and 1000 bytes.
         /// </summary>
         private void loadConfigEthernet(byte[] configBytes, byte[] modbusConfigBytes)
@@ -632,6 +633,10 @@ namespace VelvaVio {
                 {
                     commError = true;
                 }
+            }
+            if (commError)
+            {
+                MessageBox.Show("Config Write Failed", "Write Could Not Be Completed", MessageBoxButton.OK);
             }
         }
 

@@ -185,7 +185,7 @@ namespace DraveZa.View
                                     dgrid.ScrollIntoView(row, dgrid.Columns[column]);
                                     presenter = GetVisualChild<DataGridCellsPresenter>(row);
                                 }
-                                cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
+                                cell = (DataGridCell)presenter?.ItemContainerGenerator.ContainerFromIndex(column);
                                 row.IsSelected = true;
 
                                 if (cell == null) { break; }
@@ -224,7 +224,7 @@ namespace DraveZa.View
                                     dgrid.ScrollIntoView(row, dgrid.Columns[column]);
                                     presenter = GetVisualChild<DataGridCellsPresenter>(row);
                                 }
-                                cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
+                                cell = (DataGridCell)presenter?.ItemContainerGenerator.ContainerFromIndex(column);
                                 row.IsSelected = true;
 
                                 if (cell == null) { break; }
@@ -307,7 +307,8 @@ namespace DraveZa.View
                                     ? oldVal / Math.Pow(10, editedItem.InternalDecPt)
                                     : oldVal).ToString();
             }
-            InEditMode = false;
+            // A rejected value keeps the cell open, so the grid is still editing.
+            InEditMode = e.Cancel;
 
         }
         /// <summary>

@@ -260,13 +260,11 @@ namespace VelvaVio.FSCBufferObjects
         private void buttonOK_Click(object sender, EventArgs e)
         {
             //This loop is so that only the first selection made will take effect
-            DialogResult = false;
             bool flag = false;
             foreach (ListViewItem li in listViewFSCs.Items)
             {
                 if (li.IsSelected && !flag)
                 {
-                    DialogResult = true;
                     flag = true;
                 }
                 else
@@ -274,6 +272,8 @@ namespace VelvaVio.FSCBufferObjects
                     ((FSCConnection)li.Tag).Close();
                 }
             }
+            // Setting DialogResult closes the dialog, so it is set once, after the loop.
+            DialogResult = flag;
         }
 
         /// <summary>

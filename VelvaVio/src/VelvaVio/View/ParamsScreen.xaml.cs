@@ -190,7 +190,7 @@ namespace VelvaVio.View
                                 }
                                 // The column index doubles as the cell index within the row's
                                 // presenter.
-                                gridCell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(i);
+                                gridCell = (DataGridCell)presenter?.ItemContainerGenerator.ContainerFromIndex(i);
                                 targetRow.IsSelected = true;
                                 if (gridCell == null)
                                 {
@@ -235,7 +235,7 @@ namespace VelvaVio.View
                                     dgrid.ScrollIntoView(targetRow, dgrid.Columns[i]);
                                     presenter = GetVisualChild<DataGridCellsPresenter>(targetRow);
                                 }
-                                gridCell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(i);
+                                gridCell = (DataGridCell)presenter?.ItemContainerGenerator.ContainerFromIndex(i);
                                 targetRow.IsSelected = true;
                                 if (gridCell == null)
                                 {
@@ -364,7 +364,8 @@ namespace VelvaVio.View
 
             }
 
-            InEditMode = false;
+            // A rejected value keeps the cell open, so the grid is still editing.
+            InEditMode = e.Cancel;
 
 
         }
